@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using BrideVik.ApplicationServer.Standard.Annotations;
+using BrideVik.ApplicationServer.Standard.Diagnosis;
+
+namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
+{
+    /// <summary>
+    /// Updates the diagnosisobject (of the operatordevice of the client with the given username), providing it the object is not busy with updates
+    /// </summary>
+    internal sealed class OperatorDeviceDiagnosisManager : IDisposable
+    {
+        private readonly IDiagnosisAccess m_DiagnosisAccess;
+        private readonly Timer m_Timer;
+
+        private readonly HashSet<IDiagnosisObject> m_ReadSimplePendingObjects;
+        private readonly HashSet<IDiagnosisObject> m_ReadDataTablesPendingObjects;
+
+
+        /// <summary>
+        /// Create a new OperatorDeviceDiagnosisObject-manager
+        /// </summary>
+        public OperatorDeviceDiagnosisManager([NotNull]IDiagnosisAccess diagnosisAccess)
+        {
+            m_DiagnosisAccess = diagnosisAccess ?? throw new ArgumentNullException(nameof(diagnosisAccess));
+
+            m_ReadSimplePendingObjects = new HashSet<IDiagnosisObject>();
+            m_ReadDataTablesPendingObjects = new HashSet<IDiagnosisObject>();
+
+            // The timer fires every second after a one-second delay, on a thread-pool thread,
+            // concurrently with the Set methods.
+            m_Timer = new Timer(Tick, null, 1000, 1000);
+        }
+
+        /// <summary>
+        /// Close the internal timer
+        /// </summary>
+        public void Dispose()
+        {
+            m_Timer.Dispose();
+        }
+
+
+        #region ReadData
+
+        /// <summary>
+        /// Prepare the diagnosis-object for a new readdata
+        /// </summary>
+        public void SetBeforeReadDiagnosisData(string userName)
+        {
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+
+            // Each per-user root object is the lock for its own properties; the pending-set locks
+            // are always taken after it is released, avoiding nested lock order issues here.
+            lock (diagnosisObject)
+            {
+                var modifiedOn = DateTime.Now;
+
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataBusyOn, modifiedOn, true);
+            }
+        }
+
+        /// <summary>
+        /// Set the diagnosis-object with extra information about the readdata that was just executed
+        /// </summary>
+        public void SetAfterReadDiagnosisData(string userName, bool hasReadErrors, long timeInMilliseconds)
+        {
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+
+            lock (diagnosisObject)
+            {
+                var modifiedOn = DateTime.Now;
+
+                // State, busy flag, timings and last request share one timestamp, so they line up
+                // when read together.
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataState, modifiedOn, hasReadErrors ? DiagnosisReadState.Failed : DiagnosisReadState.Normal);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataBusyOn, modifiedOn, false);
+                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataLastRequestTimeInMilliseconds, OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataMaxRequestTimeInMilliseconds, modifiedOn, timeInMilliseconds);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataLastRequestOn, modifiedOn, modifiedOn);
+
+                if (hasReadErrors)
+                {
+                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataLastRequestFailedOn, modifiedOn, modifiedOn);
+                }
+            }
+
+            // Queued only after busy is cleared, so the tick can later reset the state to Unknown
+            // once it goes stale.
+            lock (m_ReadSimplePendingObjects)
+                m_ReadSimplePendingObjects.Add(diagnosisObject);
+        }
+
+
+        /// <summary>
+        /// Prepare the diagnosis-object for a new readdata
+        /// </summary>
+        public void SetBeforeReadDataTablesDiagnosisData(string userName)
+        {
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+
+            lock (diagnosisObject)
+            {
+                var modifiedOn = DateTime.Now;
+
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataBusyOn, modifiedOn, true);
+            }
+        }
+
+        /// <summary>
+        /// Set the diagnosis-object with extra information about the readdata that was just executed
+        /// </summary>
+        public void SetAfterReadDataTablesDiagnosisData(string userName, bool hasReadErrors, long timeInMilliseconds)
+        {
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+
+            lock (diagnosisObject)
+            {
+                var modifiedOn = DateTime.Now;
+
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataState, modifiedOn, hasReadErrors ? DiagnosisReadState.Failed : DiagnosisReadState.Normal);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataBusyOn, modifiedOn, false);
+                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataLastRequestTimeInMilliseconds, OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataMaxRequestTimeInMilliseconds, modifiedOn, timeInMilliseconds);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataLastRequestOn, modifiedOn, modifiedOn);
+
+                if (hasReadErrors)
+                {
+                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataLastRequestFailedOn, modifiedOn, modifiedOn);
+                }
+            }
+
+            lock (m_ReadDataTablesPendingObjects)
+                m_ReadDataTablesPendingObjects.Add(diagnosisObject);
+        }
+
+        #endregion ReadData
+
+
+        #region WriteData
+
+        /// <summary>
+        /// Set the diagnosis-object with extra information about the writedata that was just executed
+        /// </summary>
+        public void SetWriteDiagnosisData(string userName, bool hasWriteErrors, long timeInMilliseconds)
+        {
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+
+            lock(diagnosisObject)
+            {
+                var modifiedOn = DateTime.Now;
+
+                diagnosisObject.SetMinMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.WriteDataMinRequestTimeInMilliseconds, OperatorDeviceAppManagerRequestPropertyIdType.WriteDataMaxRequestTimeInMilliseconds, modifiedOn, timeInMilliseconds);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.WriteDataLastRequestOn, modifiedOn, modifiedOn);
+
+                if (hasWriteErrors)
+                {
+                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.WriteDataLastRequestFailedOn, modifiedOn, modifiedOn);
+                }
+            }
+
+            // Writes are queued into the simple-read set, so a write also leads to
+            // ReadSimpleDataState being reset to Unknown, not any write state.
+            lock (m_ReadSimplePendingObjects)
+                m_ReadSimplePendingObjects.Add(diagnosisObject);
+        }
+
+        #endregion WriteData
+
+
+        /// <summary>
+        /// Ticker that checks if the objects in pending have finished reading, if it has we reset its current read state
+        /// </summary>
+        private void Tick(object state)
+        {
+            ResetCurrentReadStateIfNotActive(m_ReadSimplePendingObjects,    OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataBusyOn,    OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataState);
+            ResetCurrentReadStateIfNotActive(m_ReadDataTablesPendingObjects, OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataBusyOn, OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataState);
+        }
+
+
+        /// <summary>
+        /// Checks if there are objects reading the given withinReading-type, if so we check if they are done, if so we update the value of currentReadState
+        /// </summary>
+        private static void ResetCurrentReadStateIfNotActive(HashSet<IDiagnosisObject> pendingObjects, OperatorDeviceAppManagerRequestPropertyIdType withinReading, OperatorDeviceAppManagerRequestPropertyIdType currentReadState)
+        {
+            lock (pendingObjects)
+            {
+                // Iterates a copy because entries are removed from the set inside the loop.
+                foreach (var pendingObject in pendingObjects.ToArray())
+                {
+                    // The tick holds the pending set lock and then the object lock, the reverse of
+                    // nothing in the Set methods, which release the object before locking the set.
+                    lock (pendingObject)
+                    {
+                        var withinReadProperty = pendingObject.GetPropertyOrNull((int)withinReading);
+
+                        // An object still busy stays pending and is checked again on the next
+                        // tick.
+                        if (withinReadProperty?.Value is bool withinRead && withinRead)
+                            continue; // We are still reading
+
+                        // The state is reset four seconds after the busy flag last changed; with a
+                        // one-second tick, e.g. a flag cleared at 10:00:00 is reset by about
+                        // 10:00:05. Objects without the property are kept pending forever.
+                        if (withinReadProperty != null && withinReadProperty.ModifiedOn + TimeSpan.FromSeconds(4) < DateTime.Now)
+                        {
+                            pendingObject.SetPropertyValue((int)currentReadState, DateTime.Now, DiagnosisReadState.Unknown);
+                            pendingObjects.Remove(pendingObject);
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

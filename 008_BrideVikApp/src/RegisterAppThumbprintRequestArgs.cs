@@ -1,0 +1,14 @@
+using System;
+
+namespace BrideVik.App
+{
+    public class RegisterAppThumbprintRequestArgs : EventArgs
+    {
+        public string CertificateThumbprint { get; }
+
+        public RegisterAppThumbprintRequestArgs(string newCertificateThumbprint)
+        {
+            CertificateThumbprint = newCertificateThumbprint;
+        }
+    }
+}

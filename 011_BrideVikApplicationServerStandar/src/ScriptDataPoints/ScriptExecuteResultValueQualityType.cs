@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
+
+  /// <summary>
+  /// Quality reported for the value a script produced.
+  /// </summary>
+  public enum ScriptExecuteResultValueQualityType {
+    Good,
+    Undefined,
+    ConversionError
+  } // enum
+}

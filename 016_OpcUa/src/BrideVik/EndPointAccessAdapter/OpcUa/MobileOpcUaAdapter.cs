@@ -1,0 +1,10 @@
+namespace BrideVik.EndPointAccessAdapter.OpcUa
+{
+    public class MobileOpcUaAdapter : OpcUaAdapter
+    {
+        public MobileOpcUaAdapter()
+            : base(true)
+        {
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using BrideVik.EndPointAccessAdapter.Interfaces;
+
+namespace BrideVik.EndPointAccessAdapter.Sql
+{
+    public static class ConnectionUtilities
+    {
+        /// <summary>
+        /// The first parameter whose name matches, ignoring case, wins; missing or empty values
+        /// give defaultValue.
+        /// </summary>
+        public static T GetParameter<T>(IEnumerable<OnlineNamedParameter> parameters, string parameterName, T defaultValue)
+        {
+            var parameter = parameters.FirstOrDefault(a => String.Equals(a.Name, parameterName, StringComparison.CurrentCultureIgnoreCase));
+            if (parameter != null)
+            {
+                var str = parameter.Value;
+                if (String.IsNullOrEmpty(str))
+                {
+                    return defaultValue;
+                }
+
+                if (typeof(T).IsEnum)
+                {
+                    // Enum names match case-sensitively here, while parameter names match
+                    // case-insensitively.
+                    return (T)Enum.Parse(typeof(T), str);
+                }
+                // Conversion uses invariant culture, so "5" for TimeoutInSeconds gives 5; text
+                // that will not convert throws.
+                return (T)Convert.ChangeType(str, typeof(T), CultureInfo.InvariantCulture);
+            }
+
+            return defaultValue;
+        }
+    }
+}

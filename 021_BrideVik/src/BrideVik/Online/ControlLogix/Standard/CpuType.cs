@@ -1,0 +1,10 @@
+namespace BrideVik.Online.ControlLogix.Standard
+{
+  /// <summary>
+  /// Controller family the driver talks to.
+  /// </summary>
+  public enum CpuType
+  {
+    Micro800, ControlLogix
+  }
+}

@@ -1,0 +1,14 @@
+namespace BrideVik
+{
+    public enum DataInputType
+    {
+        Text,
+        MultiLineTextBox,
+        Number,
+        Password,
+        CheckBox,
+        ConstantText,
+        Label,
+        Custom
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+
+namespace BrideVik.FeedbackWindow
+{
+    public interface IFeedbackDialogCancallationCallback
+    {
+        /// <summary>
+        /// Each FeedbackWindowDialog still subscribed closes when this is raised.
+        /// </summary>
+        event EventHandler CancellationRequested;
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+
+namespace BrideVik
+{
+	public interface IExtendedImageScalableParent
+	{
+		event EventHandler ScaleChanged;
+	}
+}

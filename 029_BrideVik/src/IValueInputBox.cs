@@ -1,0 +1,7 @@
+namespace BrideVik
+{
+    public interface IValueInputBox
+    {
+        void TryApplyValue();
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrideVik.ImportExport
+{
+    public enum ImportExportStorageType
+    {
+        Clipboard,
+        TextFile
+    }
+}

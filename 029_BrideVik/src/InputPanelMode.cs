@@ -1,0 +1,9 @@
+namespace BrideVik
+{
+    public enum InputPanelMode
+    {
+        ReadOnly,
+        Edit,
+        New
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrideVik
+{
+    public enum ListObjectType
+    {
+        Normal,
+        AlwaysOnTop,
+        AlwaysOnBottom
+    }
+}

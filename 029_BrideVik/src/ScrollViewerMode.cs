@@ -1,0 +1,9 @@
+namespace BrideVik
+{
+	public enum ScrollViewerMode
+	{
+        None,
+		Vertically,
+		HorizontallyAndVertically
+	}
+}

@@ -1,0 +1,10 @@
+namespace BrideVik
+{
+    public enum SectionInfoIconType
+    {
+        None,
+        Info,
+        StrongInfo,
+        Warning,
+    }
+}

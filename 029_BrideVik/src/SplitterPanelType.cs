@@ -1,0 +1,11 @@
+namespace BrideVik
+{
+	public enum SplitterPanelType
+	{
+		ExpandRight,
+		ExpandLeft,
+		ExpandTop,
+		ExpandBottom,
+		CloseButtonOnly
+	}
+}

@@ -1,0 +1,9 @@
+namespace BrideVik.TaskExecution
+{
+    public enum CloseButtonType
+    {
+        Continue,
+        Close,
+        Cancel
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrideVik.TaskExecution
+{
+    public interface ITaskExecutionDialogClient
+    {
+        void SetDialog(TaskExecutionDialog dialog);
+    }
+}

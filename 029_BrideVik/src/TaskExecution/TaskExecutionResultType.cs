@@ -1,0 +1,9 @@
+namespace BrideVik.TaskExecution
+{
+    public enum TaskExecutionResultType
+    {
+        None,
+        Error,
+        Succeeded
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrideVik
+{
+    public enum ThinTabSelectorStyleType
+    {
+        BottomLineStyle,
+        BlockSyle
+    }
+}

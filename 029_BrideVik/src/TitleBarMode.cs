@@ -1,0 +1,9 @@
+namespace BrideVik
+{
+    public enum TitleBarMode
+    {
+        SubTitle,
+        MainTitle,
+        ViewTitle
+    }
+}

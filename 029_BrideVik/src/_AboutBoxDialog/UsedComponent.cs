@@ -1,0 +1,12 @@
+namespace BrideVik._AboutBoxDialog
+{
+    /// <summary>
+    /// UsedComponent
+    /// </summary>
+    class UsedComponent
+    {
+        public UsedComponent()
+        {
+        }
+    }
+}

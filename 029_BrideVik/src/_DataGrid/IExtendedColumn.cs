@@ -1,0 +1,7 @@
+namespace BrideVik._DataGrid
+{
+    public interface IExtendedColumn
+    {
+        bool IgnoreCustomHeaderTemplate { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrideVik.Web.Interfaces
+{
+    public class GetDanglingNamespacesRequest
+    {
+        public string AdminUserName { get; set; }
+        public string Password { get; set; }
+    }
+}
