@@ -442,7 +442,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
             {
                 return new DataPointValueResult
                 {
-                    AccessState = DataPointAccessState.ConnectionError,
+                    AccessState = DataPointAccessState.Error,
                     ErrorMessage = onlineValue.Quality.ErrorMessage,
                     Value = null
                 };
@@ -452,7 +452,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
             {
                 return new DataPointValueResult
                 {
-                    AccessState = DataPointAccessState.ConnectionError,
+                    AccessState = DataPointAccessState.Error,
                     ErrorMessage = "Unknown error",
                     Value = null
                 };
@@ -467,7 +467,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 Trace.WriteLine(ex);
                 return new DataPointValueResult
                 {
-                    AccessState = DataPointAccessState.ConnectionError,
+                    AccessState = DataPointAccessState.Error,
                     ErrorMessage = "Conversion error",
                     Value = null
                 };
@@ -475,7 +475,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
             return new DataPointValueResult
             {
                 Value = value,
-                AccessState = DataPointAccessState.Good
+                AccessState = DataPointAccessState.Valid
             };
         }
         #endregion

@@ -73,7 +73,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
 
         public virtual DataPointContextType GetDataPointContextType(string address, System.Collections.Generic.IEnumerable<OnlineNamedParameter> parameters)
         {
-            return DataPointContextType.None;
+            return DataPointContextType.Global;
         }
 
         #endregion

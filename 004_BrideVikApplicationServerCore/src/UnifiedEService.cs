@@ -647,7 +647,7 @@ namespace BrideVik.ApplicationServer.Core
 						for (var i = 0; i < list.Count; i++)
 						{
 							var item = list[i];
-							if(item.TraceCategory != TraceCategory.NONE)
+							if(item.TraceCategory != AppTraceCategoryId.Debug)
 							{
 								AppTraceListener.Instance.AddEntry(item.Message, item.TraceCategory, item.Group, item.SubGroup, item.TimeStamp);
 							}

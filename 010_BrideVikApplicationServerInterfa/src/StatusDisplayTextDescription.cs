@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using BrideVik.Web.Interface.Descriptions;
 
 
 namespace BrideVik.ApplicationServer.Interfaces

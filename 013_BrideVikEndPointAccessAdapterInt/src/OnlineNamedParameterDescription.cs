@@ -37,6 +37,14 @@ namespace BrideVik.EndPointAccessAdapter.Interfaces {
 			// InitValue falls back to the default because this constructor takes no initial value.
 			InitValue = defaultValue;
 		}
+		public OnlineNamedParameterDescription(
+			string name,
+			string displayName,
+			NamedParameterType type,
+			TypeConverter converter,
+			string defaultValue
+		) : this(name, displayName, type, converter, defaultValue, null) {
+		}
 		/// <param name="initValue">Default value for the 'Name=Value' pair text box in the UI. If null, this.DefaultValue is used.</param>
 		public OnlineNamedParameterDescription(
 			string name,

@@ -50,7 +50,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             // is treated as a query.
             var addressType = PlaceHolderAddressInterpreter.GetDataPointAddressType(rawAddress);
 
-            if (addressType == DataPointAddressType.PlaceHolder)
+            if (addressType == DataPointAddressType.Placeholder)
             {
                 return new PlaceHolderAddressInfo(rawAddress);
             }

@@ -5,8 +5,7 @@ using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Data.SqlClient;
 using System.Linq;
-using MySql.Data.MySqlClient;
-using Oracle.ManagedDataAccess.Client;
+using MySqlConnector;
 
 namespace BrideVik.EndPointAccessAdapter.Sql
 {
@@ -70,7 +69,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 
             // Advanced builds the string from separate fields; otherwise the user's connection
             // string is used with its {Password} placeholder filled in.
-            if (configurationType == ConnectionConfigurationType.Advanced)
+            if (configurationType == ConnectionConfigurationType.Standard)
             {
                 connectionString = ConnectionStringBuilder.BuildSqlServerConnectionString(sqlServerAddress, sqlServerPort, serverName, integratedSecurity,
                     username, password, timeoutInSeconds, useTcpIp);
@@ -109,7 +108,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 
             string connectionString;
 
-            if (configurationType == ConnectionConfigurationType.Advanced)
+            if (configurationType == ConnectionConfigurationType.Standard)
             {
                 connectionString = ConnectionStringBuilder.BuildJetOleDbConnectionString(sqlServerName, password, timeoutInSeconds);
             }
@@ -199,7 +198,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             var database = ConnectionUtilities.GetParameter(parameters, "MysqlServerDatabase", "");
             var timeoutInSeconds = ConnectionUtilities.GetParameter(parameters, "TimeoutInSeconds", 5);
 
-            if (configurationType == ConnectionConfigurationType.Advanced)
+            if (configurationType == ConnectionConfigurationType.Standard)
             {
                 connectionString = ConnectionStringBuilder.BuildMysqlConnectionString(address, port, database, username, password, timeoutInSeconds);
             }
@@ -208,7 +207,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 connectionString = ReplacePasswordPlaceHolder(customConnectionString, password);
             }
 
-            return new ConnectionCreator(MySqlClientFactory.Instance, connectionString,
+            return new ConnectionCreator(MySqlConnectorFactory.Instance, connectionString,
                         new CommandParameterInfo(CommandParameterInfoType.PlaceHolderWithStartSymbolAndName, "@"));
         }
 
@@ -226,7 +225,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             var serviceName = ConnectionUtilities.GetParameter(parameters, "ServiceName", "");
             var timeoutInSeconds = ConnectionUtilities.GetParameter(parameters, "TimeoutInSeconds", 5);
 
-            if (configurationType == ConnectionConfigurationType.Advanced)
+            if (configurationType == ConnectionConfigurationType.Standard)
             {
                 connectionString = ConnectionStringBuilder.BuildOracleConnectionString(host, port, serviceName, username, password, timeoutInSeconds);
             }
@@ -235,8 +234,9 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 connectionString = ReplacePasswordPlaceHolder(customConnectionString, password);
             }
 
-            // Oracle takes named parameters marked with ":", for example :id.
-            return new ConnectionCreator(OracleClientFactory.Instance, connectionString,
+            // Oracle takes named parameters marked with ":", for example :id. Its provider
+            // (Oracle.ManagedDataAccess) is not shipped; it is found through its registration.
+            return new ConnectionCreator(DbProviderFactories.GetFactory("Oracle.ManagedDataAccess.Client"), connectionString,
                 new CommandParameterInfo(CommandParameterInfoType.PlaceHolderWithStartSymbolAndName, ":"));
         }
 

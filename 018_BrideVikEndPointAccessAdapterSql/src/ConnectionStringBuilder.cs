@@ -2,7 +2,7 @@ using System;
 using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Data.SqlClient;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 
 namespace BrideVik.EndPointAccessAdapter.Sql
 {

@@ -32,7 +32,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 				var provider = new AddressInfoProvider();
 				var info = provider.GetAddressInfo(newAddress);
 
-				if (info.AddressType == AddressType.PlaceHolderAddress)
+				if (info.AddressType == AddressType.PlaceholderAddress)
 				{
 					var infoAsPlaceHolder = (PlaceHolderAddressInfo) info;
 					var errorText = GetPlaceHolderErrorTextOrNull(feedbackContext, infoAsPlaceHolder);
@@ -75,7 +75,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 
 			var result = PlaceHolderAddressInterpreter.GetPlaceholderDescription(addressInfo.RawAddress).ResultType;
 
-			if (result != PlaceholderAddressResultType.Ok)
+			if (result != PlaceholderAddressResultType.Succeeded)
 			{
 				// The text id is built from the enum member name, so renaming a
 				// PlaceholderAddressResultType member requires a matching entry in the language
@@ -96,7 +96,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 			if (feedbackContext == null) throw new ArgumentNullException(nameof(feedbackContext));
 			if (addressInfo == null) throw new ArgumentNullException(nameof(addressInfo));
 
-			if (addressInfo.QueryAddressResultType != QueryAddressResultType.Ok)
+			if (addressInfo.QueryAddressResultType != QueryAddressResultType.Succeded)
 			{
 				// As with placeholders, the enum member name forms part of the text id.
 				return TextService.Instance.GetText(feedbackContext.LanguageId, _section + "QueryAddressResultType" + "." + addressInfo.QueryAddressResultType);

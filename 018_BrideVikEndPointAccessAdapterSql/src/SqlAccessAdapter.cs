@@ -47,7 +47,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                     try
                     {
                         AddressInfo addressInfo = m_AddressInfoProvider.GetAddressInfo(dataPoint.DataPointAddress);
-                        if(addressInfo.AddressType == AddressType.PlaceHolderAddress)
+                        if(addressInfo.AddressType == AddressType.PlaceholderAddress)
                         {
                             // Placeholder values are kept per user, so the same address can read
                             // differently for different users.
@@ -56,7 +56,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                             DataPointValueResult dataPointValueResult = new DataPointValueResult()
                             {
                                 Value = placeHolderValue.IsSucceeded ? placeHolderValue.Value : null,
-                                AccessState = placeHolderValue.IsSucceeded ? DataPointAccessState.Good : DataPointAccessState.Bad
+                                AccessState = placeHolderValue.IsSucceeded ? DataPointAccessState.Valid : DataPointAccessState.Error
                             };
 
                             dataPointValueResults[i] = dataPointValueResult;
@@ -77,7 +77,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                                 }
                                 else
                                 {
-                                    DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Bad };
+                                    DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Error };
                                     dataPointValueResults[i] = dataPointValueResult;
                                 }
                             }
@@ -86,19 +86,19 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                                 //
                                 // Allow not read write queries
                                 // 
-                                DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Good, Value = "0" };
+                                DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Valid, Value = "0" };
                                 dataPointValueResults[i] = dataPointValueResult;
                             }
                         }
                         else
                         {
-                            DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Bad };
+                            DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Error };
                             dataPointValueResults[i] = dataPointValueResult;
                         }
                     }
                     catch (Exception ex)
                     {
-                        DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Bad };
+                        DataPointValueResult dataPointValueResult = new DataPointValueResult() { AccessState = DataPointAccessState.Error };
                         dataPointValueResults[i] = dataPointValueResult;
                     }
                 }
@@ -135,7 +135,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 // loop and leaves any earlier writes already applied.
                 AddressInfo addressInfo = m_AddressInfoProvider.GetAddressInfo(dataPointAddress);
 
-                if (addressInfo.AddressType == AddressType.PlaceHolderAddress)
+                if (addressInfo.AddressType == AddressType.PlaceholderAddress)
                 {
                     if(!this.m_PlaceValueHolderStorage.SetPlaceHolderValue(addressInfo, request.User, item.Value))
                     {
@@ -216,13 +216,13 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                                 }
                                 dataTableValueResult = new EndPointDataTableValueResult
                                 {
-                                    AccessState = endPointDataTableRows != null ? DataPointAccessState.Good : DataPointAccessState.Bad,
+                                    AccessState = endPointDataTableRows != null ? DataPointAccessState.Valid : DataPointAccessState.Error,
                                     DataTable = new EndPointDataTable
                                     {
                                         Rows = endPointDataTableRows?.ToArray()
                                     },
                                     ModificationId = null,
-                                    ModificationType = EndPointDataTableModificationType.None,
+                                    ModificationType = EndPointDataTableModificationType.Reset,
                                 };
                             }
                         }
@@ -239,9 +239,9 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                         //
                         dataTableValueResult = new EndPointDataTableValueResult
                         {
-                            AccessState = DataPointAccessState.Bad,
+                            AccessState = DataPointAccessState.Error,
                             ModificationId = null,
-                            ModificationType = EndPointDataTableModificationType.None,
+                            ModificationType = EndPointDataTableModificationType.Reset,
                         };
                     }
 
@@ -712,7 +712,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                     DataPointValueResult dataPointValueResult = new DataPointValueResult()
                     {
                         Value = resultValue,
-                        AccessState = DataPointAccessState.Good
+                        AccessState = DataPointAccessState.Valid
                     };
                     dataPointValueResults[dataPointIndex] = dataPointValueResult;
                 }
@@ -720,7 +720,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 {
                     hasException = true;
 
-                    DataPointValueResult dataPointValueResult = new DataPointValueResult { AccessState = DataPointAccessState.Bad };
+                    DataPointValueResult dataPointValueResult = new DataPointValueResult { AccessState = DataPointAccessState.Error };
                     dataPointValueResults[dataPointIndex] = dataPointValueResult;
                 }
                 fieldIndex++;

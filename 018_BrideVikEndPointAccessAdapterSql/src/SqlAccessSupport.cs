@@ -144,92 +144,92 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             // 3306 is the usual MySQL port.
             OnlineNamedParameterDescription mysqlServerPort = new OnlineNamedParameterDescription("MysqlServerPort",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Port"),
-                NamedParameterType.IntegerType, new Int32Converter(), "3306");
+                NamedParameterType.UseConverter, new Int32Converter(), "3306");
             OnlineNamedParameterDescription mysqlInitialCatalog = new OnlineNamedParameterDescription("MysqlServerDatabase",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Database"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             OnlineNamedParameterDescription mysqlServerAddress = new OnlineNamedParameterDescription("MysqlServerAddress",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ServerAddress"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             // 1433 is the usual SQL Server TCP port.
             OnlineNamedParameterDescription sqlServerPort = new OnlineNamedParameterDescription("SqlServerPort",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Port"),
-                NamedParameterType.IntegerType, new Int32Converter(), "1433");
+                NamedParameterType.UseConverter, new Int32Converter(), "1433");
             OnlineNamedParameterDescription sqlServerInitialCatalog = new OnlineNamedParameterDescription("SqlServerInitialCatalog",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "InitialCatalog"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             OnlineNamedParameterDescription sqlServerAddress = new OnlineNamedParameterDescription("SqlServerAddress",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ServerAddress"),
-                NamedParameterType.StringType, null, "",
+                NamedParameterType.String, null, "",
                 null,
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "SqlServerHostHint"));
             // The default false.ToString() gives "False", which must equal one of the values from
             // GetUsTcpIp. Both sides use Boolean.ToString, which does not depend on culture.
             OnlineNamedParameterDescription sqlServerUseTcpIp = new OnlineNamedParameterDescription("SqlServerUseTcpIp",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "UseTcpIp"),
-                NamedParameterType.EnumType, null, false.ToString(), GetUsTcpIp(feedbackContext.LanguageId),
+                NamedParameterType.PredefinedValues, null, false.ToString(), GetUsTcpIp(feedbackContext.LanguageId),
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "UseTcpIpHint"));
             OnlineNamedParameterDescription host = new OnlineNamedParameterDescription("Host",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Host"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             // 1521 is the usual Oracle listener port.
             OnlineNamedParameterDescription oraclePort = new OnlineNamedParameterDescription("OraclePort",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Port"),
-                NamedParameterType.IntegerType, new Int32Converter(), "1521");
+                NamedParameterType.UseConverter, new Int32Converter(), "1521");
             OnlineNamedParameterDescription serviceName = new OnlineNamedParameterDescription("ServiceName",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ServiceName"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             OnlineNamedParameterDescription username = new OnlineNamedParameterDescription("Username",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Username"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             // The PasswordStringType type is what separates this field from the plain string
             // parameters.
             OnlineNamedParameterDescription password = new OnlineNamedParameterDescription("Password",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "Password"),
-                NamedParameterType.PasswordStringType, null, "");
+                NamedParameterType.PasswordString, null, "");
             OnlineNamedParameterDescription dataSource = new OnlineNamedParameterDescription("DataSource",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "DataSource"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             OnlineNamedParameterDescription initialCatalog = new OnlineNamedParameterDescription("InitialCatalog",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "DatabaseName"),
-                NamedParameterType.StringType, null, "");
+                NamedParameterType.String, null, "");
             OnlineNamedParameterDescription customConnectionString = new OnlineNamedParameterDescription("CustomConnectionString",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ConnectionString"),
-                NamedParameterType.DatabaseConnectionStringType, null, "");
+                NamedParameterType.LargeString, null, "");
             // FileNameType lets the user pick the Access database file as a file name rather than
             // typing free text.
             OnlineNamedParameterDescription accessDataSource = new OnlineNamedParameterDescription("AccessDataSource",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "AccessFileMdb"),
-                NamedParameterType.FileNameType, null, "");
+                NamedParameterType.FileString, null, "");
             // The default "False" must equal a value in the GetIntegratedSecurity list, which is
             // also built with Boolean.ToString.
             OnlineNamedParameterDescription integratedSecurity = new OnlineNamedParameterDescription("IntegratedSecurity",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "IntegratedSecurity"),
-                NamedParameterType.EnumType, null, false.ToString(), GetIntegratedSecurity(feedbackContext.LanguageId));
+                NamedParameterType.PredefinedValues, null, false.ToString(), GetIntegratedSecurity(feedbackContext.LanguageId));
             // The default Local must match a value from GetDatabaseTimeZoneTypes, since both come
             // from the same enum's ToString.
             OnlineNamedParameterDescription databaseTimeZone = new OnlineNamedParameterDescription("DatabaseTimeZone",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "DatabaseTimeZone"),
-                NamedParameterType.EnumType, null, DatabaseTimeZoneType.Local.ToString(),
+                NamedParameterType.PredefinedValues, null, DatabaseTimeZoneType.Local.ToString(),
                 GetDatabaseTimeZoneTypes(feedbackContext.LanguageId));
             // InvariantCulture keeps the default text as "5" whatever the current culture, so the
             // Int32Converter can parse it.
             OnlineNamedParameterDescription timeoutInSeconds = new OnlineNamedParameterDescription("TimeoutInSeconds",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "CommandTimeoutInSeconds"),
-                NamedParameterType.IntegerType, new Int32Converter(), 5.ToString(CultureInfo.InvariantCulture));
+                NamedParameterType.UseConverter, new Int32Converter(), 5.ToString(CultureInfo.InvariantCulture));
 
             // The default Sql must match one of the enum names produced by
             // GetConnectionStringTypes.
             OnlineNamedParameterDescription adoConnectionType =
                 new OnlineNamedParameterDescription("AdoConnectionType",
                     TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ConnectionType"),
-                    NamedParameterType.EnumType, null, ConnectionType.Sql.ToString(),
+                    NamedParameterType.PredefinedValues, null, ConnectionType.Sql.ToString(),
                     GetConnectionStringTypes(feedbackContext.LanguageId));
 
             // The default Standard must match a value from GetConnectionConfigurationTypes.
             OnlineNamedParameterDescription connectionConfiguration = new OnlineNamedParameterDescription("ConnectionConfiguration",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ConnectionConfiguration"),
-                NamedParameterType.EnumType, null, ConnectionConfigurationType.Standard.ToString(),
+                NamedParameterType.PredefinedValues, null, ConnectionConfigurationType.Standard.ToString(),
                 GetConnectionConfigurationTypes(feedbackContext.LanguageId));
 
             // The default SystemDsn must match a value from GetOdbcConnectionConfigurationTypes.
@@ -237,20 +237,20 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 new OnlineNamedParameterDescription("OdbcConnectionConfigurationType",
                     TextService.Instance.GetText(feedbackContext.LanguageId,
                         _textSection + "OdbcConnectionConfiguration"),
-                    NamedParameterType.EnumType, null, OdbcConnectionConfigurationType.SystemDsn.ToString(),
+                    NamedParameterType.PredefinedValues, null, OdbcConnectionConfigurationType.SystemDsn.ToString(),
                     GetOdbcConnectionConfigurationTypes(feedbackContext.LanguageId));
 
             // FileNameType is used here because a file DSN is referenced by its file, unlike a
             // system DSN chosen from the registry.
             OnlineNamedParameterDescription odbcFileDsnName = new OnlineNamedParameterDescription("OdbcFileDsnName",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "DsnFile"),
-                NamedParameterType.FileNameType, null, "");
+                NamedParameterType.FileString, null, "");
 
             // No default is given because the choices depend on the DSNs defined on this machine,
             // and the list may be empty.
             OnlineNamedParameterDescription odbcSystemDsnName = new OnlineNamedParameterDescription("OdbcSystemDsnName",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "SystemDsn"),
-                NamedParameterType.EnumType, null, null, GetRegisteredOdbcSystemDsns());
+                NamedParameterType.PredefinedValues, null, null, GetRegisteredOdbcSystemDsns());
 
             // Providers are read from the machine's registered factories on every call, so the
             // choices reflect the configuration at call time.
@@ -259,12 +259,12 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             // No default is given because the registered providers vary by machine.
             OnlineNamedParameterDescription adoNetProviderName = new OnlineNamedParameterDescription("AdoNetProviderName",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "ProviderName"),
-                NamedParameterType.EnumType, null, null, providers);
+                NamedParameterType.PredefinedValues, null, null, providers);
             // The default "@" is the named-parameter marker used by SQL Server style providers;
             // other providers may need a different prefix.
             OnlineNamedParameterDescription adoNetParameterPrefix = new OnlineNamedParameterDescription("AdoNetParameterPrefix",
                 TextService.Instance.GetText(feedbackContext.LanguageId, _textSection + "AdoNetParameterPrefix"),
-                NamedParameterType.StringType, null, "@");
+                NamedParameterType.String, null, "@");
 
 
             // Descriptions are returned in this order. DataSource, InitialCatalog and
@@ -324,7 +324,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
         public DataPointIdentificationType GetDataPointIdentificationType()
         {
             // Data points are identified by an address given as a string.
-            return DataPointIdentificationType.AddressAsString;
+            return DataPointIdentificationType.Address;
         }
 
         /// <summary>

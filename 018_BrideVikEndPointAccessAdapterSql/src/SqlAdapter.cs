@@ -79,7 +79,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
         {
             // Every address maps to the application context; neither the address nor the
             // parameters are read.
-            return DataPointContextType.Application;
+            return DataPointContextType.Global;
         }
 
         #endregion

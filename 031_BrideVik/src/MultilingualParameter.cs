@@ -21,7 +21,7 @@ namespace BrideVik
         public string ToPersistenceString()
         {
             // Every type other than Invariant is persisted with "M:".
-            return Type == MultilingualParameterType.Invariant ? "I:" + Value : "M:" + Value;
+            return Type == MultilingualParameterType.InvariantText ? "I:" + Value : "M:" + Value;
         }
 
         public static string FromPersistenceString(string persistenceString, ITextService textService, string textIdPrefix)

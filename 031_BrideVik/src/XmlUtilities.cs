@@ -27,7 +27,7 @@ namespace BrideVik
         #region methods
 
 
-        public static void SignXml(XmlDocument xmlDoc)
+        public static void SignXml(this XmlDocument xmlDoc)
         {
 
             if (IsXmlSigningDisabled)
@@ -95,7 +95,7 @@ namespace BrideVik
         }
         
 
-        public static bool VerifyXmlFile(XmlDocument document)
+        public static bool VerifyXmlFile(this XmlDocument document)
         {
 
             if (IsXmlSigningDisabled)
@@ -419,7 +419,7 @@ namespace BrideVik
         }
         
 
-        public static XmlElement CreateChildElement(XmlElement parent, string name)
+        public static XmlElement CreateChildElement(this XmlElement parent, string name)
         {
             var element = parent.OwnerDocument.CreateElement(name);
             parent.AppendChild(element);
@@ -536,7 +536,7 @@ namespace BrideVik
         }
 
 
-        public static bool FileExistsSafely(string filePath)
+        public static bool FileExistsSafely(this string filePath)
         {
 
             if (filePath == null)
@@ -570,7 +570,7 @@ namespace BrideVik
         }
 
 
-        public static void SaveSafely(this XmlDocument document, string filePath, IFeedbackContext errorContext, bool raiseException = false)
+        public static void SaveSafely(this XmlDocument document, string filePath, IFeedbackContext errorContext = null, bool raiseException = false)
         {
 
             lock (m_XmlFileLocker)

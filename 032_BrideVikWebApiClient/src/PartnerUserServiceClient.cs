@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using BrideVik.Web.Interfaces;
-using BrideVik.Web.Interfaces.Data;
 using BrideVik.Web.Interfaces.Model;
 
 namespace BrideVik.Web.ApiClient

@@ -8,6 +8,7 @@ namespace BrideVik.Web.Interfaces
     public class ApnNotificationMessageData
     {
         private const char m_PartsSeparator = ';';
+        private const char m_EscapeChar = '|';
 
         public string TargetApplicationRuntimeGuid { get; }
         public string TargetViewId { get; }
@@ -30,12 +31,12 @@ namespace BrideVik.Web.Interfaces
                 CommonNotificationUtililities.BuildNotificationParameters(LevelType, MessageId)
             };
 
-            return DelimitedString.Join(parts.ToArray(), m_PartsSeparator);
+            return DelimitStringsUtilities.Join(parts.ToArray(), m_PartsSeparator, m_EscapeChar);
         }
 
         public static ApnNotificationMessageData FromStringEscaped(string escapedMessageData)
         {
-            var parts = DelimitedString.Split(escapedMessageData, m_PartsSeparator);
+            var parts = DelimitStringsUtilities.Split(escapedMessageData, m_PartsSeparator, m_EscapeChar);
 
             string applicationRuntimeGuid = null;
             string viewId = null;

@@ -8,6 +8,7 @@ namespace BrideVik.Web.Interfaces
     public class FirebaseNotificationMessageData
     {
         private const char m_PartsSeparator = ';';
+        private const char m_EscapeChar = '|';
 
         public string HeaderText { get; }
         public string MessageText { get; }
@@ -36,12 +37,12 @@ namespace BrideVik.Web.Interfaces
                 CommonNotificationUtililities.BuildNotificationParameters(LevelType, MessageId)
             };
 
-            return DelimitedString.Join(parts.ToArray(), m_PartsSeparator);
+            return DelimitStringsUtilities.Join(parts.ToArray(), m_PartsSeparator, m_EscapeChar);
         }
 
         public static FirebaseNotificationMessageData FromStringEscaped(string escapedMessageData)
         {
-            var parts = DelimitedString.Split(escapedMessageData, m_PartsSeparator);
+            var parts = DelimitStringsUtilities.Split(escapedMessageData, m_PartsSeparator, m_EscapeChar);
             var headerText = parts[0];
             var messageText = parts[1];
 

@@ -197,7 +197,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
         /// Checks the online log in data
         /// </summary>
         /// <param name="isOnline">Indicates if the online log in option was selected by the user</param>
-        /// <param name="ignoreOnlyOnlineAllowedError">Indicates if an <see cref="CheckLoginDataResultType.OnlyOfflineAllowed"/> error should be ignored</param>
+        /// <param name="ignoreOnlyOnlineAllowedError">Indicates if an <see cref="CheckLoginDataResultType.OnlyOfflineLoginAllowed"/> error should be ignored</param>
         private async Task<bool> ValidateOnlineServerLoginAsync(bool isOnline, bool ignoreOnlyOnlineAllowedError = false)
         {
             // check fields
@@ -241,7 +241,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
             if (result != CheckLoginDataResultType.Succeeded)
             {
-                if (result == CheckLoginDataResultType.OnlyOfflineAllowed)
+                if (result == CheckLoginDataResultType.OnlyOfflineLoginAllowed)
                 {
                     // GetMachineLicenseKeyAsync validates with this flag set, because the licence
                     // service is called exactly when the server refuses online access.

@@ -545,7 +545,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 AppTracer.WriteLine(ex);
                 // A thrown check is mapped to ExceptionOccured so it reaches the generic
                 // CheckLogin message below.
-                checkLoginDataResultType = CheckLoginDataResultType.ExceptionOccured;
+                checkLoginDataResultType = CheckLoginDataResultType.UnexpectedError;
             }
 
             if (checkLoginDataResultType != CheckLoginDataResultType.Succeeded)

@@ -248,7 +248,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             var timeAxisDisplayMode = IsRelativeTimeAxis ? TimeAxisDisplayMode.Relative : TimeAxisDisplayMode.Absolute;
 
             SeriesData<ChartPoint[]> chartPointsWrapper = null;
-            chartPointsWrapper = ChartDescriptionCreatorHelper.GetChartPointsForTimeAxisLineChart(this.GetDataTable(), timeAxisDisplayMode, DataPointTimeZoneType.Cest , m_TimeAxisZoomer.CurrentRange);
+            chartPointsWrapper = ChartDescriptionCreatorHelper.GetChartPointsForTimeAxisLineChart(this.GetDataTable(), timeAxisDisplayMode, DataPointTimeZoneType.Local , m_TimeAxisZoomer.CurrentRange);
 
             if (!chartPointsWrapper.IsSucceeded)
             {

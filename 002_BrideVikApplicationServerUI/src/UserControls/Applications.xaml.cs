@@ -168,7 +168,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
           }
 
           // A null result is treated like a failure and reported as Unknown.
-          if (installResult?.ResultType == InstallApplicationResultType.Success)
+          if (installResult?.ResultType == InstallApplicationResultType.Installed)
           {
             // UpdateList replaces ItemsSource and drops the selection. Reselecting by GUID raises
             // SelectionChanged, which builds the panel for the new application.
@@ -184,7 +184,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
           }
           else
           {
-            var result = installResult?.ResultType ?? InstallApplicationResultType.Unknown;
+            var result = installResult?.ResultType ?? InstallApplicationResultType.InstallationFailed;
             // The resource key is built from the enum member name, e.g. Unknown gives
             // "Applications.InstallationFailed.Unknown", so every result value needs a matching
             // text entry.
@@ -510,7 +510,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
           }
 
           // update list of installed applications
-          if (result == UpdateApplicationResultType.Success)
+          if (result == UpdateApplicationResultType.Succeeded)
           {
             // Same as after install: reselect by GUID because the new list holds new model
             // instances.
@@ -528,11 +528,11 @@ namespace BrideVik.ApplicationServer.UI.UserControls
           // Unmapped result values fall back to the generic update error text.
           // InterfaceVersionNotSupported reuses the install text.
           var resultText =
-            result == UpdateApplicationResultType.InvalidApplicationGuid
+            result == UpdateApplicationResultType.ApplicationIdsNotMatching
               ? TextService.GetUiInstanceString("Applications.UpdateFailed.InvalidApplicationId")
-              : result == UpdateApplicationResultType.InvalidApplicationPackage
+              : result == UpdateApplicationResultType.InvalidPacket
                 ? TextService.GetUiInstanceString("Applications.UpdateFailed.InvalidPackage")
-                : result == UpdateApplicationResultType.InterfaceVersionNotSupported
+                : result == UpdateApplicationResultType.AppManagerInterfaceVersionIsToHigh
                   ? TextService.GetUiInstanceString("Applications.InstallationFailed.InterfaceVersionNotSupported")
                   : TextService.GetUiInstanceString("Applications.UpdateFailed.UnknownError");
 

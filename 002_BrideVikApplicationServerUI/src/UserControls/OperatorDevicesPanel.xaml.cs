@@ -317,7 +317,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
             // Only users managed by the application server can have their role changed here.
             // Others get an information message.
-            if (user.ConfigurationUser.UserManagementMode != UserManagementMode.ApplicationServer)
+            if (user.ConfigurationUser.UserManagementMode != UserManagementMode.LocalUserManagement)
             {
                 var feedbackType = FeedbackType.Information;
                 FeedbackDialog.ShowMessage(TextService.UiInstance.GetString("Application.ChangeUserRole.Feedback.Title"),

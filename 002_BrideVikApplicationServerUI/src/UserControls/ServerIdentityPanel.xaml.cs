@@ -473,7 +473,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 try
                 {
                     GatewayReachabilityViaMessagingServiceType messagingServiceConnection = App.CommonConfigurationService.GetGatewayReachabilityViaMessagingService();
-                    if (messagingServiceConnection == GatewayReachabilityViaMessagingServiceType.Reachable)
+                    if (messagingServiceConnection == GatewayReachabilityViaMessagingServiceType.OkAlive)
                     {
                         return Task.FromResult(new TaskExecutionResult(TaskExecutionResultType.Successful, TextService.GetUiText("ServerIdentity.ConnectionTest.Succeeded")));
                     }

@@ -87,14 +87,14 @@ namespace BrideVik.ApplicationServer.UI.UserControls
         case ServiceAccountType.LocalSystem:
           defaultRadioButton.IsChecked = true;
           break;
-        case ServiceAccountType.Manual:
+        case ServiceAccountType.UserOfDomain:
           manualRadioButton.IsChecked = true;
           break;
       }
 
       // For LocalSystem the text and password boxes keep whatever they held before; Apply ignores
       // them in that case.
-      if (currentServiceAccountSettings.ServiceAccountType == ServiceAccountType.Manual)
+      if (currentServiceAccountSettings.ServiceAccountType == ServiceAccountType.UserOfDomain)
       {
         //set domain\\user
         string domainUser = WindowsServiceLoginUtilitites.BuildServiceUserName(currentServiceAccountSettings.Domain, currentServiceAccountSettings.UserName, true);
@@ -117,13 +117,13 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       }
       else
       {
-        type = ServiceAccountType.Manual;
+        type = ServiceAccountType.UserOfDomain;
       }
 
       ServiceAccountSettings newSettings = new ServiceAccountSettings();
       newSettings.ServiceAccountType = type;
 
-      if (newSettings.ServiceAccountType == ServiceAccountType.Manual)
+      if (newSettings.ServiceAccountType == ServiceAccountType.UserOfDomain)
       {
         if (string.IsNullOrEmpty(userNameTextBox.Text))
         {
@@ -219,7 +219,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     {
       WindowsIdentity identity = WindowsIdentity.GetCurrent();
       ServiceAccountSettings ret = new ServiceAccountSettings();
-      ret.ServiceAccountType = ServiceAccountType.Manual;
+      ret.ServiceAccountType = ServiceAccountType.UserOfDomain;
 
       string domain, user;
       WindowsServiceLoginUtilitites.GetUserNameParts(identity.Name, out domain, out user);

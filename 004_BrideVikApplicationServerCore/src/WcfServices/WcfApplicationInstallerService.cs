@@ -98,7 +98,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
             {
                 // Every exception, including failures to create or write the temp file, is turned
                 // into Failure and is not traced.
-                return InstallApplicationResultType.Failure;
+                return InstallApplicationResultType.InstallationFailed;
             }
             finally
             {
@@ -146,7 +146,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
             var application = CoreServices.Applications.GetApplication(request.ApplicationGuid);
             if (application == null)
             {
-                return UpdateApplicationResultType.ApplicationNotFound;
+                return UpdateApplicationResultType.ApplicationNotExists;
             }
 
             string tempFile = null;
@@ -169,7 +169,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
             }
             catch (Exception)
             {
-                return UpdateApplicationResultType.Failure;
+                return UpdateApplicationResultType.Failed;
             }
             finally
             {

@@ -89,7 +89,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
             // Only Boolean and Value data points may be read here; any other type in the list
             // rejects the whole request.
-            if (!application.EndPointAccessService.IsDataPointAccessAllowed(userRoleName, request.DataPoints, new[] { DataPointDataType.Boolean, DataPointDataType.Value }))
+            if (!application.EndPointAccessService.IsDataPointAccessAllowed(userRoleName, request.DataPoints, new[] { DataPointDataType.Read, DataPointDataType.ReadWrite }))
             {
                 throw new DetailedWebFaultException("Data points not available for read", HttpStatusCode.NotFound);
             }
@@ -217,7 +217,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 		        userRoleName = user.GatewayUserRoleName;
 		    }
 
-		    if (!application.EndPointAccessService.IsDataPointAccessAllowed(userRoleName, request.DataPoints, new[] { DataPointDataType.Value }))
+		    if (!application.EndPointAccessService.IsDataPointAccessAllowed(userRoleName, request.DataPoints, new[] { DataPointDataType.ReadWrite }))
 		    {
 		        throw new DetailedWebFaultException("Data points not available for write", HttpStatusCode.NotFound);
 		    }
@@ -327,7 +327,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
         /// </summary>
         private static bool IsAccessStateError(AccessState accessState)
         {
-            return accessState != AccessState.Good && accessState != AccessState.AccessNotSupported;
+            return accessState != AccessState.Succeeded && accessState != AccessState.AccessNotSupported;
         }
 
         #endregion

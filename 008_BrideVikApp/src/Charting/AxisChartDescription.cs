@@ -27,7 +27,7 @@ namespace BrideVik.App.Charting
             ChartType = chartType;
             // Pie charts have no axes, so they are rejected; ChartType is set before the throw but
             // the instance is never returned.
-            if (chartType == ChartType.PieChart)
+            if (chartType == ChartType.Pie)
             {
                 throw new NotSupportedException("PieChart not supported here");
             }

@@ -197,7 +197,7 @@ namespace BrideVik.App.Charting
             double? maxInterval;
             string unitName;
             string numberFormat;
-            if (timeAxis.ConfigurationMode == ConfigurationMode.Manual)
+            if (timeAxis.ConfigurationMode == ConfigurationMode.Constant)
             {
                 minInterval = timeAxis.MinInterval;
                 maxInterval = timeAxis.MaxInterval;

@@ -161,7 +161,7 @@ namespace BrideVik.App.Charting
             string numberFormat;
             // At design time the values come from the configuration. At runtime they are read from
             // data points, and a value that is not a string becomes null.
-            if (chartSeriesDescription.ConfigurationMode == ConfigurationMode.Designtime)
+            if (chartSeriesDescription.ConfigurationMode == ConfigurationMode.Constant)
             {
                 color = chartSeriesDescription.Color;
                 unitName = chartSeriesDescription.UnitName;
@@ -277,7 +277,7 @@ namespace BrideVik.App.Charting
             ChartPoint chartPointPrevious = null;
             // Numeric x values are time shifts in seconds. DateTimeOffset mode parses x as a
             // timestamp instead.
-            bool timeShiftUsed = valueDisplayMode != TimeAxisDisplayMode.DateTimeOffset;
+            bool timeShiftUsed = valueDisplayMode != TimeAxisDisplayMode.Time;
             foreach (string[] row in dataTable)
             {
                 try
@@ -341,7 +341,7 @@ namespace BrideVik.App.Charting
         {
             // Both ends are inclusive. The range's display mode decides whether timestamps or
             // numeric x values are compared.
-            if (zoomedTimeRange.DisplayMode == TimeAxisDisplayMode.DateTimeOffset)
+            if (zoomedTimeRange.DisplayMode == TimeAxisDisplayMode.Time)
             {
                 if (chartPoint.TimeStamp < zoomedTimeRange.StartDateTime)
                 {
@@ -989,7 +989,7 @@ namespace BrideVik.App.Charting
         /// </summary>
         public static TimeChartUnitType GetBestUnitType(TimeAxisRange timeAxisRange)
         {
-            if (timeAxisRange.DisplayMode == TimeAxisDisplayMode.DateTimeOffset)
+            if (timeAxisRange.DisplayMode == TimeAxisDisplayMode.Time)
             {
                 var timeSpan = timeAxisRange.EndDateTime - timeAxisRange.StartDateTime;
                 if (timeSpan.TotalDays > 1)
@@ -1089,7 +1089,7 @@ namespace BrideVik.App.Charting
         {
             if (row == null || row.Length == 0)
             {
-                return TimeAxisDisplayMode.TimeShift;
+                return TimeAxisDisplayMode.Cycles;
             }
 
             // determine what x value type is provided. Has to be also determined for the first row, because the first row can be an empty string
@@ -1098,10 +1098,10 @@ namespace BrideVik.App.Charting
             // timestamps.
             if (double.TryParse(row[0], NumberStyles.Any, CultureInfo.InvariantCulture, out doubleValue))
             {
-                return TimeAxisDisplayMode.TimeShift;
+                return TimeAxisDisplayMode.Cycles;
             }
 
-            return TimeAxisDisplayMode.DateTimeOffset;
+            return TimeAxisDisplayMode.Time;
         }
 
         private static ChartNumericAxisDescription CreateVerticalAxisDescription(IChartDataAccess dataAccess, NumericAxisDescription verticalAxisDescription, ChartPoint[] chartPoints, string alternativeDisplayName, bool ignoreUserMinMax)
@@ -1139,7 +1139,7 @@ namespace BrideVik.App.Charting
             double? userMin, userMax;
             string unitName, numberFormat;
             string displayName = null;
-            if (verticalAxisDescription.ConfigurationMode == ConfigurationMode.Designtime)
+            if (verticalAxisDescription.ConfigurationMode == ConfigurationMode.Constant)
             {
                 userMin = verticalAxisDescription.MinValue;
                 userMax = verticalAxisDescription.MaxValue;
@@ -1324,7 +1324,7 @@ namespace BrideVik.App.Charting
             int index = 0;
             // Runtime configuration or missing categories give an empty list. The categories chart
             // treats an empty list the same as no labels.
-            if (chartCategoriesDescription.ConfigurationMode == ConfigurationMode.Designtime && chartCategoriesDescription.Categories != null)
+            if (chartCategoriesDescription.ConfigurationMode == ConfigurationMode.Constant && chartCategoriesDescription.Categories != null)
             {
                 foreach (ChartCategoryDescription configurationChartCategory in chartCategoriesDescription.Categories)
                 {

@@ -45,7 +45,7 @@ namespace BrideVik.App.Charting
             {
                 // A null helper result is reported as Incompatible. The description stays null
                 // whenever the series fails.
-                SeriesResultType resultType = seriesDescriptionResult == null ? SeriesResultType.Incompatible : seriesDescriptionResult.SeriesResultType; 
+                SeriesResultType resultType = seriesDescriptionResult == null ? SeriesResultType.NoChartTypeConversion : seriesDescriptionResult.SeriesResultType; 
                 seriesResults.Add(new CreateSeriesResult("dataSeries", resultType));
                 return new CreateDescriptionResult(null, seriesResults);
             }

@@ -120,7 +120,7 @@ namespace BrideVik.ApplicationServer.Standard.Actions
             {
                 // With OnChange the previous state counts as inactive, so every matching change
                 // counts as a transition and fires again.
-                var oldIsActiveState = m_TriggerData.DataPointConditionType != ConditionType.OnChange && m_IsActive;
+                var oldIsActiveState = m_TriggerData.DataPointConditionType != ConditionType.AnyValueChange && m_IsActive;
 
                 m_IsActive = IsConditionMatching(newValue);
 
@@ -140,7 +140,7 @@ namespace BrideVik.ApplicationServer.Standard.Actions
 
         private bool IsConditionMatching(StatusValue newValue)
         {
-            if (newValue?.AccessState != AccessState.Ok)
+            if (newValue?.AccessState != AccessState.Succeeded)
                 return false;
 
             var result = ConditionTypeUtilities.IsConditionMatching(
@@ -156,7 +156,7 @@ namespace BrideVik.ApplicationServer.Standard.Actions
 
         private static bool IsStatusValueOkay(StatusValue statusValue)
         {
-            if (statusValue?.AccessState != AccessState.Ok)
+            if (statusValue?.AccessState != AccessState.Succeeded)
                 return false;
 
             return true;

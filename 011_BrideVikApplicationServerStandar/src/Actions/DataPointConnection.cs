@@ -94,7 +94,7 @@ namespace BrideVik.ApplicationServer.Standard.Actions
 
         private static bool IsStatusValueOkay(StatusValue statusValue)
         {
-            if (statusValue == null || statusValue.AccessState != AccessState.Ok) return false;
+            if (statusValue == null || statusValue.AccessState != AccessState.Succeeded) return false;
             return true;
         }
         

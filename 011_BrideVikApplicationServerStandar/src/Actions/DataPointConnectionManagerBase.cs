@@ -63,9 +63,9 @@ namespace BrideVik.ApplicationServer.Standard.Actions
 
                     // NotAuthorized values are skipped without an error report; other bad states
                     // are listed as read failures.
-                    if (value.NewValue.AccessState != AccessState.Ok)
+                    if (value.NewValue.AccessState != AccessState.Succeeded)
                     {
-                        if (value.NewValue.AccessState != AccessState.NotAuthorized)
+                        if (value.NewValue.AccessState != AccessState.OperatorHasNoRights)
                         {
                             accessFailedDataPoints.Add(value.Connection.SourceDataPointName);
                         }

@@ -74,7 +74,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
             var additionalData = new ScriptDataPointInfo()
                                  {
-                                     Type = ScriptDataPointType.ReadOnly,
+                                     Type = ScriptDataPointType.GetScript,
                                      SourceValueType = SourceValueType.Any,
                                      ReadScript = readScript
                                  };

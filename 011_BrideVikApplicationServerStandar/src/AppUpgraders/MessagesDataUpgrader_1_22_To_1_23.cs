@@ -32,7 +32,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                 return;
             }
 
-            if (textDescription.TextMode == StatusImageLabelTextMode.TextDataPoint)
+            if (textDescription.TextMode == StatusImageLabelTextMode.StatusText)
             {
                 // TextDataPoint -> StatusTextDataPoint
                 textDescription.StatusTextDataPoint = textDescription.DataPoint;

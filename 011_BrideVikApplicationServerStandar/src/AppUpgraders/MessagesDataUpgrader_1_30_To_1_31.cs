@@ -19,7 +19,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                 int messageId = 0;
                 foreach (var messageData in data.Messages)
                 {
-                    messageData.PushNotificationLogEvents = MessageLogEvents.Acknowledgment;
+                    messageData.PushNotificationLogEvents = MessageLogEvents.Acknowledged;
                     messageId++;
                     messageData.MessageId = messageId;
                 }

@@ -68,7 +68,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                     // configure static color variant
                     if (button.BorderColorDescription.ColorMode == ColorMode.Static)
                     {
-                        colorAppearanceDescription.Mode = ColorAppearanceMode.Static;
+                        colorAppearanceDescription.Mode = ColorAppearanceMode.Constant;
                         colorAppearanceDescription.Color = button.BorderColorDescription.StaticColor;
                     }
                     // configure dynamic color variant

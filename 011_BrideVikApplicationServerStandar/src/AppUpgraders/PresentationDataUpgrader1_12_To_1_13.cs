@@ -30,7 +30,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                             // Old column and row counts and button positions are copied one to one
                             // into the grid properties, so a 3 by 2 panel becomes a 3 by 2 grid
                             // with the same cell for each button.
-                            panel.LayoutPanelType = LayoutPanelType.Grid;
+                            panel.LayoutPanelType = LayoutPanelType.GridLayout;
                             panel.GridColumnCount = panel.ColumnCount;
                             panel.GridRowCount = panel.RowCount;
 
@@ -66,7 +66,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                                     // already had.
                                     element.ImageDescription = new StatusImageLabelImageDescription()
                                     {
-                                        ImageMode = StatusImageLabelImageMode.Empty
+                                        ImageMode = StatusImageLabelImageMode.None
                                     };
                                 }
                             }
@@ -106,7 +106,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                                     {
                                         statusDisplayElement.ImageDescription = new StatusImageLabelImageDescription()
                                         {
-                                            ImageMode = StatusImageLabelImageMode.Empty
+                                            ImageMode = StatusImageLabelImageMode.None
                                         };
                                     }
 
@@ -194,7 +194,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                             }
 
                             // configure visible text in default message style
-                            singleEntryHighlightAppearance.FontStyleType = FontStyleType.Block;
+                            singleEntryHighlightAppearance.FontStyleType = FontStyleType.Bold;
                             // The single-entry highlight is retyped to the multiple-entry type
                             // before it is attached to the message column.
                             singleEntryHighlightAppearance.ItemAppearanceType = ItemAppearanceType.MultipleAlarmHighlight;
@@ -211,8 +211,8 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                                 // no text graphics setup
                                 StatusColorDescription = new ColorDescription() { ColorMode = ColorMode.Empty },
                                 // plain text display
-                                TextDescription = new StatusImageLabelTextDescription() { TextMode = StatusImageLabelTextMode.Empty },
-                                ImageDescription = new StatusImageLabelImageDescription() { ImageMode = StatusImageLabelImageMode.Empty },
+                                TextDescription = new StatusImageLabelTextDescription() { TextMode = StatusImageLabelTextMode.None },
+                                ImageDescription = new StatusImageLabelImageDescription() { ImageMode = StatusImageLabelImageMode.None },
                                 StatusTextDescription = new StatusDisplayTextDescription()
                                 {
                                     DisplayType = panel.MessageList.IsStatusTextTypeUsed ? StatusElementDisplayType.DataPoint : StatusElementDisplayType.TextMode,
@@ -239,8 +239,8 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                                     Id = "StatusElement_2",
                                     // no text graphics setup
                                     StatusColorDescription = new ColorDescription() { ColorMode = ColorMode.Empty },
-                                    TextDescription = new StatusImageLabelTextDescription() { TextMode = StatusImageLabelTextMode.Empty },
-                                    ImageDescription = new StatusImageLabelImageDescription() { ImageMode = StatusImageLabelImageMode.Empty },
+                                    TextDescription = new StatusImageLabelTextDescription() { TextMode = StatusImageLabelTextMode.None },
+                                    ImageDescription = new StatusImageLabelImageDescription() { ImageMode = StatusImageLabelImageMode.None },
                                     StatusTextDescription = new StatusDisplayTextDescription()
                                     {
                                         DisplayType = panel.MessageList.IsStatusTextTypeUsed ? StatusElementDisplayType.DataPoint : StatusElementDisplayType.TextMode,

@@ -232,7 +232,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             // In a grid, each view reference gets its own new full-width row at the bottom. With 3
             // rows and 2 columns, two references land in rows 3 and 4, RowCount becomes 5 and each
             // spans 2 columns.
-            if (layoutPanelDesc.LayoutContainerDescription.LayoutPanelType == LayoutPanelType.Grid)
+            if (layoutPanelDesc.LayoutContainerDescription.LayoutPanelType == LayoutPanelType.GridLayout)
             {
               foreach (var referenceDesc in viewReferenceDescs)
               {
@@ -406,7 +406,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
       var borderDescription = new BorderDescription();
       elementDescription.BorderDescription = borderDescription;
       borderDescription.BorderStrokeWidth = 1;
-      borderDescription.VerticalBorderContentAlignment = VerticalAlignmentType.Middle;
+      borderDescription.VerticalBorderContentAlignment = VerticalAlignmentType.Center;
       borderDescription.OuterLeftMargin = 2;
       borderDescription.OuterRightMargin = 2;
 
@@ -624,7 +624,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             Width = 24,
             Height = 24,
             DistanceBetweenTextAndImage = 5,
-            ImagePosition = ImagePositionType.RightOfLabel
+            ImagePosition = ImagePositionType.Right
           };
         }
       }

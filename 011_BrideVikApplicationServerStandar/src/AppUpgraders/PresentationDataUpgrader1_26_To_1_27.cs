@@ -79,7 +79,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
                     var newPanel = new StatusControlPanelDescription();
                     newPanel.LayoutContainerDescription = new LayoutContainerDescription();
-                    newPanel.LayoutContainerDescription.LayoutPanelType = LayoutPanelType.FlowPanel;
+                    newPanel.LayoutContainerDescription.LayoutPanelType = LayoutPanelType.FlowLayout;
                     newPanel.LayoutContainerDescription.RowSpacing = 5;
                     newPanel.LayoutContainerDescription.ColumnCount = 1;
                     // One row for the panel plus one per view reference, e.g. 3 references give
@@ -142,7 +142,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                     newPanel.TextDescription = panel.TextDescription;
                     panel.TextDescription = new StatusImageLabelTextDescription
                     {
-                        TextMode = StatusImageLabelTextMode.NoText
+                        TextMode = StatusImageLabelTextMode.None
                     };
                     
                     newPanel.ItemAppearances = panel.ItemAppearances;

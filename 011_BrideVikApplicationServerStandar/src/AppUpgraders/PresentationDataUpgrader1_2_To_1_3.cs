@@ -43,7 +43,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         {
             button.TextDescription = new StatusImageLabelTextDescription
             {
-                TextMode = string.IsNullOrEmpty(button.DisplayNameId) ? StatusImageLabelTextMode.Inactive : StatusImageLabelTextMode.TextId,
+                TextMode = string.IsNullOrEmpty(button.DisplayNameId) ? StatusImageLabelTextMode.None : StatusImageLabelTextMode.TextId,
                 TextId = button.DisplayNameId,
             };
 
@@ -51,7 +51,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             {
                 ImagePosition = button.ImagePosition,
                 StaticImageId = button.StaticImageId,
-                ImageMode = string.IsNullOrEmpty(button.StaticImageId) ? StatusImageLabelImageMode.Inactive : StatusImageLabelImageMode.StaticImage,
+                ImageMode = string.IsNullOrEmpty(button.StaticImageId) ? StatusImageLabelImageMode.None : StatusImageLabelImageMode.Static,
             };
         }
     }

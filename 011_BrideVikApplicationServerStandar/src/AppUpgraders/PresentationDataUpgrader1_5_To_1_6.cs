@@ -121,7 +121,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             {
                 // The old IsVisibleValue becomes the comparison parameter, so the element stays
                 // visible under the same value as before.
-                visibilityDescription.Condition = ConditionType.Comparison;
+                visibilityDescription.Condition = ConditionType.Equal;
                 visibilityDescription.Parameter1 = visibilityDescription.IsVisibleValue;
             }
         }

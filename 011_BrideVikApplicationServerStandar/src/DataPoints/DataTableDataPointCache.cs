@@ -112,7 +112,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 return new DataTableValue { AccessState = dataPointValue.AccessState };
             }
 
-            if (dataPointValue.AccessState == AccessState.ReadOk)
+            if (dataPointValue.AccessState == AccessState.Succeeded)
             {
                 string currentModificationId = optimizedValues.CurrentModificationId;
                 IEnumerable<string[]> modificationDataTable;
@@ -134,7 +134,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 else
                 {
                     modificationDataTable = optimizedValues.FullDataTable;
-                    modificationType = DataTableModificationType.FullUpdate;
+                    modificationType = DataTableModificationType.Reset;
                 }
 
                 if (modificationDataTable != null)

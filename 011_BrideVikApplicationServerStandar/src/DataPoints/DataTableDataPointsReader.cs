@@ -38,7 +38,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
 				if (!string.IsNullOrEmpty(clientLastModificationId) && clientLastModificationId == onlineValue.CurrentModificationId)
 				{
 					dataTable = null;
-					modificationType = DataTableModificationType.None;
+					modificationType = DataTableModificationType.NothingChanged;
 				}
 				// only a new added row will be send to caller
 				else if (!string.IsNullOrEmpty(clientLastModificationId) && clientLastModificationId == onlineValue.LastModificationId)
@@ -50,7 +50,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
 				else
 				{
 					dataTable = onlineValue.FullDataTable;
-					modificationType = DataTableModificationType.Full;
+					modificationType = DataTableModificationType.Reset;
 				}
 				if (dataTable != null)
 				{

@@ -147,7 +147,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 
 						nextValue = new DataTableOnlineDataPointValue(
 							newDataTable, newDataTable,
-							DataTableModificationType.Override, modificationId, null);
+							DataTableModificationType.Reset, modificationId, null);
 					}
 
 

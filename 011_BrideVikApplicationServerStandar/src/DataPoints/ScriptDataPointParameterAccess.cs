@@ -36,7 +36,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             {
                 // Any failure, cancellation included, yields one Error entry per requested name,
                 // so callers can still index results by position.
-                return dataPointNames.Select<string, StatusValue>(a => new StatusValue() { AccessState = AccessState.Error }).ToArray();
+                return dataPointNames.Select<string, StatusValue>(a => new StatusValue() { AccessState = AccessState.Failure }).ToArray();
             }
         }
 

@@ -25,7 +25,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             return new SetValuesResult()
             {
                 ErrorMessage = null,
-                ResultType = SetControlValuesResult.Succeeded,
+                ResultType = SetControlValuesResult.Success,
             };
         }
     }

@@ -51,7 +51,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             }
             catch (Exception e)
             {
-                return SetControlValuesResultHelper.CreateErrorResult(e.Message, SetControlValuesResult.Failed);
+                return SetControlValuesResultHelper.CreateErrorResult(e.Message, SetControlValuesResult.Error);
             }
         }
 

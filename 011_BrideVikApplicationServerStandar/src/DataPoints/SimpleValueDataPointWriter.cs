@@ -254,7 +254,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 // ScriptDataPointInfo.
                 var dataPoint = scriptDataPointContext.GetScriptDataPoint(item.DataPointInfo.UniqueDataPointName, (ScriptDataPointInfo)item.DataPointInfo.DataPointData.AdditionalInfo);
                 var r = await dataPoint.SetValueAsync(item.Value, dataPointContext, cancellationToken);
-                if (r.ResultType != SetControlValuesResult.Succeeded)
+                if (r.ResultType != SetControlValuesResult.Success)
                 {
                     result = EndPointOperationResultHelper.CreateErrorResult(r.ErrorMessage);
                 }

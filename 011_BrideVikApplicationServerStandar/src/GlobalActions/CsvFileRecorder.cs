@@ -123,7 +123,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                     {
                         if (statusValue != null)
                         {
-                            if (statusValue.AccessState == AccessState.Ok)
+                            if (statusValue.AccessState == AccessState.Succeeded)
                             {
                                 dataPointValue = statusValue.Value;
                             }

@@ -170,7 +170,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
             {
                 return new DataTableValue()
                 {
-                    AccessState = AccessState.ErrorNoDataPoint
+                    AccessState = AccessState.OnlineDataPointChannelDoesNotExist
                 };
             }
             return rdp.GetDataTableValue(lastModificationId, maxRowCount);
@@ -275,7 +275,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                         // gets no sample this cycle.
                         if (value != null)
                         {
-                            if (value.AccessState == AccessState.Success)
+                            if (value.AccessState == AccessState.Succeeded)
                             {
                                 recordingDataPoints2[i].AddNewValue(value.Value);
                             }

@@ -220,7 +220,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                     var values = await m_DataPointValueAccess.GetDataPointValuesDirectlyAsync(new [] { action.SourceDataPoint }, cancellationToken);
                     // An empty result or a read that is not Okay stops the copy without writing
                     // the destination.
-                    if (!values.AnyAllowNull() || values[0].AccessState != AccessState.Okay)
+                    if (!values.AnyAllowNull() || values[0].AccessState != AccessState.Succeeded)
                     {
                         return SetControlValuesResultHelper.CreateErrorResult("Destination datapoint not set", SetControlValuesResult.InvalidRequest);
                     }

@@ -150,7 +150,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 			lock (this)
 			{
 				RecordingDataTableRow[] dataTable = null;
-				DataTableModificationType modificationType = DataTableModificationType.Complete;
+				DataTableModificationType modificationType = DataTableModificationType.Reset;
 				if (!string.IsNullOrEmpty(lastModificationId))
 				{
 					// Throws if the client sends text that is not an invariant-culture integer.
@@ -159,9 +159,9 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 					{
 						return new DataTableValue
 						{
-							AccessState = AccessState.IsValid,
+							AccessState = AccessState.Succeeded,
 							ModificationId = m_ModificationId.ToString(CultureInfo.InvariantCulture),
-							ModificationType = DataTableModificationType.UnChanged
+							ModificationType = DataTableModificationType.NothingChanged
 						};
 					}
 					if (m_ModificationIdInfos != null)
@@ -207,7 +207,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 				}
 				return new DataTableValue
 				{
-					AccessState = AccessState.IsValid,
+					AccessState = AccessState.Succeeded,
 					ModificationId = m_ModificationId.ToString(CultureInfo.InvariantCulture),
 					ModificationType = modificationType,
 					DataTable = allRows.ToArray()
@@ -435,7 +435,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 					ManagingDataPoint managingDataPoint = m_ManagingDataPoints[index];
 					StatusValue statusValue = newValues[index];
 					string dataPointValue = null;
-					if (statusValue != null && statusValue.AccessState == AccessState.IsValid)
+					if (statusValue != null && statusValue.AccessState == AccessState.Succeeded)
 					{
 						dataPointValue = statusValue.Value;
 					}

@@ -68,13 +68,13 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
       {
         if (m_NonPersistentCache.TryGetValue(dataPointName, out var value))
         {
-          return new StatusValue { Value = value, AccessState = AccessState.Ok };
+          return new StatusValue { Value = value, AccessState = AccessState.Succeeded };
         }
 
         // The first read seeds the cache with InitValue, so later changes to InitValue do not
         // affect this point.
         m_NonPersistentCache.Add(dataPointName, localDataPointInfo.InitValue);
-        return new StatusValue { Value = localDataPointInfo.InitValue, AccessState = AccessState.Ok };
+        return new StatusValue { Value = localDataPointInfo.InitValue, AccessState = AccessState.Succeeded };
       }
     }
 

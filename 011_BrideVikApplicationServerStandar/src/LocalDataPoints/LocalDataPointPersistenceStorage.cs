@@ -97,7 +97,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
 
                 if (!m_IsInitialized)
                 {
-                    return new StatusValue { AccessState = AccessState.Initializing };
+                    return new StatusValue { AccessState = AccessState.OnlineDataPointIsStillInitializing };
                 }
             }
 
@@ -117,7 +117,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                 }
             }
 
-            return new StatusValue { Value = currentValue, AccessState = AccessState.Ok };
+            return new StatusValue { Value = currentValue, AccessState = AccessState.Succeeded };
         }
 
         public void SetValue(string name, string value)

@@ -160,7 +160,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                 var statusValue = m_LocalDataPointCache.GetValue(m_EndPointName + "." + dataPointDataPointAddress, localDataPointInfo);
                 // Any state other than Ok, including Initializing, is reported to clients as
                 // CommunicationError.
-                return new DataPointValueResult { AccessState = statusValue.AccessState == AccessState.Ok ? DataPointAccessState.Ok : DataPointAccessState.CommunicationError, Value = statusValue.Value };
+                return new DataPointValueResult { AccessState = statusValue.AccessState == AccessState.Succeeded ? DataPointAccessState.Ok : DataPointAccessState.CommunicationError, Value = statusValue.Value };
             }
             catch (Exception e)
             {

@@ -228,7 +228,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 			{
 				return MessageStateType.Cleared;
 			}
-			return MessageStateType.Raise;
+			return MessageStateType.Active;
 		}
 
 		private void UpdateIsPending()

@@ -162,7 +162,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                 return false;
             }
 
-            if (m_ArchiveContext.FileInterval == MessageArchiveFileInterval.Month)
+            if (m_ArchiveContext.FileInterval == MessageArchiveFileInterval.Monthly)
             {
                 if (m_DatabaseMonth != logTimeStampUtc.Month)
                 {

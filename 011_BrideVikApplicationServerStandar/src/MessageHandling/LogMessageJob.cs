@@ -20,7 +20,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             MessageData = logEventArgs.MessageData;
             RawMessageTextParameters = logEventArgs.RawMessageTextParameters?.ToArray();
             // Anything not cleared is recorded as Set; no other state comes from the event.
-            MessageStateType = logEventArgs.IsCleared ? MessageStateType.Cleared : MessageStateType.Set;
+            MessageStateType = logEventArgs.IsCleared ? MessageStateType.Cleared : MessageStateType.Active;
             IsAcknowledged = logEventArgs.IsAcknowledged;
             AcknowledgedBy = logEventArgs.AcknowledgedBy;
             Context = logEventArgs.Context;

@@ -157,7 +157,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
                 // The old value is kept only for unencumbered reads; otherwise the last good value
                 // remains the comparison reference.
-                if (dataPoint.AccessState == AccessState.Unencumbered)
+                if (dataPoint.AccessState == AccessState.Succeeded)
                 {
                     m_OldValue = new ConditionTypeValueHolder(dataPoint.Value);
                 }
@@ -199,7 +199,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
             // A value that is not unencumbered never matches, so an inaccessible data point makes
             // an active trigger inactive on its next evaluation.
-            if (dataPoint.AccessState != AccessState.Unencumbered)
+            if (dataPoint.AccessState != AccessState.Succeeded)
             {
                 return false;
             }

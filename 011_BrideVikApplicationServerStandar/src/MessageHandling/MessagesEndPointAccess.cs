@@ -158,34 +158,34 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
         public IEnumerable<SystemDataPointData> SupportedDataPoints => new[]
         {
                 new SystemDataPointData(
-                    dataPointAddress: "ActualMessages",
-                    dataType: DataPointDataType.Table,
-                    valueSourceTypes: SourceValueType.Read | SourceValueType.ReadSubscription),
+                    name: "ActualMessages",
+                    type: DataPointDataType.Table,
+                    sourceValueType: SourceValueType.Any),
 
                 new SystemDataPointData(
-                    dataPointAddress: "ArchivedMessages",
-                    dataType: DataPointDataType.Table,
-                    valueSourceTypes: SourceValueType.Read | SourceValueType.ReadSubscription),
+                    name: "ArchivedMessages",
+                    type: DataPointDataType.Table,
+                    sourceValueType: SourceValueType.Any),
 
                 new SystemDataPointData(
-                    dataPointAddress: "ActualMessageIds",
-                    dataType: DataPointDataType.Table,
-                    valueSourceTypes: SourceValueType.Read | SourceValueType.ReadSubscription),
+                    name: "ActualMessageIds",
+                    type: DataPointDataType.Table,
+                    sourceValueType: SourceValueType.Any),
 
                 new SystemDataPointData(
-                    dataPointAddress: "SetAcknowledged",
-                    dataType: DataPointDataType.String,
-                    valueSourceTypes: SourceValueType.Write),
+                    name: "SetAcknowledged",
+                    type: DataPointDataType.ReadWrite,
+                    sourceValueType: SourceValueType.String),
 
                 new SystemDataPointData(
-                    dataPointAddress: "ActualSystemErrors",
-                    dataType: DataPointDataType.Table,
-                    valueSourceTypes: SourceValueType.Read),
+                    name: "ActualSystemErrors",
+                    type: DataPointDataType.Table,
+                    sourceValueType: SourceValueType.Any),
 
                 new SystemDataPointData(
-                    dataPointAddress: "ConfirmSystemErrors",
-                    dataType: DataPointDataType.String,
-                    valueSourceTypes: SourceValueType.Read),
+                    name: "ConfirmSystemErrors",
+                    type: DataPointDataType.ReadWrite,
+                    sourceValueType: SourceValueType.Any),
         };
 
         /// <summary>

@@ -171,7 +171,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
       if (databaseInfo.Id.Year >= dateTimeFilter.FromUtc.Year &&
           databaseInfo.Id.Year <= dateTimeFilter.ToUtc.Year)
       {
-        if (this.m_ArchiveContext.FileInterval == MessageArchiveFileInterval.PerMonth)
+        if (this.m_ArchiveContext.FileInterval == MessageArchiveFileInterval.Monthly)
         {
           if (databaseInfo.Id.Year == dateTimeFilter.FromUtc.Year)
           {

@@ -235,7 +235,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
           TimeStamp = this.TimeStampUtc,
           MessageId = logEventArgs.MessageData.MessageId,
           MessageParameters = MessageDataPointsUtilities.BuildMessageTextParameters(logEventArgs.RawMessageTextParameters),
-          MessageState = logEventArgs.IsCleared ? (int)MessageStateType.NoMessage : (int)MessageStateType.Message,
+          MessageState = logEventArgs.IsCleared ? (int)MessageStateType.Cleared : (int)MessageStateType.Active,
           IsAcknowledged = logEventArgs.IsAcknowledged,
           AcknowledgedBy = logEventArgs.AcknowledgedBy,
           Context = logEventArgs.Context

@@ -43,7 +43,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
         {
             var downloadValues = GetDownloadValues(parametersData).ToArray();
             var setValuesResult = m_SimpleDataPointValueAccess.WriteValues(downloadValues.Select(a => a.DataPoint).ToArray(), downloadValues.Select(a => a.Value).ToArray());
-            return setValuesResult.ResultType == SetControlValuesResult.Succeeded;
+            return setValuesResult.ResultType == SetControlValuesResult.Success;
         }
         /// <summary>
         /// Reads the parameter values of the recipe type from the PLC.
@@ -75,7 +75,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                             // and the later lookup by group name throws, which the caller reports
                             // as a failed read-back.
                             StatusValue count = (m_SimpleDataPointValueAccess.ReadValues(new[] { groupData.EffectiveStepCountDataPoint }))?.FirstOrDefault();
-                            if (count != null && count.AccessState == AccessState.Ok)
+                            if (count != null && count.AccessState == AccessState.Succeeded)
                             {
                                 // A count of zero or below from the controller is raised to one,
                                 // e.g. 0 becomes 1; a non-numeric value makes int.Parse throw.
@@ -263,7 +263,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                 return false;
 
             // A single non-Ok value fails the whole set.
-            if (effectiveSteps.Any(a => a.AccessState != AccessState.Ok))
+            if (effectiveSteps.Any(a => a.AccessState != AccessState.Succeeded))
                 return false;
 
             return true;

@@ -375,7 +375,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 				string filePath = RecipeFilePathUtilities.BuildDatasetFilePath(context.BasePath, context.RecipeType, folderName, datasetName, version, readStoredAdjustedVersion);
 				if (!File.Exists(filePath))
 				{
-					return new ReadDatasetResult() { ResultType = RecipeReadDatasetResultType.NotFound, ErrorText = "File " + filePath + " not found" };
+					return new ReadDatasetResult() { ResultType = RecipeReadDatasetResultType.UnknownDataset, ErrorText = "File " + filePath + " not found" };
 				}
 				var datasetData = DatasetFileHandler.ReadDatasetFile(filePath, context.DatasetUpgrader);
 				var validity = context.AreParametersValid(datasetData.Parameters);

@@ -170,7 +170,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                     return false;
                 }
 
-                if (value.AccessState == AccessState.Ok)
+                if (value.AccessState == AccessState.Succeeded)
                 {
                     return "1".Equals(value.Value);
                 }
@@ -209,7 +209,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                 int index = dataPoints.IndexOf(commandMapping.Item1);
                 // Assumes ReadValues returns one entry per requested data point in the same order.
                 var value = values[index];
-                if (value.AccessState == AccessState.Ok && value.Value == "1")
+                if (value.AccessState == AccessState.Succeeded && value.Value == "1")
                 {
                     // Handle command
                     // Reset of command data point is handled in corresponding handling method

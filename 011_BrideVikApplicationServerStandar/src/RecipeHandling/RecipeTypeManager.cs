@@ -70,7 +70,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 				{
 					return new RecipeRemoveResult()
 					{
-						ResultType = RecipeRemoveResultType.ErrorUnknown,
+						ResultType = RecipeRemoveResultType.Failed,
 						ErrorText = "Can't remove folder while dataset is active from this folder."
 					};
 				}
@@ -136,7 +136,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 				{
 					return new RecipeRemoveResult
 					{
-						ResultType = RecipeRemoveResultType.ErrorUnknown,
+						ResultType = RecipeRemoveResultType.Failed,
 						ErrorText = "Can't remove dataset while dataset is active."
 					};
 				}

@@ -62,9 +62,9 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 			{
 				return new SystemDataPointData[]
 				{
-					new SystemDataPointData("RecipeTypesActiveDatasetModifiedOnUtc", DataPointDataType.String, SourceValueType.Value),
-					new SystemDataPointData("RecipeTypesActiveDatasetState", DataPointDataType.String, SourceValueType.Value),
-					new SystemDataPointData("RecipeTypesStorageModifiedOnUtc", DataPointDataType.String, SourceValueType.Value),
+					new SystemDataPointData("RecipeTypesActiveDatasetModifiedOnUtc", DataPointDataType.Read, SourceValueType.String),
+					new SystemDataPointData("RecipeTypesActiveDatasetState", DataPointDataType.Read, SourceValueType.String),
+					new SystemDataPointData("RecipeTypesStorageModifiedOnUtc", DataPointDataType.Read, SourceValueType.String),
 				};
 			}
 		}

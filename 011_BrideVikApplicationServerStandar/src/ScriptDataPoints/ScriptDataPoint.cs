@@ -71,7 +71,7 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                     var ret = (AccessState) other.AccessState;
                     if (ret == AccessState.Pending) {
                         accessStatePending = true;
-                    } else if (ret != AccessState.Successful) {
+                    } else if (ret != AccessState.Succeeded) {
                         accessStateFailed = true;
                         break;
                     }
@@ -102,7 +102,7 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
             // Any result quality other than Good, for example Undefined when the script returns
             // nothing, is reported as a failure.
             return new StatusValue {
-                AccessState = scriptExecuteResult.ReturnResult.QualityType == ScriptExecuteResultValueQualityType.Good ? AccessState.Successful : AccessState.Failure,
+                AccessState = scriptExecuteResult.ReturnResult.QualityType == ScriptExecuteResultValueQualityType.Good ? AccessState.Succeeded : AccessState.Failure,
                 Value = scriptExecuteResult.ReturnResult.GetValueAsInvariantString()
             };
         }

@@ -68,7 +68,7 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                 var statusValue = statusValues?[i] ?? new StatusValue { AccessState = AccessState.Failure };
                 ret.Add(new ScriptParameterValue(
                     scriptDataPointParameterInfo.DataPoint,
-                    statusValue.AccessState == AccessState.Successful
+                    statusValue.AccessState == AccessState.Succeeded
                         ? ScriptDataPointUtilities.ConvertFromInvariantString(statusValue.Value, scriptDataPointParameterInfo.SourceValueType)
                         : null,
                     (int) statusValue.AccessState));

@@ -56,9 +56,9 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
 
                 // A script never runs with unreadable inputs; the failing inputs are named in the
                 // error text.
-                if (dataPointInParameters.Any(a => a.AccessState != (int)AccessState.Successful)) {
+                if (dataPointInParameters.Any(a => a.AccessState != (int)AccessState.Succeeded)) {
                     var dependingName = string.Join(", ",
-                        dataPointInParameters.Where(a => a.AccessState != (int) AccessState.Successful)
+                        dataPointInParameters.Where(a => a.AccessState != (int) AccessState.Succeeded)
                                              .Select(a => a.DebuggingName));
                     
                     var errorText = $"Error while executing {FunctionDeclaration.DiplayFunctionName}. The following input parameters could not be read: " + dependingName ;

@@ -13,10 +13,10 @@ namespace BrideVik.EndPointAccessAdapter.Beckhoff
         {
             // Defaults here are strings and must match the fallbacks used when the driver is
             // created (851 port, 5000 ms).
-            OnlineNamedParameterDescription parameterAddress = new OnlineNamedParameterDescription(BeckhoffAccessAdapter.IpPortParameterName, @"IP port", NamedParameterType.Integer, new Int32Converter(), "851", null);
-            OnlineNamedParameterDescription parameterTimeout = new OnlineNamedParameterDescription(BeckhoffAccessAdapter.TimeoutMillisecondsParameterName, @"Timeout [ms]", NamedParameterType.Integer, new Int32Converter(), "5000", null);
+            OnlineNamedParameterDescription parameterAddress = new OnlineNamedParameterDescription(BeckhoffAccessAdapter.IpPortParameterName, @"IP port", NamedParameterType.UseConverter, new Int32Converter(), "851", null);
+            OnlineNamedParameterDescription parameterTimeout = new OnlineNamedParameterDescription(BeckhoffAccessAdapter.TimeoutMillisecondsParameterName, @"Timeout [ms]", NamedParameterType.UseConverter, new Int32Converter(), "5000", null);
             // An empty default leaves the root symbol unset.
-            OnlineNamedParameterDescription parameterRootSymbolName = new OnlineNamedParameterDescription(BeckhoffAccessAdapter.RootSymbolNameParameterName, @"Root symbol name (optional)", NamedParameterType.SingleLineString, null, "", null);
+            OnlineNamedParameterDescription parameterRootSymbolName = new OnlineNamedParameterDescription(BeckhoffAccessAdapter.RootSymbolNameParameterName, @"Root symbol name (optional)", NamedParameterType.String, null, "", null);
 
             // Order of this list is the order the settings are offered.
             return new List<OnlineNamedParameterDescription> { parameterAddress, parameterTimeout, parameterRootSymbolName };
@@ -42,7 +42,7 @@ namespace BrideVik.EndPointAccessAdapter.Beckhoff
         public DataPointIdentificationType GetDataPointIdentificationType()
         {
             // Data points are addressed by symbol name, not by numeric offset.
-            return DataPointIdentificationType.Symbolic;
+            return DataPointIdentificationType.Name;
         }
     }
 }

@@ -118,19 +118,19 @@ namespace BrideVik.EndPointAccessAdapter.Base
 
             // Overwritten just below; the real start state depends only on whether a value
             // arrived.
-            DataPointAccessState accessState = DataPointAccessState.InvalidDataType;
+            DataPointAccessState accessState = DataPointAccessState.Error;
 
             string modificationId = null;
-            EndPointDataTableModificationType modificationType = EndPointDataTableModificationType.Unknown;
+            EndPointDataTableModificationType modificationType = EndPointDataTableModificationType.NoModifications;
 
             if (onlineValue != null)
-                accessState = DataPointAccessState.AvailableAndOperational;
+                accessState = DataPointAccessState.Valid;
             else
-                accessState = DataPointAccessState.NotAvailableOrNotOperational;
+                accessState = DataPointAccessState.Error;
 
 
 
-            if (onlineValue != null && accessState == DataPointAccessState.AvailableAndOperational)
+            if (onlineValue != null && accessState == DataPointAccessState.Valid)
             {
                 // Is it a number?
                 long? number = TryGetNumber(onlineValue);
@@ -139,10 +139,10 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 // not arrays and non-integer values end here as InvalidDataType.
                 if (onlineValue.ExtendedValue == null || (!number.HasValue && !onlineValue.ExtendedValue.GetType().IsArray))
                 {
-                    accessState = DataPointAccessState.InvalidDataType;
+                    accessState = DataPointAccessState.Error;
                 }
 
-                if (accessState == DataPointAccessState.AvailableAndOperational)
+                if (accessState == DataPointAccessState.Valid)
                 {
                     // The number is cached in preference to the raw value, so 5 and 5L count as
                     // the same value between reads.
@@ -154,7 +154,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
                     // Unknown.
                     if (modificationId != clientLastModificationId)
                     {
-                        modificationType = EndPointDataTableModificationType.Complete;
+                        modificationType = EndPointDataTableModificationType.Reset;
                         dataTableResult = number.HasValue ? GetDataTableFromNumber(number.Value) 
                                                           : GetDataTableFromArray((Array)onlineValue.ExtendedValue);
                     }

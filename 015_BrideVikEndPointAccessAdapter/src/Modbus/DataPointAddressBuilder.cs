@@ -22,16 +22,16 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
 
             switch (areaType)
             {
-                case DataAreaType.Holding:
+                case DataAreaType.HoldingRegister:
                     area = "H";
                     break;
-                case DataAreaType.Input:
+                case DataAreaType.InputRegister:
                     area = "I";
                     break;
                 case DataAreaType.Coil:
                     area = "C";
                     break;
-                case DataAreaType.DiscreteInput:
+                case DataAreaType.DiscretInput:
                     area = "D";
                     break;
                 default:

@@ -42,7 +42,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
 
             // Coil and discrete input areas hold single bits, so only bool types and no bit index
             // are allowed there.
-            if (areaType == DataAreaType.Coil || areaType == DataAreaType.DiscreteInput)
+            if (areaType == DataAreaType.Coil || areaType == DataAreaType.DiscretInput)
             {
                 if ( ! isAreaBool)
                 {
@@ -56,7 +56,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
             }
 
 
-            if (areaType == DataAreaType.Coil || areaType == DataAreaType.DiscreteInput)
+            if (areaType == DataAreaType.Coil || areaType == DataAreaType.DiscretInput)
             {
                 if (bit != null)
                 {

@@ -140,7 +140,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
             Int32 startAddress = GetParameter(StartAddressParameter, 0);
             ByteOrdering byteOrdering = GetParameter(ByteOrderingParameter, ByteOrdering.BigEndian);
 
-            VirtualRegisterSize virtualRegisterSize = VirtualRegisterSize.Register16Bit;
+            VirtualRegisterSize virtualRegisterSize = VirtualRegisterSize.Word;
 
 
 
@@ -154,7 +154,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
             }
             else
             {
-                BaudRate baudRate = GetParameter(BaudRateParameter, BaudRate._115200);
+                BaudRate baudRate = GetParameter(BaudRateParameter, BaudRate.BaudRate115200);
                 // Data bits are fixed at eight; no parameter sets them.
                 Int32 dataBits = 8;
                 Parity parity = GetParameter(ParityParameter, Parity.None);

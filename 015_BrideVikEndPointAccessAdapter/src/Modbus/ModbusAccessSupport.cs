@@ -31,44 +31,44 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
             // The parameter names must match the constants in ModbusAccessAdapter, which reads the
             // values back by these keys.
             res.Add(new OnlineNamedParameterDescription("CommunicationType", GetText(langId, "Interface"),
-                NamedParameterType.List, null, CommunicationType.Tcp.ToString(),
+                NamedParameterType.PredefinedValues, null, CommunicationType.Tcp.ToString(),
                 GetCommunicationTypes(langId)));
 
             res.Add(new OnlineNamedParameterDescription("SlaveId", GetText(langId, "DeviceId"),
-                NamedParameterType.Integer, new Int32Converter(), "1", null, GetText(langId, "DeviceIdHint"), null));
+                NamedParameterType.UseConverter, new Int32Converter(), "1", null, GetText(langId, "DeviceIdHint"), null));
 
             // The stored value is "0" or "1", and the adapter passes its negation as the register
             // offset, so one-based addressing shifts every register down by one.
             res.Add(new OnlineNamedParameterDescription("StartAddress", GetText(langId, "StartAddress"),
-                NamedParameterType.List, null, 0.ToString(CultureInfo.InvariantCulture),
+                NamedParameterType.PredefinedValues, null, 0.ToString(CultureInfo.InvariantCulture),
                 GetStartAddressTypes(langId), GetText(langId, "StartAddressHint"), 1.ToString(CultureInfo.InvariantCulture)));
 
             res.Add(new OnlineNamedParameterDescription("ByteOrdering", GetText(langId, "WordOrdering"),
-                NamedParameterType.List, null, ByteOrdering.BigEndian.ToString(),
+                NamedParameterType.PredefinedValues, null, ByteOrdering.BigEndian.ToString(),
                 GetByteOrderings(langId), GetText(langId, "WordOrderingHint"), null));
 
             res.Add(new OnlineNamedParameterDescription("TcpPort", GetText(langId, "TcpPort"),
-                NamedParameterType.Integer, new Int32Converter(), "502", null));
+                NamedParameterType.UseConverter, new Int32Converter(), "502", null));
 
             // TcpTimeoutInMilliseconds and SerialTimeoutInMilliseconds share one label; only the
             // active communication type's value is read.
             res.Add(new OnlineNamedParameterDescription("TcpTimeoutInMilliseconds", GetText(langId, "Timeout"),
-                NamedParameterType.Integer, new Int32Converter(), "2000", null));
+                NamedParameterType.UseConverter, new Int32Converter(), "2000", null));
 
             res.Add(new OnlineNamedParameterDescription("BaudRate", GetText(langId, "BaudRate"),
-                NamedParameterType.List, null, BaudRate._115200.ToString(),
+                NamedParameterType.PredefinedValues, null, BaudRate.BaudRate115200.ToString(),
                 GetBaudRates()));
 
             res.Add(new OnlineNamedParameterDescription("Parity", GetText(langId, "Parity"),
-                NamedParameterType.List, null, Parity.None.ToString(),
+                NamedParameterType.PredefinedValues, null, Parity.None.ToString(),
                 GetParitys()));
 
             res.Add(new OnlineNamedParameterDescription("StopBits", GetText(langId, "StopBits"),
-                NamedParameterType.List, null, StopBits.One.ToString(),
+                NamedParameterType.PredefinedValues, null, StopBits.One.ToString(),
                 GetStopBits()));
 
             res.Add(new OnlineNamedParameterDescription("SerialTimeoutInMilliseconds", GetText(langId, "Timeout"),
-                NamedParameterType.Integer, new Int32Converter(), "3000", null));
+                NamedParameterType.UseConverter, new Int32Converter(), "3000", null));
             
             return res;
         }
@@ -101,7 +101,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
 
         public DataPointIdentificationType GetDataPointIdentificationType()
         {
-            return DataPointIdentificationType.ContextSpecific;
+            return DataPointIdentificationType.Address;
         }
 
 
@@ -139,8 +139,8 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
         {
             return new List<StandardValue>()
             {
-                new StandardValue(VirtualRegisterSize.Register16Bit.ToString(), GetText(languageId, "16bit")),
-                new StandardValue(VirtualRegisterSize.Register8Bit.ToString(), GetText(languageId, "8bit"))
+                new StandardValue(VirtualRegisterSize.Word.ToString(), GetText(languageId, "16bit")),
+                new StandardValue(VirtualRegisterSize.Byte.ToString(), GetText(languageId, "8bit"))
             };
         }
 

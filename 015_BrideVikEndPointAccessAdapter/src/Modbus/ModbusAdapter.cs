@@ -40,7 +40,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
         /// </summary>
         public override DataPointContextType GetDataPointContextType(String address, IEnumerable<OnlineNamedParameter> parameters)
         {
-            return DataPointContextType.SlaveContext;
+            return DataPointContextType.Global;
         }
     }
 }

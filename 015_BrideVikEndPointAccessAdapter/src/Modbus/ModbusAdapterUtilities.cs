@@ -34,7 +34,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
                 if        (parts[0] == "H") {                areaType = DataAreaType.HoldingRegister;
                 } else if (parts[0] == "C") {                areaType = DataAreaType.Coil;
                 } else if (parts[0] == "I") {                areaType = DataAreaType.InputRegister;
-                } else if (parts[0] == "D") {                areaType = DataAreaType.DiscreteInput;
+                } else if (parts[0] == "D") {                areaType = DataAreaType.DiscretInput;
                 } else {
                     // Unknown area letters and types throw only to reach the catch below, which
                     // turns them into a false result.

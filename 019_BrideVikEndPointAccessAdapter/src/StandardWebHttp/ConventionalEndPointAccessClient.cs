@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using AddressConverterDataType = BrideVik.EndPointAccessAdapter.Interfaces.DataPointAddressConverter.AddressConverterDataType;
 
 namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 {
@@ -96,7 +97,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 				var payload = new JObject();
 				// The body is a single-property object keyed by the native address, e.g. {"Speed":
 				// 12}. A missing data type writes the value as a JSON string.
-				payload[dataPointDescription.Address] = CreateJTokenFromInvariantString(dataPointValue.Value, dataPointDescription.DataType ?? DataPointAddressConverter.AddressConverterDataType.String);
+				payload[dataPointDescription.Address] = CreateJTokenFromInvariantString(dataPointValue.Value, dataPointDescription.DataType ?? AddressConverterDataType.InvariantText);
 
 				try
 				{
@@ -105,12 +106,12 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 					var responseMessage = SetReqest(nativeAddress, payload, httpMethod);
 					if (!responseMessage.IsSuccessStatusCode)
 					{
-						throw CreatEndPointAccessClientException(nativeAddress, HttpMethod.Put, request, responseMessage);
+						throw CreatEndPointAccessClientException<object>(nativeAddress, HttpMethod.Put, request, responseMessage);
 					}
 				}
 				catch (Exception e)
 				{
-					throw CreatEndPointAccessClientException(nativeAddress, HttpMethod.Put, request, null, e);
+					throw CreatEndPointAccessClientException<object>(nativeAddress, HttpMethod.Put, request, null, e);
 				}
 			}
 
@@ -185,7 +186,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 				responseMessage = GetRequest(m_Configuration.ReadPathExtension, null);
 				if (!responseMessage.IsSuccessStatusCode)
 				{
-					throw CreatEndPointAccessClientException(m_Configuration.ReadPathExtension, HttpMethod.Get, null, responseMessage);
+					throw CreatEndPointAccessClientException<JObject>(m_Configuration.ReadPathExtension, HttpMethod.Get, null, responseMessage);
 				}
 
 				var responseObject = JObject.Parse(GetJsonContentAsString(responseMessage));
@@ -213,7 +214,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			{
 				// Parse errors and the bad-status exception above are both wrapped here with the
 				// read path.
-				throw CreatEndPointAccessClientException(m_Configuration.ReadPathExtension, HttpMethod.Get, null, responseMessage, exception);
+				throw CreatEndPointAccessClientException<JObject>(m_Configuration.ReadPathExtension, HttpMethod.Get, null, responseMessage, exception);
 			}
 		}
 
@@ -256,9 +257,9 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 						catch (Exception)
 						{
 							if (readMode == ReadMode.Simple)
-								results.Add(CreateErrorDataPointValueResult($"{dataPoint}: $: Could not be converted", DataPointAccessState.ErrorDataPointCouldNotBeFound));
+								results.Add(CreateErrorDataPointValueResult($"{dataPoint}: $: Could not be converted", DataPointAccessState.DataPointNotFound));
 							else
-								results.Add(CreateErrorDataTableValueResult($"{dataPoint}: $: Could not be converted", DataPointAccessState.ErrorDataPointCouldNotBeFound));
+								results.Add(CreateErrorDataTableValueResult($"{dataPoint}: $: Could not be converted", DataPointAccessState.DataPointNotFound));
 						}
 					}
 				}
@@ -268,7 +269,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			catch (Exception exception)
 			{
 				// Only errors outside the per-point handling reach here, such as cancellation.
-				throw CreatEndPointAccessClientException("", HttpMethod.Get, null, exception);
+				throw CreatEndPointAccessClientException<object>("", HttpMethod.Get, null, exception);
 			}
 		}
 
@@ -343,12 +344,12 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		/// integer, then double with invariant culture. Boolean also accepts "0"/"1" to round-trip
 		/// the read format.
 		/// </summary>
-		private static JToken CreateJTokenFromInvariantString(string invariantString, DataPointAddressConverter.AddressConverterDataType dataType)
+		private static JToken CreateJTokenFromInvariantString(string invariantString, AddressConverterDataType dataType)
 		{
 			switch (dataType)
 			{
 
-				case DataPointAddressConverter.AddressConverterDataType.Numeric:
+				case AddressConverterDataType.Numeric:
 
 					if (long.TryParse(invariantString, out var l))
 					{
@@ -362,7 +363,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 
 					throw new NotSupportedException("Can't convert " + invariantString + " to Numeric");
 
-				case DataPointAddressConverter.AddressConverterDataType.Boolean:
+				case AddressConverterDataType.YesNo:
 
 					if (bool.TryParse(invariantString, out var b))
 					{
@@ -403,7 +404,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			}
 			catch (Exception)
 			{
-				return CreateErrorDataPointValueResult($"{dataPointAddress} not found", DataPointAccessState.ErrorDataPointCouldNotBeFound);
+				return CreateErrorDataPointValueResult($"{dataPointAddress} not found", DataPointAccessState.DataPointNotFound);
 			}
 			
 			string s;
@@ -414,12 +415,12 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			}
 			catch (Exception)
 			{
-				return CreateErrorDataPointValueResult($"{dataPointAddress}: $: Could not be converted", DataPointAccessState.ErrorDataPointCouldNotBeFound);
+				return CreateErrorDataPointValueResult($"{dataPointAddress}: $: Could not be converted", DataPointAccessState.DataPointNotFound);
 			}
 
 			return new DataPointValueResult
 			{
-				AccessState = DataPointAccessState.Succeeded,
+				AccessState = DataPointAccessState.Valid,
 				Value = s
 			};
 		}
@@ -444,7 +445,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 				}
 				catch (Exception)
 				{
-					return CreateErrorDataTableValueResult($"{dataPointAddress} not found", DataPointAccessState.ErrorDataPointCouldNotBeFound);
+					return CreateErrorDataTableValueResult($"{dataPointAddress} not found", DataPointAccessState.DataPointNotFound);
 				}
 			}
 			else
@@ -467,13 +468,13 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 				dataTable.Rows = rows.ToArray();
 				return new EndPointDataTableValueResult
 				{
-					AccessState = DataPointAccessState.Succeeded,
+					AccessState = DataPointAccessState.Valid,
 					DataTable = dataTable,
 					ModificationId = null,
-					ModificationType = EndPointDataTableModificationType.Initial
+					ModificationType = EndPointDataTableModificationType.Reset
 				};
 			}
-			return CreateErrorDataTableValueResult($"{dataPointAddress}: $: Not an array", DataPointAccessState.ErrorDataPointCouldNotBeFound);
+			return CreateErrorDataTableValueResult($"{dataPointAddress}: $: Not an array", DataPointAccessState.DataPointNotFound);
 		}
 
 		private string[] GetChildItems(JToken child)
@@ -509,7 +510,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		{
 			if (!responseMessage.IsSuccessStatusCode)
 				return CreateErrorDataPointValueResult($"{dataPoint}: $: Bad status code: {responseMessage.StatusCode}",
-					DataPointAccessState.ErrorDataPointCouldNotBeFound);
+					DataPointAccessState.DataPointNotFound);
 
 			string s;
 			if (IsJson(responseMessage))
@@ -525,13 +526,13 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 				}
 				catch (Exception)
 				{
-					return CreateErrorDataPointValueResult($"{dataPoint}: $: Could not be converted", DataPointAccessState.ErrorDataPointCouldNotBeFound);
+					return CreateErrorDataPointValueResult($"{dataPoint}: $: Could not be converted", DataPointAccessState.DataPointNotFound);
 				}
 
 
 				return new DataPointValueResult
 				{
-					AccessState = DataPointAccessState.Succeeded,
+					AccessState = DataPointAccessState.Valid,
 					Value = s
 				};
 			}
@@ -541,7 +542,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			
 			return new DataPointValueResult
 			{
-				AccessState = DataPointAccessState.Succeeded,
+				AccessState = DataPointAccessState.Valid,
 				Value = s
 			};
 		}
@@ -550,7 +551,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		{
 			if (!responseMessage.IsSuccessStatusCode)
 				return CreateErrorDataTableValueResult($"{dataPointAddress}: $: Bad status code: {responseMessage.StatusCode}",
-					DataPointAccessState.ErrorDataPointCouldNotBeFound);
+					DataPointAccessState.DataPointNotFound);
 
 			if (IsJson(responseMessage))
 			{
@@ -558,7 +559,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 
 				return GetDataTableValueResult(jObject, dataPointAddress, true);
 			}
-			return CreateErrorDataTableValueResult($"{dataPointAddress}: $: Only JSON arrays supported", DataPointAccessState.ErrorConversionOfValueNotSupported);
+			return CreateErrorDataTableValueResult($"{dataPointAddress}: $: Only JSON arrays supported", DataPointAccessState.Error);
 		}
 
 		/// <summary>

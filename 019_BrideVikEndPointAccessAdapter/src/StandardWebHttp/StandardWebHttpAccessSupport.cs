@@ -53,7 +53,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 	
 
 		public virtual DataPointIdentificationType GetDataPointIdentificationType()
-		{	return DataPointIdentificationType.None;
+		{	return DataPointIdentificationType.Address;
 		}
 
 		#endregion
@@ -66,10 +66,10 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		/// </summary>
 		private static IEnumerable<OnlineNamedParameterDescription> GetCommonParameterDescriptions(IEndPointAdapterFeedbackContext feedbackContext)
 		{	var languageId = GetLanguageId(feedbackContext);
-			var operationModeParameterDescription = new OnlineNamedParameterDescription("OperationMode", GetText(languageId, "OperationMode"), NamedParameterType.Choice, null, OperationMode.Custom.ToString(), GetOperationModes(languageId), GetText(languageId, "OperationModeHint"), OperationMode.Conventional.ToString());
-			var protocolParameterDescription = new OnlineNamedParameterDescription("Protocol", GetText(languageId, "Protocol"), NamedParameterType.Choice, null, ProtocolType.Http.ToString(), GetProtocolTypes());
-            var portParameterDescription = new OnlineNamedParameterDescription("Port", GetText(languageId, "Port"), NamedParameterType.Number, new System.ComponentModel.Int32Converter(), "80");
-			var timeoutParameterDescription = new OnlineNamedParameterDescription("TimeoutMilliseconds", GetText(languageId, "Timeout"), NamedParameterType.Number, new System.ComponentModel.Int32Converter(), "2000");
+			var operationModeParameterDescription = new OnlineNamedParameterDescription("OperationMode", GetText(languageId, "OperationMode"), NamedParameterType.PredefinedValues, null, OperationMode.Custom.ToString(), GetOperationModes(languageId), GetText(languageId, "OperationModeHint"), OperationMode.Conventional.ToString());
+			var protocolParameterDescription = new OnlineNamedParameterDescription("Protocol", GetText(languageId, "Protocol"), NamedParameterType.PredefinedValues, null, ProtocolType.Http.ToString(), GetProtocolTypes());
+            var portParameterDescription = new OnlineNamedParameterDescription("Port", GetText(languageId, "Port"), NamedParameterType.UseConverter, new System.ComponentModel.Int32Converter(), "80");
+			var timeoutParameterDescription = new OnlineNamedParameterDescription("TimeoutMilliseconds", GetText(languageId, "Timeout"), NamedParameterType.UseConverter, new System.ComponentModel.Int32Converter(), "2000");
 			// The list order (mode, port, timeout, protocol) differs from the order of creation;
 			// the order returned here is the order the descriptions are handed out.
 			return new List<OnlineNamedParameterDescription>{ operationModeParameterDescription, portParameterDescription, timeoutParameterDescription, protocolParameterDescription };
@@ -81,18 +81,18 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			var namespaceParameterDescription = new OnlineNamedParameterDescription("HttpNamespace", GetText(languageId, "Namespace"), NamedParameterType.String, null, "", null, GetText(languageId, "NamespaceHint"));
 			// The default shown is None, while a missing or empty value at conversion time falls
 			// back to UrlPath.
-			var datapointContextTypeParameterDescription = new OnlineNamedParameterDescription("DataPointContextType", GetText(languageId, "DatapointContext"), NamedParameterType.Choice, null, DataPointContextType.None.ToString(), GetDataPointContextTypeTypes(languageId), GetText(languageId, "DatapointContextHint"));
-			var authenticationTypeParameterDescription = new OnlineNamedParameterDescription("AuthenticationType", GetText(languageId, "Authentication"), NamedParameterType.Choice, null, AuthenticationType.None.ToString(), GetAuthenticationTypes(languageId));
+			var datapointContextTypeParameterDescription = new OnlineNamedParameterDescription("DataPointContextType", GetText(languageId, "DatapointContext"), NamedParameterType.PredefinedValues, null, DataPointContextType.Global.ToString(), GetDataPointContextTypeTypes(languageId), GetText(languageId, "DatapointContextHint"));
+			var authenticationTypeParameterDescription = new OnlineNamedParameterDescription("AuthenticationType", GetText(languageId, "Authentication"), NamedParameterType.PredefinedValues, null, AuthenticationType.None.ToString(), GetAuthenticationTypes(languageId));
 			var userNameParameterDescription = new OnlineNamedParameterDescription("UserName", GetText(languageId, "UserName"), NamedParameterType.String, null, "");
-			var passwordParameterDescription = new OnlineNamedParameterDescription("Password", GetText(languageId, "Password"), NamedParameterType.Password, null, "");
+			var passwordParameterDescription = new OnlineNamedParameterDescription("Password", GetText(languageId, "Password"), NamedParameterType.PasswordString, null, "");
 			return new List<OnlineNamedParameterDescription>{ namespaceParameterDescription, datapointContextTypeParameterDescription, authenticationTypeParameterDescription, userNameParameterDescription, passwordParameterDescription };
 		}
 
 		private static IEnumerable<OnlineNamedParameterDescription> GetConventionalParameterDescriptions(IEndPointAdapterFeedbackContext feedbackContext)
 		{	var languageId = GetLanguageId(feedbackContext);
-			var accessTypeParameterDescription = new OnlineNamedParameterDescription("AccessType", GetText(languageId, "AccessType"), NamedParameterType.Choice, null, ConventionalAccessType.CollectiveRead.ToString(), GetAccessTypes(languageId), GetText(languageId, "AccessTypeHint"));
+			var accessTypeParameterDescription = new OnlineNamedParameterDescription("AccessType", GetText(languageId, "AccessType"), NamedParameterType.PredefinedValues, null, ConventionalAccessType.CollectiveRead.ToString(), GetAccessTypes(languageId), GetText(languageId, "AccessTypeHint"));
 			var readPathExtensionParameterDescription = new OnlineNamedParameterDescription("ReadPathExtension", GetText(languageId, "ReadPathExtension"), NamedParameterType.String, null, "");
-			var writeRequestMethodTypeParameterDescription = new OnlineNamedParameterDescription("WriteRequestMethodType", GetText(languageId, "WriteRequestMethodType"), NamedParameterType.Choice, null, WriteRequestMethodType.Put.ToString(), GetWriteRequestMethodTypes(languageId), GetText(languageId, "WriteRequestMethodTypeHint"));
+			var writeRequestMethodTypeParameterDescription = new OnlineNamedParameterDescription("WriteRequestMethodType", GetText(languageId, "WriteRequestMethodType"), NamedParameterType.PredefinedValues, null, WriteRequestMethodType.Put.ToString(), GetWriteRequestMethodTypes(languageId), GetText(languageId, "WriteRequestMethodTypeHint"));
 			var isAlivePathExtensionParameterDescription = new OnlineNamedParameterDescription("IsAlivePathExtension", GetText(languageId, "IsAlivePathExtension"), NamedParameterType.String, null, "", null, GetText(languageId, "IsAlivePathExtensionHint"));
 			return new[] { accessTypeParameterDescription, readPathExtensionParameterDescription, writeRequestMethodTypeParameterDescription, isAlivePathExtensionParameterDescription };
 		}
@@ -147,7 +147,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		private static List<StandardValue> GetDataPointContextTypeTypes(string languageId)
 		{	var authenticationTypes = new List<StandardValue>();
 			// The array fixes both which context types are offered and their display order.
-			foreach (DataPointContextType dataPointContextType in new[] { DataPointContextType.None, DataPointContextType.UrlPath, DataPointContextType.UrlParameter })
+			foreach (DataPointContextType dataPointContextType in new[] { DataPointContextType.Global, DataPointContextType.Language, DataPointContextType.User })
 				authenticationTypes.Add(new StandardValue(dataPointContextType.ToString(), GetText(languageId, $"DataPointContextType.{dataPointContextType.ToString()}")));
 			return authenticationTypes;
 		}

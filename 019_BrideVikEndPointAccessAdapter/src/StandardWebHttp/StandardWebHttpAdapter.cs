@@ -17,8 +17,8 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		/// </summary>
 		static StandardWebHttpAdapter()
 		{	var languageFileInfos = new LanguageFileInfo[] 
-			{	new LanguageFileInfo(languageId: "de", fileName: "_TextService.StandardWebHttp-de-de.xml"),
-				new LanguageFileInfo(languageId: "en", fileName: "_TextService.StandardWebHttp-en-us.xml")
+			{	new LanguageFileInfo("de", "_TextService.StandardWebHttp-de-de.xml"),
+				new LanguageFileInfo("en", "_TextService.StandardWebHttp-en-us.xml")
 			};
 			TextService.Init(languageFileInfos);
 		}
@@ -54,7 +54,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 		/// <param name="parameters">The unresolved parameter value.</param>
 		/// <returns>The datapoint context type.</returns>
         public override DataPointContextType GetDataPointContextType(string address, IEnumerable<OnlineNamedParameter> parameters)
-        {	var datapointContextType = AccessAdapterBase.GetParameter<DataPointContextType>(parameters, "DataPointContextType", DataPointContextType.UrlPath);
+        {	var datapointContextType = AccessAdapterBase.GetParameter<DataPointContextType>(parameters, "DataPointContextType", DataPointContextType.Global);
             return datapointContextType;
         }
 

@@ -39,7 +39,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
 			var authenticationType = GetParameter(parameters, "AuthenticationType", AuthenticationType.None);
 			var userName = GetParameter<string?>(parameters, "UserName", null);
 			var password = GetParameter<string?>(parameters, "Password", null);
-            var dataPointContextType = GetParameter(parameters, "DataPointContextType", DataPointContextType.UrlPath);
+            var dataPointContextType = GetParameter(parameters, "DataPointContextType", DataPointContextType.Global);
             return new CustomEndPointConfiguration(@namespace, authenticationType, userName, password, dataPointContextType);
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using BrideVik.EndPointAccessAdapter.Base;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndpointAccessAdapter.WindowsApplication.Library.Internal;
 
 namespace BrideVik.EndpointAccessAdapter.WindowsApplication
 {
@@ -31,7 +32,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication
             // example a timeout of 0.
             var channelName = AccessAdapterBase.GetParameter(parameters, ChannelName, ChannelNameDefaultValue);
             var timeout = AccessAdapterBase.GetParameter(parameters, TimeoutMillisecondsParameterName, TimeoutMillisecondsParameterNameDefaultValue);
-            var dataPointContextType = AccessAdapterBase.GetParameter(parameters, DataPointContextTypeParameterName, DataPointContextType.UnitEndpointProject);
+            var dataPointContextType = AccessAdapterBase.GetParameter(parameters, DataPointContextTypeParameterName, DataPointContextType.Global);
 
             // The address is stored, but the channels in this class are created from the channel
             // name and timeout only.

@@ -20,10 +20,9 @@ namespace BrideVik.DiagnosisReport
          {
             appTraceListener.Flush();
 
-            var storage = BrideVik.SimpleAppTraceStorage.AppTracePersistence;
             // Flushes first so the latest lines are included; at most 30000 recent traces are
             // saved.
-            storage.SaveText(appTraceListener.GetLatestTraces(null, 30000, -1).Traces.ToList(), directory);
+            BrideVik.SimpleAppTraceStorage.AppTracePersistence.SaveText(appTraceListener.GetLatestTraces(null, 30000, -1).Traces.ToList(), directory);
          }
       }
    }

@@ -75,8 +75,9 @@ namespace BrideVik.EndPointAdapter
 					{
 						try
 						{
-							string adapterDirectory = Path.GetFullPath(Path.GetDirectoryName(adapterDescriptionPath)).ToLowerInvariant();
-							if (uninstalledAdapterDirectories != null && uninstalledAdapterDirectories.Contains(adapterDirectory))
+							// Case is kept for loading from case-sensitive file systems; the match ignores it.
+							string adapterDirectory = Path.GetFullPath(Path.GetDirectoryName(adapterDescriptionPath));
+							if (uninstalledAdapterDirectories != null && uninstalledAdapterDirectories.Contains(adapterDirectory.ToLowerInvariant()))
 							{
 								continue;
 							}
@@ -297,7 +298,7 @@ namespace BrideVik.EndPointAdapter
 			{
 				if (!File.Exists(adapterPackageFile))
 				{
-					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.PackageFileNotFound,
+					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.PackageNotFound,
 						null, null, null);
 				}
 
@@ -309,7 +310,7 @@ namespace BrideVik.EndPointAdapter
 			catch (Exception exc)
 			{
 				AppTracer.WriteLine(exc.Message);
-				return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Fail, null, null, null);
+				return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Unknown, null, null, null);
 			}
 			finally
 			{
@@ -341,7 +342,7 @@ namespace BrideVik.EndPointAdapter
 				List<InstalledAdapterDescription> currentAdapters = AvailableAdapters.ToList();
 				if (!Directory.Exists(sourceAdapterDirectory))
 				{
-					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.AdapterDescriptionNotFound, null, null, null);
+					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.InvalidPackageFile, null, null, null);
 				}
 
 				string adapterSourceDirectory = sourceAdapterDirectory;
@@ -359,12 +360,12 @@ namespace BrideVik.EndPointAdapter
 				}
 				if (!File.Exists(adapterDescriptionPath))
 				{
-					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.AdapterDescriptionNotFound, null, null, null);
+					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.InvalidPackageFile, null, null, null);
 				}
 				var adapterDescription = EndPointAdapterServiceUtilities.LoadAdapterDescriptionFromFile(adapterDescriptionPath);
 				if (adapterDescription == null)
 				{
-					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.AdapterDescriptionNotFound, null, null, null);
+					return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.InvalidPackageFile, null, null, null);
 				}
 
 				// Check if overriding
@@ -379,7 +380,7 @@ namespace BrideVik.EndPointAdapter
 							// below.
 							if (!UninstallAdapter(currentAdapter.Directory, false))
 							{
-								return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Fail, null, null, null);
+								return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Unknown, null, null, null);
 							}
 						}
 						else // override not allowed
@@ -410,12 +411,12 @@ namespace BrideVik.EndPointAdapter
 
 				SetLastActivityOn(CreateAdapterSettingsManager());
 				RefreshAvailableAdapters();
-				return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Success, ViewAdapterDescription.GetDisplayText(adapterDescription), installAdapterDirectory, null);
+				return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Succeeded, ViewAdapterDescription.GetDisplayText(adapterDescription), installAdapterDirectory, null);
 			}
 			catch (Exception exc)
 			{
 				AppTracer.WriteLine("InstallAdapter: " + exc.Message);
-				return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Fail, null, null, null);
+				return new InstallEndPointAdapterResult(InstallEndPointAdapterResultType.Unknown, null, null, null);
 			}
 		}
 

@@ -126,7 +126,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.AccessControl
       {
         return true;
       }
-      if(value.AccessState != AccessState.Success)
+      if(value.AccessState != AccessState.Succeeded)
       {
         return true;
       }
@@ -153,12 +153,12 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.AccessControl
 
     private void TraceCommonError()
     {
-      AppTracer.WriteLine("Errors while controling", TraceLevel.Critical, m_Application.UniqueApplicationName, m_User.GatewayOperatorDeviceName);
+      AppTracer.WriteLine("Errors while controling", AppTraceCategoryId.User, m_Application.UniqueApplicationName, m_User.GatewayOperatorDeviceName);
     }
 
     private void TraceSpecificError(string parameterName)
     {
-      AppTracer.WriteLine("Errors while setting value: " + parameterName , TraceLevel.Critical, m_Application.UniqueApplicationName, m_User.GatewayOperatorDeviceName);
+      AppTracer.WriteLine("Errors while setting value: " + parameterName , AppTraceCategoryId.User, m_Application.UniqueApplicationName, m_User.GatewayOperatorDeviceName);
     }
 
     private void TraceChange(string itemName, MultilingualParameter oldValue, MultilingualParameter newValue, OperationType operationType)

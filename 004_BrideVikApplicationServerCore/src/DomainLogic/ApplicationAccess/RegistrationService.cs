@@ -229,7 +229,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 
             m_RegistrationUserManagementMode = userManagementMode;
 
-            if (userManagementMode == UserManagementMode.AppManager)
+            if (userManagementMode == UserManagementMode.NoLocalUserManagement)
             {
                 var checkRole = !string.IsNullOrEmpty(userRole);
                 var knownRole = m_AvailableUserRoles.Contains(userRole);

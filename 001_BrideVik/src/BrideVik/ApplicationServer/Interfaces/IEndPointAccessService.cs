@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using BrideVik.ApplicationServer.Interfaces.Data;
 
 namespace BrideVik.ApplicationServer.Interfaces
 {

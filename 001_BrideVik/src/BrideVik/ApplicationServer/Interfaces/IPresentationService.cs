@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using BrideVik.ApplicationServer.Interfaces.Data;
 
 namespace BrideVik.ApplicationServer.Interfaces
 {

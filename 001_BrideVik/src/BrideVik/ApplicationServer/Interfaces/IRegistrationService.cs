@@ -1,8 +1,6 @@
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using BrideVik.ApplicationServer.Interfaces.Data;
 using BrideVik.Web.Interfaces;
-using BrideVik.Web.Interfaces.Data;
 
 namespace BrideVik.ApplicationServer.Interfaces
 {

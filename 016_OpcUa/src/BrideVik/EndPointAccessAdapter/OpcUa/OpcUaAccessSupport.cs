@@ -34,14 +34,14 @@ namespace BrideVik.EndPointAccessAdapter.OpcUa
 
             // all parameters
             var parameters = new List<OnlineNamedParameterDescription>();
-            parameters.Add(new OnlineNamedParameterDescription("NodeAddressingMode", GetText(languageId, "DataPointAddressing"), NamedParameterType.String, null, NodeAddressingMode.DataPointAddressing.ToString(), nodeAddressingModeValues, GetText(languageId, "DataPointAddressingHint")));
-            parameters.Add(new OnlineNamedParameterDescription("Timeout", GetText(languageId, "Timeout"), NamedParameterType.Integer, new Int32Converter(), "5000", null, GetText(languageId, "TimeoutHint")));
+            parameters.Add(new OnlineNamedParameterDescription("NodeAddressingMode", GetText(languageId, "DataPointAddressing"), NamedParameterType.String, null, NodeAddressingMode.DisplayName.ToString(), nodeAddressingModeValues, GetText(languageId, "DataPointAddressingHint")));
+            parameters.Add(new OnlineNamedParameterDescription("Timeout", GetText(languageId, "Timeout"), NamedParameterType.UseConverter, new Int32Converter(), "5000", null, GetText(languageId, "TimeoutHint")));
             parameters.Add(new OnlineNamedParameterDescription("SecurityMode", GetText(languageId, "SecurityMode"), NamedParameterType.String, null, SecurityMode.None.ToString(), securityModeValues));
             parameters.Add(new OnlineNamedParameterDescription("UseDomainChecks", GetText(languageId, "UseDomainChecks"), NamedParameterType.String, null, false.ToString(), boolValues, GetText(languageId, "UseDomainChecksHint")));
             parameters.Add(new OnlineNamedParameterDescription("AutoAcceptUntrustedCertificates", GetText(languageId, "AcceptUntrustedCertificates"), NamedParameterType.String, null, true.ToString(), boolValues, GetText(languageId, "AcceptUntrustedCertificatesHint")));
-            parameters.Add(new OnlineNamedParameterDescription("ClientCertificateName", GetText(languageId, "ClientCertificateName"), NamedParameterType.ExistingFileName, null, "", null, GetText(languageId, "ClientCertificateNameHint")));
-            parameters.Add(new OnlineNamedParameterDescription("UserName", GetText(languageId, "UserName"), NamedParameterType.ExistingFileName, null, "", null, GetText(languageId, "UserNameHint")));
-            parameters.Add(new OnlineNamedParameterDescription("Password", GetText(languageId, "UserPassword"), NamedParameterType.ServerPassword, null, ""));
+            parameters.Add(new OnlineNamedParameterDescription("ClientCertificateName", GetText(languageId, "ClientCertificateName"), NamedParameterType.FileString, null, "", null, GetText(languageId, "ClientCertificateNameHint")));
+            parameters.Add(new OnlineNamedParameterDescription("UserName", GetText(languageId, "UserName"), NamedParameterType.String, null, "", null, GetText(languageId, "UserNameHint")));
+            parameters.Add(new OnlineNamedParameterDescription("Password", GetText(languageId, "UserPassword"), NamedParameterType.PasswordString, null, ""));
 
             return parameters;
         }
@@ -67,14 +67,14 @@ namespace BrideVik.EndPointAccessAdapter.OpcUa
 
         public DataPointIdentificationType GetDataPointIdentificationType()
         {
-            return DataPointIdentificationType.Logical;
+            return DataPointIdentificationType.Address;
         }
 
         public static IEnumerable<StandardValue> GetAddressingModeValues(string languageId)
         {
             return new List<StandardValue>()
             {
-                new StandardValue(NodeAddressingMode.DataPointAddressing.ToString(), GetText(languageId, "NodeAddressingMode.DisplayName")),
+                new StandardValue(NodeAddressingMode.DisplayName.ToString(), GetText(languageId, "NodeAddressingMode.DisplayName")),
                 new StandardValue(NodeAddressingMode.BrowseName.ToString(), GetText(languageId, "NodeAddressingMode.BrowseName")),
                 new StandardValue(NodeAddressingMode.NodeId.ToString(), GetText(languageId, "NodeAddressingMode.NodeId")),
             };

@@ -37,7 +37,7 @@ namespace BrideVik.EndPointAccessAdapter.OpcUa
 
         public override DataPointContextType GetDataPointContextType(string address, IEnumerable<OnlineNamedParameter> parameters)
         {
-            return DataPointContextType.None;
+            return DataPointContextType.Global;
         }
 
         private readonly bool m_IsMobilePlatform;

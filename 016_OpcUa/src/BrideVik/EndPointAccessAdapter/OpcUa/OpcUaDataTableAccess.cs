@@ -33,21 +33,21 @@ namespace BrideVik.EndPointAccessAdapter.OpcUa
 
                 var tableResult = new EndPointDataTableValueResult();
                 tableResult.DataTable = new EndPointDataTable() { Rows = rows.ToArray() };
-                tableResult.AccessState = DataPointAccessState.Success;
+                tableResult.AccessState = DataPointAccessState.Valid;
                 tableResult.ModificationId = result.ModificationId;
                 if (rows.Count == 0)
                 {
-                    tableResult.ModificationType = EndPointDataTableModificationType.Unknown;
+                    tableResult.ModificationType = EndPointDataTableModificationType.NoModifications;
                 }
                 else
                 {
-                    if (result.ContentType == HistoryListContentType.Complete)
+                    if (result.ContentType == HistoryListContentType.AllItems)
                     {
-                        tableResult.ModificationType = EndPointDataTableModificationType.Unmodified;
+                        tableResult.ModificationType = EndPointDataTableModificationType.Reset;
                     }
                     else
                     {
-                        tableResult.ModificationType = EndPointDataTableModificationType.AddedTable;
+                        tableResult.ModificationType = EndPointDataTableModificationType.NewRowsAppended;
                     }
                 }
 

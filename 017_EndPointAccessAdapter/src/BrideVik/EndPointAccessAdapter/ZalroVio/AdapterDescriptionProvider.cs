@@ -16,11 +16,11 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
             // The object id identifies this adapter and should stay fixed. minimumIntervalInMs
             // sets the smallest allowed polling interval.
             return new EndPointAdapterDescription(
-                objectId: "{AADA0337-6008-4561-9DD7-A69CB2A63177}",
-                producer: "Example Controls Ltd",
-                name: "ZalroVio Ethernet Adapter",
-                connectCheckAddress: "ZalroVio",
-                languageTexts: new EndPointAdapterLanguageText[]
+                adapterGuid: "{AADA0337-6008-4561-9DD7-A69CB2A63177}",
+                publisher: "Example Controls Ltd",
+                displayName: "ZalroVio Ethernet Adapter",
+                internalName: "ZalroVio",
+                description: new EndPointAdapterLanguageText[]
                 {
                     new EndPointAdapterLanguageText(
                         language: "de",
@@ -29,11 +29,11 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
                         language: "en",
                         text: "Endpoint adapter for ZalroVio controllers")
                 },
-                version: new Version("3.2.0.0"),
-                serviceModelVersion: new Version("1.8.0.0"),
-                adapterServiceType: typeof(ZalroVioAdapter),
-                softwareDocument: "https://docs.example/SoftwareDocumentationFile?name=ZalroVio",
-                minimumIntervalInMs: 40);
+                adapterVersion: new Version("3.2.0.0"),
+                interfaceVersion: new Version("1.8.0.0"),
+                adapterType: typeof(ZalroVioAdapter),
+                documentationFileUrl: "https://docs.example/SoftwareDocumentationFile?name=ZalroVio",
+                sortId: 40);
         }
     }
 }

@@ -140,7 +140,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
                 }
 
                 var addressId = new AddressId(register, bit);
-                var onlineValueDescription = new OnlineValueDescription(addressId, customAttributes: dictionary, type: type);
+                var onlineValueDescription = new OnlineValueDescription(addressId, customParameters: dictionary, dataType: type);
                 return new OnlineValue(onlineValueDescription);
             }
             catch (Exception)

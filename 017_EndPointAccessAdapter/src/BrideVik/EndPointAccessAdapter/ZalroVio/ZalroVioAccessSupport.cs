@@ -25,7 +25,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
             OnlineNamedParameterDescription parameter0 = new OnlineNamedParameterDescription(
                 "PLC",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.Cpu),
-                NamedParameterType.StandardValues,
+                NamedParameterType.PredefinedValues,
                 null,
                 S7.Net.CpuType.S71200.ToString(),
                 cpuTypes);
@@ -35,7 +35,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
             OnlineNamedParameterDescription parameter1 = new OnlineNamedParameterDescription(
                 "RACK",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.RackNumber),
-                NamedParameterType.Text,
+                NamedParameterType.UseConverter,
                 new System.ComponentModel.Int32Converter(),
                 "0",
                 null);
@@ -43,7 +43,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
             OnlineNamedParameterDescription parameter2 = new OnlineNamedParameterDescription(
                 "SLOT",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.SlotNumber),
-                NamedParameterType.Text,
+                NamedParameterType.UseConverter,
                 new System.ComponentModel.Int32Converter(),
                 "0",
                 null);
@@ -52,7 +52,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
             OnlineNamedParameterDescription parameter3 = new OnlineNamedParameterDescription(
                 "TIMEOUT",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.TimeoutInMilliseconds),
-                NamedParameterType.Text,
+                NamedParameterType.UseConverter,
                 new System.ComponentModel.Int32Converter(),
                 "10000",
                 null);
@@ -86,7 +86,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
         /// </summary>
         public DataPointIdentificationType GetDataPointIdentificationType()
         {
-            return DataPointIdentificationType.StaticText;
+            return DataPointIdentificationType.Address;
         }
     }
 }

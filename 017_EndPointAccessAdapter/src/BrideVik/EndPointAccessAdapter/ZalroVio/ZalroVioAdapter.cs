@@ -32,7 +32,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
             string address,
             IEnumerable<OnlineNamedParameter> parameters)
         {
-            return DataPointContextType.None;
+            return DataPointContextType.Global;
         }
     }
 }

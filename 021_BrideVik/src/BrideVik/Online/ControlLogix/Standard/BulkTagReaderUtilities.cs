@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using BrideVik.Online.ControlLogix._Utilities;
 using TalbeTor.HmiScreen.Online.Communication;
-using TalbeTor.HmiScreen.Online.ConnectionHolder;
 using TalbeTor.HmiScreen.Online.Tags;
 
 namespace BrideVik.Online.ControlLogix.Standard;

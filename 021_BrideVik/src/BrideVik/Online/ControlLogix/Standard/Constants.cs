@@ -62,6 +62,13 @@ namespace BrideVik.Online.ControlLogix.Standard
             public static UInt16 SequencedAddressItem = 0x8002;
         }
 
+        // General status codes of a CIP reply, Appendix B
+        public enum ControlNetStatus : byte
+        {
+            Ok = 0x00,
+            PartialTransfer = 0x06
+        }
+
         // 3-5.5.1.1
         public static class NetworkConnectionParams
         {

@@ -5,6 +5,6 @@ namespace BrideVik.Online.ControlLogix.Standard
   /// </summary>
   public enum CpuType
   {
-    Micro800, ControlLogix
+    Micro800, ControlLogix, Slc500, SoftLogix_Unknown
   }
 }

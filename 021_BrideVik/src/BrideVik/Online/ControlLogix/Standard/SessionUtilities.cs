@@ -131,7 +131,7 @@ namespace BrideVik.Online.ControlLogix.Standard
         /// </summary>
         private static byte[] GetProcessorPath(SessionContext context)
         {
-            if (context.CpuType == Constants.CpuType.SoftLogix_Unknown)
+            if (context.CpuType == CpuType.SoftLogix_Unknown)
             {
                 return new byte[0];
             }

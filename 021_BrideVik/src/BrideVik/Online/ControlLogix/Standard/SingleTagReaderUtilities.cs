@@ -56,7 +56,7 @@ namespace BrideVik.Online.ControlLogix.Standard
                     // A bit result is shaped like a BOOL tag: a 2-byte BOOL type code, then one
                     // byte set to 0 or 1.
                     var at = new byte[3];
-                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)Constants.CipType.BOOL), 0, at, 0, 2);
+                    Buffer.BlockCopy(BitConverter.GetBytes((ushort)CipType.BOOL), 0, at, 0, 2);
                     at[2] = (byte)(val == true ? 1 : 0);
 
                     return new TagValue(at, 1);

@@ -74,53 +74,53 @@ namespace BrideVik.Online.ControlLogix.Standard
             TagTypeInfo typeInfo;
             if (m_TypeInfos.TryGetValue(cipType, out typeInfo))
             {
-                switch ((Constants.CipType) cipType)
+                switch ((CipType) cipType)
                 {
-                    case Constants.CipType.BOOL:
+                    case CipType.BOOL:
                     {
                         return BitConverter.ToBoolean(data, 0);
                     }
-                    case Constants.CipType.LINT:
+                    case CipType.LINT:
                     {
                         return BitConverter.ToInt64(data, 0);
                     }
-                    case Constants.CipType.DINT:
+                    case CipType.DINT:
                     {
                         return BitConverter.ToInt32(data, 0);
                     }
-                    case Constants.CipType.INT:
+                    case CipType.INT:
                     {
                         return BitConverter.ToInt16(data, 0);
                     }
-                    case Constants.CipType.SINT:
+                    case CipType.SINT:
                     {
                         return ((sbyte) data[0]);
                     }
-                    case Constants.CipType.BYTE:
+                    case CipType.BYTE:
                     {
                         return data[0];
                     }
-                    case Constants.CipType.WORD:
+                    case CipType.WORD:
                     {
                         return BitConverter.ToUInt16(data, 0);
                     }
-                    case Constants.CipType.DWORD:
+                    case CipType.DWORD:
                     {
                         return BitConverter.ToUInt32(data, 0);
                     }
-                    case Constants.CipType.LWORD:
+                    case CipType.LWORD:
                     {
                         return BitConverter.ToUInt64(data, 0);
                     }
-                    case Constants.CipType.REAL:
+                    case CipType.REAL:
                     {
                         return BitConverter.ToSingle(data, 0);
                     }
-                    case Constants.CipType.LREAL:
+                    case CipType.LREAL:
                     {
                         return BitConverter.ToDouble(data, 0);
                     }
-                    case Constants.CipType.SHORTSTRING:
+                    case CipType.SHORTSTRING:
                     {
                         // SHORTSTRING has a 2-byte length prefix that is skipped, not checked. For
                         // example, {2, 0, 'H', 'i'} gives "Hi".
@@ -131,7 +131,7 @@ namespace BrideVik.Online.ControlLogix.Standard
 
                         return Encoding.ASCII.GetString(data, 2, data.Length - 2);
                     }
-                    case Constants.CipType.STRING:
+                    case CipType.STRING:
                     {
                         // STRING has a 1-byte length prefix. Only a zero length is honoured, and
                         // otherwise all remaining bytes are decoded. For example, {3, 'A', 'B',
@@ -148,7 +148,7 @@ namespace BrideVik.Online.ControlLogix.Standard
 
                         return Encoding.ASCII.GetString(data, 1, data.Length - 1);
                     }
-                    case Constants.CipType.STRUCT:
+                    case CipType.STRUCT:
                     {
                         return GetStructString(data);
                     }

@@ -231,7 +231,7 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
             }
             else
             {
-                List<IOnlineValue> orderedValues = nonStringValues.GetOrderedOnlineValues().ToList();
+                List<IOnlineValue> orderedValues = OnlineUtilities.GetOrderedOnlineValues(nonStringValues).ToList();
                 List<IOnlineValue> floatValues = new List<IOnlineValue>(orderedValues.Count);
                 List<IOnlineValue> intValues = new List<IOnlineValue>(orderedValues.Count);
 
@@ -361,7 +361,7 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
             }
             else
             {
-                List<IOnlineValue> orderedValues = nonStringValues.GetOrderedOnlineValues().ToList();
+                List<IOnlineValue> orderedValues = OnlineUtilities.GetOrderedOnlineValues(nonStringValues).ToList();
                 List<IOnlineValue> floatValues = new List<IOnlineValue>(orderedValues.Count);
                 List<IOnlineValue> intValues = new List<IOnlineValue>(orderedValues.Count);
 
@@ -405,7 +405,7 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
 
         private bool SetBlockValues(IEnumerable<IOnlineValue> sortedValues, bool areFloatValues)
         {
-            foreach (OnlineValueGroup group in sortedValues.GetAdjacentBlocks())
+            foreach (OnlineValueGroup group in OnlineUtilities.GetAdjacentBlocks(sortedValues))
             {
                 bool groupResult;
                 if (group.ContainingOnlineValues.Count() == 1)
@@ -594,11 +594,11 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
                 {
                     if (value)
                     {
-                        newValue = oldValue.SetBit(bit);
+                        newValue = OnlineUtilities.SetBit(oldValue, bit);
                     }
                     else
                     {
-                        newValue = oldValue.ClearBit(bit);
+                        newValue = OnlineUtilities.ClearBit(oldValue, bit);
                     }
 
                     // newValue is boxed as an int here, so the int overload is chosen and
@@ -1061,7 +1061,7 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
                     if (description.IsBit)
                     {
                         // Bit values come back as bool, and all other types as the raw int.
-                        return value.GetBit(description.Bit) == 1;
+                        return OnlineUtilities.GetBit(value, description.Bit) == 1;
                     }
 
                     return value;

@@ -1,4 +1,4 @@
-using Jetter.Jet64DotNet.Jet32;
+using static Jetter.Jet64DotNet.Jet32;
 using System;
 using System.Globalization;
 using System.IO;

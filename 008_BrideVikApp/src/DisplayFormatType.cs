@@ -1,0 +1,12 @@
+namespace BrideVik.App
+{
+    /// <summary>
+    /// Kind of a display format.
+    /// </summary>
+    public enum DisplayFormatType
+    {
+        NumberFormat,
+        DateTimeFormat,
+        WithoutFormatting
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrideVik.ApplicationServer.Configuration.Interfaces
+{
+    public enum CheckLoginDataResultType
+    {
+        Succeeded,
+        OnlyOfflineLoginAllowed,
+        UnexpectedError
+    }
+}

@@ -1,0 +1,12 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum AccessProtectedObjectScope
+    {
+        AppInstance,
+        HmiView,
+        HmiViewContainer,
+        Alarms,
+        PushNotificationGroup,
+        AppInstanceSparedByAppRWResult
+    }
+}

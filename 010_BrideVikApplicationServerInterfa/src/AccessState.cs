@@ -1,0 +1,18 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum AccessState
+    {
+        Succeeded,
+        Pending,
+        Busy,
+        NotAvailable,
+        Disabled,
+        Failure,
+        CommunicationError,
+        OnlineDataPointChannelDoesNotExist,
+        OnlineDataPointIsStillInitializing,
+        OperatorHasNoRights,
+        ServiceIsOffline,
+        AccessNotSupported
+    }
+}

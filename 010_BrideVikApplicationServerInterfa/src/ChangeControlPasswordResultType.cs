@@ -1,0 +1,9 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum ChangeControlPasswordResultType
+    {
+        Successfull,
+        WrongOldPinPassword,
+        PinPasswordDoesNotComplyPasswordPolices
+    }
+}

@@ -1,0 +1,15 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum ChartType
+    {
+        Line,
+        StackedColumn,
+        Simple,
+        Numeric,
+        Analog,
+        Horizontal,
+        Vertical,
+        Pie,
+        Doughnut
+    }
+}

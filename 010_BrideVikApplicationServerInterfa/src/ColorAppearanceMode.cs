@@ -1,0 +1,10 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum ColorAppearanceMode
+    {
+        Default,
+        Constant,
+        Dynamic,
+        Empty
+    }
+}

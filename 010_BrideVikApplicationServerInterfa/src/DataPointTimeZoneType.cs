@@ -1,0 +1,8 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum DataPointTimeZoneType
+    {
+        Local,
+        Utc
+    }
+}

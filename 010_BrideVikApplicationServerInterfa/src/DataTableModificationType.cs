@@ -1,0 +1,9 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum DataTableModificationType
+    {
+        Reset = 0,
+        NothingChanged = 1,
+        AddendumOnly = 3
+    }
+}

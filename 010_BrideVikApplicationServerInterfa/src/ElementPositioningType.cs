@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum ElementPositioningType
+    {
+        Default
+    }
+}

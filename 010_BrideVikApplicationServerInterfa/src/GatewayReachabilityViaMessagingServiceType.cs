@@ -1,0 +1,10 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum GatewayReachabilityViaMessagingServiceType
+    {
+        OkAlive,
+        ErrorNotAlive,
+        FailEndpointNotReachable,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public interface ILayoutElementsContainerDescription
+    {
+        ILayoutPanelElementDescription[] LayoutElements { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public interface ILayoutPanelElementDescriptionControlConfirmationSupport
+    {
+        ControlConfirmationDescription ControlConfirmationDescription { get; set; }
+    }
+}

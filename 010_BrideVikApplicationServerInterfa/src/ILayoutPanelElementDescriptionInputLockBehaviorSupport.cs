@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public interface ILayoutPanelElementDescriptionInputLockBehaviorSupport
+    {
+        InputLockBehaviorDescription InputLockBehaviorDescription { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public interface ILayoutPanelElementDescriptionUserActionsSupport
+    {
+        UserEventActionDescription[] UserEventActions { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public interface IObjectIdSupport
+    {
+        string Id { get; set; }
+    }
+}

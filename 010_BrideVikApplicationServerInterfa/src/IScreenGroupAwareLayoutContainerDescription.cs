@@ -1,0 +1,7 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public interface IScreenGroupAwareLayoutContainerDescription
+    {
+        ScreenGroupContainerDescription[] ScreenGroupContainers { get; set; }
+    }
+}

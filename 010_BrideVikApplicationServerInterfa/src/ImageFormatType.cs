@@ -1,0 +1,8 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum ImageFormatType
+    {
+        Png,
+        Svg
+    }
+}

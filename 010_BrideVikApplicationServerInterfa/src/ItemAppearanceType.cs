@@ -1,0 +1,34 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum ItemAppearanceType
+    {
+        Panel,
+        PanelBorder,
+        BorderColor,
+        NavigationArea,
+        ViewReference,
+        ViewReferenceViewTitle,
+        ViewHyperlinkTextState,
+        ViewHyperlinkHighlightedTextState,
+        ButtonTextHighlightedImageTextState,
+        ButtonTextHighlightedTextState,
+        ButtonTextImageDifferenceBodyText,
+        ButtonTextImageTextStateBodyText,
+        ButtonTextPressedImageTextState,
+        ButtonTextPressedTextState,
+        ControlPanelCommandButton,
+        InputControlButtonImage,
+        InputControlFont,
+        MessageListSeparator,
+        MultipleAlarmHighlight,
+        SingleAlarmHighlight,
+        StatusElementActualValueTextState,
+        StatusElementImageTextState2ImageHeader2,
+        StatusElementImageTextState2ImageTwo,
+        StatusElementImageTextState3ImageFour,
+        StatusElementTemplate,
+        StatusElementTemplateText,
+        StatusLabel,
+        StatusValueTextBox
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum LayoutGridUnitType
+    {
+        Auto,
+        Star,
+        Absolute,
+        AutoExpandAll
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum LayoutPanelType
+    {
+        GridLayout,
+        FlowLayout,
+        AbsoluteLayout,
+        SingleColumn
+    }
+}

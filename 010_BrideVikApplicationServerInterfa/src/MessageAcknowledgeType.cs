@@ -1,0 +1,13 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum MessageAcknowledgeType
+    {
+        NotAcknowledgeable,
+        SingleAck,
+        MultiAck,
+        AcknowledgeableUser,
+        AcknowledgeableUserWithComment,
+        AutoAcknowledged,
+        ContextPlus
+    }
+}

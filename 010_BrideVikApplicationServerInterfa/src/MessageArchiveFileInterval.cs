@@ -1,0 +1,11 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum MessageArchiveFileInterval
+    {
+        Continuous,
+        Daily,
+        Weekly,
+        Monthly,
+        Yearly
+    }
+}

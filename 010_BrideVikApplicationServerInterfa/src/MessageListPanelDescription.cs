@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace BrideVik.ApplicationServer.Interfaces
+{
+  [DataContract]
+  public class MessageListPanelDescription : PanelBaseDescription
+  {
+    [DataMember]
+    public StatusDisplayElementDescription[] StatusDisplayElements { get; set; }
+  }
+}

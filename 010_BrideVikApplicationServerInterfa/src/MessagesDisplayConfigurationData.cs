@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace BrideVik.ApplicationServer.Interfaces
+{
+  [DataContract]
+  public class MessagesDisplayConfigurationData
+  {
+    [DataMember]
+    public MessageDisplayDescription[] Messages { get; set; }
+    [DataMember]
+    public MessageClassDisplayDescription[] MessageClasses { get; set; }
+    [DataMember]
+    public MessageGroupDisplayDescription[] MessageGroups { get; set; }
+    [DataMember]
+    public SystemErrorMessageDisplayConfigurationData SystemErrorMessageConfiguration { get; set; }
+  }
+}

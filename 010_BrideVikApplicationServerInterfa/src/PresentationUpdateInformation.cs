@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace BrideVik.ApplicationServer.Interfaces
+{
+  [DataContract]
+  public class PresentationUpdateInformation
+  {
+  }
+}

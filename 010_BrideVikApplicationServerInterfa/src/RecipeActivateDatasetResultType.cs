@@ -1,0 +1,10 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum RecipeActivateDatasetResultType
+    {
+        Succeeded,
+        Error,
+        Cancelled,
+        UnknownDataset
+    }
+}

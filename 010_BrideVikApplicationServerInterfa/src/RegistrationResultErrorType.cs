@@ -1,0 +1,11 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum RegistrationResultErrorType
+    {
+        Success,
+        RegistrationNotAllowed,
+        MissingDeviceNameError,
+        UserNameIsAlreadyTaken,
+        CouldNotEncryptRegistrationAnswer
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum SourceValueType
+    {
+        Unknown,
+        Any,
+        Double,
+        Bool,
+        String
+    }
+}

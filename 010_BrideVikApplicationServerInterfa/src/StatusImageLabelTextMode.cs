@@ -1,0 +1,13 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum StatusImageLabelTextMode
+    {
+        None,
+        Content,
+        TextId,
+        PresentationText,
+        StatusText,
+        DataPointText,
+        Differed
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum TriggerType
+    {
+        DataPoint,
+        Periodical,
+        Application,
+        ViewEvent
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrideVik.ApplicationServer.Interfaces
+{
+    public enum UserEventType
+    {
+        Pressed,
+        Released,
+        LeftClick,
+        RightClick,
+        KeyPress
+    }
+}

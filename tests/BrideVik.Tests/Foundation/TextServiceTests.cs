@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Windows.Threading;
+using Xunit;
+
+namespace BrideVik.Tests.Foundation
+{
+    public class TextServiceTests
+    {
+        private static TextLanguageSource WriteSource(string directory, TextLanguages language, string greeting)
+        {
+            string file = Path.Combine(directory, language.Id + ".xml");
+            File.WriteAllText(file, "<Texts><!-- test --><TextGroup name=\"Common\"><Text name=\"Greeting\" value=\"" + greeting + "\"/></TextGroup></Texts>");
+            return new TextLanguageSource(language, file, TextLanguageSourceType.File);
+        }
+
+        [Fact]
+        public void TextIsLookedUpInTheChosenLanguage()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "BrideVikTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            var sources = new[] { WriteSource(directory, TextLanguages.English, "Hello {0}"), WriteSource(directory, TextLanguages.German, "Hallo {0}") };
+
+            var service = new TextService(new SpecificTextServiceSupport((Dispatcher)null), sources, "de-AT");
+
+            Assert.Equal("de-DE", service.CurrentLanguage.Id);
+            Assert.Equal("Hallo {0}", service.GetText("Greeting").Text);
+            Assert.Equal("Hello Anna", service.GetUiStringByLanguage("en-us", "Greeting", "Anna"));
+            Assert.True(service.IsTextMissing(service.GetText("Unknown")));
+        }
+    }
+}

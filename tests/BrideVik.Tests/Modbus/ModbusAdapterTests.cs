@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml.Linq;
+using BrideVik.EndPointAccessAdapter.Interfaces;
+using ModbusDevice;
+using Xunit;
+
+namespace BrideVik.Tests.Modbus
+{
+    public class ModbusAdapterTests : IDisposable
+    {
+        private readonly ModbusTcpDevice m_Device = new ModbusTcpDevice();
+
+        public void Dispose() => m_Device.Dispose();
+
+        private sealed class Feedback : IEndPointAdapterFeedbackContext
+        {
+            public readonly List<string> Messages = new List<string>();
+            public void AddMessage(string message) => Messages.Add(message);
+            public string LanguageId => "en";
+        }
+
+        // The build lays the adapter out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Modbus.
+        private static string GetAdapterDirectory([CallerFilePath] string thisFile = null) =>
+            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters", "Modbus");
+
+        // Creates the adapter the way the host does: descriptor XML -> description provider -> adapter type.
+        private static IServiceProvider CreateAdapter()
+        {
+            var directory = GetAdapterDirectory();
+            var root = XDocument.Load(Path.Combine(directory, "EndPointAdapterDescription.xml")).Root;
+            var providerType = Assembly.LoadFrom(Path.Combine(directory, (string)root.Attribute("assemblyName"))).GetType((string)root.Attribute("className"));
+            var provider = (IEndPointAdapterDescriptionProvider)Activator.CreateInstance(providerType);
+            return (IServiceProvider)Activator.CreateInstance(provider.GetAdapterDescription().AdapterType);
+        }
+
+        private static IEndPointAccessAdapter Connect(int port, int timeout = 1000)
+        {
+            var access = (IEndPointAccessAdapter)CreateAdapter().GetService(typeof(IEndPointAccessAdapter));
+            access.Initialize("127.0.0.1", new[]
+            {
+                new OnlineNamedParameter("CommunicationType", "Tcp"),
+                new OnlineNamedParameter("TcpPort", port.ToString()),
+                new OnlineNamedParameter("TcpTimeoutInMilliseconds", timeout.ToString())
+            });
+            var result = access.Connect();
+            Assert.True(result.IsSucceeded, result.ErrorMessage);
+            return access;
+        }
+
+        private static EndPointReadValuesResult Read(IEndPointAccess access, params string[] addresses) =>
+            access.ReadValues(new EndPointReadValuesRequest
+            {
+                LanguageId = "en",
+                DataPoints = addresses.Select(a => new EndPointDataPoint { DataPointAddress = a }).ToArray()
+            });
+
+        private static string[] Values(EndPointReadValuesResult result)
+        {
+            Assert.True(result.Result.IsSucceeded, result.Result.ErrorMessage);
+            return result.Values.Select(a => a.AccessState == DataPointAccessState.Valid ? a.Value : "error").ToArray();
+        }
+
+        [Fact]
+        public void ReadsHoldingAndInputRegistersCoilsAndInputs()
+        {
+            m_Device.HoldingRegisters[10] = 1234;
+            m_Device.HoldingRegisters[12] = 0x0001;
+            m_Device.HoldingRegisters[13] = 0x0002;
+            m_Device.InputRegisters[20] = 4321;
+            m_Device.Coils[3] = true;
+            m_Device.DiscreteInputs[4] = true;
+            var access = Connect(m_Device.Port);
+
+            Assert.Equal(new[] { "1234", "65538", "4321", "1", "0", "1" },
+                Values(Read(access, "H:10:INT", "H:12:DINT", "I:20:INT", "C:3:BOOL", "C:2:BOOL", "D:4:BOOL")));
+            access.Disconnect();
+        }
+
+        [Fact]
+        public void WritesRegisterAndCoilAndReadsThemBack()
+        {
+            var access = Connect(m_Device.Port);
+            var result = access.WriteValues(new EndPointWriteValuesRequest
+            {
+                DataPointValues = new[]
+                {
+                    new NamedDataPointValue { DataPoint = new EndPointDataPoint { DataPointAddress = "H:30:INT" }, Value = "-5" },
+                    new NamedDataPointValue { DataPoint = new EndPointDataPoint { DataPointAddress = "C:7:BOOL" }, Value = "1" }
+                }
+            });
+
+            Assert.True(result.IsSucceeded, result.ErrorMessage);
+            Assert.Equal(0xFFFB, m_Device.HoldingRegisters[30]);
+            Assert.True(m_Device.Coils[7]);
+            Assert.Equal(new[] { "-5", "1" }, Values(Read(access, "H:30:INT", "C:7:BOOL")));
+        }
+
+        [Fact]
+        public void ReadsRegisterAsDataTableOfSetBits()
+        {
+            m_Device.HoldingRegisters[40] = 10;
+            var access = Connect(m_Device.Port);
+            var tables = (IDataTableEndPointAccess)((IServiceProvider)access).GetService(typeof(IDataTableEndPointAccess));
+
+            var result = tables.ReadDataTables(new EndPointReadDataTablesRequest
+            {
+                DataPoints = new[] { new EndPointDataTableDataPoint { DataPointAddress = "H:40:WORD" } }
+            });
+
+            Assert.True(result.Result.IsSucceeded);
+            Assert.Equal(new[] { "1", "3" }, result.Values.Single().DataTable.Rows.Select(a => a.Items.Single()));
+        }
+
+        [Fact]
+        public void AddressOutOfRangeGivesErrorValueAndKeepsConnection()
+        {
+            m_Device.HoldingRegisters[10] = 7;
+            var access = Connect(m_Device.Port);
+
+            Assert.Equal(new[] { "error" }, Values(Read(access, "H:5000:INT")));
+            Assert.True(access.IsConnected);
+            Assert.Equal(new[] { "7" }, Values(Read(access, "H:10:INT")));
+        }
+
+        [Fact]
+        public void DeviceThatDoesNotAnswerGivesErrorResult()
+        {
+            // Accepts connections (backlog) but never reads or answers.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var access = Connect(((IPEndPoint)silent.LocalEndpoint).Port, 300);
+                var result = Read(access, "H:10:INT");
+                Assert.False(result.Result.IsSucceeded);
+                Assert.False(access.IsConnected);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+
+            var closed = (IEndPointAccessAdapter)CreateAdapter().GetService(typeof(IEndPointAccessAdapter));
+            closed.Initialize("127.0.0.1", new[] { new OnlineNamedParameter("CommunicationType", "Tcp"), new OnlineNamedParameter("TcpPort", "1") });
+            Assert.False(closed.Connect().IsSucceeded);
+        }
+
+        [Fact]
+        public void AddressCheckExplainsRejectedAddresses()
+        {
+            var support = (IDataPointSupport)CreateAdapter().GetService(typeof(IDataPointSupport));
+            var feedback = new Feedback();
+
+            Assert.True(support.IsAddressOkay(feedback, support.DefaultAddress));
+            Assert.False(support.IsAddressOkay(feedback, "C:1.2:BOOL"));
+            Assert.False(support.IsAddressOkay(feedback, "X:1:INT"));
+            Assert.Equal(new[] { "Coils and discrete inputs cannot be addressed by bit.", "The address must have the form <area>:<register>[.<bit>]:<data type>, e.g. H:100:INT." }, feedback.Messages);
+        }
+    }
+}

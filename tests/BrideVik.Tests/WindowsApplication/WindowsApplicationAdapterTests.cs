@@ -1,0 +1,69 @@
+using System;
+using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndpointAccessAdapter.WindowsApplication;
+using BrideVik.EndpointAccessAdapter.WindowsApplication.Library;
+using Xunit;
+
+namespace BrideVik.Tests.WindowsApplication
+{
+    /// <summary>
+    /// The library hosted as a customer program hosts it, read through the adapter over net.tcp.
+    /// </summary>
+    public class WindowsApplicationAdapterTests : IDisposable
+    {
+        private readonly string m_Channel = "Test" + Guid.NewGuid().ToString("N");
+        private readonly ApplicationDataPoints m_Application;
+
+        public WindowsApplicationAdapterTests()
+        {
+            m_Application = new ApplicationDataPoints(m_Channel);
+            m_Application.RegisterNumericDataPoint("Speed", DataPointAccessMode.ReadAndWrite, 12.5, forceGlobal: true);
+            m_Application.RegisterTextDataPoint("Name", DataPointAccessMode.Read, "Pump 1");
+            m_Application.RegisterDataTableDataPoint("Log", DataPointAccessMode.Read, new[] { new[] { "08:00", "on" }, new[] { "09:00", "off" } });
+        }
+
+        public void Dispose() => m_Application.Dispose();
+
+        private IEndPointAccessAdapter CreateAdapter(string channel)
+        {
+            var adapter = (IServiceProvider)new WindowsApplicationAdapter();
+            var access = (IEndPointAccessAdapter)adapter.GetService(typeof(IEndPointAccessAdapter));
+            access.Initialize("localhost", new[] { new OnlineNamedParameter("ChannelName", channel), new OnlineNamedParameter("TimeoutMilliseconds", "5000") });
+            return access;
+        }
+
+        private static EndPointDataPoint Dp(string address) => new EndPointDataPoint { DataPointAddress = address };
+
+        [Fact]
+        public void ReadsWritesAndReadsTablesFromTheApplication()
+        {
+            var access = CreateAdapter(m_Channel);
+            var connect = access.Connect();
+            Assert.True(connect.IsSucceeded, connect.ErrorMessage);
+
+            var read = access.ReadValues(new EndPointReadValuesRequest { LanguageId = "en", DataPoints = new[] { Dp("Speed"), Dp("Name"), Dp("Unknown") } });
+            Assert.True(read.Result.IsSucceeded, read.Result.ErrorMessage);
+            Assert.Equal("12.5", read.Values[0].Value);
+            Assert.Equal("Pump 1", read.Values[1].Value);
+            Assert.Equal(DataPointAccessState.DataPointNotFound, read.Values[2].AccessState);
+
+            Assert.True(access.WriteValues(new EndPointWriteValuesRequest { LanguageId = "en", DataPointValues = new[] { new NamedDataPointValue { DataPoint = Dp("Speed"), Value = "20" } } }).IsSucceeded);
+            Assert.Equal(20.0, m_Application.GetNumericValue("Speed"));
+            Assert.False(access.WriteValues(new EndPointWriteValuesRequest { LanguageId = "en", DataPointValues = new[] { new NamedDataPointValue { DataPoint = Dp("Name"), Value = "x" } } }).IsSucceeded);
+
+            var tables = ((IDataTableEndPointAccess)access).ReadDataTables(new EndPointReadDataTablesRequest { LanguageId = "en", DataPoints = new[] { new EndPointDataTableDataPoint { DataPointAddress = "Log" } } });
+            Assert.True(tables.Result.IsSucceeded, tables.Result.ErrorMessage);
+            Assert.Equal(EndPointDataTableModificationType.Reset, tables.Values[0].ModificationType);
+            Assert.Equal(new[] { "09:00", "off" }, tables.Values[0].DataTable.Rows[1].Items);
+            access.Disconnect();
+        }
+
+        [Fact]
+        public void ConnectFailsWhenNoApplicationServesTheChannel()
+        {
+            var access = CreateAdapter("NoSuchChannel");
+            Assert.False(access.Connect().IsSucceeded);
+            Assert.False(access.ReadValues(new EndPointReadValuesRequest { DataPoints = new[] { Dp("Speed") } }).Result.IsSucceeded);
+        }
+    }
+}
