@@ -28,7 +28,8 @@ namespace BrideVik
 
       public void BeginInvoke(Action method)
       {
-         m_Dispatcher.BeginInvoke(method);
+         // Normal is the priority BeginInvoke(Delegate) uses; Mono implements only this overload.
+         m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, method);
       }
       /// <summary>
       /// Throws NotSupportedException when an embedded resource cannot be found. A missing file

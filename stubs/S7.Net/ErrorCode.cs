@@ -3,7 +3,6 @@ namespace S7.Net
 {
     public enum ErrorCode
     {
-        NoError = 0,
         ConnectionError = 2,
         IPAddressNotAvailable = 3,
         ReadData = 30,

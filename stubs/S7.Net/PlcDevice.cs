@@ -27,12 +27,6 @@ namespace S7.Net
                 return s_Devices[ip] = new PlcDevice(rack, slot);
         }
 
-        public static void Remove(string ip)
-        {
-            lock (s_Devices)
-                s_Devices.Remove(ip);
-        }
-
         internal static PlcDevice Find(string ip)
         {
             lock (s_Devices)

@@ -27,12 +27,6 @@ namespace TwinCAT.Ads
                 return s_Devices[netId + ":" + port] = new AdsDevice();
         }
 
-        public static void Remove(string netId, int port)
-        {
-            lock (s_Devices)
-                s_Devices.Remove(netId + ":" + port);
-        }
-
         internal static AdsDevice Find(string netId, int port)
         {
             lock (s_Devices)

@@ -5,11 +5,9 @@ namespace TwinCAT.Ads
     {
         NoError = 0,
         TargetPortNotFound = 6,
-        TargetMachineNotFound = 7,
         LowInstallLevel = 16,
         DeviceServiceNotSupported = 1793,
         DeviceInvalidGroup = 1794,
-        DeviceInvalidOffset = 1795,
-        DeviceInvalidSize = 1797
+        DeviceInvalidOffset = 1795
     }
 }

@@ -162,7 +162,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 if (string.IsNullOrEmpty(request.GatewayName))
                     return null;
 
-                using (var gatewayService = new GatewayServiceClient(DefaultWebServiceContext.Instance, null))
+                using (var gatewayService = new GatewayServiceClient(DefaultWebServiceContext.Instance))
                 {
                     await gatewayService.AddGatewayAsync(request, cancellationTokenSource.Token);
                     // The login name is the account and gateway joined by a dot, e.g. "demo" plus
@@ -186,7 +186,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
         {
             try
             {
-                using (var gatewayService = new GatewayServiceClient(DefaultWebServiceContext.Instance, null))
+                using (var gatewayService = new GatewayServiceClient(DefaultWebServiceContext.Instance))
                 {
                     var gatewayName = m_DeveloperAccount + RandomIdGenerator.GetBase36(6);
                     if (!await gatewayService.IsGatewayNameInUseAsync(m_DeveloperAccount, gatewayName, cancellationToken))

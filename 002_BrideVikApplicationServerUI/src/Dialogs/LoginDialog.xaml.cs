@@ -358,7 +358,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
             try
             {
-                using (var client = new LicenseServiceClient(DefaultWebServiceContext.Instance, null))
+                using (var client = new LicenseServiceClient(DefaultWebServiceContext.Instance))
                 {
                     var request = new GetMachineLicenseKeyRequest()
                     {

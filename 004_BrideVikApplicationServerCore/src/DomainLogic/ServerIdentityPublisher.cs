@@ -175,7 +175,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                     Func<System.Threading.Tasks.Task<RetryExecuterResult<bool>>> action = async () =>
                     {
                         // invoke web method
-                        using (var client = new GatewayServiceClient(SettingsWebServiceContext.Create(), null))
+                        using (var client = new GatewayServiceClient(SettingsWebServiceContext.Create()))
                         {
                             try
                             {

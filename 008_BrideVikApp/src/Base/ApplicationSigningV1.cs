@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.Web.Interfaces;
 
 namespace BrideVik.App.Base
 {
@@ -72,7 +73,7 @@ namespace BrideVik.App.Base
             return new NamedParameterData
             {
                 Name = name,
-                Value = XorEncryption.GetEncryptOrDecryptWithXor(value, hash)
+                Value = WebUtilities.GetEncryptOrDecryptWithXor(value, hash)
             };
         }
 
@@ -86,7 +87,7 @@ namespace BrideVik.App.Base
             var parameter = properties.FirstOrDefault(a => a.Name == propertyName);
             if (parameter != null)
             {
-                return XorEncryption.GetEncryptOrDecryptWithXor(parameter.Value, hash);
+                return WebUtilities.GetEncryptOrDecryptWithXor(parameter.Value, hash);
             }
 
             return null;

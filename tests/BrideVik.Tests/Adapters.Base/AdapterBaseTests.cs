@@ -2,7 +2,7 @@ using System;
 using BrideVik.EndPointAccessAdapter.Base;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using Xunit;
-using Contracts = BrideVik.EndPointAccessAdapter.Interfaces;
+using AdapterContracts = BrideVik.EndPointAccessAdapter.Interfaces;
 
 namespace BrideVik.Tests.Adapters.Base
 {
@@ -11,7 +11,7 @@ namespace BrideVik.Tests.Adapters.Base
 
     public class AdapterBaseTests
     {
-        private sealed class Support : Contracts.IEndPointAccessSupport
+        private sealed class Support : AdapterContracts.IEndPointAccessSupport
         {
             public DataPointIdentificationType GetDataPointIdentificationType() => DataPointIdentificationType.Address;
             public System.Collections.Generic.IEnumerable<OnlineNamedParameterDescription> GetParameterDescriptions(IEndPointAdapterFeedbackContext context) => null;
@@ -22,14 +22,14 @@ namespace BrideVik.Tests.Adapters.Base
         {
             public int AdaptersCreated;
             protected override IEndPointAccessAdapter CreateEndPointAccessAdapter() { AdaptersCreated++; return null; }
-            protected override Contracts.IEndPointAccessSupport CreateEndPointAccessSupport() => new Support();
+            protected override AdapterContracts.IEndPointAccessSupport CreateEndPointAccessSupport() => new Support();
         }
 
         [Fact]
         public void GetServiceServesInterfacesByName()
         {
             var adapter = new TestAdapter();
-            var support = adapter.GetService(typeof(Contracts.IEndPointAccessSupport));
+            var support = adapter.GetService(typeof(AdapterContracts.IEndPointAccessSupport));
             Assert.IsType<Support>(support);
             Assert.Same(support, adapter.GetService(typeof(IEndPointAccessSupport)));
             Assert.Same(adapter, adapter.GetService(typeof(IDataPointContextSupport)));

@@ -2,18 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System.Xml.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndPointAdapter;
 using TwinCAT.Ads;
 using Xunit;
 
 namespace BrideVik.Tests.Beckhoff
 {
-    public class BeckhoffAdapterTests
+    public class BeckhoffAdapterTests : IDisposable
     {
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
         private const string NetId = "127.0.0.1.1.1";
         private const long Group = 0x4020;
         private readonly AdsDevice m_Plc;
@@ -40,29 +40,30 @@ namespace BrideVik.Tests.Beckhoff
             public string LanguageId => "en";
         }
 
-        // The build lays the adapter out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Beckhoff.
-        private static string GetAdapterDirectory([CallerFilePath] string thisFile = null) =>
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Beckhoff.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
             Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
 #if DEBUG
                 "Debug",
 #else
                 "Release",
 #endif
-                "EndPoint Adapters", "Beckhoff");
+                "EndPoint Adapters");
 
-        // Creates the adapter the way the host does: descriptor XML -> description provider -> adapter type.
-        private static IServiceProvider CreateAdapter()
+        public void Dispose() => m_Service.Dispose();
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
+        private LoadedEndPointAdapter Load()
         {
-            var directory = GetAdapterDirectory();
-            var root = XDocument.Load(Path.Combine(directory, "EndPointAdapterDescription.xml")).Root;
-            var providerType = Assembly.LoadFrom(Path.Combine(directory, (string)root.Attribute("assemblyName"))).GetType((string)root.Attribute("className"));
-            var provider = (IEndPointAdapterDescriptionProvider)Activator.CreateInstance(providerType);
-            return (IServiceProvider)Activator.CreateInstance(provider.GetAdapterDescription().AdapterType);
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("A97082D4-BF67-4439-819F-3DA0C61CEBC7"));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            return loaded;
         }
 
-        private static IEndPointAccessAdapter Connect(IServiceProvider adapter, string address = NetId)
+        private IEndPointAccessAdapter Access(string address = NetId)
         {
-            var access = (IEndPointAccessAdapter)adapter.GetService(typeof(IEndPointAccessAdapter));
+            var access = Load().CreateEndPointAccessAdapter();
             access.Initialize(address, new[] { new OnlineNamedParameter("IpPort", "851"), new OnlineNamedParameter("TimeoutMilliseconds", "1000") });
             return access;
         }
@@ -88,14 +89,14 @@ namespace BrideVik.Tests.Beckhoff
         [Fact]
         public void DescribesParametersAndChecksAmsNetId()
         {
-            var adapter = CreateAdapter();
-            var support = (IEndPointAccessSupport)adapter.GetService(typeof(IEndPointAccessSupport));
+            var loaded = Load();
+            var support = loaded.EndPointAccessSupport;
             var feedback = new Feedback();
             Assert.Equal(new[] { "IpPort", "TimeoutMilliseconds", "RootSymbolName" },
                 ((IParametersSupport)support).GetParameterDescriptions(feedback).Select(a => a.Name));
             Assert.Equal(DataPointIdentificationType.Name, support.GetDataPointIdentificationType());
 
-            var addressSupport = (IAddressSupport)((IServiceProvider)support).GetService(typeof(IAddressSupport));
+            var addressSupport = loaded.AddressSupport;
             Assert.True(addressSupport.IsAddressOkay(feedback, NetId));
             Assert.Empty(feedback.Messages);
             Assert.False(addressSupport.IsAddressOkay(feedback, "127.0.0.1"));
@@ -116,7 +117,7 @@ namespace BrideVik.Tests.Beckhoff
             m_Plc.Write(Group, 46, Bytes("Lüfter", 22, Encoding.Unicode));
             m_Plc.Write(Group, 68, new byte[] { 1, 0, 2, 0, 3, 0, 4, 0 });
 
-            var access = Connect(CreateAdapter());
+            var access = Access();
             var connect = access.Connect();
             Assert.True(connect.IsSucceeded, connect.ErrorMessage);
             Assert.True(access.IsConnected);
@@ -142,7 +143,7 @@ namespace BrideVik.Tests.Beckhoff
         {
             m_Plc.Write(Group, 4, BitConverter.GetBytes(5));
             m_Plc.Write(Group, 68, new byte[] { 10, 0, 20, 0, 30, 0, 40, 0 });
-            var access = Connect(CreateAdapter());
+            var access = Access();
             Assert.True(access.Connect().IsSucceeded);
             var tables = (IDataTableEndPointAccess)((IServiceProvider)access).GetService(typeof(IDataTableEndPointAccess));
 
@@ -168,7 +169,7 @@ namespace BrideVik.Tests.Beckhoff
         [Fact]
         public void UnknownSymbolAndMissingTargetGiveErrors()
         {
-            var access = Connect(CreateAdapter());
+            var access = Access();
             Assert.True(access.Connect().IsSucceeded);
             var values = Read(access, "MAIN.nCount", "MAIN.nMissing", "MAIN.aValues[9]");
             Assert.Equal(DataPointAccessState.Valid, values[0].AccessState);
@@ -176,7 +177,7 @@ namespace BrideVik.Tests.Beckhoff
             Assert.Equal("Symbol not found", values[1].ErrorMessage);
             Assert.Equal(DataPointAccessState.Error, values[2].AccessState);
 
-            var noTarget = Connect(CreateAdapter(), "127.0.0.1.1.2");
+            var noTarget = Access("127.0.0.1.1.2");
             Assert.False(noTarget.Connect().IsSucceeded);
         }
     }

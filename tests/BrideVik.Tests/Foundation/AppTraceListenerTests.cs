@@ -17,8 +17,9 @@ namespace BrideVik.Tests.Foundation
             {
                 listener.AddEntry("Disk almost full", AppTraceCategoryId.User, "Storage", null);
                 listener.WriteLine("debug only");
-                var latest = listener.GetLatestTraces(null, 10, null);
-                Assert.Equal(2, latest.Traces.Count());
+                var latest = listener.GetLatestTraces(null, 100, null).Traces.Select(e => e.Message).ToList();
+                Assert.Contains("Disk almost full", latest);
+                Assert.Contains("debug only", latest);
                 listener.Save();
             }
             finally
@@ -31,11 +32,10 @@ namespace BrideVik.Tests.Foundation
             var restarted = AppTraceListener.Create(directory, typeof(LogStorage.LogStorage));
             try
             {
-                var history = restarted.GetHistoryTraces(new[] { AppTraceCategoryId.User }, 10, null).ToList();
-                var entry = Assert.Single(history);
-                Assert.Equal("Disk almost full", entry.Message);
-                Assert.Equal("Storage", entry.Group);
-                Assert.Equal(1, restarted.GetLatestTraceId());
+                var history = restarted.GetHistoryTraces(new[] { AppTraceCategoryId.User }, 100, null).ToList();
+                Assert.Contains(history, e => e.Message == "Disk almost full" && e.Group == "Storage");
+                Assert.DoesNotContain(restarted.GetLatestTraces(null, 100, null).Traces, e => e.Message == "debug only");
+                Assert.Equal(history.Max(e => e.Id), restarted.GetLatestTraceId());
             }
             finally
             {

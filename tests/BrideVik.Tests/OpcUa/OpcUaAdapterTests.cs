@@ -1,8 +1,10 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using BrideVik.EndPointAdapter;
 using System.Collections.Generic;
 using System.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
-using BrideVik.EndPointAccessAdapter.OpcUa;
 using Opc.UaFx;
 using Xunit;
 
@@ -10,6 +12,28 @@ namespace BrideVik.Tests.OpcUa
 {
     public class OpcUaAdapterTests : IDisposable
     {
+        private const string AdapterGuid = "5B0E2C71-8F3A-4D6B-9C2E-41A7D3F0B6E8";
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/<folder>.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
+            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters");
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
+        private IEndPointAccessAdapter CreateAccessAdapter()
+        {
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(AdapterGuid));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            return loaded.CreateEndPointAccessAdapter();
+        }
+
         private const string ServerAddress = "opc.tcp://127.0.0.1:48401";
         private readonly OpcNodeSpace m_Server;
 
@@ -23,12 +47,15 @@ namespace BrideVik.Tests.OpcUa
             m_Server.SetValue("Plant/Tank1/Temperature", 22.0, DateTime.UtcNow.AddTicks(1));
         }
 
-        public void Dispose() => m_Server.Stop();
-
-        private static IEndPointAccessAdapter CreateConnectedAdapter(string address = ServerAddress)
+        public void Dispose()
         {
-            var adapter = (IServiceProvider)new OpcUaAdapter();
-            var access = (IEndPointAccessAdapter)adapter.GetService(typeof(IEndPointAccessAdapter));
+            m_Server.Stop();
+            m_Service.Dispose();
+        }
+
+        private IEndPointAccessAdapter CreateConnectedAdapter(string address = ServerAddress)
+        {
+            var access = CreateAccessAdapter();
             access.Initialize(address, new[] { new OnlineNamedParameter("NodeAddressingMode", "DisplayName"), new OnlineNamedParameter("Timeout", "2000") });
             return access;
         }

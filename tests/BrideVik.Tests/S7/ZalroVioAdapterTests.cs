@@ -2,18 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System.Xml.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndPointAdapter;
 using S7.Net;
 using Xunit;
 
 namespace BrideVik.Tests.S7
 {
-    public class ZalroVioAdapterTests
+    public class ZalroVioAdapterTests : IDisposable
     {
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
         private const string Ip = "127.0.0.1";
         private readonly byte[] m_Db100;
         private readonly byte[] m_Markers;
@@ -33,29 +33,30 @@ namespace BrideVik.Tests.S7
             public string LanguageId => "en";
         }
 
-        // The build lays the adapter out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/ZalroVio.
-        private static string GetAdapterDirectory([CallerFilePath] string thisFile = null) =>
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/ZalroVio.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
             Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
 #if DEBUG
                 "Debug",
 #else
                 "Release",
 #endif
-                "EndPoint Adapters", "ZalroVio");
+                "EndPoint Adapters");
 
-        // Creates the adapter the way the host does: descriptor XML -> description provider -> adapter type.
-        private static IServiceProvider CreateAdapter()
+        public void Dispose() => m_Service.Dispose();
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
+        private LoadedEndPointAdapter Load()
         {
-            var directory = GetAdapterDirectory();
-            var root = XDocument.Load(Path.Combine(directory, "EndPointAdapterDescription.xml")).Root;
-            var providerType = Assembly.LoadFrom(Path.Combine(directory, (string)root.Attribute("assemblyName"))).GetType((string)root.Attribute("className"));
-            var provider = (IEndPointAdapterDescriptionProvider)Activator.CreateInstance(providerType);
-            return (IServiceProvider)Activator.CreateInstance(provider.GetAdapterDescription().AdapterType);
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("AADA0337-6008-4561-9DD7-A69CB2A63177"));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            return loaded;
         }
 
-        private static IEndPointAccessAdapter Connect(string rack = "0", string slot = "1")
+        private IEndPointAccessAdapter Access(string rack = "0", string slot = "1")
         {
-            var access = (IEndPointAccessAdapter)CreateAdapter().GetService(typeof(IEndPointAccessAdapter));
+            var access = Load().CreateEndPointAccessAdapter();
             access.Initialize(Ip, new[]
             {
                 new OnlineNamedParameter("PLC", "S71200"), new OnlineNamedParameter("RACK", rack),
@@ -87,18 +88,18 @@ namespace BrideVik.Tests.S7
         [Fact]
         public void DescribesParametersAndChecksAddresses()
         {
-            var adapter = CreateAdapter();
+            var loaded = Load();
             var feedback = new Feedback();
-            var support = (IEndPointAccessSupport)adapter.GetService(typeof(IEndPointAccessSupport));
+            var support = loaded.EndPointAccessSupport;
             var parameters = ((IParametersSupport)support).GetParameterDescriptions(feedback).ToList();
             Assert.Equal(new[] { "PLC", "RACK", "SLOT", "TIMEOUT" }, parameters.Select(a => a.Name));
             Assert.Contains(parameters[0].StandardValues, a => a.Value == "S71500");
 
-            var addressSupport = (IAddressSupport)((IServiceProvider)support).GetService(typeof(IAddressSupport));
+            var addressSupport = loaded.AddressSupport;
             Assert.True(addressSupport.IsAddressOkay(feedback, Ip));
             Assert.False(addressSupport.IsAddressOkay(feedback, "PLC-1"));
 
-            var dataPointSupport = (IDataPointSupport)adapter.GetService(typeof(IDataPointSupport));
+            var dataPointSupport = loaded.DataPointSupport;
             Assert.True(dataPointSupport.IsAddressOkay(feedback, "DB100:1:INT"));
             Assert.True(dataPointSupport.IsAddressOkay(feedback, "M:3.2:BOOL"));
             Assert.False(dataPointSupport.IsAddressOkay(feedback, "DB100:1"));
@@ -110,10 +111,10 @@ namespace BrideVik.Tests.S7
         [Fact]
         public void ConnectChecksRackAndSlot()
         {
-            var wrongSlot = Connect(slot: "2");
+            var wrongSlot = Access(slot: "2");
             Assert.False(wrongSlot.Connect().IsSucceeded);
             Assert.False(wrongSlot.IsConnected);
-            var access = Connect();
+            var access = Access();
             var result = access.Connect();
             Assert.True(result.IsSucceeded, result.ErrorMessage);
             Assert.True(access.IsConnected);
@@ -129,7 +130,7 @@ namespace BrideVik.Tests.S7
             Put(10, BitConverter.GetBytes(0.125));
             new byte[] { 10, 4, (byte)'P', (byte)'u', (byte)'m', (byte)'p' }.CopyTo(m_Db100, 20);
             new byte[] { 0, 1, 0, 2, 0, 3, 0, 4 }.CopyTo(m_Db100, 40);
-            var access = Connect();
+            var access = Access();
             Assert.True(access.Connect().IsSucceeded);
 
             var addresses = new[] { "M:3.2:BOOL", "DB100:0:INT", "DB100:2:DINT", "DB100:6:REAL", "DB100:10:LREAL", "DB100:20:STRING[10]" };
@@ -152,7 +153,7 @@ namespace BrideVik.Tests.S7
         {
             new byte[] { 0, 10, 0, 20, 0, 30, 0, 40 }.CopyTo(m_Db100, 40);
             Put(2, BitConverter.GetBytes(5));
-            var access = Connect();
+            var access = Access();
             Assert.True(access.Connect().IsSucceeded);
             var tables = (IDataTableEndPointAccess)((IServiceProvider)access).GetService(typeof(IDataTableEndPointAccess));
 
@@ -172,7 +173,7 @@ namespace BrideVik.Tests.S7
         [Fact]
         public void UnknownAddressGivesErrorResult()
         {
-            var access = Connect();
+            var access = Access();
             Assert.True(access.Connect().IsSucceeded);
             var values = Read(access, "DB100:0:INT", "DB999:0:INT", "DB100:62:DINT", "Q:0:INT");
             Assert.Equal(DataPointAccessState.Valid, values[0].AccessState);

@@ -1,21 +1,48 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using BrideVik.EndPointAdapter;
 using System.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
-using BrideVik.EndPointAccessAdapter.StandardWebHttp;
 using Xunit;
 
 namespace BrideVik.Tests.Web
 {
     public class StandardWebHttpAdapterTests : IDisposable
     {
+        private const string AdapterGuid = "C3F1A9D2-6B4E-4F0A-8E7D-2A5B9C1D3E4F";
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/<folder>.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
+            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters");
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
+        private IEndPointAccessAdapter CreateAccessAdapter()
+        {
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(AdapterGuid));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            return loaded.CreateEndPointAccessAdapter();
+        }
+
         private readonly WebEndPointServer m_Server = new WebEndPointServer();
 
-        public void Dispose() => m_Server.Dispose();
+        public void Dispose()
+        {
+            m_Server.Dispose();
+            m_Service.Dispose();
+        }
 
         private IEndPointAccessAdapter Connect(params OnlineNamedParameter[] parameters)
         {
-            var adapter = (IServiceProvider)new StandardWebHttpAdapter();
-            var access = (IEndPointAccessAdapter)adapter.GetService(typeof(IEndPointAccessAdapter));
+            var access = CreateAccessAdapter();
             access.Initialize("127.0.0.1", parameters.Concat(new[] { new OnlineNamedParameter("Port", m_Server.Port.ToString()), new OnlineNamedParameter("TimeoutMilliseconds", "3000") }).ToArray());
             var result = access.Connect();
             Assert.True(result.IsSucceeded, result.ErrorMessage);
@@ -49,8 +76,7 @@ namespace BrideVik.Tests.Web
         [Fact]
         public void CustomProtocolWrongNamespaceGivesActionNotFound()
         {
-            var adapter = (IServiceProvider)new StandardWebHttpAdapter();
-            var access = (IEndPointAccessAdapter)adapter.GetService(typeof(IEndPointAccessAdapter));
+            var access = CreateAccessAdapter();
             access.Initialize("127.0.0.1", new[] { new OnlineNamedParameter("Port", m_Server.Port.ToString()), new OnlineNamedParameter("HttpNamespace", "wrong") });
             var result = access.Connect();
             Assert.False(result.IsSucceeded);

@@ -1,6 +1,9 @@
 using System;
+using System.Linq;
+using System.IO;
+using System.Runtime.CompilerServices;
+using BrideVik.EndPointAdapter;
 using BrideVik.EndPointAccessAdapter.Interfaces;
-using BrideVik.EndpointAccessAdapter.WindowsApplication;
 using BrideVik.EndpointAccessAdapter.WindowsApplication.Library;
 using Xunit;
 
@@ -11,6 +14,28 @@ namespace BrideVik.Tests.WindowsApplication
     /// </summary>
     public class WindowsApplicationAdapterTests : IDisposable
     {
+        private const string AdapterGuid = "8E4D2B6A-1C3F-4A5E-9B7D-0F2E4C6A8B1D";
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/<folder>.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
+            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters");
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
+        private IEndPointAccessAdapter CreateAccessAdapter()
+        {
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(AdapterGuid));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            return loaded.CreateEndPointAccessAdapter();
+        }
+
         private readonly string m_Channel = "Test" + Guid.NewGuid().ToString("N");
         private readonly ApplicationDataPoints m_Application;
 
@@ -22,12 +47,15 @@ namespace BrideVik.Tests.WindowsApplication
             m_Application.RegisterDataTableDataPoint("Log", DataPointAccessMode.Read, new[] { new[] { "08:00", "on" }, new[] { "09:00", "off" } });
         }
 
-        public void Dispose() => m_Application.Dispose();
+        public void Dispose()
+        {
+            m_Application.Dispose();
+            m_Service.Dispose();
+        }
 
         private IEndPointAccessAdapter CreateAdapter(string channel)
         {
-            var adapter = (IServiceProvider)new WindowsApplicationAdapter();
-            var access = (IEndPointAccessAdapter)adapter.GetService(typeof(IEndPointAccessAdapter));
+            var access = CreateAccessAdapter();
             access.Initialize("localhost", new[] { new OnlineNamedParameter("ChannelName", channel), new OnlineNamedParameter("TimeoutMilliseconds", "5000") });
             return access;
         }

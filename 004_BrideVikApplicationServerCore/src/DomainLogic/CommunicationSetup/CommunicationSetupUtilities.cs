@@ -288,7 +288,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
     {
       try
       {
-        using (var client = new GatewayServiceClient(SettingsWebServiceContext.Create(), null))
+        using (var client = new GatewayServiceClient(SettingsWebServiceContext.Create()))
         using (var cancellationTokenSource = new CancellationTokenSource(timeoutInMilliseconds))
         {
           return await client.IsReachableAsync(domainName, gatewayName, password, null, cancellationTokenSource.Token);

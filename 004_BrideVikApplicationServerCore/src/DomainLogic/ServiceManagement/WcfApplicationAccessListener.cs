@@ -355,7 +355,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 				if (String.IsNullOrEmpty(unprotectedPassword))
 					return null;
 
-				using (var client = new GatewayServiceClient(SettingsWebServiceContext.Create(), null))
+				using (var client = new GatewayServiceClient(SettingsWebServiceContext.Create()))
 				{
 					var request = new GetGatewayRelayInfoRequest()
 					{
