@@ -8,11 +8,9 @@ using BrideVik.Admin;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup;
-using BrideVik.ApplicationServer.Core.DomainLogic.Configuration;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 using BrideVik.ApplicationServer.Core.WcfServices;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Interfaces.Data;
 using System.Diagnostics;
 using System.Windows;
 using System.IO;
@@ -27,7 +25,6 @@ using BrideVik.LogStorage;
 using BrideVik.SimpleAppTraceStorage;
 using BrideVik.Settings;
 using BrideVik.Web.Interfaces;
-using BrideVik.Web.Interfaces.Data;
 
 namespace BrideVik.ApplicationServer.Core
 {
@@ -624,7 +621,7 @@ namespace BrideVik.ApplicationServer.Core
 			try
 			{
 				var environmentService = new EnvironmentService();
-				var path = AppTracePersistence.GetFullPath(environmentService.DataDirectory, TraceFileType.Binary);
+				var path = AppTracePersistence.GetFullPath(environmentService.DataDirectory, TraceFileType.Xml);
 				if (!File.Exists(path))
 				{
 					return;

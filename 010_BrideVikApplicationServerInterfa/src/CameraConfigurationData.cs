@@ -5,5 +5,7 @@ namespace BrideVik.ApplicationServer.Interfaces
   [DataContract]
   public class CameraConfigurationData
   {
+    [DataMember]
+    public CameraSourceDescription[] CameraSources { get; set; }
   }
 }

@@ -20,6 +20,8 @@ namespace BrideVik.ApplicationServer.Interfaces
     [DataMember]
     public bool IsHiddenInLegend { get; set; }
     [DataMember]
+    public VisibilityDescription VisibilityDescription { get; set; }
+    [DataMember]
     public string NumberFormat { get; set; }
     [DataMember]
     public string NumberFormatDataPoint { get; set; }

@@ -9,5 +9,7 @@ namespace BrideVik.ApplicationServer.Interfaces
     public long ClassId { get; set; }
     [DataMember]
     public string TextId { get; set; }
+    [DataMember]
+    public int Priority { get; set; }
   }
 }

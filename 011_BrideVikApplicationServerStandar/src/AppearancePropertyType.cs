@@ -35,5 +35,11 @@ namespace BrideVik.ApplicationServer.Standard
         Shadow,
         RestrictedInputMode,
         RestrictedInputHatchingColor,
+
+        BorderStyleAppearanceMode,
+        MarginAppearanceMode,
+        ImageAppearanceMode,
+        ImagePositionAppearanceMode,
+        OrientationAppearanceMode,
     }
 }

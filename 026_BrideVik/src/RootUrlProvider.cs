@@ -12,5 +12,13 @@ namespace BrideVik
       {
          get { return @"https://www.hmi-vendor.example"; }
       }
+
+      /// <summary>
+      /// Base address of the product's web site: documentation and software version infos.
+      /// </summary>
+      public static string UnifiedEBaseUrl
+      {
+         get { return @"https://www.unified-e.example"; }
+      }
    }
 }

@@ -132,14 +132,14 @@ namespace BrideVik
         {
             string caption = TextService.UiInstance.GetText("SharedControls.ApplicationUpdater.DownloadUpdate.Title").Text;
             string msg = TextService.UiInstance.GetText("SharedControls.ApplicationUpdater.NewUpdateAvailable.UpdateCanceled").Text;
-            FeedbackDialog.ShowMessage(caption, msg, FeedbackType.Information, owner);
+            FeedbackDialog.ShowMessage(caption, msg, FeedbackType.Info, owner);
         }
 
         public static void ShowNoUpdateAvailableMessageBox(Window owner = null)
         {
             string caption = TextService.UiInstance.GetText("SharedControls.ApplicationUpdater.CheckForUpdate.Title").Text;
             string msg = TextService.UiInstance.GetText("SharedControls.ApplicationUpdater.NewUpdateAvailable.NoNewVersionAvailable").Text;
-            FeedbackDialog.ShowMessage(caption, msg, FeedbackType.Ok, owner);
+            FeedbackDialog.ShowMessage(caption, msg, FeedbackType.Info, owner);
         }
 
         public static void ShowCheckForUpdateErrorMessageBox(Window owner = null)

@@ -13,7 +13,7 @@ namespace BrideVik
 		/// </summary>
 		public QuestionResult ShowQuestionMessage(string title, string message, bool allowCancel)
 		{
-			return FeedbackDialog.ShowQuestionMessage(title, message, allowCancel, FeedbackType.WarningNoAndCancelButton);
+			return FeedbackDialog.ShowQuestionMessage(title, message, allowCancel, FeedbackType.Warning);
 		}
 		
 		public void ShowInfoMessage(string title, string message)

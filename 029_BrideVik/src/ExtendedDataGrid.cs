@@ -930,7 +930,7 @@ namespace BrideVik
             if (listObject != null)
             {
                 // a string value has been set, but the object is no read/write object, match it
-                if (listObject.ListObjectType != ListObjectType.ReadWriteObject)
+                if (listObject.ListObjectType != ListObjectType.Normal)
                 {
                     return true;
                 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using SkiaSharp.Views.WPF;
-using BrideVik.Shared.ImageResources;
 
 namespace BrideVik
 {

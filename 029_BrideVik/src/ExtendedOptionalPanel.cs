@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using BrideVik.Shared.ImageResources;
 
 namespace BrideVik
 {

@@ -284,7 +284,7 @@ namespace BrideVik
                                     break;
                                 }
                                 case ScrollViewerMode.Vertically:
-                                case ScrollViewerMode.Fully:
+                                case ScrollViewerMode.HorizontallyAndVertically:
                                 {
                                     var currentContentPresenter = value as ContentPresenter;
                                     // If the child is already a scroll viewer, nothing changes, so

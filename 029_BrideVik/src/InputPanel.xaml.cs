@@ -159,7 +159,7 @@ namespace BrideVik
           comboBox.IsReadOnly = isReadOnly;
           comboBox.IsEnabled = !isReadOnly;
         }
-        else if (modelObject != null && description.DataInputType == DataInputType.Normal
+        else if (modelObject != null && description.DataInputType == DataInputType.Text
           && modelObject.GetType().GetProperty(description.PropertyName).PropertyType == typeof(bool))
         {
           var checkBox = new CheckBox();

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.ComponentModel;
 using System.Windows.Documents;
+using System.Windows.Controls.Primitives;
 
 namespace BrideVik
 {

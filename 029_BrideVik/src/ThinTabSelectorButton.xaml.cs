@@ -103,7 +103,7 @@ namespace BrideVik
 			else
 			{
 				double shrinkBottomAmount = 0; 
-				if (selector.StyleType == ThinTabSelectorStyleType.FilledStyle)
+				if (selector.StyleType == ThinTabSelectorStyleType.BlockSyle)
 				{
 					// Filled style lifts unselected tabs off the strip line by the button gap plus
 					// the line thickness, so a gap of 2 and a line of 1 makes the tab 3 shorter.

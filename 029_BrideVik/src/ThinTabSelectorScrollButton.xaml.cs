@@ -100,7 +100,7 @@ namespace BrideVik
       double bottomMargin = 0;
       // Only the angled style lifts the border, by the gap plus the line thickness, to keep it off
       // the horizontal line.
-      if (tabSelector.StyleType == ThinTabSelectorStyleType.AngledCorners)
+      if (tabSelector.StyleType == ThinTabSelectorStyleType.BlockSyle)
       {
         bottomMargin = tabSelector.DistanceBetweenTabButtons + tabSelector.HorizontalLineThickness;
       }

@@ -6,17 +6,10 @@ using BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 using BrideVik.ApplicationServer.Core.DomainLogic.AccessControl;
-using BrideVik.ApplicationServer.Core.DomainLogic.ServiceClient;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement.Interfaces;
-using BrideVik.ApplicationServer.Core.DomainLogic.Shared;
-using BrideVik.ApplicationServer.Shared;
 using BrideVik.EndPointAdapter;
-using BrideVik.LicenseManagement.Interfaces;
 using BrideVik.Settings;
-using BrideVik.Shared.Standard;
 using BrideVik.Shared.Portable;
-using BrideVik.ApplicationServer.Core.DomainLogic.DeviceAccess;
-using BrideVik.ApplicationServer.Core.DomainLogic.Notification;
 using BrideVik.Web.Interfaces;
 
 namespace BrideVik.ApplicationServer.Core.DomainLogic

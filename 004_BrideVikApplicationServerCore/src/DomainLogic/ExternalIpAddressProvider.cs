@@ -10,7 +10,6 @@ using DeepEqual.Syntax;
 using BrideVik.Settings;
 using BrideVik.Web.Interfaces;
 
-using BrideVik.ApplicationServer.Interfaces.Data;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMapping;
@@ -195,7 +194,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
         {
             var operationMode = m_CurrentOperationModeValue.GetValue<GatewayOperationMode>();
             // Outside port forwarding the address is cleared without any network query.
-            if (operationMode != GatewayOperationMode.PortForwarding)
+            if (operationMode != GatewayOperationMode.DirectUpnp)
             {
                 SetGatewayInfo(null, ExternalIpAddressProviderState.NotNeeded);
                 return;

@@ -11,11 +11,9 @@ using System.ComponentModel;
 using System.IO;
 
 using BrideVik.Settings;
-using BrideVik.ApplicationServer.Interfaces.Data;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 
 using BrideVik.Web.Interfaces;
-using BrideVik.ApplicationServer.Interfaces.Data.License;
 using BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 
@@ -130,7 +128,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
         /// </summary>
         public bool IsLicenseUsable()
         {
-            if (m_ServerLicenseState == ServerLicenseState.Ok)
+            if (m_ServerLicenseState == ServerLicenseState.Succeeded)
             {
                 return true;
             }
@@ -191,26 +189,26 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                         }
                         else if (currentUsersCount > serverLicenseInfo.MaxUsersCount)
                         {
-                            m_ServerLicenseState = ServerLicenseState.TooManyUser;
+                            m_ServerLicenseState = ServerLicenseState.TooManyUsers;
                         }
-                        else if (serverLicenseInfo.LicenseFeatureType != LicenseFeatureType.Plant
-                            && GatewayOperationMode.Client == currentOperationMode)
+                        else if (serverLicenseInfo.LicenseFeatureType != LicenseFeatureType.RelayMode
+                            && GatewayOperationMode.Relay == currentOperationMode)
                         {
-                            m_ServerLicenseState = ServerLicenseState.InvalidFeature;
+                            m_ServerLicenseState = ServerLicenseState.RelayNotSupported;
                         }
-                        else if (m_IsOfflineServerLoginValue.GetValue<bool>() && currentOperationMode != GatewayOperationMode.Standalone) // offline System
+                        else if (m_IsOfflineServerLoginValue.GetValue<bool>() && currentOperationMode != GatewayOperationMode.OfflineServer) // offline System
                         {
-                            m_ServerLicenseState = ServerLicenseState.InvalidOfflineMode;
+                            m_ServerLicenseState = ServerLicenseState.OnlyOfflineServerModeAllowed;
                         }
-                        else if (!m_IsOfflineServerLoginValue.GetValue<bool>() && currentOperationMode == GatewayOperationMode.Standalone) // online System
+                        else if (!m_IsOfflineServerLoginValue.GetValue<bool>() && currentOperationMode == GatewayOperationMode.OfflineServer) // online System
                         {
-                            m_ServerLicenseState = ServerLicenseState.InvalidOnlineMode;
+                            m_ServerLicenseState = ServerLicenseState.OfflineServerLoginRequired;
                         }
                         else if (serverLicenseInfo.ServiceExpiresOn.HasValue && serverLicenseInfo.ServiceExpiresOn.Value < DateTime.UtcNow)
                         {
                             if (m_AreLicenseInfosRequestedFromServerWhenExpired)
                             {
-                                m_ServerLicenseState = ServerLicenseState.Expired;
+                                m_ServerLicenseState = ServerLicenseState.LicenseExpired;
                             }
                             else
                             {
@@ -221,17 +219,17 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                         }
                         else
                         {
-                            m_ServerLicenseState = ServerLicenseState.Ok;
+                            m_ServerLicenseState = ServerLicenseState.Succeeded;
                         }
                     }
                     else
                     {
                         // A non-subscription licence is valid only in Standalone mode, whatever
                         // the counts are.
-                        ServerLicenseState newState = ServerLicenseState.Ok;
-                        if (m_CurrentOperationModeValue.GetValue<GatewayOperationMode>() != GatewayOperationMode.Standalone)
+                        ServerLicenseState newState = ServerLicenseState.Succeeded;
+                        if (m_CurrentOperationModeValue.GetValue<GatewayOperationMode>() != GatewayOperationMode.OfflineServer)
                         {
-                            newState = ServerLicenseState.InvalidMode;
+                            newState = ServerLicenseState.OnlyOfflineModeSupportedByLicense;
                         }
                         m_ServerLicenseState = newState;
                     }
@@ -296,7 +294,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
             var operationMode = m_CurrentOperationModeValue.GetValue<GatewayOperationMode>();
 
             // An offline Standalone system never asks the server.
-            bool isServerLicenseStateOk_Offline = isOfflineServerLogin && (operationMode == GatewayOperationMode.Standalone);
+            bool isServerLicenseStateOk_Offline = isOfflineServerLogin && (operationMode == GatewayOperationMode.OfflineServer);
 
             var license = m_LoginManager.ServerLicenseInfo;
             if (!isServerLicenseStateOk_Offline && license != null)

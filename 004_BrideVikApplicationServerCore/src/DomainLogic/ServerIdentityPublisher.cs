@@ -77,7 +77,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
             // special case: as we are always offline, no further event will be signalled. Therefore we set the state on ourselves here.
             if (IsOffline())
             {
-                m_ServerIdentityPublisherState = ServerIdentityPublisherState.OfflineMode;
+                m_ServerIdentityPublisherState = ServerIdentityPublisherState.PublishNotRequired;
             }
         }
 
@@ -118,13 +118,13 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
             }
 
             BrideVik.Web.Interfaces.GatewayIdentityInfo gatewayIdentityInfo = new BrideVik.Web.Interfaces.GatewayIdentityInfo();
-            if (gatewayOperationMode != GatewayOperationMode.Cloud)
+            if (gatewayOperationMode != GatewayOperationMode.Relay)
             {
                 gatewayIdentityInfo.LocalIpAddress = serverAddressInfo.LocalIpAddress;
                 gatewayIdentityInfo.LocalComputerName = serverAddressInfo.LocalComputerName;
                 gatewayIdentityInfo.LocalPort = serverAddressInfo.LocalPort;
             }
-            if (gatewayOperationMode == GatewayOperationMode.OnPremismisWithOutgoignService || gatewayOperationMode == GatewayOperationMode.OnPremismisWithPortForward)
+            if (gatewayOperationMode == GatewayOperationMode.DirectManual || gatewayOperationMode == GatewayOperationMode.DirectUpnp)
             {
                 gatewayIdentityInfo.PublicAddress = serverAddressInfo.PublicAddress;
                 gatewayIdentityInfo.PublicPort = serverAddressInfo.PublicPort;
@@ -151,11 +151,11 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
             if (IsOffline())
             {
                 ClearCancellationTokenSource(source);
-                SetServerIdentityPublisherState(ServerIdentityPublisherState.OfflineMode);
+                SetServerIdentityPublisherState(ServerIdentityPublisherState.PublishNotRequired);
                 return;
             }
 
-            SetServerIdentityPublisherState(ServerIdentityPublisherState.InProgress);
+            SetServerIdentityPublisherState(ServerIdentityPublisherState.Publishing);
             System.Threading.Tasks.Task.Run(async () =>
             {
                 try
@@ -216,7 +216,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                             m_LastGatewayName = gatewayName;
                             m_PublishedGatewayIdentityInfo = gatewayIdentityInfo;
 
-                            SetServerIdentityPublisherState(ServerIdentityPublisherState.Succeeded);
+                            SetServerIdentityPublisherState(ServerIdentityPublisherState.Published);
                             AppTracer.WriteLine("PerformPublishing: Succeeded");
                         }
                         else
@@ -236,7 +236,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                     // the state just set.
                     if (IsOffline())
                     {
-                        SetServerIdentityPublisherState(ServerIdentityPublisherState.OfflineMode);
+                        SetServerIdentityPublisherState(ServerIdentityPublisherState.PublishNotRequired);
                         return;
                     }
                 }
@@ -298,21 +298,21 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
 
                         if (IsOffline())
                         {
-                            SetServerIdentityPublisherState(ServerIdentityPublisherState.OfflineMode);
+                            SetServerIdentityPublisherState(ServerIdentityPublisherState.PublishNotRequired);
                             return;
                         }
 
                         // check if we are connected first to a server. Break if we don't.
-                        if (m_ConnectivityManager.ServerConnectivityState != ServerConnectivityState.Connected)
+                        if (m_ConnectivityManager.ServerConnectivityState != ServerConnectivityState.ConnectedToInternet)
                         {
-                            SetServerIdentityPublisherState(ServerIdentityPublisherState.NoServerConnection);
+                            SetServerIdentityPublisherState(ServerIdentityPublisherState.NoInternet);
                             return;
                         }
 
                         // check if we are logged in first to a server. Break if we don't.
-                        if (m_LoginManager.ServerLoginState != ServerLoginState.Loggedin)
+                        if (m_LoginManager.ServerLoginState != ServerLoginState.Succeeded)
                         {
-                            SetServerIdentityPublisherState(ServerIdentityPublisherState.NoServerLogin);
+                            SetServerIdentityPublisherState(ServerIdentityPublisherState.LoginRequired);
                             return;
                         }
 
@@ -320,7 +320,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                         GatewayIdentityInfo gatewayIdentityInfo = this.GetGatewayIdentityInfo();
                         if (gatewayIdentityInfo == null)
                         {
-                            SetServerIdentityPublisherState(ServerIdentityPublisherState.NoActiveAddress);
+                            SetServerIdentityPublisherState(ServerIdentityPublisherState.ServerAddressInfoIncomplete);
                             AppTracer.WriteLine("Server address is null");
                             return;
                         }
@@ -335,7 +335,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                         if (!force && gatewayIdentityInfo.IsDeepEqual(m_PublishedGatewayIdentityInfo) && m_LastDomainName == domainName && m_LastGatewayName == gatewayName)
                         {
                             AppTracer.WriteLine("Publishing not required");
-                            SetServerIdentityPublisherState(ServerIdentityPublisherState.Succeeded);
+                            SetServerIdentityPublisherState(ServerIdentityPublisherState.Published);
                             return;
                         }
 
@@ -371,7 +371,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
         {
             // Every transition to Loggedin forces a republish even when nothing changed. Other
             // login states are not handled here.
-            if (e.PropertyName == nameof(LoginManager.ServerLoginState) && m_LoginManager.ServerLoginState == ServerLoginState.Loggedin)
+            if (e.PropertyName == nameof(LoginManager.ServerLoginState) && m_LoginManager.ServerLoginState == ServerLoginState.Succeeded)
             {
                 PublishIfRequired(force: true);
             }
@@ -398,7 +398,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
         {
             // 1st case: the gateway operation mode is switched off
             GatewayOperationMode gatewayOperationMode = m_SettingsManager.GetSettingValue<GatewayOperationMode>(ServiceSettings.General.GatewayOperationMode);
-            if (gatewayOperationMode == GatewayOperationMode.Off) { return true; }
+            if (gatewayOperationMode == GatewayOperationMode.None) { return true; }
 
             // 2nd case: clients can force us to be offline
             bool isOfflineServerLogin = m_SettingsManager.GetSettingValue<bool>(ServiceSettings.General.IsOfflineServerLogin);
@@ -406,7 +406,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
 
             // 3rd case: we have an offline license
             ServerLicenseInfo serverLicenseInfo = m_LoginManager.ServerLicenseInfo;
-            if (serverLicenseInfo != null && serverLicenseInfo.PeriodUsageType == LicensePeriodUsageType.Offline) { return true; }
+            if (serverLicenseInfo != null && serverLicenseInfo.PeriodUsageType == LicensePeriodUsageType.Perpetual) { return true; }
 
             return false;
         }

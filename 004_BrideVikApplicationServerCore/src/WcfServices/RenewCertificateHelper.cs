@@ -32,7 +32,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
             if (!settingsManager.GetSettingValue<bool>(ServiceSettings.CertificateCreation.IsAutoRenewalEnabled)) return false;
 
             // if renewal is already in progress; indicate no due
-            if (m_CertificateRenewalResultType == CertificateRenewalResultType.InProgress) return false;
+            if (m_CertificateRenewalResultType == CertificateRenewalResultType.RenewingActive) return false;
 
             var clientCertificate = certificateManager.GetClientCertificate();
             if (clientCertificate != null)
@@ -83,7 +83,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
             // Set before the task starts so IsAutoRenewalDue sees InProgress immediately and does
             // not start a second renewal.
-            m_CertificateRenewalResultType = CertificateRenewalResultType.InProgress;
+            m_CertificateRenewalResultType = CertificateRenewalResultType.RenewingActive;
 
             // run in background without awaiting for asynchronous result
             Task.Run(() =>
@@ -106,14 +106,14 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                                 CertificateCreator.CreateAndAddCertificatesForHttps(certificateGuidNew, keyStrength, maxValidInDays);
                             if (certificateNew == null)
                             {
-                                m_CertificateRenewalResultType = CertificateRenewalResultType.CreationFailed;
+                                m_CertificateRenewalResultType = CertificateRenewalResultType.Failed;
                                 return;
                             }
                         }
                         catch (Exception exception)
                         {
                             AppTracer.WriteLine(exception);
-                            m_CertificateRenewalResultType = CertificateRenewalResultType.CreationFailed;
+                            m_CertificateRenewalResultType = CertificateRenewalResultType.Failed;
                             return;
                         }
 
@@ -173,9 +173,9 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                     // replaced; every other finish, including an exception after creation, reports
                     // Successful.
                     if (!cancellationToken.IsCancellationRequested
-                        && (m_CertificateRenewalResultType != CertificateRenewalResultType.CreationFailed)) // do not override result state
+                        && (m_CertificateRenewalResultType != CertificateRenewalResultType.Failed)) // do not override result state
                     {
-                        m_CertificateRenewalResultType = CertificateRenewalResultType.Successful;
+                        m_CertificateRenewalResultType = CertificateRenewalResultType.Succeeded;
                     }
                 }
             });

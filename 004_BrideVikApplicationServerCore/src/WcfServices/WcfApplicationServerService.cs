@@ -3,21 +3,9 @@ using System.ServiceModel;
 using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Core.DomainLogic.AccessControl;
 using BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess;
-using BrideVik.ApplicationServer.Core.DomainLogic.Management.ManagementAction;
-using BrideVik.ApplicationServer.Core.DomainLogic.Management.ManagementEndpointAccess;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.EndPointAccessAdapter.Interfaces;
-using BrideVik.ApplicationServer.Configuration.Interfaces.EntityModel;
-using BrideVik.ApplicationServer.Configuration.Interfaces.EntityModel.Entities;
-using BrideVik.ApplicationServer.Configuration.Interfaces.EntityModel.Entities.DataPoints._Base;
-using BrideVik.ApplicationServer.Configuration.Interfaces.EntityModel.Localization;
-using BrideVik.ApplicationServer.Configuration.Interfaces.EntityModel.Localization.Entities;
-using BrideVik.ApplicationServer.Core.DomainLogic.Configuration;
-using BrideVik.ApplicationServer.Interfaces.WcfRestEndPointAccessModel;
-using BrideVik.Shared.Common.Entities.Recipe.Entities;
-using BrideVik.Shared.Common.Entities.Recipe.Interfaces;
 using BrideVik.Shared.Portable;
-using BrideVik.Shared.Standard;
 using BrideVik.Web.Interfaces;
 
 namespace BrideVik.ApplicationServer.Core.WcfServices

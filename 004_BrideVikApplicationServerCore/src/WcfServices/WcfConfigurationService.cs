@@ -81,7 +81,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public CertificateInfo GetCertificateInfo(CertificateType certificateType)
         {
-            if (certificateType == CertificateType.Client)
+            if (certificateType == CertificateType.ClientCertificate)
             {
                 return CoreServices.CertificateManager.GetClientCertificateInfo();
             }
@@ -631,7 +631,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
         {
             if (CoreServices.CommunicationSetupManager.AreCommunicationSetupsExecuted)
             {
-                return CommunicationSetupsState.Installed;
+                return CommunicationSetupsState.Succeeded;
             }
 
             var communicationSetupStates = CommunicationSetupStatesCreator.GetCommunicationSetupStates(CoreServices.ConnectivityManager, GetGatewayOperationMode(), 
@@ -639,15 +639,15 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
             if (communicationSetupStates.Count == 0 || communicationSetupStates.All(a => a.IsInstalled))
             {
-                return CommunicationSetupsState.NotInstalled;
+                return CommunicationSetupsState.Succeeded;
             }
 
             if (communicationSetupStates.Any(a => a.IsInstalling))
             {
-                return CommunicationSetupsState.Installed;
+                return CommunicationSetupsState.Installing;
             }
 
-            return CommunicationSetupsState.PartiallyInstalled;
+            return CommunicationSetupsState.Failed;
         }
 
 

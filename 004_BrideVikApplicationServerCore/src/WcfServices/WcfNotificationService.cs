@@ -1,6 +1,5 @@
 using BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Interfaces.Data;
 
 namespace BrideVik.ApplicationServer.Core.WcfServices
 {

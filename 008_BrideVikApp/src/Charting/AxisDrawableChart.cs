@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.Shared.Portable;
-using BrideVik.Web.Interfaces.Data;
 
 namespace BrideVik.App.Charting
 {

@@ -15,7 +15,16 @@ namespace BrideVik.App.Charting
 
         public DrawablePosition Location { get; set; } = new DrawablePosition(0, 0);
 
-        public DrawableSize Size => TextExtentInfo?.Size ?? new DrawableSize(0, 0);
+        private DrawableSize m_Size;
+
+        /// <summary>
+        /// The measured extent unless set otherwise.
+        /// </summary>
+        public DrawableSize Size
+        {
+            get => m_Size ?? TextExtentInfo?.Size ?? new DrawableSize(0, 0);
+            set => m_Size = value;
+        }
 
         public double Width => Size.Width;
 

@@ -3,7 +3,6 @@ using System.Threading;
 using BrideVik.App;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
-using BrideVik.Shared.Standard.Diagnosing;
 
 namespace BrideVik.ApplicationServer.Standard.Actions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
-using BrideVik.Shared.Standard.Diagnosing;
 
 namespace BrideVik.ApplicationServer.Standard.Actions
 {

@@ -41,7 +41,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                         accessProtectedObject.ObjectScope = AccessProtectedObjectScope.HmiViewContainer;
 
                         // create a new entry for each reference
-                        foreach (var viewReferenceDescription in allViewReferences.Where(a => a.ReferencedViewId == accessProtectedObject.ObjectId))
+                        foreach (var viewReferenceDescription in allViewReferences.Where(a => a.ViewId == accessProtectedObject.ObjectId))
                         {
                             // Each reference gets its own copy of the granted roles, so a later
                             // change to one entry does not change the others. Null roles stay

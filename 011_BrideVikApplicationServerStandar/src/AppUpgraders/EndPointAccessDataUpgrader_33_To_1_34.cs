@@ -123,7 +123,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                                 // saving.
                                 XmlUtilities.ClearSignature(xmlDocument);
                                 XmlUtilities.SignXml(xmlDocument);
-                                XmlUtilities.SaveSafely(xmlDocument, filename, leaveGZipOpen: false);
+                                XmlUtilities.SaveSafely(xmlDocument, filename);
                             }
                         }
                         catch (Exception e)

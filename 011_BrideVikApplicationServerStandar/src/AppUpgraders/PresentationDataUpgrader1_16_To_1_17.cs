@@ -539,11 +539,11 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
     private ScreenGroupDescription CreateDefaultScreenGroupDescription()
     {
-      var screenGroup = DefaultScreenGroup.GetScreenGroup(DefaultScreenGroup.DefaultScreenGroupType.Group1);
+      var screenGroup = DefaultScreenGroup.GetScreenGroup(DefaultScreenGroup.DefaultScreenGroupType.Mobile);
       return new ScreenGroupDescription()
       {
         MinScreenWidth = screenGroup.DesignerScreenWidth,
-        ScreenGroupType = DefaultScreenGroup.DefaultScreenGroupType.Group1.ToString(),
+        ScreenGroupType = DefaultScreenGroup.DefaultScreenGroupType.Mobile.ToString(),
         ZoomFactor = screenGroup.ZoomFactor
       };
     }

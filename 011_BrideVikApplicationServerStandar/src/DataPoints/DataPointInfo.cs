@@ -49,7 +49,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
         private string GetAppliedDataPointAddress()
         {
             string datapointAddress;
-            if (ManagedEndPointAccess.DataPointIdentificationType == DataPointIdentificationType.ByName)
+            if (ManagedEndPointAccess.DataPointIdentificationType == DataPointIdentificationType.Name)
             {
                 if (string.IsNullOrEmpty(DataPointData.Address))
                     datapointAddress = DataPointData.Name;
@@ -131,7 +131,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             }
 
             string datapointAddress;
-            if (dataPointIdentificationType == DataPointIdentificationType.ByName)
+            if (dataPointIdentificationType == DataPointIdentificationType.Name)
             {
                 if (string.IsNullOrEmpty(dataPointData.Address))
                     datapointAddress = dataPointData.Name;

@@ -368,11 +368,11 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             lock (endPointObject)
             {
                 var state = connectResult.IsSucceeded ? DiagnosisEndPointConnectionState.Connected : DiagnosisEndPointConnectionState.ConnectionError;
-                endPointObject.SetPropertyValue((int)EndPointPropertyIdType.ConnectionState, lastExecution, state);
+                endPointObject.SetPropertyValue((int)EndPointPropertyIdType.CurrentConnectionState, lastExecution, state);
                 if (!connectResult.IsSucceeded)
                 {
                     endPointObject.Set(EndPointPropertyIdType.LastConnectErrorText, lastExecution, connectResult.ErrorMessage);
-                    diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, DiagnosisErrorType.AdapterConnectFailed, connectResult.ErrorMessage);
+                    diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int)EndPointPropertyIdType.LastConnectErrorText, connectResult.ErrorMessage);
                 }
                 // Stores this connect duration as last time and raises the maximum when exceeded,
                 // e.g. last 120 ms with max 300 ms leaves max at 300 ms.
@@ -390,7 +390,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
 
             lock (endPointObject)
             {
-                endPointObject.SetPropertyValue((int)EndPointPropertyIdType.ConnectionState, lastDisconnect, DiagnosisEndPointConnectionState.None);
+                endPointObject.SetPropertyValue((int)EndPointPropertyIdType.CurrentConnectionState, lastDisconnect, DiagnosisEndPointConnectionState.None);
                 if (!disconnectResult.IsSucceeded)
                 {
                     endPointObject.Set(EndPointPropertyIdType.LastDisconnectedOn, lastDisconnect, disconnectResult.ErrorMessage);
@@ -408,7 +408,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 var endPointObject = context.DiagnosisAccess.GetRootObject(DiagnosisObjectType.EndPoint, context.AdapterName);
                 lock (endPointObject)
                 {
-                    endPointObject.SetPropertyValue((int)EndPointPropertyIdType.ConnectionState, lastConnect, DiagnosisEndPointConnectionState.Connecting);
+                    endPointObject.SetPropertyValue((int)EndPointPropertyIdType.CurrentConnectionState, lastConnect, DiagnosisEndPointConnectionState.Connecting);
                 }
             }
         }

@@ -12,7 +12,7 @@ using BrideVik.EndPointAccessAdapter.Interfaces;
 
 namespace BrideVik.ApplicationServer.Standard.DataPoints
 {
-  public abstract class ManagedEndPointAccessBase : IManagedEndPointAccess
+  public abstract class ManagedEndPointAccessBase : IManagedEndPointAccess, IManagedEndPointAccessContext
   {
     private const int m_RetryConnectInterval = 7000;
     private const int m_DisconnectDelayInMilliseconds = 7000;
@@ -146,7 +146,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
         // Runs in finally, so timing and errors are recorded for exception results too.
         SetReadValuesDiagnosisData(request.DataPoints?.Select(a => a.DataPointAddress).ToArray(),
           result?.Result,
-          result?.Values?.Select(a => a?.AccessState ?? DataPointAccessState.UnknownTransferError).ToArray(),
+          result?.Values?.Select(a => a?.AccessState ?? DataPointAccessState.Error).ToArray(),
           DiagnosisAccess,
           w,
           EndPointAdapterData?.Name);
@@ -201,7 +201,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
       {
         SetReadValuesDiagnosisData(request.DataPoints?.Select(a => a.DataPointAddress).ToArray(),
           result?.Result,
-          result?.Values?.Select(a => a?.AccessState ?? DataPointAccessState.UnknownTransferError).ToArray(),
+          result?.Values?.Select(a => a?.AccessState ?? DataPointAccessState.Error).ToArray(),
           DiagnosisAccess,
           diagnosisStopWatch,
           EndPointAdapterData?.Name);
@@ -242,7 +242,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
     {
       get
       {
-        IEndPointAccess access = GetEndPointAccessAdapter();
+        IEndPointAccessAdapter access = GetEndPointAccessAdapter();
 
         // Without an adapter, or after dispose, a fixed 5000 ms is reported.
         if(access == null || m_IsDisposed)
@@ -326,7 +326,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
       if(adapterData.EndPointType == EndPointType.LocalDataPoints)
       {
         ServerLocalDataPointsEndPointAccess result = new ServerLocalDataPointsEndPointAccess(diagnosisAccess, serverLocalDataPointStorage, adapterData);
-        result.Initialize();
+        result.Initialize(null, null);
         return result;
       }
       return null;
@@ -664,8 +664,8 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
         {
           string errorMessage = String.Format("{0}: Wrong number of received values: DataPointsCount={1}, ValuesCount={2}", adapterName, dataPoints?.Length, valueResults?.Length);
           EndPointOperationResult hardError = EndPointOperationResultHelper.CreateErrorResult(errorMessage);
-          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.ReadError, timestamp, hardError);
-          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.ReadError, errorMessage);
+          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.LastReadErrorText, timestamp, hardError);
+          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.LastReadErrorText, errorMessage);
           return;
         }
 
@@ -673,19 +673,19 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
         {
           // Timing and count are recorded even when some values are bad. Those values are then
           // listed by name, skipping empty names.
-          bool areSomeValuesBad = valueResults?.Any(a => a != DataPointAccessState.Ok) == true &&  dataPoints?.Length > 0;
+          bool areSomeValuesBad = valueResults?.Any(a => a != DataPointAccessState.Valid) == true &&  dataPoints?.Length > 0;
           diagnosisObject.SetLastAndMaxTimeProperties(EndPointPropertyIdType.LastReadTime,
             EndPointPropertyIdType.MaxReadTime,
             timestamp,
             diagnosisStopWatch.GetElapsedTimeInMilliseconds());
-          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.DataPointCountRead, timestamp, valueResults?.Length ?? 0);
+          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.LastReadDataPointsCount, timestamp, valueResults?.Length ?? 0);
 
           if(areSomeValuesBad)
           {
             List<string> dataPointsError = new List<string>();
             for(int i = 0; i < dataPoints.Length; i++)
             {
-              if(valueResults[i] != DataPointAccessState.Ok)
+              if(valueResults[i] != DataPointAccessState.Valid)
               {
                 string dataPointName = dataPoints[i];
                 if(!String.IsNullOrEmpty(dataPointName))
@@ -693,15 +693,15 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
               }
             }
             string errorMessage = "Read errors at: " + string.Join(", ", dataPointsError);
-            diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.ReadError, timestamp, errorMessage);
-            diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.ReadError, errorMessage);
+            diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.LastReadErrorText, timestamp, errorMessage);
+            diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.LastReadErrorText, errorMessage);
           }
           
         }
         else
         {
-          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.ReadError, timestamp, result.ErrorMessage);
-          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.ReadError, result.ErrorMessage);
+          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.LastReadErrorText, timestamp, result.ErrorMessage);
+          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.LastReadErrorText, result.ErrorMessage);
         }
       }
     }
@@ -729,8 +729,8 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
         }
         else
         {
-          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.WriteError, timestamp, result.ErrorMessage);
-          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.WriteError, result.ErrorMessage);
+          diagnosisObject.SetPropertyValue((int) EndPointPropertyIdType.LastWriteErrorText, timestamp, result.ErrorMessage);
+          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.EndPoint, adapterName, (int) EndPointPropertyIdType.LastWriteErrorText, result.ErrorMessage);
         }
       }
     }

@@ -87,7 +87,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 			var newValue = (EndPointDataTableValueResult)value;
 			string errorMessage = null;
 
-			if (newValue.AccessState != DataPointAccessState.Succeeded) {
+			if (newValue.AccessState != DataPointAccessState.Valid) {
 				errorMessage = newValue.ErrorMessage;
 
 				if (string.IsNullOrEmpty(errorMessage) && !bulkReadResult.IsSucceeded) {
@@ -103,7 +103,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 		}
 
 		private void ApplyValue(EndPointDataTableValueResult newValue, string errorMessage) {
-			if (newValue != null && newValue.AccessState == EndPointAccessAdapter.Interfaces.DataPointAccessState.Succeeded) {
+			if (newValue != null && newValue.AccessState == EndPointAccessAdapter.Interfaces.DataPointAccessState.Valid) {
 				//sucessfully get something
 
 				//get the current DataPointReadValue for changing it step
@@ -115,7 +115,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 
 				// A reset carries no table data. With a provided id the value becomes two empty
 				// tables marked Reset; without one the current value is kept as it is.
-				if (newValue.ModificationType == EndPointDataTableModificationType.Reset) {
+				if (newValue.ModificationType == EndPointDataTableModificationType.NoModifications) {
 					//if reset, then do not take newValue.DataTable as new data table value but create empty one, because we send only override  - no more information for fullnew table
 					if (!string.IsNullOrEmpty(ProvidedLastModificationId)) {
 						nextValue = new DataTableOnlineDataPointValue(
@@ -129,7 +129,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 
 					}
 				}
-				else if (newValue.ModificationType == EndPointDataTableModificationType.Override) {
+				else if (newValue.ModificationType == EndPointDataTableModificationType.Reset) {
 					// Compared against the full table after trimming to the row limit, so an
 					// identical override keeps the same value instance.
 					var newDataTable = GetDataTable(newValue.DataTable);
@@ -152,7 +152,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 
 
 				}
-				else if (newValue.ModificationType == EndPointDataTableModificationType.Append) {
+				else if (newValue.ModificationType == EndPointDataTableModificationType.NewRowsAppended) {
 					// With a provided id the appended rows become the whole table, and both
 					// current and last id are set to the new id.
 					if (!string.IsNullOrEmpty(ProvidedLastModificationId)) {
@@ -174,7 +174,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 					}
 				}
 				else {
-					// Any modification type other than Reset, Override or Append is rejected.
+					// Any modification type other than NoModifications, Reset or NewRowsAppended is rejected.
 					throw new NotSupportedException();
 				}
 
@@ -374,8 +374,8 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 		}
 
 		/// <summary>
-		/// Device states are mapped through SetAccessState, which throws for anything but rights,
-		/// offline or succeeded.
+		/// Device states are mapped through SetAccessState, which maps valid, not found and error;
+		/// other states throw.
 		/// </summary>
 		public void SetDataPointValue(DataPointAccessState accessState, TValue newValue, string errorMessage) {
 			lock (this) {
@@ -458,13 +458,13 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 		private void SetAccessState(DataPointAccessState accessState) {
 			lock (this) {
 				switch (accessState) {
-					case DataPointAccessState.OperatorHasNoRights:
-						m_AccessState = AccessState.OperatorHasNoRights;
+					case DataPointAccessState.DataPointNotFound:
+						m_AccessState = AccessState.NotAvailable;
 						break;
-					case DataPointAccessState.ServiceIsOffline:
-						m_AccessState = AccessState.ServiceIsOffline;
+					case DataPointAccessState.Error:
+						m_AccessState = AccessState.Failure;
 						break;
-					case DataPointAccessState.Succeeded:
+					case DataPointAccessState.Valid:
 						m_AccessState = AccessState.Succeeded;
 						break;
 					default:
@@ -534,7 +534,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 			var newValue = (DataPointValueResult)value;
 			string errorMessage = null;
 
-			if (newValue.AccessState != DataPointAccessState.Succeeded) {
+			if (newValue.AccessState != DataPointAccessState.Valid) {
 				errorMessage = newValue.ErrorMessage;
 
 				if (string.IsNullOrEmpty(errorMessage) && !bulkReadResult.IsSucceeded) {

@@ -95,7 +95,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             }
             catch (Exception e)
             {
-                e.WriteLine();
+                AppTracer.WriteLine(e);
                 return new EndPointOperationResult { ErrorMessage = "Failed: " + e.Message, IsSucceeded = false };
             }
         }
@@ -189,7 +189,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 }
                 catch (Exception e2)
                 {
-                    e2.WriteLine();
+                    AppTracer.WriteLine(e2);
                     return EndPointOperationResultHelper.CreateErrorResult(e2.Message);
                 }
                 finally
@@ -221,7 +221,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             }
             if (dataPointNames.Length != newValues.Length)
             {
-                "Number of newValues not correct".WriteLine();
+                AppTracer.WriteLine("Number of newValues not correct");
                 return null;
             }
             var list = new List<DataPointSetInfo>();
@@ -232,7 +232,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 // A null name makes TryGetValue throw instead of returning null.
                 if (!dataPointInfos.TryGetValue(name, out var dataPointInfo))
                 {
-                    $"DataPoint {name} not found".WriteLine();
+                    AppTracer.WriteLine($"DataPoint {name} not found");
                     return null;
                 }
                 list.Add(new DataPointSetInfo(dataPointInfo, value));

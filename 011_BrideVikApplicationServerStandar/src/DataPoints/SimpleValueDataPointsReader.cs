@@ -27,7 +27,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 }
                 catch (Exception e)
                 {
-                    e.WriteLine();
+                    AppTracer.WriteLine(e);
                 }
             }
         }

@@ -30,7 +30,7 @@ namespace BrideVik.ApplicationServer.Standard.Diagnosis
             {
                 if (Id.ObjectType == DiagnosisObjectType.EndPoint)
                 {
-                    var endPointState = m_ObjectProperties?.FirstOrDefault(a => a.PropertyId == (int)EndPointPropertyIdType.EndPointState);
+                    var endPointState = m_ObjectProperties?.FirstOrDefault(a => a.PropertyId == (int)EndPointPropertyIdType.CurrentConnectionState);
                     m_ObjectProperties?.Clear();
                     if (endPointState != null)
                     {

@@ -21,16 +21,16 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
             // The overall recording root object doubles as the lock for the first-error property
             // and its active-error registration, so the two are updated together.
             var dataPointRecording = diagnosisAccess.GetRootObject(
-                DiagnosisObjectType.OverallDataPointRecording);
+                DiagnosisObjectType.OverallDataPointRecording, null);
             var now = DateTime.Now;
             lock (dataPointRecording)
             {
-                dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.FirstError,
+                dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.GeneralLastErrorText,
                     now, errorText);
                 diagnosisAccess.ErrorLogItemManager.RegisterActiveError(
                     DiagnosisObjectType.OverallDataPointRecording,
                     null,
-                    (int)OverallDataPointRecordingPropertyIdType.FirstError,
+                    (int)OverallDataPointRecordingPropertyIdType.GeneralLastErrorText,
                     errorText);
             }
         }
@@ -46,15 +46,15 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                 return;
             }
             var dataPointRecording = diagnosisAccess.GetRootObject(
-                DiagnosisObjectType.OverallDataPointRecording);
+                DiagnosisObjectType.OverallDataPointRecording, null);
             var now = DateTime.Now;
-            dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.RecordingPollTime,
+            dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.ReadDataPointsLastTime,
                 now, elapsedTimeInMilliseconds);
-            dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.DataPointCount,
+            dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.ReadDataPointsLastCount,
                 now, dataPointsArray.Length);
             // Holds every polled name, joined by ", ". For example, two tags give "A, B" as their
             // friendly names.
-            dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.DataPointRecordingBrowseNames,
+            dataPointRecording.SetPropertyValue((int)OverallDataPointRecordingPropertyIdType.ReadDataPointsLastDataPointsText,
                 now, string.Join(", ", dataPointsArray.Select(dp => DataPointUtilities.GetFriendlyName(dp))));
         }
         /// <summary>
@@ -68,13 +68,13 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
             {
                 return;
             }
-            var dataPointRecording = diagnosisAccess.GetRootObject(DiagnosisObjectType.OverallDataPointRecording);
+            var dataPointRecording = diagnosisAccess.GetRootObject(DiagnosisObjectType.OverallDataPointRecording, null);
             var dataPointRecordingInstance = dataPointRecording.GetChild(
                 new DiagnosisObjectId(DiagnosisObjectType.DataPointRecording, fullDataTableDataPointName));
             var now = DateTime.Now;
             lock (dataPointRecordingInstance)
             {
-                DataPointRecordingPropertyIdType propertyId = isLoad ? DataPointRecordingPropertyIdType.Load : DataPointRecordingPropertyIdType.Cleared;
+                DataPointRecordingPropertyIdType propertyId = isLoad ? DataPointRecordingPropertyIdType.LastLoadTime : DataPointRecordingPropertyIdType.LastSaveTime;
                 dataPointRecordingInstance.SetPropertyValue(
                     (int)propertyId,
                     now, time);
@@ -98,7 +98,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
             lock (dataPointRecordingInstance)
             {
                 dataPointRecordingInstance.SetPropertyValue(
-                    (int)DataPointRecordingPropertyIdType.DataPointTotalCount,
+                    (int)DataPointRecordingPropertyIdType.CurrentRecordedValuesCount,
                     now, totalCount);
             }
         }

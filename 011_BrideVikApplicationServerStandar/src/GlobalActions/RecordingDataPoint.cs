@@ -355,7 +355,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 			}
 			catch (Exception ex)
 			{
-				AppTracer.WriteLine(ex, source: nameof(AddNewValue));
+				AppTracer.WriteLine(ex, memberName: nameof(AddNewValue));
 				errorMessage = ex.Message;
 			}
 			if (string.IsNullOrEmpty(errorMessage))

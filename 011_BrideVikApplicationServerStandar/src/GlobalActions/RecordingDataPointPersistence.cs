@@ -85,7 +85,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 				}
 				catch (Exception ex)
 				{
-					AppTracer.WriteLine(ex, source: nameof(Save));
+					AppTracer.WriteLine(ex, memberName: nameof(Save));
 					errorMessage = ex.Message;
 				}
 				if (string.IsNullOrEmpty(errorMessage))
@@ -158,7 +158,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 			catch (Exception ex)
 			{
 				errorMessage = ex.Message;
-				AppTracer.WriteLine(ex, source: nameof(Load));
+				AppTracer.WriteLine(ex, memberName: nameof(Load));
 				return result;
 			}
 			finally 
@@ -204,7 +204,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 			}
 			catch (Exception ex)
 			{
-				AppTracer.WriteLine(ex, source: nameof(FindAssociatedFile));
+				AppTracer.WriteLine(ex, memberName: nameof(FindAssociatedFile));
 			}
 			return null;
 		}

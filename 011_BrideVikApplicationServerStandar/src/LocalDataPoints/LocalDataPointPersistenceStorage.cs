@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SQLite;
+using NotNullAttribute = BrideVik.ApplicationServer.Standard.Annotations.NotNullAttribute;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.Standard.DataPoints;

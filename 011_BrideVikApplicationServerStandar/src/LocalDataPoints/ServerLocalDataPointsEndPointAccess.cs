@@ -152,7 +152,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                 LocalDataPointInfo localDataPointInfo;
                 if (!m_LocalDataPointInfos.TryGetValue(dataPointDataPointAddress, out localDataPointInfo))
                 {
-                    return new DataPointValueResult { AccessState = DataPointAccessState.InvalidDataPoint, ErrorMessage = "Unknown datapoint" };
+                    return new DataPointValueResult { AccessState = DataPointAccessState.DataPointNotFound, ErrorMessage = "Unknown datapoint" };
                 }
 
                 // The same address on two endpoints gives two different keys, for example
@@ -160,12 +160,12 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                 var statusValue = m_LocalDataPointCache.GetValue(m_EndPointName + "." + dataPointDataPointAddress, localDataPointInfo);
                 // Any state other than Ok, including Initializing, is reported to clients as
                 // CommunicationError.
-                return new DataPointValueResult { AccessState = statusValue.AccessState == AccessState.Succeeded ? DataPointAccessState.Ok : DataPointAccessState.CommunicationError, Value = statusValue.Value };
+                return new DataPointValueResult { AccessState = statusValue.AccessState == AccessState.Succeeded ? DataPointAccessState.Valid : DataPointAccessState.Error, Value = statusValue.Value };
             }
             catch (Exception e)
             {
                 AppTracer.WriteLine(e);
-                return new DataPointValueResult { AccessState = DataPointAccessState.CommunicationError, ErrorMessage = e.Message };
+                return new DataPointValueResult { AccessState = DataPointAccessState.Error, ErrorMessage = e.Message };
             }
         }
 

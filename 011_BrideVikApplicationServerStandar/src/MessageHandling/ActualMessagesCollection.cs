@@ -155,7 +155,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
         /// </summary>
         private void M_MessageEventListener_MessageEventOccurred(object sender, MessageEventOccurredEventArgs e)
         {
-            if (e.EventType == MessageEventType.Arrived)
+            if (e.EventType == MessageEventType.Raised)
             {
                 lock (m_ActualMessages)
                 {

@@ -18,15 +18,15 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
         }
 
         /// <summary>
-        /// Daily always yields a default period without reading the name; Monthly reads the leading
-        /// year, Weekly the year and week. Parse failures are traced and give null rather than
+        /// Continuous always yields a default period without reading the name; Yearly reads the leading
+        /// year, Monthly the year and month. Parse failures are traced and give null rather than
         /// throwing.
         /// </summary>
         public static FileTimePeriod? GetTimePeriodOrNull(MessageArchiveFileInterval fileSize, [NotNull] string archiveFileName)
         {
             if (archiveFileName == null) throw new ArgumentNullException("archiveFileName");
 
-            if (fileSize == MessageArchiveFileInterval.Daily)
+            if (fileSize == MessageArchiveFileInterval.Continuous)
                 return new FileTimePeriod();
             try
             {
@@ -34,16 +34,16 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                 // a bad first part ends in the catch instead.
                 string[] parts = archiveFileName.Split(new[] { '_' });
 
-                if (fileSize == MessageArchiveFileInterval.Monthly)
+                if (fileSize == MessageArchiveFileInterval.Yearly)
                     return parts.Length < 1 ? (FileTimePeriod?)null : new FileTimePeriod(int.Parse(parts[0], CultureInfo.InvariantCulture), null);
 
-                if (fileSize == MessageArchiveFileInterval.Weekly)
+                if (fileSize == MessageArchiveFileInterval.Monthly)
                 {
                     if (parts.Length < 2)
                         return null;
                     int year = int.Parse(parts[0], CultureInfo.InvariantCulture);
-                    int week = int.Parse(parts[1], CultureInfo.InvariantCulture);
-                    return new FileTimePeriod(year, week);
+                    int month = int.Parse(parts[1], CultureInfo.InvariantCulture);
+                    return new FileTimePeriod(year, month);
                 }
             }
             catch (Exception ex)
@@ -69,7 +69,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             return string.Compare(fileName, specificFileName, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
-        public static string GetArchiveBaseFileName(MessageArchive archive)
+        public static string GetArchiveBaseFileName(this MessageArchive archive)
         {
             // This one archive name is stored as a fixed identifier and gets a readable base file
             // name; every other archive uses its own name.

@@ -71,7 +71,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                     {
                         return new ReadMessagesResult(
                             new List<DataTableRowHolder>(),
-                            EndPointDataTableModificationType.UpdateExistingRows,
+                            EndPointDataTableModificationType.NoModifications,
                             lastLatestRowId);
                     }
 
@@ -93,7 +93,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
                     return new ReadMessagesResult(
                         correctRows.Take(m_MaxCount).Reverse().ToList(),
-                        EndPointDataTableModificationType.IndividualChanges,
+                        EndPointDataTableModificationType.NewRowsAppended,
                         lastCachedRowId);
                 }
                 else
@@ -107,7 +107,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
                     return new ReadMessagesResult(
                         latestRows,
-                        EndPointDataTableModificationType.CompletelyNew,
+                        EndPointDataTableModificationType.Reset,
                         lastCachedRowId);
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.Shared;
 

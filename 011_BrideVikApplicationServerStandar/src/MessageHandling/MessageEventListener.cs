@@ -361,7 +361,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 				return;
 			}
 
-			var messageSystemObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.MessageSystem);
+			var messageSystemObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.MessageSystem, null);
 			var failedDataPointsText = GetFailedDataPointsTextOrNull(triggerDataPoints);
 			var hasFailedDataPoints = !string.IsNullOrEmpty(failedDataPointsText);
 			var now = DateTime.Now;
@@ -372,13 +372,13 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 				if (hasFailedDataPoints)
 				{
 					messageSystemObject.SetPropertyValue(
-						(int)MessageSystemPropertyIdType.LastReadTriggerDataPointsError,
+						(int)MessageSystemPropertyIdType.ReadTriggerDataPointsLastErrorText,
 						now,
 						failedDataPointsText);
 					diagnosisAccess.ErrorLogItemManager.RegisterActiveError(
 						DiagnosisObjectType.MessageSystem,
 						null,
-						(int)MessageSystemPropertyIdType.LastReadTriggerDataPointsError,
+						(int)MessageSystemPropertyIdType.ReadTriggerDataPointsLastErrorText,
 						failedDataPointsText);
 				}
 
@@ -388,7 +388,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 					now,
 					elapsedTimeInMilliseconds);
 				messageSystemObject.SetPropertyValue(
-					(int)MessageSystemPropertyIdType.ReadTriggerDataPointsTime,
+					(int)MessageSystemPropertyIdType.ReadTriggerDataPointsLastTime,
 					now,
 					elapsedTimeInMilliseconds);
 			}
@@ -404,7 +404,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 				return;
 			}
 
-			var messageSystemObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.MessageSystem);
+			var messageSystemObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.MessageSystem, null);
 			var failedDataPointsText = GetFailedDataPointsTextOrNull(triggerDataPoints);
 			var hasFailedDataPoints = !string.IsNullOrEmpty(failedDataPointsText);
 			var now = DateTime.Now;
@@ -413,13 +413,13 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 				if (hasFailedDataPoints)
 				{
 					messageSystemObject.SetPropertyValue(
-						(int)MessageSystemPropertyIdType.LastReadMessageDataPointsError,
+						(int)MessageSystemPropertyIdType.ReadMessageDataPointsLastErrorText,
 						now,
 						failedDataPointsText);
 					diagnosisAccess.ErrorLogItemManager.RegisterActiveError(
 						DiagnosisObjectType.MessageSystem,
 						null,
-						(int)MessageSystemPropertyIdType.LastReadMessageDataPointsError,
+						(int)MessageSystemPropertyIdType.ReadMessageDataPointsLastErrorText,
 						failedDataPointsText);
 				}
 
@@ -429,7 +429,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 					now,
 					elapsedTimeInMilliseconds);
 				messageSystemObject.SetPropertyValue(
-					(int)MessageSystemPropertyIdType.ReadMessageDataPointsTime,
+					(int)MessageSystemPropertyIdType.ReadMessageDataPointsLastTime,
 					now,
 					elapsedTimeInMilliseconds);
 			}
@@ -437,11 +437,11 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
 		private static string GetFailedDataPointsTextOrNull(IEnumerable<SimpleValueOnlineDataPoint> triggerDataPoints)
 		{
-			// Any AccessState other than None counts as a failed read. Null entries are skipped,
+			// Any AccessState other than Succeeded counts as a failed read. Null entries are skipped,
 			// and null is returned when nothing failed so that no error is registered.
 			var failedDataPoints = triggerDataPoints
 				.Where(a => a != null)
-				.Where(a => a.GetDataPointValueOverride().AccessState != DataPointAccessState.None)
+				.Where(a => a.GetDataPointValueOverride().AccessState != AccessState.Succeeded)
 				.Select(a => DataPointUtilities.GetFriendlyName(a.UniqueDataPointName))
 				.ToArray();
 

@@ -10,7 +10,6 @@ using BrideVik.ApplicationServer.Standard.OperatorDevices;
 using BrideVik.ApplicationServer.Standard.ScriptDataPoints;
 using BrideVik.ApplicationServer.Standard.SystemEndPointAdapters;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.Base.AppTracing;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 
 namespace BrideVik.ApplicationServer.Standard.MessageHandling
@@ -69,9 +68,9 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
             // This instance is passed as the connection factory, so archive connections always
             // come from m_ConnectionSelector.
-            m_SqliteArchiveWriter = new SqliteArchiveWriter(ActualMessages: m_ActualMessages, 
+            m_SqliteArchiveWriter = new SqliteArchiveWriter(actualMessages: m_ActualMessages, 
                                                             connectionAccessFactory: this, 
-                                                            archiveContext: archiveContext, 
+                                                            sqliteArchiveContext: archiveContext, 
                                                             diagnosisAccess: diagnosisAccess);
 
             m_DiagnosisAccess = diagnosisAccess;
@@ -90,9 +89,9 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
             // This cache serves unfiltered archive reads. It takes both the reader and the writer,
             // so both must be built first. Reads are capped at MaxReadRowsCount rows.
-            m_ArchivedLatestMessagesCache = new ArchivedLatestMessagesCache(archivedMessagesReader: m_SqliteArchiveReader,
-                                                                            archivedMessagesWriter: m_SqliteArchiveWriter,
-                                                                            maxReadRows: m_SqliteArchiveContext.MaxReadRowsCount);
+            m_ArchivedLatestMessagesCache = new ArchivedLatestMessagesCache(reader: m_SqliteArchiveReader,
+                                                                            writer: m_SqliteArchiveWriter,
+                                                                            maxCount: m_SqliteArchiveContext.MaxReadRowsCount);
 
             m_ActualMessageFilterCache = new ActualMessageFilterCache();
             m_ArchivedMessageFilterCache = new ArchivedMessageFilterCache(messagesData);
@@ -210,11 +209,11 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                         // The active error types are returned as their numeric value in
                         // invariant-culture text.
                         var value = (long) m_DiagnosisAccess.ErrorLogItemManager.GetActiveErrorTypes();
-                        result.Add(new DataPointValueResult {AccessState = DataPointAccessState.ActiveValue, Value = value.ToString(CultureInfo.InvariantCulture)});
+                        result.Add(new DataPointValueResult {AccessState = DataPointAccessState.Valid, Value = value.ToString(CultureInfo.InvariantCulture)});
                     }
                     else
                     {
-                        result.Add(new DataPointValueResult {AccessState = DataPointAccessState.NotSupported});
+                        result.Add(new DataPointValueResult {AccessState = DataPointAccessState.DataPointNotFound});
                     }
                 }
 
@@ -253,7 +252,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                     else if (dataPoint.DataPoint.DataPointAddress == "ConfirmSystemErrors")
                     {
                         // Confirmation is requested with no protected object.
-                        m_DiagnosisAccess.ErrorLogItemManager.ConfirmActiveErrors(accessProtectedObject: null);
+                        m_DiagnosisAccess.ErrorLogItemManager.ConfirmActiveErrors(null);
                     }
                     else
                     {
@@ -316,7 +315,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             // unsupported data point
             return new EndPointDataTableValueResult
             {
-                 AccessState = DataPointAccessState.NotSupported,
+                 AccessState = DataPointAccessState.DataPointNotFound,
             };
         }
 
@@ -353,14 +352,14 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             ReadMessagesResult result = m_ArchivedLatestMessagesCache.ReadMessages(lastLongId);
             if (result == null)
             {
-                return new EndPointDataTableValueResult { AccessState = DataPointAccessState.ReadError };
+                return new EndPointDataTableValueResult { AccessState = DataPointAccessState.Error };
             }
 
             // Rows may be null when the cache has nothing to send. The modification id is the
             // cache's last row id as invariant text.
             return new EndPointDataTableValueResult
             {
-                AccessState = DataPointAccessState.ActiveValue,
+                AccessState = DataPointAccessState.Valid,
                 DataTable = new EndPointDataTable
                 {
                     Rows = result.DataTableRows?.Select(a => a.Row).ToArray(),
@@ -395,10 +394,10 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             {
                 return new EndPointDataTableValueResult
                 {
-                    AccessState = DataPointAccessState.ActiveValue,
+                    AccessState = DataPointAccessState.Valid,
                     DataTable = null, //no update
                     ModificationId = dataPoint.LastModificationId,
-                    ModificationType = EndPointDataTableModificationType.OnlyDeltaValue
+                    ModificationType = EndPointDataTableModificationType.NoModifications
                 };
             }
 
@@ -407,15 +406,15 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             List<DataTableRowHolder> data = m_SqliteArchiveReader.ReadMessages(filter, m_SqliteArchiveContext.MaxReadRowsCount);
             if (data == null)
             {
-                return new EndPointDataTableValueResult { AccessState = DataPointAccessState.ReadError };
+                return new EndPointDataTableValueResult { AccessState = DataPointAccessState.Error };
             }
 
             return new EndPointDataTableValueResult
             {
-                AccessState = DataPointAccessState.ActiveValue,
+                AccessState = DataPointAccessState.Valid,
                 DataTable = new EndPointDataTable { Rows = data.Select(a => a.Row).ToArray() },
                 ModificationId = modificationId,
-                ModificationType = EndPointDataTableModificationType.NewValue
+                ModificationType = EndPointDataTableModificationType.Reset
             };
         }
 
@@ -429,10 +428,10 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                 // no changes, return result without updated data
                 return new EndPointDataTableValueResult
                 {
-                    AccessState = DataPointAccessState.ActiveValue,
+                    AccessState = DataPointAccessState.Valid,
                     DataTable = null, //no update
                     ModificationId = actualFilterModificationId,
-                    ModificationType = EndPointDataTableModificationType.OnlyDeltaValue
+                    ModificationType = EndPointDataTableModificationType.NoModifications
                 };
             }
 
@@ -445,10 +444,10 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
             return new EndPointDataTableValueResult
             {
-                AccessState = DataPointAccessState.ActiveValue,
+                AccessState = DataPointAccessState.Valid,
                 DataTable = new EndPointDataTable {Rows = actualMessageIds},
                 ModificationId = actualFilterModificationId,
-                ModificationType = EndPointDataTableModificationType.NewValue
+                ModificationType = EndPointDataTableModificationType.Reset
             };
         }
 
@@ -469,10 +468,10 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
                 // no changes, return result without updated data
                 return new EndPointDataTableValueResult
                 {
-                    AccessState = DataPointAccessState.ActiveValue,
+                    AccessState = DataPointAccessState.Valid,
                     DataTable = null, //no update
                     ModificationId = actualModificationId,
-                    ModificationType = EndPointDataTableModificationType.OnlyDeltaValue
+                    ModificationType = EndPointDataTableModificationType.NoModifications
                 };
 
             }
@@ -490,10 +489,10 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
             return new EndPointDataTableValueResult
             {
-                AccessState = DataPointAccessState.ActiveValue,
+                AccessState = DataPointAccessState.Valid,
                 DataTable = new EndPointDataTable { Rows = actualMessages },
                 ModificationId = actualModificationId,
-                ModificationType = EndPointDataTableModificationType.NewValue
+                ModificationType = EndPointDataTableModificationType.Reset
             };
         }
 

@@ -6,6 +6,7 @@ using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
 using SQLite;
+using NotNullAttribute = BrideVik.ApplicationServer.Standard.Annotations.NotNullAttribute;
 
 namespace BrideVik.ApplicationServer.Standard.MessageHandling
 {

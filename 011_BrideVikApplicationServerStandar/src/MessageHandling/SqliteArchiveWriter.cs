@@ -3,6 +3,7 @@ using BrideVik.ApplicationServer.Standard.Diagnosis;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using System.Collections.Concurrent;
 using SQLite;
+using NotNullAttribute = BrideVik.ApplicationServer.Standard.Annotations.NotNullAttribute;
 using System.Threading.Tasks;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.Shared.Portable;
@@ -166,7 +167,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
     {
       if (diagnosisAccess == null) return;
 
-      var messageSystemObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.MessageSystem);
+      var messageSystemObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.MessageSystem, null);
 
       var hasError = !string.IsNullOrEmpty(errorText);
       // Diagnosis entries carry local time, while messages carry UTC.
@@ -175,11 +176,11 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
       {
         if (hasError)
         {
-          messageSystemObject.SetPropertyValue((int)MessageSystemPropertyIdType.LastMessageSystemError, timeStamp, errorText);
-          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.MessageSystem, null, (int)MessageSystemPropertyIdType.LastMessageSystemError, errorText);
+          messageSystemObject.SetPropertyValue((int)MessageSystemPropertyIdType.ArchiveSaveLastErrorText, timeStamp, errorText);
+          diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.MessageSystem, null, (int)MessageSystemPropertyIdType.ArchiveSaveLastErrorText, errorText);
         }
         messageSystemObject.SetMinMaxTimeProperties(MessageSystemPropertyIdType.ArchiveSaveMinTime, MessageSystemPropertyIdType.ArchiveSaveMaxTime, timeStamp, elapsedTimeInMilliseconds);
-        messageSystemObject.SetPropertyValue((int)MessageSystemPropertyIdType.ActualArchiveSaveTime, timeStamp, elapsedTimeInMilliseconds);
+        messageSystemObject.SetPropertyValue((int)MessageSystemPropertyIdType.ArchiveSaveLastTime, timeStamp, elapsedTimeInMilliseconds);
       }
     }
 

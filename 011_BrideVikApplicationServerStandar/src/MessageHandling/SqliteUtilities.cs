@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using SQLite;
+using NotNullAttribute = BrideVik.ApplicationServer.Standard.Annotations.NotNullAttribute;
 
 namespace BrideVik.ApplicationServer.Standard.MessageHandling
 {

@@ -182,7 +182,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                             folderName,
                             datasetName,
                             version,
-                            readOnly: loadMode == DatasetActivationMode.FromStorageAdjusted);
+                            readStoredAdjustedVersion: loadMode == DatasetActivationMode.FromStorageAdjusted);
                         if (readResult.ResultType != RecipeReadDatasetResultType.Succeeded)
                         {
                             // Only an unknown dataset keeps its own result type; every other read

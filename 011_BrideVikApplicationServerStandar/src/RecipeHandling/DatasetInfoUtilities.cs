@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Standard.Persistence;
 
 namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 {

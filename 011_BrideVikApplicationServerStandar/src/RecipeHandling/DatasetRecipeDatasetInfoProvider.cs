@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Standard.Persistence;
 
 namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
-using BrideVik.Shared.Portable.Diagnosis;
 
 namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 {
@@ -33,7 +32,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             }
             catch (Exception exception)
             {
-                exception.WriteTrace();
+                AppTracer.WriteLine(exception);
                 LogGeneralError(context.DiagnosisAccess, exception.Message);
             }
         }
@@ -66,7 +65,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             }
             catch (Exception exception)
             {
-                exception.WriteTrace();
+                AppTracer.WriteLine(exception);
                 LogGeneralError(context.DiagnosisAccess, exception.Message);
             }
         }
@@ -116,8 +115,8 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 
         private static void LogGeneralError(IDiagnosisAccess diagnosisAccess, string message)
         {
-            var rootObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.RecipeManagement);
-            rootObject.SetPropertyValue((int)Shared.Diagnosis.HmiDiagnosisObjectPropertyType.RecipeManagement_General_Error, DateTime.Now, message);
+            var rootObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.RecipeManagement, null);
+            rootObject.SetPropertyValue((int)RecipeManagementPropertyIdType.GeneralLastErrorText, DateTime.Now, message);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
-using BrideVik.Shared.Diagnosis;
-using BrideVik.Shared.Portable.Diagnosis;
 
 namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 {
@@ -16,9 +14,9 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             if (diagnosisAccess == null)
                 return;
 
-            const HmiDiagnosisObjectPropertyType recipeManagementErrorPropertyType = HmiDiagnosisObjectPropertyType.RecipeManagement_General_Error;
+            const RecipeManagementPropertyIdType recipeManagementErrorPropertyType = RecipeManagementPropertyIdType.GeneralLastErrorText;
 
-            var rootObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.RecipeManagement);
+            var rootObject = diagnosisAccess.GetRootObject(DiagnosisObjectType.RecipeManagement, null);
             var eventOn = DateTime.Now;
 
             // Locks the root object so the property value and the active-error registration are

@@ -212,7 +212,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             }
             catch (Exception exception)
             {
-                exception.WriteTrace();
+                AppTracer.WriteLine(exception);
                 // The early return skips disposing the timeout source on failure.
                 return result;
             }
@@ -241,7 +241,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             }
             catch (Exception exception)
             {
-                exception.WriteTrace();
+                AppTracer.WriteLine(exception);
                 // Rethrowing on a timer thread is unhandled and can end the process; during
                 // disposal the exception is only traced.
                 if (!m_IsDisposed)

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
-using BrideVik.ApplicationServer.Standard.Persistence;
 
 namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 {

@@ -5,7 +5,6 @@ using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.Standard.DataPoints;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
-using BrideVik.ApplicationServer.Standard.EndPointHandling;
 using BrideVik.ApplicationServer.Standard.SystemEndPointAdapters;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 
@@ -98,7 +97,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 						default:
 							// Unknown addresses give a NotAvailable entry rather than failing the
 							// whole read.
-							results.Add(new DataPointValueResult { AccessState = DataPointAccessState.NotAvailable });
+							results.Add(new DataPointValueResult { AccessState = DataPointAccessState.DataPointNotFound });
 							break;
 					}
 				}
@@ -139,19 +138,19 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 			// Value may be null when no recipe type reports a time, while AccessState stays
 			// Accessible.
 			var value = RecipesDataPointValueHelper.ModifiedOnToString(RecipeManager.GetActiveDatasetModifiedOnUtcs());
-			return new DataPointValueResult { AccessState = DataPointAccessState.Accessible, Value = value };
+			return new DataPointValueResult { AccessState = DataPointAccessState.Valid, Value = value };
 		}
 
 		private DataPointValueResult GetRecipeTypesActiveDatasetState()
 		{
 			var value = RecipesDataPointValueHelper.RecipeTypesActiveDatasetStateToString(RecipeManager.GetActiveDatasetStates());
-			return new DataPointValueResult { AccessState = DataPointAccessState.Accessible, Value = value };
+			return new DataPointValueResult { AccessState = DataPointAccessState.Valid, Value = value };
 		}
 
 		private DataPointValueResult GetRecipeTypesStorageModifiedOn()
 		{
 			var value = RecipesDataPointValueHelper.ModifiedOnToString(RecipeManager.GetStorageModifiedOnUtcs());
-			return new DataPointValueResult { AccessState = DataPointAccessState.Accessible, Value = value };
+			return new DataPointValueResult { AccessState = DataPointAccessState.Valid, Value = value };
 		}
 	}
 }

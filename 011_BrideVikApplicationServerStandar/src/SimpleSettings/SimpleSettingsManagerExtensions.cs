@@ -7,8 +7,6 @@ using System.Linq;
 using System.Xml;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.Standard.MessageHandling.EmailNotification;
-using BrideVik.SecureStorage;
-using BrideVik.Shared.Standard;
 
 namespace BrideVik.ApplicationServer.Standard.SimpleSettings
 {

@@ -215,9 +215,9 @@ namespace BrideVik.ApplicationServer.Standard.SystemEndPointAdapters
     /// Data points are resolved by address, which matches ToDataPointData setting Address to the
     /// name.
     /// </summary>
-    public DataPointIdentificationType DataPointIdentificationType => DataPointIdentificationType.ByAddress;
+    public DataPointIdentificationType DataPointIdentificationType => DataPointIdentificationType.Address;
 
-    public DataPointContextType DataPointContextType => DataPointContextType.ByAddress;
+    public DataPointContextType DataPointContextType => DataPointContextType.Global;
 
     public void AddUsage(object usageObject)
     {

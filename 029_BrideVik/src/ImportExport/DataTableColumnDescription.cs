@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BrideVik.ImportExport;
-using BrideVik.Shared.Standard.Text;
 
 namespace BrideVik.ImportExport
 {

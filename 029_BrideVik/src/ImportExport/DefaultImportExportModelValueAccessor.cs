@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Reflection;
-using BrideVik.Shared.Standard.Text;
 
 namespace BrideVik.ImportExport
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using BrideVik.Shared.Standard.Text;
 
 namespace BrideVik.ImportExport
 {

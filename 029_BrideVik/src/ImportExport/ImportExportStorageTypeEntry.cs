@@ -1,4 +1,3 @@
-using BrideVik.Shared.Standard.Text;
 namespace BrideVik.ImportExport
 {
     public class ImportExportStorageTypeEntry : EnumEntry<ImportExportStorageType, ImportExportStorageTypeEntry>

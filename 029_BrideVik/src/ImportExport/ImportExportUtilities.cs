@@ -106,7 +106,7 @@ namespace BrideVik.ImportExport
 		        return;
 		    }
 
-            FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("SharedControls.ImportExport.Export"), TextService.GetUiInstanceString("SharedControls.ImportExport.ExportSucceeded"), FeedbackType.Information);
+            FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("SharedControls.ImportExport.Export"), TextService.GetUiInstanceString("SharedControls.ImportExport.ExportSucceeded"), FeedbackType.Info);
 		}
 
 

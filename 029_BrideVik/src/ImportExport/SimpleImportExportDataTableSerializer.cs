@@ -143,7 +143,7 @@ namespace BrideVik.ImportExport
             }
 
             // Parse string
-            List<List<string>> rows = configuration.FormatType == ImportExportFormatType.TabSeparated ? GetRows(inputString, '\t') : GetRows(inputString, GetSeparator(configuration.FormatParameter as string));
+            List<List<string>> rows = configuration.FormatType == ImportExportFormatType.TabbedText ? GetRows(inputString, '\t') : GetRows(inputString, GetSeparator(configuration.FormatParameter as string));
             string[] columnNames = null;
             // The header row is taken from the first parsed row, so a source holding only a header
             // gives SourceIsEmptyError.
@@ -172,7 +172,7 @@ namespace BrideVik.ImportExport
                 return null;
             }
             StringBuilder sbOutput = new StringBuilder();
-            string separator = formatType == ImportExportFormatType.TabSeparated ? "\t" : csvSeparator;
+            string separator = formatType == ImportExportFormatType.TabbedText ? "\t" : csvSeparator;
             List<IEnumerable<string>> rowCollection = new List<IEnumerable<string>>(dataTable.Rows.Count() + 1); // Table cells plus header row.
             if (includeHeader)
             {

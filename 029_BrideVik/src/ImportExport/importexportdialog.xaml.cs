@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BrideVik.Shared.Controls.Localization;
-using BrideVik.Shared.Controls.MultiLanguage;
 
 namespace BrideVik.ImportExport
 {

@@ -92,21 +92,21 @@ namespace BrideVik.NamedParameters
                     newActiveControl = CreateTextBlock();
                 }
             }
-            else if (m_NamedParameter.Description.Type == NamedParameterType.Enumeration)
+            else if (m_NamedParameter.Description.Type == NamedParameterType.PredefinedValues)
             {
                 if (ComboBox == null)
                 {
                     newActiveControl = CreateComboBox();
                 }
             }
-            else if (m_NamedParameter.Description.Type == NamedParameterType.Password)
+            else if (m_NamedParameter.Description.Type == NamedParameterType.PasswordString)
             {
                 if (PasswordBox == null)
                 {
                     newActiveControl = CreatePasswordBox();
                 }
             }
-            else if (m_NamedParameter.Description.Type == NamedParameterType.LargeString || m_NamedParameter.Description.Type == NamedParameterType.File)
+            else if (m_NamedParameter.Description.Type == NamedParameterType.LargeString || m_NamedParameter.Description.Type == NamedParameterType.FileString)
             {
                 if (TextBoxWithStartEditorButton == null)
                 {
@@ -506,7 +506,7 @@ namespace BrideVik.NamedParameters
             }
             else if (TextBlock != null)
             {
-                if (m_NamedParameter.Description.Type == NamedParameterType.Password)
+                if (m_NamedParameter.Description.Type == NamedParameterType.PasswordString)
                 {
                     if (string.IsNullOrEmpty(value))
                     {
@@ -585,12 +585,12 @@ namespace BrideVik.NamedParameters
             try
             {
                 // The value of an empty parameter that is no boolean and no password is handled as a default value
-                if (string.IsNullOrEmpty(invariantValue) && m_NamedParameter.Description.Type != NamedParameterType.Boolean && m_NamedParameter.Description.Type != NamedParameterType.Password)
+                if (string.IsNullOrEmpty(invariantValue) && m_NamedParameter.Description.Type != NamedParameterType.PasswordString)
                 {
                     invariantValue = m_NamedParameter.Description.DefaultValue;
                 }
 
-                if (m_NamedParameter.Description.Type == NamedParameterType.Enumeration)
+                if (m_NamedParameter.Description.Type == NamedParameterType.PredefinedValues)
                 {
                     string displayText = m_NamedParameter.Description.StandardValues.FirstOrDefault(a => a.Value == invariantValue)?.DisplayName;
                     // An enumeration value with no matching standard value is shown as the stored
@@ -633,14 +633,14 @@ namespace BrideVik.NamedParameters
             try
             {
                 // The value of a password parameter has to be encrypted.
-                if (m_NamedParameter.Description.Type == NamedParameterType.Password)
+                if (m_NamedParameter.Description.Type == NamedParameterType.PasswordString)
                 {
                     // Password values are always stored encrypted. Any text converts successfully,
                     // including empty text.
                     invariantValue = SimpleEncryption.EncryptString(displayText);
                     return true;
                 }
-                else if (m_NamedParameter.Description.Type == NamedParameterType.Enumeration)
+                else if (m_NamedParameter.Description.Type == NamedParameterType.PredefinedValues)
                 {
                     // The value of an enumeration parameter is not language invariant. 
                     // In order to avoid switching the language we store the invariant name ant not its display name.

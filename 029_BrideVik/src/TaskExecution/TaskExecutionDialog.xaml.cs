@@ -7,9 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
 using BrideVik.Shared;
-using BrideVik.Shared.MultiLanguageText;
-using BrideVik.Shared.MultiLanguageText.Extensions;
-using BrideVik.Tools.Tracing;
 
 namespace BrideVik.TaskExecution
 {
@@ -19,6 +16,12 @@ namespace BrideVik.TaskExecution
         private TaskExecutionResult m_Result;
         private readonly bool m_ShowCloseWarningMessage;
         private bool m_ShowInOwnThread;
+
+        /// <summary>
+        /// When set, the continue button shuts the dialog's own dispatcher down instead of closing
+        /// the window (for a dialog shown in its own thread).
+        /// </summary>
+        public bool UseShutdownOnClose { get; set; }
         private bool m_CloseAfterExecuted;
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using BrideVik.Shared;
-using BrideVik.Shared.MultiLanguageText;
 
 namespace BrideVik.TaskExecution
 {

@@ -4,10 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Xml.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndPointAdapter;
 using ModbusDevice;
 using Xunit;
 
@@ -36,19 +35,17 @@ namespace BrideVik.Tests.Modbus
 #endif
                 "EndPoint Adapters", "Modbus");
 
-        // Creates the adapter the way the host does: descriptor XML -> description provider -> adapter type.
-        private static IServiceProvider CreateAdapter()
+        // Loaded once through the host, as the service does: it scans "EndPoint Adapters" for descriptors.
+        private static readonly Lazy<LoadedEndPointAdapter> s_Loaded = new Lazy<LoadedEndPointAdapter>(() =>
         {
-            var directory = GetAdapterDirectory();
-            var root = XDocument.Load(Path.Combine(directory, "EndPointAdapterDescription.xml")).Root;
-            var providerType = Assembly.LoadFrom(Path.Combine(directory, (string)root.Attribute("assemblyName"))).GetType((string)root.Attribute("className"));
-            var provider = (IEndPointAdapterDescriptionProvider)Activator.CreateInstance(providerType);
-            return (IServiceProvider)Activator.CreateInstance(provider.GetAdapterDescription().AdapterType);
-        }
+            var adapterDirectory = Path.GetFullPath(GetAdapterDirectory());
+            using (var service = new EndPointAdapterService(Path.GetDirectoryName(adapterDirectory), null, false))
+                return service.GetLoadedEndPointAdapter(service.LoadAdapterDescriptionFromDirectory(adapterDirectory), null);
+        });
 
         private static IEndPointAccessAdapter Connect(int port, int timeout = 1000)
         {
-            var access = (IEndPointAccessAdapter)CreateAdapter().GetService(typeof(IEndPointAccessAdapter));
+            var access = s_Loaded.Value.CreateEndPointAccessAdapter();
             access.Initialize("127.0.0.1", new[]
             {
                 new OnlineNamedParameter("CommunicationType", "Tcp"),
@@ -82,6 +79,7 @@ namespace BrideVik.Tests.Modbus
             m_Device.InputRegisters[20] = 4321;
             m_Device.Coils[3] = true;
             m_Device.DiscreteInputs[4] = true;
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, s_Loaded.Value.Availability);
             var access = Connect(m_Device.Port);
 
             Assert.Equal(new[] { "1234", "65538", "4321", "1", "0", "1" },
@@ -153,7 +151,7 @@ namespace BrideVik.Tests.Modbus
                 silent.Stop();
             }
 
-            var closed = (IEndPointAccessAdapter)CreateAdapter().GetService(typeof(IEndPointAccessAdapter));
+            var closed = s_Loaded.Value.CreateEndPointAccessAdapter();
             closed.Initialize("127.0.0.1", new[] { new OnlineNamedParameter("CommunicationType", "Tcp"), new OnlineNamedParameter("TcpPort", "1") });
             Assert.False(closed.Connect().IsSucceeded);
         }
@@ -161,7 +159,7 @@ namespace BrideVik.Tests.Modbus
         [Fact]
         public void AddressCheckExplainsRejectedAddresses()
         {
-            var support = (IDataPointSupport)CreateAdapter().GetService(typeof(IDataPointSupport));
+            var support = s_Loaded.Value.DataPointSupport;
             var feedback = new Feedback();
 
             Assert.True(support.IsAddressOkay(feedback, support.DefaultAddress));

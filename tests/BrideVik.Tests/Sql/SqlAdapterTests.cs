@@ -69,6 +69,8 @@ namespace BrideVik.Tests.Sql
                 DataPointValues = new[] { new NamedDataPointValue { DataPoint = new EndPointDataPoint { DataPointAddress = address }, Value = value } },
             });
 
+        private static void Written(EndPointOperationResult result) => Assert.True(result.IsSucceeded, result.ErrorMessage);
+
         private static DataPointValueResult Read(IEndPointAccessAdapter adapter, string address) =>
             adapter.ReadValues(new EndPointReadValuesRequest { User = "tester", DataPoints = new[] { new EndPointDataPoint { DataPointAddress = address } } }).Values[0];
 
@@ -101,14 +103,14 @@ namespace BrideVik.Tests.Sql
             var testResult = test.TestConnection(new EndPointConnectionTestRequest { LanguageId = "en-us" });
             Assert.True(testResult.IsSucceeded, testResult.ResultText);
 
-            Assert.True(Write(adapter, "command CREATE TABLE IF NOT EXISTS sql_adapter_values (id INT AUTO_INCREMENT PRIMARY KEY, v INT)", "1").IsSucceeded);
-            Assert.True(Write(adapter, "DELETE FROM sql_adapter_values", "1").IsSucceeded);
+            Written(Write(adapter, "command CREATE TABLE IF NOT EXISTS sql_adapter_values (id INT AUTO_INCREMENT PRIMARY KEY, v INT)", "1"));
+            Written(Write(adapter, "DELETE FROM sql_adapter_values", "1"));
 
             // The value goes into a placeholder, and the insert command takes it as a parameter.
-            Assert.True(Write(adapter, Value, "42").IsSucceeded);
+            Written(Write(adapter, Value, "42"));
             Assert.Equal("42", Read(adapter, Value).Value);
-            Assert.True(Write(adapter, "INSERT INTO sql_adapter_values (v) VALUES ({" + Value + "})", "1").IsSucceeded);
-            Assert.True(Write(adapter, "INSERT INTO sql_adapter_values (v) VALUES (7)", "1").IsSucceeded);
+            Written(Write(adapter, "INSERT INTO sql_adapter_values (v) VALUES ({" + Value + "})", "1"));
+            Written(Write(adapter, "INSERT INTO sql_adapter_values (v) VALUES (7)", "1"));
 
             var read = Read(adapter, "SELECT v FROM sql_adapter_values WHERE v = {" + Value + "}");
             Assert.Equal(DataPointAccessState.Valid, read.AccessState);

@@ -107,8 +107,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.AccessControl
 
     private void GetDisplayValue(string dataPoint, string oldValue, string newValue, out MultilingualParameter oldDisplayValue,  out MultilingualParameter newDisplayValue, out OperationType operationType)
     {
-      oldDisplayValue = new MultilingualParameter(oldValue,MultilingualParameterType.EditorText);
-      newDisplayValue = new MultilingualParameter(newValue,MultilingualParameterType.EditorText);
+      oldDisplayValue = new MultilingualParameter(oldValue,MultilingualParameterType.InvariantText);
+      newDisplayValue = new MultilingualParameter(newValue,MultilingualParameterType.InvariantText);
 
       operationType = OperationType.SetValue;
     }
@@ -163,7 +163,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.AccessControl
 
     private void TraceChange(string itemName, MultilingualParameter oldValue, MultilingualParameter newValue, OperationType operationType)
     {
-      var itemNameParameter = new MultilingualParameter(itemName, MultilingualParameterType.EditorText);
+      var itemNameParameter = new MultilingualParameter(itemName, MultilingualParameterType.InvariantText);
 
       string key=null;
       var parameterList = new List<MultilingualParameter>();

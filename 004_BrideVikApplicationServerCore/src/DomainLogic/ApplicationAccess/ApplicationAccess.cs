@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using BrideVik.ApplicationServer.Core.DomainLogic.Channels;
-using BrideVik.ApplicationServer.Core.DomainLogic.EndPointAccess;
-using BrideVik.ApplicationServer.Core.DomainLogic.Operators;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Interfaces.Data;
 using BrideVik.ApplicationServer.Standard;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.Standard.DataPoints;
@@ -403,7 +399,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 
             // Undefined is also cached by the property, so an adapter that was unavailable at
             // first access keeps reporting Undefined.
-            return DataPointIdentificationType.Undefined;
+            return DataPointIdentificationType.Name;
         }
 
         private DataPointContextType GetDataPointContextType()
@@ -423,7 +419,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             }
 
             // Cached is the fallback whenever the adapter or its context support is unavailable.
-            return DataPointContextType.Cached;
+            return DataPointContextType.Global;
         }
 
         /// <summary>

@@ -5,12 +5,9 @@ using System.Linq;
 using DeepEqual.Syntax;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.PushNotifications.PushDataGeneration;
-using BrideVik.ApplicationServer.Shared;
 using BrideVik.ApplicationServer.Standard;
 using BrideVik.ApplicationServer.Standard.AppUpgraders;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
-using BrideVik.ApplicationServer.Standard.LibrariesIntegration;
 using BrideVik.EndPointAdapter;
 using BrideVik.Settings;
 

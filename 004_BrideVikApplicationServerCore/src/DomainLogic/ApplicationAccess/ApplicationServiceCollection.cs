@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Interfaces.Data;
 using BrideVik.ApplicationServer.Standard;
 using BrideVik.EndPointAdapter;
 using BrideVik.Settings;
@@ -139,7 +138,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             if(m_LicenseStateManager == null)
                 return false;
 
-            else if(m_LicenseStateManager.ServerLicenseState == ServerLicenseState.Valid || m_LicenseStateManager.ServerLicenseState == ServerLicenseState.None)
+            else if(m_LicenseStateManager.ServerLicenseState == ServerLicenseState.Succeeded || m_LicenseStateManager.ServerLicenseState == ServerLicenseState.Unknown)
                 return false;
 
             else

@@ -853,7 +853,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 		{
 			// The row limit for client data tables depends on whether the gateway runs in Editor
 			// mode.
-			return DataTableDataPointUtilities.GetClientMaxRowCount(m_GatewayOperationModeSetting.GetValue<GatewayOperationMode>() == GatewayOperationMode.Editor);
+			return DataTableDataPointUtilities.GetClientMaxRowCount(m_GatewayOperationModeSetting.GetValue<GatewayOperationMode>() == GatewayOperationMode.OfflineServer);
 		}
 
 		private void m_GatewayOperationModeSetting_PropertyChanged(object sender, PropertyChangedEventArgs e)

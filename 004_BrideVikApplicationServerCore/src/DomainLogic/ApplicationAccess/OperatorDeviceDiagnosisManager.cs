@@ -50,7 +50,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         public void SetBeforeReadDiagnosisData(string userName)
         {
-            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.OperatorDevice, userName);
 
             // Each per-user root object is the lock for its own properties; the pending-set locks
             // are always taken after it is released, avoiding nested lock order issues here.
@@ -58,7 +58,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             {
                 var modifiedOn = DateTime.Now;
 
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataBusyOn, modifiedOn, true);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.IsWithinReading, modifiedOn, true);
             }
         }
 
@@ -67,7 +67,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         public void SetAfterReadDiagnosisData(string userName, bool hasReadErrors, long timeInMilliseconds)
         {
-            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.OperatorDevice, userName);
 
             lock (diagnosisObject)
             {
@@ -75,14 +75,14 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 
                 // State, busy flag, timings and last request share one timestamp, so they line up
                 // when read together.
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataState, modifiedOn, hasReadErrors ? DiagnosisReadState.Failed : DiagnosisReadState.Normal);
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataBusyOn, modifiedOn, false);
-                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataLastRequestTimeInMilliseconds, OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataMaxRequestTimeInMilliseconds, modifiedOn, timeInMilliseconds);
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataLastRequestOn, modifiedOn, modifiedOn);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.CurrentReadState, modifiedOn, hasReadErrors ? DiagnosisReadState.ReadingWithErrors : DiagnosisReadState.ReadingWithSuccess);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.IsWithinReading, modifiedOn, false);
+                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.LastReadTime, OperatorDeviceAppManagerRequestPropertyIdType.MaxReadTime, modifiedOn, timeInMilliseconds);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.LastDataPointsReadOn, modifiedOn, modifiedOn);
 
                 if (hasReadErrors)
                 {
-                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataLastRequestFailedOn, modifiedOn, modifiedOn);
+                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.LastReadErrorOn, modifiedOn, modifiedOn);
                 }
             }
 
@@ -98,13 +98,13 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         public void SetBeforeReadDataTablesDiagnosisData(string userName)
         {
-            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.OperatorDevice, userName);
 
             lock (diagnosisObject)
             {
                 var modifiedOn = DateTime.Now;
 
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataBusyOn, modifiedOn, true);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.DataTablesIsWithinReading, modifiedOn, true);
             }
         }
 
@@ -113,20 +113,20 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         public void SetAfterReadDataTablesDiagnosisData(string userName, bool hasReadErrors, long timeInMilliseconds)
         {
-            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.OperatorDevice, userName);
 
             lock (diagnosisObject)
             {
                 var modifiedOn = DateTime.Now;
 
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataState, modifiedOn, hasReadErrors ? DiagnosisReadState.Failed : DiagnosisReadState.Normal);
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataBusyOn, modifiedOn, false);
-                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataLastRequestTimeInMilliseconds, OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataMaxRequestTimeInMilliseconds, modifiedOn, timeInMilliseconds);
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataLastRequestOn, modifiedOn, modifiedOn);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.CurrentReadDataTablesState, modifiedOn, hasReadErrors ? DiagnosisReadState.ReadingWithErrors : DiagnosisReadState.ReadingWithSuccess);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.DataTablesIsWithinReading, modifiedOn, false);
+                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.DataTablesLastReadTime, OperatorDeviceAppManagerRequestPropertyIdType.DataTablesMaxReadTime, modifiedOn, timeInMilliseconds);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.DataTablesLastDataPointsReadOn, modifiedOn, modifiedOn);
 
                 if (hasReadErrors)
                 {
-                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataLastRequestFailedOn, modifiedOn, modifiedOn);
+                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.DataTablesLastReadErrorOn, modifiedOn, modifiedOn);
                 }
             }
 
@@ -144,18 +144,18 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         public void SetWriteDiagnosisData(string userName, bool hasWriteErrors, long timeInMilliseconds)
         {
-            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.Access, userName);
+            var diagnosisObject = m_DiagnosisAccess.GetRootObject(DiagnosisObjectType.OperatorDevice, userName);
 
             lock(diagnosisObject)
             {
                 var modifiedOn = DateTime.Now;
 
-                diagnosisObject.SetMinMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.WriteDataMinRequestTimeInMilliseconds, OperatorDeviceAppManagerRequestPropertyIdType.WriteDataMaxRequestTimeInMilliseconds, modifiedOn, timeInMilliseconds);
-                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.WriteDataLastRequestOn, modifiedOn, modifiedOn);
+                diagnosisObject.SetLastAndMaxTimeProperties(OperatorDeviceAppManagerRequestPropertyIdType.LastWriteTime, OperatorDeviceAppManagerRequestPropertyIdType.MaxWriteTime, modifiedOn, timeInMilliseconds);
+                diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.LastDataPointsWrittenOn, modifiedOn, modifiedOn);
 
                 if (hasWriteErrors)
                 {
-                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.WriteDataLastRequestFailedOn, modifiedOn, modifiedOn);
+                    diagnosisObject.SetPropertyValue((int)OperatorDeviceAppManagerRequestPropertyIdType.LastWriteErrorOn, modifiedOn, modifiedOn);
                 }
             }
 
@@ -173,8 +173,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         private void Tick(object state)
         {
-            ResetCurrentReadStateIfNotActive(m_ReadSimplePendingObjects,    OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataBusyOn,    OperatorDeviceAppManagerRequestPropertyIdType.ReadSimpleDataState);
-            ResetCurrentReadStateIfNotActive(m_ReadDataTablesPendingObjects, OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataBusyOn, OperatorDeviceAppManagerRequestPropertyIdType.ReadDataTablesDataState);
+            ResetCurrentReadStateIfNotActive(m_ReadSimplePendingObjects,    OperatorDeviceAppManagerRequestPropertyIdType.IsWithinReading,    OperatorDeviceAppManagerRequestPropertyIdType.CurrentReadState);
+            ResetCurrentReadStateIfNotActive(m_ReadDataTablesPendingObjects, OperatorDeviceAppManagerRequestPropertyIdType.DataTablesIsWithinReading, OperatorDeviceAppManagerRequestPropertyIdType.CurrentReadDataTablesState);
         }
 
 
@@ -204,7 +204,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
                         // 10:00:05. Objects without the property are kept pending forever.
                         if (withinReadProperty != null && withinReadProperty.ModifiedOn + TimeSpan.FromSeconds(4) < DateTime.Now)
                         {
-                            pendingObject.SetPropertyValue((int)currentReadState, DateTime.Now, DiagnosisReadState.Unknown);
+                            pendingObject.SetPropertyValue((int)currentReadState, DateTime.Now, DiagnosisReadState.None);
                             pendingObjects.Remove(pendingObject);
                         }
                     }

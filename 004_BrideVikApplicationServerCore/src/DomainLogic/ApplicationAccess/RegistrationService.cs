@@ -274,7 +274,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
                 var isRegisterViaApp = string.IsNullOrEmpty(m_RegistrationPin);
                 if (isRegisterViaApp)
                 {
-                    return RegistrationState.Closed;
+                    return RegistrationState.NoRegistrationPossible;
                 }
 
                 var remainingTime = GetRemainingRegistrationTimeInSeconds();
@@ -282,10 +282,10 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 
                 if (timeIsOver)
                 {
-                    return RegistrationState.Aborted;
+                    return RegistrationState.RegistrationTimeout;
                 }
 
-                return RegistrationState.Active;
+                return RegistrationState.RegistrationAllowed;
             }
         }
 
@@ -392,7 +392,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
                 newUser.LastAccessedOn = DateTime.Now;
                 newUser.ControlPassword = newControlPin;
                 newUser.UserRoleName = m_RegistrationUserRole;
-                newUser.PushNotificationLevel = NotificationLevelType.All;
+                newUser.PushNotificationLevel = NotificationLevelType.Instant;
 
                 if (isRegistrationViaAppManagerAllowed)
                 {

@@ -28,7 +28,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
                 // A certificate repair gets a new id so the new certificate is not confused with
                 // the old one; all other cases keep the current id.
-                var certificateGuid = (setups.Contains(CommunicationSetupType.Certificate) && action == CommunicationSetupActionType.Repair) ? Guid.NewGuid().ToString() : currentCertificateGuid;
+                var certificateGuid = (setups.Contains(CommunicationSetupType.Certificate) && action == CommunicationSetupActionType.Install) ? Guid.NewGuid().ToString() : currentCertificateGuid;
 
                 try
                 {
@@ -61,7 +61,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
                     {
                         // A certificate action other than repair stores a null id, so no
                         // certificate is referenced afterwards.
-                        var certGuid = action == CommunicationSetupActionType.Repair ? certificateGuid : null;
+                        var certGuid = action == CommunicationSetupActionType.Install ? certificateGuid : null;
                         settingsManager.SetSettingValue<string>(ServiceSettings.General.CertificateGuid, certGuid);
                         settingsManager.Save();
                     }

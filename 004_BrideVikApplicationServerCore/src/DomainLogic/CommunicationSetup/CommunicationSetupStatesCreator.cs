@@ -28,7 +28,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
             {
                 states.Add(CreateHttpsCertificateBinding(port));
             }
-            if (types.Contains(CommunicationSetupType.FirewallException))
+            if (types.Contains(CommunicationSetupType.PortFirewallException))
             {
                 states.Add(CreateFirewallException(port));
             }
@@ -55,7 +55,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
                         IsInstalled = false,
                         RepairDescription = "Certificate is no longer valid",
                         SetupType = CommunicationSetupType.Certificate,
-                        State = (int)SetupState.Invalid
+                        State = (int)SetupState.Unknown
                     };
                 }
             }
@@ -104,7 +104,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
                 CanRepairAutomatically = true,
                 IsInstalled = isInstalled,
                 RepairDescription = null,
-                SetupType = CommunicationSetupType.FirewallException,
+                SetupType = CommunicationSetupType.PortFirewallException,
                 State = GetSetupState(isInstalled)
             };
         }
@@ -117,8 +117,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
             return new CommunicationSetupState
             {
                 CanRepairAutomatically = true,
-                IsInstalled = state == PortState.ForwardingActive,
-                IsInstalling = connectivityManager.UpnpAccessibilityState == UpnpAccessibilityState.CreatingPortMapping,
+                IsInstalled = state == PortState.Opened,
+                IsInstalling = connectivityManager.UpnpAccessibilityState == UpnpAccessibilityState.Processing,
                 RepairDescription = null,
                 SetupType = CommunicationSetupType.PortForwarding,
                 State = (int)state
@@ -127,7 +127,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
         private static int GetSetupState(bool isInstalled)
         {
-            return isInstalled ? (int)SetupState.Ok : (int)SetupState.NotOk;
+            return isInstalled ? (int)SetupState.Installed : (int)SetupState.NotInstalled;
         }
     }
 }

@@ -14,8 +14,6 @@ using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using ApplicationServer.Interfaces.Messages.Gateway;
-using ApplicationServer.Utilities.Options;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.Certificate;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.HttpNamespaceManager;
@@ -26,7 +24,6 @@ using BrideVik.Web.ApiClient;
 using BrideVik.Web.Interfaces;
 using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 using X509Certificate2 = System.Security.Cryptography.X509Certificates.X509Certificate2;
-using static BrideVik.Settings.ScopedSettings;
 
 namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 {
@@ -80,16 +77,16 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
     /// </summary>
     public static void UpdateStates(string certificateGuid, int port, IEnumerable<CommunicationSetupType> setups = null)
     {
-      if ((setups == null) || (setups.Contains(CommunicationSetupType.CreateCertificate)))
+      if ((setups == null) || (setups.Contains(CommunicationSetupType.Certificate)))
         UpdateCertificates(certificateGuid);
 
-      if ((setups == null) || (setups.Contains(CommunicationSetupType.BindCertificate)))
+      if ((setups == null) || (setups.Contains(CommunicationSetupType.HttpsCertificateBinding)))
         UpdateIsHttpSslCertInstalled(port);
 
-      if ((setups == null) || (setups.Contains(CommunicationSetupType.PortReservation)))
+      if ((setups == null) || (setups.Contains(CommunicationSetupType.HttpNamespaceReservation)))
         UpdateIsPortInstalled(port);
 
-      if ((setups == null) || (setups.Contains(CommunicationSetupType.PortException)))
+      if ((setups == null) || (setups.Contains(CommunicationSetupType.PortFirewallException)))
         UpdateIsFirewallPortExceptionInstalled(port);
       // (Port forwarding installation state can't be determined by client gateway instance)
     }
@@ -409,26 +406,26 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       }
 
       // Windows Firewall
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.PortException))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.PortFirewallException))
       {
         if (!BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.CommunicationSetupUtilities.RemoveFirewallPortException(port))
           result = false;
       }
 
       // SSL Certificate
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.BindCertificate))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.HttpsCertificateBinding))
       {
         BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.CommunicationSetupUtilities.UnbindCertificateFromPort(port);
       }
 
       // Port Reservation
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.PortReservation))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.HttpNamespaceReservation))
       {
         BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.CommunicationSetupUtilities.RemovePortReservation(port);
       }
 
       // Remove certificate
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.CreateCertificate))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.Certificate))
       {
         BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.CommunicationSetupUtilities.UninstallCertificate(port, certificateGuid);
       }
@@ -443,7 +440,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       // The order matters. The certificate must exist before its thumbprint can be bound, and the
       // URL reservation and binding come before the firewall and router are opened. The first
       // failing step returns, and later steps are skipped.
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.CreateCertificate))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.Certificate))
       {
         // A null port means the new certificate is only created and not bound here. Binding is
         // left to the BindCertificate step below.
@@ -454,7 +451,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       }
 
       // Port Reservation
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.PortReservation))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.HttpNamespaceReservation))
       {
         if (!CreatePortReservation(port))
         {
@@ -464,7 +461,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       }
 
       // SSL Certificate
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.BindCertificate))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.HttpsCertificateBinding))
       {
         var thumbprint = GetClientCertificateThumbprint(certificateGuid);
         if (thumbprint == null)
@@ -481,7 +478,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       }
 
       // Windows Firewall
-      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.PortException))
+      if (IsCommunicationSetupRequired(mode, setups, CommunicationSetupType.PortFirewallException))
       {
         // The result of adding the firewall rule is not checked, so a failure here does not fail
         // the install.
@@ -801,17 +798,17 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
     {
       {
         var result = new List<CommunicationSetupType>();
-        if (mode != GatewayOperationMode.ServiceBus)
+        if (mode != GatewayOperationMode.Relay)
         {
           // Common
-          result.Add(CommunicationSetupType.CreateCertificate);
+          result.Add(CommunicationSetupType.Certificate);
 
           // Http
-          result.Add(CommunicationSetupType.PortReservation);
-          result.Add(CommunicationSetupType.BindCertificate);
-          result.Add(CommunicationSetupType.PortException);
+          result.Add(CommunicationSetupType.HttpNamespaceReservation);
+          result.Add(CommunicationSetupType.HttpsCertificateBinding);
+          result.Add(CommunicationSetupType.PortFirewallException);
         }
-        if (mode == null || mode == GatewayOperationMode.Direct)
+        if (mode == null || mode == GatewayOperationMode.DirectUpnp)
           result.Add(CommunicationSetupType.PortForwarding);
 
         return result;
@@ -955,7 +952,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
     private static string GetClientCertificateThumbprint(string certificateGuid)
     {
       // CPU intensiv
-      var certInfo = CertificateUtilities.GetX509Certificate2(certificateGuid, CertificateType.Client);
+      var certInfo = CertificateUtilities.GetX509Certificate2(certificateGuid, CertificateType.ClientCertificate);
       var thumbprint = certInfo?.Thumbprint;
 
 
@@ -982,8 +979,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       lock (m_CertificateCacheLock)
       {
         // CPU intensiv
-        m_CachedClientCertificateInfo = GetCertificateInfo(certificateGuid, CertificateType.Client);
-        m_CachedRootCertificateInfo = GetCertificateInfo(certificateGuid, CertificateType.Root);
+        m_CachedClientCertificateInfo = GetCertificateInfo(certificateGuid, CertificateType.ClientCertificate);
+        m_CachedRootCertificateInfo = GetCertificateInfo(certificateGuid, CertificateType.RootCertificate);
         m_CachedCertificateGuid = certificateGuid;
       }
     }
@@ -1040,7 +1037,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
       // In GW production: 9000-9500 for Ipv4; 9500-1000 for Ipv6
       for (int i = 9000; i < 10000; i++)
       {
-        if (connectivityManager.IsPortForwardingActive(i) == PortState.InactiveNeededPort)
+        if (connectivityManager.IsPortForwardingActive(i) == PortState.Closed)
         {
           try
           {

@@ -181,7 +181,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
                 foreach (var communicationSetupState in requiredCommunicationSetupStates)
                 {
-                    if (communicationSetupState.SetupType == CommunicationSetupType.Upnp)
+                    if (communicationSetupState.SetupType == CommunicationSetupType.PortForwarding)
                     {
                         isUpnpStateRequired = true;
 
@@ -191,7 +191,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
                         if (communicationSetupState.IsInstalled == false)
                         {
                             CommunicationSetupUtilities.UpdateStates(certificateThumbprint, portNumber);
-                            var refreshedCommunicationSetupState = CommunicationSetupStatesCreator.GetCommunicationSetupStates(this.m_ConnectivityManager, gatewayOperationMode, portNumber, certificateThumbprint).FirstOrDefault(a => a.SetupType == CommunicationSetupType.Upnp);
+                            var refreshedCommunicationSetupState = CommunicationSetupStatesCreator.GetCommunicationSetupStates(this.m_ConnectivityManager, gatewayOperationMode, portNumber, certificateThumbprint).FirstOrDefault(a => a.SetupType == CommunicationSetupType.PortForwarding);
                             if (refreshedCommunicationSetupState?.IsInstalled != true)
                             {
                                 AppTracer.WriteLine("Installing");
@@ -205,7 +205,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
                 if (!isUpnpStateRequired & uninstallUnusedPortForwardings)
                 {
-                    this.m_CommunicationSetupManager.ExcecuteCommunicationSetups(this.m_ConnectivityManager, this.m_SettingsManager, new[] { CommunicationSetupType.Upnp }, CommunicationSetupActionType.Uninstall);
+                    this.m_CommunicationSetupManager.ExcecuteCommunicationSetups(this.m_ConnectivityManager, this.m_SettingsManager, new[] { CommunicationSetupType.PortForwarding }, CommunicationSetupActionType.Uninstall);
                     this.m_ConnectivityManager.RefreshPortMappingInfos();
                 }
             }
@@ -254,7 +254,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
         {
             if (e.PropertyName == "IsInternetConnected" || e.PropertyName == "DefaultLocalIpAddress")
             {
-                if (this.m_ConnectivityManager.IsInternetConnected && this.m_CurrentOperationModeValue.GetValue<GatewayOperationMode>() == GatewayOperationMode.UPnP)
+                if (this.m_ConnectivityManager.IsInternetConnected && this.m_CurrentOperationModeValue.GetValue<GatewayOperationMode>() == GatewayOperationMode.DirectUpnp)
                 {
                     this.m_ApplicationAccessListenerRestarter.Restart(true);
                 }

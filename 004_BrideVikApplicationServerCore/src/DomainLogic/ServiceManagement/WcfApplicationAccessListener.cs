@@ -1,4 +1,3 @@
-using BrideVik.ApplicationServer.Configuration;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.Web.ApiClient;
 using BrideVik.Web.Interfaces;
@@ -104,7 +103,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 
 				// Start only if we are not yet starting.
 				if (m_State != ApplicationAccessListenerState.NotStarted
-				    && m_State != ApplicationAccessListenerState.ActivationPending)
+				    && m_State != ApplicationAccessListenerState.RelayInActivation)
 				{
 					AppTracer.WriteLine("Not starting because not in NotStarted");
 					return;
@@ -133,21 +132,21 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 				m_State = ApplicationAccessListenerState.Starting;
 
 				// Start communication based on operation mode.
-				if (gatewayOperationMode != GatewayOperationMode.Gateway)
+				if (gatewayOperationMode != GatewayOperationMode.Relay)
 				{
 					// Local mode requires that we have a certificate.
 					if (serverCertificate2 == null)
-						m_State = ApplicationAccessListenerState.FailedCertificate;
+						m_State = ApplicationAccessListenerState.PortCertificateError;
 
 					// Create service hosts and open them.
 					try
 					{
 						CreateServiceHosts(serverCertificate2);
-						m_State = ApplicationAccessListenerState.Running;
+						m_State = ApplicationAccessListenerState.Started;
 					}
 					catch (Exception)
 					{
-						m_State = ApplicationAccessListenerState.FailedGeneral;
+						m_State = ApplicationAccessListenerState.UnknownError;
 					}
 				}
 				else
@@ -163,7 +162,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 			// Check if server name is correct.
 			if (string.IsNullOrEmpty(serverName))
 			{
-				m_State = ApplicationAccessListenerState.FailedRelayConfiguration;
+				m_State = ApplicationAccessListenerState.RelayServerNameMissing;
 			}
 
 			m_CancellationTokenSource = new CancellationTokenSource();
@@ -196,7 +195,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 						m_GatewayRelayInfo = newGatewayRelayInfo; // may be null
 					}
 						
-					ApplicationAccessListenerState currentState = ApplicationAccessListenerState.FailedGeneral;
+					ApplicationAccessListenerState currentState = ApplicationAccessListenerState.UnknownError;
 					var serviceHost = (ServiceHost)null;
 					var createAndOpenServiceHost = true;
 
@@ -206,7 +205,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 						{
 							// Create service host:
 							// If we have no relay info, the server has never been activated, so we cannot create relay service host.
-							currentState = ApplicationAccessListenerState.FailedNoActivation;
+							currentState = ApplicationAccessListenerState.RelayServerNameLoginFailed;
 							createAndOpenServiceHost = false;
 						}
 						else if (string.IsNullOrEmpty(newGatewayRelayInfo.RelayUri))
@@ -214,7 +213,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 							// Create service host:
 							// Even if relay info is available, we cannot build the URI for the currently configured gateway.
 							createAndOpenServiceHost = false;
-							currentState = ApplicationAccessListenerState.FailedRelayUri;
+							currentState = ApplicationAccessListenerState.RelayNotSupported;
 						}
 						else if (string.IsNullOrEmpty(newGatewayRelayInfo.RelayKey)
 						         || (newGatewayRelayInfo.Status == "Activating"))
@@ -225,7 +224,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 							{
 								// Activation is currently pending, wait for it.
 								createAndOpenServiceHost = false;
-								currentState = ApplicationAccessListenerState.ActivationPending;
+								currentState = ApplicationAccessListenerState.RelayInActivation;
 
 								// Start restart timer.
 								lock (this)
@@ -237,7 +236,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 							else
 							{
 								createAndOpenServiceHost = false;
-								currentState = ApplicationAccessListenerState.FailedNotActivated;
+								currentState = ApplicationAccessListenerState.RelayKeyMissing;
 							}
 						}
 					}
@@ -258,7 +257,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 							// Could we successfully create and open the service host?
 							if (null != serviceHost)
 							{
-								currentState = ApplicationAccessListenerState.Running;
+								currentState = ApplicationAccessListenerState.Started;
 
 								// Fire event that relay connection was activated.
 								if (null != RelayActivated)
@@ -267,7 +266,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 							else
 							{
 								// No relay host could be created.
-								currentState = ApplicationAccessListenerState.FailedRelay;
+								currentState = ApplicationAccessListenerState.RelayBusCreationFailed;
 							}
 						}
 
@@ -291,7 +290,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 							AppTracer.WriteLine("StartRelayListening canceled");
 
 							// Listener was canceled.
-							m_State = ApplicationAccessListenerState.FailedGeneral;
+							m_State = ApplicationAccessListenerState.UnknownError;
 
 							// Free servicehost resources.
 							try
@@ -337,9 +336,9 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 				}
 			} // lock
 
-			if (m_State == ApplicationAccessListenerState.ActivationPending)
+			if (m_State == ApplicationAccessListenerState.RelayInActivation)
 			{
-                if (m_GatewayOperationMode != GatewayOperationMode.Gateway)
+                if (m_GatewayOperationMode != GatewayOperationMode.Relay)
 					return;
 				if (null == ForceRestartRequested)
 					return;
@@ -454,7 +453,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 				// This is necessary because we recreate WCF server with force restart and the gateway queue is shortly empty. 
 				// Then the client screen quits and shows server list instead of "connected".
 				if (m_IsInActivationRelayRestarting)
-					return ApplicationAccessListenerState.ActivationPending;
+					return ApplicationAccessListenerState.RelayInActivation;
 				else
 					return m_State;
 			}
@@ -713,8 +712,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 					AppTracer.WriteLine("Start");
 
 					// Indicates whether we are in activation relay restarting mode.
-					bool newIsInActivationRelayRestarting = ((DisplayState == ApplicationAccessListenerState.ActivationPending)
-					                                         && (gatewayOperationMode == GatewayOperationMode.Gateway));
+					bool newIsInActivationRelayRestarting = ((DisplayState == ApplicationAccessListenerState.RelayInActivation)
+					                                         && (gatewayOperationMode == GatewayOperationMode.Relay));
 
 					m_IsInActivationRelayRestarting = newIsInActivationRelayRestarting;
 

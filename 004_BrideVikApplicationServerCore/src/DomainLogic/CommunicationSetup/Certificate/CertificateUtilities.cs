@@ -133,7 +133,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.Certifi
 
         public static X509Certificate2 GetX509Certificate2(string certificateGuid, CertificateType certificateType)
         {
-            StoreName storeName = certificateType == CertificateType.Certificate 
+            StoreName storeName = certificateType == CertificateType.ClientCertificate 
                 ? StoreName.My
                 : StoreName.Root;
             return GetX509Certificate2(GetFullCertificateSubjectName(certificateGuid, certificateType), storeName);
@@ -141,7 +141,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.Certifi
 
         private static string GetFullCertificateSubjectName(string certificateGuid, CertificateType certificateType)
         {
-            return certificateType == CertificateType.Certificate
+            return certificateType == CertificateType.ClientCertificate
                 ? GetFullClientCertificateSubjectName(certificateGuid)
                 : GetFullRootCertificateSubjectName(certificateGuid);
         }

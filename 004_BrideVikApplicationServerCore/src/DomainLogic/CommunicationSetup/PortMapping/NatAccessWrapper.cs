@@ -172,13 +172,13 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
                 var portState = (await IsPortForwardingInstalledAsync(clientIp, toPort, serverId, currentPortMappings)).PortState;
 
                 // Conflict?! -> fail!
-                if (portState == PortState.OtherExternalPortForwardingExists)
+                if (portState == PortState.AlreadyInUse)
                 {
                     return false;
                 }
 
                 // Already set -> success
-                if (portState == PortState.OurExternalPortForwardingExists)
+                if (portState == PortState.Opened)
                 {
                     // Still false if the list holds no entry on toPort, although a matching rule
                     // was reported.
@@ -186,7 +186,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
                 }
 
                 // It exists, but points to another Ip address -> remove?!
-                if (portState == PortState.OurExternalPortForwardingExists_ButIpAddressIsNotMatching)
+                if (portState == PortState.WrongClientIpAddress)
                 {
                     // The stale rule must go before the new one is created, since the router keys
                     // rules by external port.
@@ -216,7 +216,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
 
             // Without forceRemove, only a rule carrying our marker and pointing at our address is
             // deleted.
-            if (forceRemove == false && portState != PortState.OurExternalPortForwardingExists)
+            if (forceRemove == false && portState != PortState.Opened)
             {
                 return false;
             }
@@ -295,17 +295,17 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
                                 continue;
                             }
 
-                            return new PortStateResult(PortState.OurExternalPortForwardingExists, ipAddress, pm);
+                            return new PortStateResult(PortState.Opened, ipAddress, pm);
                         }
                         else
                         {
-                            return new PortStateResult(PortState.OtherExternalPortForwardingExists, ipAddress);
+                            return new PortStateResult(PortState.AlreadyInUse, ipAddress);
                         }
                     }
 
                     // A rule without a description can't be proven ours, so it counts as a
                     // conflict.
-                    return new PortStateResult(PortState.OtherExternalPortForwardingExists, ipAddress);
+                    return new PortStateResult(PortState.AlreadyInUse, ipAddress);
                 }
             }
 
@@ -313,17 +313,17 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
             if (IsNatNotFound())
             {
                 // No Nat Device found...
-                return new PortStateResult(PortState.NatNotFound, null);
+                return new PortStateResult(PortState.NatDeviceNotFound, null);
             }
 
             if (foreignIpAddress != null)
             {
                 // Found our rule, but for another ip address...
-                return new PortStateResult(PortState.OurExternalPortForwardingExists_ButIpAddressIsNotMatching, foreignIpAddress);
+                return new PortStateResult(PortState.WrongClientIpAddress, foreignIpAddress);
             }
 
             // All rules have be good...
-            return new PortStateResult(PortState.None, IPAddress.None);
+            return new PortStateResult(PortState.Closed, IPAddress.None);
         }
 
         public static async Task<UpnpRouter[]> SearchUpnpDevicesAsync(int timeoutInSeconds, bool searchMultiple)
