@@ -19,7 +19,6 @@ using BrideVik.Web.ApiClient;
 using BrideVik.DiagnosisReport;
 using BrideVik.TaskExecution;
 using BrideVik.FeedbackWindow;
-using BrideVik.FileDialogs;
 using System.ServiceProcess;
 using BrideVik.ApplicationServer.UI;
 

@@ -1,12 +1,11 @@
 using System;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using UnifiedEngineering.Tracing;
 namespace BrideVik.ApplicationServer.UI
 {
     /// <summary>
-    /// Reports server identity connectivity. Only Active counts as success.
+    /// Reports server identity connectivity. Being connected, or not needing the internet, counts as success.
     /// </summary>
-    public sealed class ConnectivityStateListener : StateListenerBase<ServerIdentityConnectivityState>
+    public sealed class ConnectivityStateListener : StateListenerBase<ServerConnectivityState>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ConnectivityStateListener"/> class.
@@ -17,12 +16,13 @@ namespace BrideVik.ApplicationServer.UI
         {
         }
 
-        protected override ServerBaseState GetBaseState(ServerIdentityConnectivityState state)
+        protected override ServerBaseState GetBaseState(ServerConnectivityState state)
         {
-            // Any value other than Active is shown as failed.
+            // Every other value is shown as failed.
             switch (state)
             {
-                case ServerIdentityConnectivityState.Active:
+                case ServerConnectivityState.ConnectedToInternet:
+                case ServerConnectivityState.InternetConnectionNotRequired:
                     return ServerBaseState.Succeeded;
                 default:
                     return ServerBaseState.Failed;
@@ -35,18 +35,18 @@ namespace BrideVik.ApplicationServer.UI
             string uiTextId = "ServerState.Connectivity." + State.ToString();
             return TextService.UiInstance.GetText(uiTextId);
         }
-        protected override ServerIdentityConnectivityState GetState()
+        protected override ServerConnectivityState GetState()
         {
             try
             {
-                return this.CommonConfigurationService.GetServerIdentityConnectivityState();
+                return this.CommonConfigurationService.GetServerConnectivityState();
             }
             catch (Exception e)
             {
                 // The error is traced and the enum's zero value is returned, so the provider can
                 // go on refreshing the other listeners.
                 AppTracer.WriteLine(e);
-                return default(ServerIdentityConnectivityState);
+                return default(ServerConnectivityState);
             }
         }
     }

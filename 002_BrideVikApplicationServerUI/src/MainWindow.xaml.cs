@@ -14,19 +14,14 @@ using BrideVik.Web.Interfaces;
 using System.Globalization;
 using System.IO;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.Utilities;
 using BrideVik.ApplicationServer.UI.UserControls;
 using BrideVik.ApplicationServer.UI.Dialogs;
 using BrideVik.DiagnosisReport;
 using BrideVik.EndPointAccessAdapter;
-using BrideVik.Shared.Standard;
 using BrideVik.FeedbackWindow;
 using BrideVik.Admin;
 using BrideVik.Settings;
-using BrideVik.Shared.Common;
-using BrideVik.Utilities;
-using CommonControlsUtilities = BrideVik.Shared.Controls.CommonControlsUtilities;
-using BrideVik.Shared.Controls;
+using CommonControlsUtilities = BrideVik.CommonControlsUtilities;
 
 namespace BrideVik.ApplicationServer.UI;
 

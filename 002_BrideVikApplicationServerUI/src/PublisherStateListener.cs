@@ -1,6 +1,5 @@
 using System;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using UnifiedEngineering.Tracing;
 namespace BrideVik.ApplicationServer.UI
 {
     /// <summary>
@@ -25,10 +24,10 @@ namespace BrideVik.ApplicationServer.UI
             // later, shows as failed.
             switch (state)
             {
-                case ServerIdentityPublisherState.Configuring:
+                case ServerIdentityPublisherState.Publishing:
                     return ServerBaseState.Processing;
-                case ServerIdentityPublisherState.PublishingApplicationService:
-                case ServerIdentityPublisherState.Initialized:
+                case ServerIdentityPublisherState.Published:
+                case ServerIdentityPublisherState.PublishNotRequired:
                     return ServerBaseState.Succeeded;
                 default:
                     return ServerBaseState.Failed;

@@ -1,6 +1,5 @@
 using System;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using UnifiedEngineering.Tracing;
 
 namespace BrideVik.ApplicationServer.UI
 {

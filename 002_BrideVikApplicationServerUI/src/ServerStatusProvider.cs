@@ -6,10 +6,7 @@ using System.ServiceModel;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using BrideVik.ApplicationServer.Configuration.Interfaces.CommunicationSetup;
 using BrideVik.Admin;
-using BrideVik.CommunicationSetup.Shared;
-using UnifiedEngineering.Extensions;
 
 namespace BrideVik.ApplicationServer.UI
 {

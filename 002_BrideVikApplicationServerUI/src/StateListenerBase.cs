@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media.Imaging;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using UnifiedEngineering.Tracing;
-using UnifiedEngineering.Extensions;
 namespace BrideVik.ApplicationServer.UI
 {
     /// <summary>

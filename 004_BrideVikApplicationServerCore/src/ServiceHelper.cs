@@ -337,7 +337,7 @@ namespace BrideVik.ApplicationServer.Core
                 var userName = globalSettingsManager.GetSettingValue<string>(ServiceSettings.ServiceAccount.UserName);
                 var domain = globalSettingsManager.GetSettingValue<string>(ServiceSettings.ServiceAccount.Domain);
    
-                var password = SystemUtilities.GetUnprotectedText(globalSettingsManager.GetSettingValue<string>(ServiceSettings.ServiceAccount.Password), permanentProtection: false /*stays always encrypted in memory*/);
+                var password = SystemUtilities.GetUnprotectedText(globalSettingsManager.GetSettingValue<string>(ServiceSettings.ServiceAccount.Password));
 
                 // Check service account type
                 if (serviceAccountType == ServiceAccountType.LocalSystem)

@@ -108,18 +108,18 @@ namespace BrideVik
 
 					if (success)
 					{
-						return new TaskExecution.TaskExecutionResult(TaskExecution.TaskExecutionResultType.Success);
+						return new TaskExecution.TaskExecutionResult(TaskExecution.TaskExecutionResultType.Succeeded, null);
 					}
 					else
 					{
 						// Do not display a message at this point
-						return new TaskExecution.TaskExecutionResult(TaskExecution.TaskExecutionResultType.Failed, TextService.GetUiText("SharedControls.ApplicationUpdater.NewUpdateAvailable.UpdateAborted"));
+						return new TaskExecution.TaskExecutionResult(TaskExecution.TaskExecutionResultType.Error, TextService.GetUiText("SharedControls.ApplicationUpdater.NewUpdateAvailable.UpdateAborted"));
 					}
 				});
 				TaskExecution.TaskExecutionDialog.ShowDialog(m_ApplicationUpdaterClient.MainWindow, 
 					TextService.GetUiText("SharedControls.ApplicationUpdater.DownloadUpdate.Title"), 
 					TextService.UiInstance.GetParametrizedText("SharedControls.ApplicationUpdater.DownloadUpdate.Progress", m_ApplicationUpdaterClient.DisplayApplicationName, 0),
-					taskTracker, TaskExecution.CloseButtonType.CancelOnly, false, true, this, false);
+					taskTracker, TaskExecution.CloseButtonType.Cancel, false, true, this, false);
 
 				var downloaded = false;
 				if (m_TaskCompletionSource.Task.IsCompleted)

@@ -3,7 +3,6 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 	using System.IO;
 	using App = BrideVik.ApplicationServer.UI.App;
 
-	using BrideVik.ApplicationServer.Standard.Trace;
 
 	using System;
 	using System.Diagnostics;

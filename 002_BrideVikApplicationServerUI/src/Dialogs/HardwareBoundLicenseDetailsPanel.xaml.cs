@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.Web.Interfaces.Data;
 
 namespace BrideVik.ApplicationServer.UI.Dialogs
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.Shared.Common;
 using BrideVik.Web.ApiClient;
 using BrideVik.Web.Interfaces;
 

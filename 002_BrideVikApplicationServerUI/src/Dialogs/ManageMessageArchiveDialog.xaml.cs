@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using BrideVik.Shared.Common;
 
 namespace BrideVik.ApplicationServer.UI.Dialogs
 {

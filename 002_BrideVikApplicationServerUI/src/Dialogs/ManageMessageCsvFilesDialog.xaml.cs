@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.Shared.Common;
 
 namespace BrideVik.ApplicationServer.UI.Dialogs
 {

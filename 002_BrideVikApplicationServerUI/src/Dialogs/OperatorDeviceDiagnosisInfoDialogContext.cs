@@ -3,7 +3,6 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 	using BrideVik.ApplicationServer.Configuration.Interfaces;
 	using BrideVik.ApplicationServer.Standard.Annotations;
 	using BrideVik.ApplicationServer.Standard.Diagnosis;
-	using BrideVik.ApplicationServer.Standard.Trace;
 	using App = BrideVik.ApplicationServer.UI.App;
 	using BrideVik.DiagnosisInfo;
 

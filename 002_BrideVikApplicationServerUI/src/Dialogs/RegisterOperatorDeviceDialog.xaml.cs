@@ -7,12 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
-using BrideVik.ApplicationServer.Base;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Interfaces;
-using BrideVik.ApplicationServer.UI.Common;
 using BrideVik.ApplicationServer.UI.UserControls;
-using BrideVik.Shared.CommonControls.ExtendedComponents;
 using BrideVik.Web.Interfaces;
 
 namespace BrideVik.ApplicationServer.UI.Dialogs

@@ -5,11 +5,7 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Controls;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using BrideVik.ApplicationServer.Interfaces.Client;
-using BrideVik.ApplicationServer.Interfaces.ServerProviders;
-using BrideVik.ApplicationServer.Interfaces.ServerServices;
 using BrideVik.ApplicationServer.Standard;
-using BrideVik.ApplicationServer.Standard.Extensions;
 
 namespace BrideVik.ApplicationServer.UI.Dialogs
 {

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.UI.Dialogs;
 using BrideVik.DiagnosisInfo;
-using BrideVik.Shared.Common;
 namespace BrideVik.ApplicationServer.UI.UserControls
 {
   /// <summary>

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.UI.Dialogs;
 using BrideVik.ApplicationServer.UI.ViewModel;
-using BrideVik.Shared.Common;
 
 namespace BrideVik.ApplicationServer.UI.UserControls
 {

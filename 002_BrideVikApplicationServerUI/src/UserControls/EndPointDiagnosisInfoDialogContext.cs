@@ -5,10 +5,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     using System.Linq;
 
     using BrideVik.ApplicationServer.Configuration.Interfaces;
-    using BrideVik.ApplicationServer.Interfaces.Data;
     using BrideVik.ApplicationServer.Standard.Annotations;
     using BrideVik.DiagnosisInfo;
-    using BrideVik.Shared.Common.Data;
 
     /// <summary>
     /// Dialog context for the diagnosis values of one connection endpoint of one application; reads

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
-using BrideVik.Shared.Common;
 
 namespace BrideVik.ApplicationServer.UI.UserControls
 {

@@ -13,7 +13,6 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     using BrideVik.ApplicationServer.UI.ViewModel;
     using BrideVik.ImportExport;
     using BrideVik.Settings;
-    using BrideVik.Shared.Common.Data;
 
     /// <summary>
     ///     Interaction logic for LogsPanel.xaml

@@ -8,14 +8,10 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.UI.Dialogs;
-using BrideVik.App.Base.Diagnostics;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using BrideVik.MessagingService;
-using BrideVik.MessagingService.Core;
 using BrideVik.TaskExecution;
 using BrideVik.Web.Interfaces;
 using System.Threading.Tasks;
-using BrideVik.ApplicationServer.UI.Common.Text;
 
 namespace BrideVik.ApplicationServer.UI.UserControls
 {

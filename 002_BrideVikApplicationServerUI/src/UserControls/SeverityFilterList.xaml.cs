@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using BrideVik.App.Base.Diagnostics;
-using BrideVik.ApplicationServer.UI.Common.Text;
 
 namespace BrideVik.ApplicationServer.UI.UserControls
 {

@@ -4,8 +4,6 @@ using System.Runtime.CompilerServices;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.Annotations;
 using BrideVik.ApplicationServer.UI.UserControls;
-using BrideVik.ApplicationServer.UI.Utilities;
-using UnifiedEngineering.Scripting;
 
 namespace BrideVik.ApplicationServer.UI.ViewModel
 {

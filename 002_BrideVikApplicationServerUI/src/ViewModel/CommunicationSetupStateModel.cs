@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
-using UnifiedEngineering.Extensions;
 
 namespace BrideVik.ApplicationServer.UI.ViewModel
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using BrideVik.ApplicationServer.Standard.GlobalActions;
 
 namespace BrideVik.ApplicationServer.Core.DomainLogic
 {

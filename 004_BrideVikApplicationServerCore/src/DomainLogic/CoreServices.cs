@@ -6,7 +6,6 @@ using BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 using BrideVik.ApplicationServer.Core.DomainLogic.AccessControl;
-using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement.Interfaces;
 using BrideVik.EndPointAdapter;
 using BrideVik.Settings;
 using BrideVik.Shared.Portable;

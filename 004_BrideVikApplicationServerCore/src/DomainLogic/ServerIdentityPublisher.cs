@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 using DeepEqual.Syntax;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup;
-using BrideVik.ApplicationServer.Core.DomainLogic.Connectivity;
-using BrideVik.ApplicationServer.Core.DomainLogic.Login;
 using BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.Settings;

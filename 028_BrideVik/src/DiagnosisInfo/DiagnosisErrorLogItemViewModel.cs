@@ -74,7 +74,7 @@ namespace BrideVik.DiagnosisInfo
 					return null;
 				}
 
-				return DiagnosisInfoBrushes.GetFillBrush(DiagnosisEndPointConnectionState.ERROR);
+				return DiagnosisInfoBrushes.GetFillBrush(DiagnosisEndPointConnectionState.ConnectionError);
 			}
 		}
 

@@ -18,12 +18,12 @@ namespace BrideVik.DiagnosisInfo
 
 			switch (state)
 			{
-				case DiagnosisEndPointConnectionState.READY:
+				case DiagnosisEndPointConnectionState.Connecting:
 					return Brushes.Blue;
 
 				// ERROR is the only state that depends on isSoftError. Soft errors show orange
 				// instead of red.
-				case DiagnosisEndPointConnectionState.ERROR:
+				case DiagnosisEndPointConnectionState.ConnectionError:
 					if (isSoftError)
 					{
 						return Brushes.Orange;
@@ -31,7 +31,7 @@ namespace BrideVik.DiagnosisInfo
 
 					return Brushes.Red;
 
-				case DiagnosisEndPointConnectionState.OK:
+				case DiagnosisEndPointConnectionState.Connected:
 					return Brushes.LawnGreen;
 
 				// Any state not listed here falls back to the theme's half-transparent colour.
@@ -54,16 +54,16 @@ namespace BrideVik.DiagnosisInfo
 
 			switch (state)
 			{
-				case DiagnosisEndPointConnectionState.READY:
+				case DiagnosisEndPointConnectionState.Connecting:
 					return new SolidColorBrush(Color.FromRgb(37, 46, 84));
-				case DiagnosisEndPointConnectionState.ERROR:
+				case DiagnosisEndPointConnectionState.ConnectionError:
 					if (isSecondaryStatus)
 					{
 						return Brushes.DarkOrange;
 					}
 
 					return new SolidColorBrush(Color.FromRgb(156, 15, 15));
-				case DiagnosisEndPointConnectionState.OK:
+				case DiagnosisEndPointConnectionState.Connected:
 					return new SolidColorBrush(Color.FromRgb(42, 211, 50));
 				default:
 					return new SolidColorBrush(Color.FromRgb(37, 46, 84));

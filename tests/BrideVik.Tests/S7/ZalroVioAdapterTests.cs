@@ -83,7 +83,7 @@ namespace BrideVik.Tests.S7
             });
 
         // S7 memory is big-endian.
-        private void Put(int offset, byte[] littleEndian) => littleEndian.Reverse().ToArray().CopyTo(m_Db100, offset);
+        private void Put(int offset, byte[] littleEndian) => Enumerable.Reverse(littleEndian).ToArray().CopyTo(m_Db100, offset);
 
         [Fact]
         public void DescribesParametersAndChecksAddresses()

@@ -353,7 +353,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             var endpointAdapter = m_EndPointAdapterService.GetLoadedEndPointAdapter(EndPointAdapterData.PackageDescription, null);
             if (endpointAdapter != null)
             {
-                if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Success)
+                if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Installed)
                 {
                     if (endpointAdapter.EndPointAccessSupport != null)
                     {
@@ -388,7 +388,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             var endpointAdapter = m_EndPointAdapterService.GetLoadedEndPointAdapter(EndPointAdapterData.PackageDescription, null);
             if (endpointAdapter != null)
             {
-                if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Success)
+                if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Installed)
                 {
                     if (endpointAdapter.EndPointAccessSupport != null)
                     {
@@ -407,7 +407,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             var endpointAdapter = m_EndPointAdapterService.GetLoadedEndPointAdapter(EndPointAdapterData.PackageDescription, null);
             if (endpointAdapter != null)
             {
-                if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Success)
+                if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Installed)
                 {
                     if (endpointAdapter.DataPointContextSupport != null)
                     {
@@ -437,7 +437,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
                 var endpointAdapter = endPointAdapterService.GetLoadedEndPointAdapter(endPointAdapterData.PackageDescription, null);
                 if (endpointAdapter != null)
                 {
-                    if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Success)
+                    if (endpointAdapter.Availability == EndPointAdapter.EndPointAdapterAvailabilityType.Installed)
                     {
                         return endpointAdapter.CreateEndPointAccessAdapter();
                     }

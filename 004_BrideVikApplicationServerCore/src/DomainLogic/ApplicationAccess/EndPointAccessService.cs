@@ -396,7 +396,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 				return new StatusValue[0];
 			}
 
-			return m_SimpleValueDataPointCache.ReadValues(dataPoints, context, isAutomaticPollingDisabled);
+			return m_SimpleValueDataPointCache.ReadValues(dataPoints, context, isAutomaticPollingDisabled, null);
 		}
 
 		public DataTableValue[] ReadDataTableValues(DataTableDataPoint[] dataPoints, DataPointAccessContext context, bool isPeriodPollingDisabled)
@@ -544,7 +544,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 				}
 				else
 				{
-					endPointDiagnosisData.Properties = DiagnosisAccessHelper.GetDiagnosisProperties(m_DiagnosisAccess, DiagnosisObjectType.EndPoint, endpoint);
+					endPointDiagnosisData.Properties = DiagnosisAccessHelper.GetDiagnosisProperties(m_DiagnosisAccess, DiagnosisObjectType.EndPoint, endpoint, null);
 				}
 			}
 
@@ -872,7 +872,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 			  {
 				  endpoint.EndPointAdapterData.DataPoints.ToList().ForEach(dataPoint =>
 				  {
-					  var info = new DataPointInfo(endpoint.EndPointAdapterData, dataPoint, endpoint);
+					  var info = new DataPointInfo(endpoint.EndPointAdapterData, dataPoint, endpoint, false);
 					  // Add, not the indexer, so two data points yielding the same unique name
 					  // throw here instead of one silently replacing the other.
 					  dataPointInfos.Add(info.UniqueDataPointName, info);

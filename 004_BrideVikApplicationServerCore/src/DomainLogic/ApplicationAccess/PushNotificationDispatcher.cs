@@ -49,10 +49,13 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         internal void AddNotification(LogMessageEventOccurredEventArgs e)
         {
-            if (!e.IsPushNotificiationRelevant())
-                return;
+            if (e.IsPushNotificiationRelevant())
+                AddNotification(e.MessageData, e.DedicatedUserOrNull, e.LogType, e.DateTimeUtc, e.RawMessageTextParameters);
+        }
 
-            var notification = new PushNotification(Interlocked.Increment(ref m_LastId), e.MessageData, e.DedicatedUserOrNull, e.LogType, e.DateTimeUtc, e.RawMessageTextParameters);
+        internal void AddNotification(MessageData messageData, string dedicatedUserOrNull, MessageLogEventType logType, DateTime timeStampUtc, IEnumerable<string> rawMessageTextParameters)
+        {
+            var notification = new PushNotification(Interlocked.Increment(ref m_LastId), messageData, dedicatedUserOrNull, logType, timeStampUtc, rawMessageTextParameters);
             notification.SetUdpNotificationUsers(m_RegistrationService.GetUsersList()
                 .Where(a => IsReceiver(a, notification))
                 .Select(a => a.GatewayOperatorDeviceName)

@@ -193,7 +193,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
             int renewalValidityInDays = settingsManager.GetSettingValue<int>(ServiceSettings.CertificateCreation.AutoRenewalValidityInDays);
             var maxValidInDays = CertificateUtilities.GetMaxValidInDays(isAutoRenewalEnabled, renewalValidityInDays);
             var result = ExcecuteCommunicationSetups(connectivityManager, port, clientIpAddress, mode, certificateGuid, keyStrength, maxValidInDays, setups, action);
-            return result.Success;
+            return result.Succeeded;
           }
         default:
           throw new NotSupportedException();

@@ -69,7 +69,7 @@ public static class ServiceSettings
             // The port defaults to 9000.
             this.PortNumber = new SettingDescription<int>("General", "PortNumber", 9000);
             // Gateway mode is off unless it is set.
-            this.GatewayOperationMode = new SettingDescription<BrideVik.Web.Interfaces.GatewayOperationMode>("General", "GatewayOperationMode", BrideVik.Web.Interfaces.GatewayOperationMode.Disabled);
+            this.GatewayOperationMode = new SettingDescription<BrideVik.Web.Interfaces.GatewayOperationMode>("General", "GatewayOperationMode", BrideVik.Web.Interfaces.GatewayOperationMode.None);
             // Identity, certificate, address, credential and license values default to null,
             // meaning not yet stored.
             this.ServerGuid = new SettingDescription<string>("General", "ServerGuid", null);

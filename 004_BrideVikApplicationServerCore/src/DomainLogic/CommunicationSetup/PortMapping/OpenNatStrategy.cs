@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using BrideVik.App;
 
 namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMapping
 {

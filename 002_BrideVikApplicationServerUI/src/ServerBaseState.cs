@@ -1,0 +1,9 @@
+namespace BrideVik.ApplicationServer.UI
+{
+    public enum ServerBaseState
+    {
+        Processing,
+        Succeeded,
+        Failed
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrideVik.DiagnosisInfo
+{
+	public enum DiagnosisErrorLogItemMode
+	{
+		ActiveErrors,
+		ArchivedErrors
+	}
+}

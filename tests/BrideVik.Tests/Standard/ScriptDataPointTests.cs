@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.ApplicationServer.Standard.DataPoints;
+using BrideVik.ApplicationServer.Standard.Diagnosis;
+using BrideVik.ApplicationServer.Standard.LocalDataPoints;
+using Xunit;
+
+namespace BrideVik.Tests.Standard
+{
+    public class ScriptDataPointTests
+    {
+        private static ScriptDataPointParameterInfo Speed(DataPointDataType accessType) =>
+            new ScriptDataPointParameterInfo { DataPoint = "Local.Speed", AccessType = accessType, SourceValueType = SourceValueType.Double, MappedName = "speed" };
+
+        [Fact]
+        public void ScriptReadsAndWritesThroughItsParameters()
+        {
+            string directory = StandardTestEndPoint.NewDirectory();
+            var data = LocalDataPointsTests.CreateLocalEndPoint();
+            var script = new ScriptDataPointInfo
+            {
+                SourceValueType = SourceValueType.Double,
+                Type = ScriptDataPointType.GetSetScript,
+                ReadScript = new ScriptFunctionInfo { InParameters = new[] { Speed(DataPointDataType.Read) }, OutParameters = new ScriptDataPointParameterInfo[0], Script = "return twice(speed);" },
+                // The out parameter is written back to Local.Speed.
+                WriteScript = new ScriptFunctionInfo { InParameters = new ScriptDataPointParameterInfo[0], OutParameters = new[] { Speed(DataPointDataType.ReadWrite) }, Script = "speed = writeValue / 2;" },
+            };
+            var broken = new ScriptDataPointInfo
+            {
+                SourceValueType = SourceValueType.Double,
+                Type = ScriptDataPointType.GetScript,
+                ReadScript = new ScriptFunctionInfo { InParameters = new[] { Speed(DataPointDataType.Read) }, OutParameters = new ScriptDataPointParameterInfo[0], Script = "return undefinedFunction(speed);" },
+            };
+            data.DataPoints = new List<DataPointData>(data.DataPoints)
+            {
+                new DataPointData { Name = "Doubled", Type = DataPointDataType.ReadWrite, AdditionalInfo = script },
+                new DataPointData { Name = "Broken", Type = DataPointDataType.Read, AdditionalInfo = broken },
+            }.ToArray();
+            var globals = new[] { new GlobalScriptFunctionData { FunctionName = "twice", ScriptCode = "function twice(x) { return x * 2; }" } };
+
+            using (var storage = new LocalDataPointPersistenceStorage(new LocalDataPointContext(directory)))
+            {
+                var cache = StandardTestEndPoint.CreateCache(directory, data, storage, globals, new DiagnosisAccess(), out var endPoint);
+                var access = new SpecificSimpleValueTagServiceAccess(cache);
+
+                var read = access.ReadValues(new[] { "Local.Doubled", "Local.Broken" });
+                Assert.Equal(AccessState.Succeeded, read[0].AccessState);
+                Assert.Equal(10d, double.Parse(read[0].Value, System.Globalization.CultureInfo.InvariantCulture));
+                Assert.NotEqual(AccessState.Succeeded, read[1].AccessState);
+
+                var written = access.WriteValues(new[] { "Local.Doubled" }, new[] { "30" });
+                Assert.Equal(SetControlValuesResult.Success, written.ResultType);
+                Assert.Equal("15", access.ReadValues(new[] { "Local.Speed" })[0].Value);
+                Assert.Equal("30", access.ReadValues(new[] { "Local.Doubled" })[0].Value);
+
+                cache.Dispose();
+                endPoint.Dispose();
+            }
+        }
+    }
+}
