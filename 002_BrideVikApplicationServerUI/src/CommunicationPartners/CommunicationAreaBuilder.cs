@@ -58,12 +58,12 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
                 connections.Add(c);
             }
             GatewayOperationMode mode = GetGatewayOperationMode();
-            if (mode == GatewayOperationMode.AzureServiceBus)
+            if (mode == GatewayOperationMode.Relay)
             {
                 connections.Add(smartToMessaging);
                 connections.Add(serverToMessaging);
             }
-            else if (mode == GatewayOperationMode.UdpBroadcast)
+            else if (mode == GatewayOperationMode.LanOnly)
             {
                 connections.Add(smartToServer443);
                 connections.Add(serverToSmart);
@@ -73,7 +73,7 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
                 connections.Add(smartToServer);
             }
 
-            if (mode != GatewayOperationMode.UdpBroadcast)
+            if (mode != GatewayOperationMode.LanOnly)
             {
                 connections.Add(smartToEndpoint);
                 connections.Add(serverToEndpoint);
@@ -100,7 +100,7 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
             notes.Add(new CommunicationAreaNote(TextService.GetUiText("DiagnosisPanel.ArrowNote").Text, HorizontalAlignment.Left));
             // Reads the operation mode again from configuration. A change in between could make
             // the notes disagree with the connections.
-            if (GetGatewayOperationMode() == GatewayOperationMode.UdpBroadcast)
+            if (GetGatewayOperationMode() == GatewayOperationMode.LanOnly)
             {
                 notes.Add(new CommunicationAreaNote(TextService.GetUiText("DiagnosisPanel.UdpNote").Text, HorizontalAlignment.Left));
             }
@@ -177,7 +177,7 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
         {
             // Only shown in AzureServiceBus mode. A null return makes the matching connections
             // drop out.
-            if (GetGatewayOperationMode() != GatewayOperationMode.AzureServiceBus)
+            if (GetGatewayOperationMode() != GatewayOperationMode.Relay)
             {
                 return null;
             }
@@ -195,7 +195,7 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
 
         private static CommunicationUnit CreateOnineServices(CommunicationPartnerStates states)
         {
-            if (GetGatewayOperationMode() == GatewayOperationMode.UdpBroadcast)
+            if (GetGatewayOperationMode() == GatewayOperationMode.LanOnly)
             {
                 return null;
             }
@@ -247,13 +247,14 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
                     // outside. The LAN modes show the local address only.
                     switch (GetGatewayOperationMode())
                     {
-                        case GatewayOperationMode.AzureServiceBus:
-                        case GatewayOperationMode.Auto:
+                        case GatewayOperationMode.Relay:
+                        case GatewayOperationMode.DirectUpnp:
+                        case GatewayOperationMode.DirectManual:
                             properties.Add(new CommunicationUnitProperty(TextService.GetUiText("DiagnosisPanel.PublicAddress").Text, serverIdentityUpdateData.ServerAddressInfo?.PublicAddress));
                             properties.Add(new CommunicationUnitProperty(TextService.GetUiText("DiagnosisPanel.LocalAddress").Text, serverIdentityUpdateData.ServerAddressInfo?.LocalIpAddress));
                             break;
-                        case GatewayOperationMode.DirectLan:
-                        case GatewayOperationMode.UdpBroadcast:
+                        case GatewayOperationMode.LanOnly:
+                        case GatewayOperationMode.OfflineServer:
                             properties.Add(new CommunicationUnitProperty(TextService.GetUiText("DiagnosisPanel.LocalAddress").Text, serverIdentityUpdateData.ServerAddressInfo?.LocalIpAddress));
                             break;
                     }
@@ -296,9 +297,9 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
             catch (Exception ex)
             {
                 AppTracer.WriteLine(ex);
-                // A failure to read the mode falls back to Disabled, which shows only the direct
+                // A failure to read the mode falls back to None, which shows only the direct
                 // smartphone-to-gateway connection.
-                return GatewayOperationMode.Disabled;
+                return GatewayOperationMode.None;
             }
         }
 

@@ -37,7 +37,7 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
 
             Brush color = Theme.SelectedInactiveBackgroundBrush;
             // A null state counts as normal. Any other state type draws the arrow red.
-            if (connection.State != null && connection.State.Type != CommunicationConnectionStateType.Normal)
+            if (connection.State != null && connection.State.Type != CommunicationStateType.Up)
             {
                 color = Brushes.Red;
             }

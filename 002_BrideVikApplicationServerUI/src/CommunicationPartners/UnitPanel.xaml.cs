@@ -92,7 +92,7 @@ namespace BrideVik.ApplicationServer.UI.CommunicationPartners
             {
                 stateImageBorder.Visibility = Visibility.Visible;
 
-                if (communicationUnit.State.Type == CommunicationUnitStateType.Normal)
+                if (communicationUnit.State.Type == CommunicationStateType.Up)
                 {
                     stateImage.Source = ServerUiUtilities.OkayImageSource;
                 }

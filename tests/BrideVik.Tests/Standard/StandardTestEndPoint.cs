@@ -44,6 +44,29 @@ namespace BrideVik.Tests.Standard
             return new SimpleValueDataPointCache(new[] { endPoint }, infos, globalScripts, diagnosis);
         }
 
+        /// <summary>Local data points "Local.&lt;name&gt;", not retentive, with their initial values.</summary>
+        public static EndPointAdapterData CreateLocalData(params string[] namesAndInitValues)
+        {
+            var dataPoints = new List<DataPointData>();
+            for (int i = 0; i < namesAndInitValues.Length; i += 2)
+            {
+                var info = new LocalDataPointInfo { InitValue = namesAndInitValues[i + 1], PersistenceType = LocalDataPointPersistenceType.NotRetentive };
+                dataPoints.Add(new DataPointData { Name = namesAndInitValues[i], Type = DataPointDataType.ReadWrite, AdditionalInfo = info });
+            }
+            return new EndPointAdapterData { Name = "Local", EndPointType = EndPointType.LocalDataPoints, DataPoints = dataPoints.ToArray() };
+        }
+
+        public static void WaitUntil(Func<bool> condition, int timeoutInMilliseconds = 10000)
+        {
+            var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (stopwatch.ElapsedMilliseconds > timeoutInMilliseconds)
+                    throw new TimeoutException("Condition not met in time.");
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+
         public static string NewDirectory()
         {
             string directory = Path.Combine(Path.GetTempPath(), "BrideVikTests", "Standard", Guid.NewGuid().ToString("N"));

@@ -37,7 +37,15 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.HttpNam
         public static List<SslCertificateInfo> QuerySslCertificateInfo()
         {
             var result = new List<SslCertificateInfo>();
-            HttpApi.Initialize();
+            try
+            {
+                HttpApi.Initialize();
+            }
+            catch (DllNotFoundException)
+            {
+                // No http.sys on this machine (e.g. under Mono): no bindings.
+                return result;
+            }
             try
             {
                 var query = new HTTP_SERVICE_CONFIG_SSL_QUERY { QueryDesc = HttpApi.HttpServiceConfigQueryNext };

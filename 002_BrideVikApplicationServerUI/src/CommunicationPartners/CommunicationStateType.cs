@@ -1,0 +1,9 @@
+namespace BrideVik.ApplicationServer.UI.CommunicationPartners
+{
+    public enum CommunicationStateType
+    {
+        Up,
+        Down,
+        Error
+    }
+}

@@ -1,0 +1,76 @@
+using System.IO;
+using System.Linq;
+using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.ApplicationServer.Standard.DataPoints;
+using BrideVik.ApplicationServer.Standard.Diagnosis;
+using BrideVik.ApplicationServer.Standard.GlobalActions;
+using BrideVik.ApplicationServer.Standard.LocalDataPoints;
+using Xunit;
+
+namespace BrideVik.Tests.Standard
+{
+    public class RecordingTests
+    {
+        [Fact]
+        public void DataPointIsRecordedIntoTableAndCsvFile()
+        {
+            string directory = StandardTestEndPoint.NewDirectory();
+            var data = StandardTestEndPoint.CreateLocalData("Speed", "7");
+            var recording = new DataPointRecordingData { RecordingDataPoint = "Local.Speed", PersistenceId = "SpeedLog1", RecordingIntervalInSeconds = 1, MaxCacheSize = 100 };
+            data.DataPoints = data.DataPoints.Concat(new[] { new DataPointData { Name = "SpeedLog", Type = DataPointDataType.Table, AdditionalInfo = recording } }).ToArray();
+            var csv = new CsvFileDataPointRecordingData
+            {
+                Name = "Speeds",
+                FileInterval = MessageArchiveFileInterval.Monthly,
+                RecordingIntervalInMilliseconds = 1000,
+                Columns = new[] { new CsvFileDataPointRecordingColumnData { Name = "Speed", DataPoint = "Local.Speed" } },
+            };
+            var endPointAccessData = new EndPointAccessData { Adapters = new[] { data } };
+            var persistence = new RecordingPersistenceSupport(Path.Combine(directory, "Recordings"));
+            var csvContext = new CsvFilesDataPointRecordingContext(Path.Combine(directory, "CsvRecordings"));
+
+            using (var storage = new LocalDataPointPersistenceStorage(new LocalDataPointContext(directory)))
+            {
+                var diagnosis = new DiagnosisAccess();
+                var cache = StandardTestEndPoint.CreateCache(directory, data, storage, new GlobalScriptFunctionData[0], diagnosis, out var endPoint);
+                var access = new SpecificSimpleValueTagServiceAccess(cache);
+                var actions = new GlobalActionsManager(new GlobalActionsData { CsvFileRecordings = new[] { csv } }, access, endPointAccessData, persistence, csvContext, diagnosis);
+                var recorder = actions.DataPointValueRecorder;
+                Assert.Equal("Local.SpeedLog", recorder.GetRecordingDataPoints().Single().FullName);
+
+                StandardTestEndPoint.WaitUntil(() => recorder.GetDataTableValue("Local.SpeedLog", null)?.DataTable?.Any() == true);
+                access.WriteValues(new[] { "Local.Speed" }, new[] { "8" });
+                StandardTestEndPoint.WaitUntil(() => recorder.GetDataTableValue("Local.SpeedLog", null).DataTable.Any(row => row.Contains("8")));
+
+                string csvFile = null;
+                StandardTestEndPoint.WaitUntil(() =>
+                {
+                    csvFile = Directory.Exists(csvContext.CsvFilesDirectory) ? Directory.GetFiles(csvContext.CsvFilesDirectory, "*Speeds.csv").SingleOrDefault() : null;
+                    return csvFile != null && File.ReadAllText(csvFile).Contains("8");
+                });
+                var lines = File.ReadAllLines(csvFile);
+                Assert.Equal("Timestamp,Speed", lines[0]);
+                Assert.Contains(lines, line => line.EndsWith(",7"));
+
+                actions.Dispose();
+                StandardTestEndPoint.WaitUntil(() => recorder.IsDisposed);
+                cache.Dispose();
+                endPoint.Dispose();
+            }
+
+            // The saved (signed) recording is loaded again by a new recorder.
+            var again = new DataPointValueRecorder(endPointAccessData, new NoValues(), null, persistence, csvContext, new CsvFileDataPointRecordingData[0]);
+            again.GetRawData("Local.SpeedLog", out var startedOn, out var rows);
+            Assert.NotNull(startedOn);
+            Assert.Contains(rows, row => row.Value == "8");
+            again.Dispose();
+        }
+
+        private sealed class NoValues : ISimpleDataPointValueAccess
+        {
+            public StatusValue[] ReadValues(string[] dataPoints) => dataPoints.Select(a => new StatusValue { AccessState = AccessState.NotAvailable }).ToArray();
+
+            public SetValuesResult WriteValues(string[] dataPointNames, string[] newValues) => new SetValuesResult { ResultType = SetControlValuesResult.Error };
+        }
+    }
+}
