@@ -141,9 +141,10 @@ namespace BrideVik.ApplicationServer.UI
 
             List<TextLanguageSource> textLanguageSources = new List<TextLanguageSource>();
             textLanguageSources.AddRange(UIUtilities.GetTextLanguageSources());
-            textLanguageSources.Add(new TextLanguageSource(TextLanguages.German, @"_TextService.ApplicationServer-UI-de-de.xml", TextLanguageSourceType.Common, Assembly.GetExecutingAssembly()));
-            textLanguageSources.Add(new TextLanguageSource(TextLanguages.English, @"_TextService.ApplicationServer-UI-en-us.xml", TextLanguageSourceType.Common, Assembly.GetExecutingAssembly()));
-            TextService = new TextService(new SpecificTextServiceSupport(), textLanguageSources, SettingsManager.GetSettingValue<string>(UiSettings.General.LanguageId));
+            textLanguageSources.Add(new TextLanguageSource(TextLanguages.German, @"_TextService.ApplicationServer-UI-de-de.xml", TextLanguageSourceType.EmbeddedResource, Assembly.GetExecutingAssembly()));
+            textLanguageSources.Add(new TextLanguageSource(TextLanguages.English, @"_TextService.ApplicationServer-UI-en-us.xml", TextLanguageSourceType.EmbeddedResource, Assembly.GetExecutingAssembly()));
+            // Created as the UI instance, which the screens read through TextService.UiInstance.
+            TextService = new TextService(new SpecificTextServiceSupport(), textLanguageSources, SettingsManager.GetSettingValue<string>(UiSettings.General.LanguageId), true);
 
             m_Current = new App();
             m_Current.Run();
@@ -272,7 +273,7 @@ namespace BrideVik.ApplicationServer.UI
             if (m_WaitWindow == null)
             {
                 m_WaitWindow = TaskExecutionDialog.ShowInOwnThread(TextService.GetInvariantText(App.ApplicationName),
-                    TextService.GetText("MainWindow.StartingApplication"), null, CloseButtonType.Exit, true);
+                    TextService.GetText("MainWindow.StartingApplication"), null, CloseButtonType.Cancel, true);
             }
         }
 
@@ -846,6 +847,9 @@ namespace BrideVik.ApplicationServer.UI
                     new NetNamedPipeBinding()
                     {
                         MaxReceivedMessageSize = 2147483647,
+                        // The service sends large arrays and strings (traces, recordings); the
+                        // default quotas would reject them, so they match the service's maximum.
+                        ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max,
                         OpenTimeout = new TimeSpan(0, 0, timeoutSeconds),
                         CloseTimeout = new TimeSpan(0, 0, timeoutSeconds),
                         SendTimeout = new TimeSpan(0, 0, timeoutSeconds),

@@ -162,7 +162,7 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
             var serverLicenseInfo = App.CommonConfigurationService.GetServerLicenseInfo();
             if (serverLicenseInfo != null)
             {
-                if (serverLicenseInfo.PeriodUsageType == LicensePeriodUsageType.Service)
+                if (serverLicenseInfo.PeriodUsageType == LicensePeriodUsageType.Subscription)
                 {
                     var licenseTemplateName = WebUtilities.GetLicenseTemplateName(
                         WebUtilities.GetWebLanguage(TextService.UiInstance.CurrentLanguage.Id),
@@ -184,7 +184,7 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
                         serverLicenseInfo.LicenseName, true, serverLicenseInfo.LicenseUsageType, false);
                 }
             }
-            else if (m_ServerStatusProvider.Login.State == ServerLoginState.Disabled)
+            else if (m_ServerStatusProvider.Login.State == ServerLoginState.NotLoggedIn)
             {
                 str = string.Empty;
             }

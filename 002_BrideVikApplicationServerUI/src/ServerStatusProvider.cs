@@ -285,7 +285,7 @@ namespace BrideVik.ApplicationServer.UI
                 // An install or update in progress wins over everything. After that, the first
                 // Processing listener wins, then the first Failed one, then the first in the list.
                 // For example, with Login processing and License failed, Login is shown.
-                if (applicationAccess != null && applicationAccess.State == ApplicationAccessListenerState.InstallOrUpdateInProgress)
+                if (applicationAccess != null && applicationAccess.State == ApplicationAccessListenerState.Starting)
                 {
                     currentListener = applicationAccess;
                 }

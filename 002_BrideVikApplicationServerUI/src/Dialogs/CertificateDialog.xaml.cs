@@ -157,15 +157,15 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 TextService.GetUiText("CertificateDialog.RenewingCertificate.Title"),
                 TextService.GetUiText("CertificateDialog.RenewingCertificate.Message"),
                 RenewCertificateMethodAsync,
-                CloseButtonType.NotAvailable,
+                CloseButtonType.Close,
                 assignToOwner: false, autoCloseOnSuccess: false);
 
             // Reads both certificates again after the renewal dialog closes so the panels show the
             // renewed data. A read failure is only traced and leaves the old data on screen.
             try
             {
-                var clientInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.Client);
-                var rootInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.Root);
+                var clientInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.ClientCertificate);
+                var rootInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.RootCertificate);
                 this.ClientPanel.Reset(clientInfo);
                 this.RootPanel.Reset(rootInfo);
             }
@@ -187,14 +187,14 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 {
                     App.CommonConfigurationService.StartRenewCertificate();
 
-                    while (App.CommonConfigurationService.GetCertificateRenewalResultType() == CertificateRenewalResultType.Busy)
+                    while (App.CommonConfigurationService.GetCertificateRenewalResultType() == CertificateRenewalResultType.RenewingActive)
                     {
                         Thread.Sleep(200);
                     }
 
                     if (App.CommonConfigurationService.GetCertificateRenewalResultType() == CertificateRenewalResultType.Succeeded)
                     {
-                        return new TaskExecutionResult(TaskExecutionResultType.Success, TextService.GetUiText("CertificateDialog.RenewingCertificate.Succeeded"));
+                        return new TaskExecutionResult(TaskExecutionResultType.Succeeded, TextService.GetUiText("CertificateDialog.RenewingCertificate.Succeeded"));
                     }
 
 
@@ -204,7 +204,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                     AppTracer.WriteLine(exception);
                 }
 
-                return new TaskExecutionResult(TaskExecutionResultType.Fault, TextService.GetUiText("CertificateDialog.RenewingCertificate.Failed"));
+                return new TaskExecutionResult(TaskExecutionResultType.Error, TextService.GetUiText("CertificateDialog.RenewingCertificate.Failed"));
             });
         }
 

@@ -39,7 +39,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
         /// </summary>
         public IEnumerable<IDiagnosisErrorLogItem> GetLogItems(long? idsLargerThan = null)
         {
-            var dataItems = (Mode == DiagnosisErrorLogItemMode.Active) ? GetActiveLogItemDatas() : GetArchivedLogItemDatas(idsLargerThan);
+            var dataItems = (Mode == DiagnosisErrorLogItemMode.ActiveErrors) ? GetActiveLogItemDatas() : GetArchivedLogItemDatas(idsLargerThan);
             return dataItems.Select(a => new DiagnosisErrorLogItemWrapper(a)).ToArray();
         }
 

@@ -259,9 +259,9 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 				resetCaption,
 				resetMessage,
 				true,
-				FeedbackType.options);
+				FeedbackType.Question);
 
-			if(re != QuestionResult.ok)
+			if(re != QuestionResult.Yes)
 			{
 				return;
 			}

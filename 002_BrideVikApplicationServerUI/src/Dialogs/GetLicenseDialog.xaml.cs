@@ -98,7 +98,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                         // failure signal the execution dialog gets.
                         if (!HasValidGatewayLoginData(loginData))
                             return new TaskExecutionResult(
-                                TaskExecutionResultType.Failure,
+                                TaskExecutionResultType.Error,
                                 TextService.GetUiText("GetLicense.TrialLicenseFailed"));
 
                         // Set only on success; callers should check IsNewGatewayLoginDataValid,
@@ -106,14 +106,14 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                         // cancelled.
                         NewGatewayLoginData = loginData;
                         return new TaskExecutionResult(
-                            TaskExecutionResultType.Success,
+                            TaskExecutionResultType.Succeeded,
                             TextService.GetUiText("GetLicense.TrialLicenseSucceeded"));
                     }
                 });
 
                 TaskExecutionDialog.ShowDialog(this, TextService.GetUiText("GetLicense.Title"),
                     TextService.GetUiText("GetLicense.GetTrialLicenseAction"),
-                    taskProvider, CloseButtonType.OkCancelAndRetry);
+                    taskProvider, CloseButtonType.Close);
 
                 DialogResult = true;
             }

@@ -145,7 +145,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             // Only the exact FirewallFriendly feature type shows Yes; every other feature type
             // shows No.
             var firewallFiendlyRow = new LicenseDetailRow(TextService.GetUiText("LicenseDetailsDialog.FirewallFriendly"),
-                GetYesNo(serverLicenseInfo.LicenseFeatureType == LicenseFeatureType.FirewallFriendly));
+                GetYesNo(serverLicenseInfo.LicenseFeatureType == LicenseFeatureType.RelayMode));
             detailRows.Add(firewallFiendlyRow);
 
             return detailRows;

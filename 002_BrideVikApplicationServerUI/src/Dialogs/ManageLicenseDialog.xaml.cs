@@ -239,7 +239,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                     this.Title,
                     TextService.GetUiInstanceString("ManageLicenseDialog.Feedback.RemoveAllUsers"),
                     false,
-                    FeedbackType.WarningQuestion,
+                    FeedbackType.Warning,
                     this) != QuestionResult.Yes)
                 {
                     return;
@@ -376,7 +376,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 FeedbackDialog.ShowMessage(
                     this.Title,
                     TextService.UiInstance.GetText("ManageLicenseDialog.InvalidLicenseName").Text,
-                    FeedbackType.Information,
+                    FeedbackType.Info,
                     Window.GetWindow(this));
                 return;
             }
@@ -386,7 +386,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 FeedbackDialog.ShowMessage(
                     this.Title,
                     TextService.UiInstance.GetText("ManageLicenseDialog.MissingPassword").Text,
-                    FeedbackType.Information,
+                    FeedbackType.Info,
                     Window.GetWindow(this));
                 return;
             }
@@ -410,7 +410,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                     FeedbackDialog.ShowMessage(
                         this.Title,
                         TextService.UiInstance.GetText("ManageLicenseDialog.InvalidLicenseName").Text,
-                        FeedbackType.Information,
+                        FeedbackType.Info,
                         Window.GetWindow(this));
                     return;
                 }
@@ -422,7 +422,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                     Password = password,
                     LicenseName = gatewayName,
                     HardwareId = Licensing.HardwareIdUtilities.GetHardwareId(),
-                    HardwareType = HardwareType.Onsite
+                    HardwareType = HardwareType.GatewayPc
                 };
 
                 using (var licenseService = new LicenseServiceClient(DefaultWebServiceContext.Instance))
@@ -438,7 +438,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 {
                     bindHardwareLicenseResponse = new BindHardwareLicenseResponse
                     {
-                        ResultType = BindHardwareLicenseResultType.Failed
+                        ResultType = BindHardwareLicenseResultType.UnknownError
                     };
                 }
             }
@@ -447,7 +447,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 AppTracer.WriteLine(ex);
                 bindHardwareLicenseResponse = new BindHardwareLicenseResponse
                 {
-                    ResultType = BindHardwareLicenseResultType.Failed
+                    ResultType = BindHardwareLicenseResultType.UnknownError
                 };
             }
 
@@ -475,7 +475,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 FeedbackDialog.ShowMessage(
                     this.Title,
                     TextService.UiInstance.GetText("ManageLicenseDialog.ResultType.Succeeded").Text,
-                    FeedbackType.Information,
+                    FeedbackType.Info,
                     Window.GetWindow(this));
 
                 DialogResult = true;
@@ -560,7 +560,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                     FeedbackDialog.ShowMessage(
                         this.Title,
                         TextService.GetUiInstanceString("ManageLicenseDialog.Feedback.OnlyOfflineLoginAllowed"),
-                        feedbackType: FeedbackType.Information,
+                        feedbackType: FeedbackType.Info,
                         owner: this);
 
                     // Switches the panel to offline and pre-fetches the machine key. It returns

@@ -128,7 +128,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             var questionResult = FeedbackDialog.ShowQuestionMessage(
                 TextService.GetUiInstanceString("ManageMessageArchiveDialog.ClearFeedback.ClearMessageArchive"),
                 TextService.GetUiInstanceString("ManageMessageArchiveDialog.ClearFeedback.ConfirmClearMessageArchive"),
-                false, FeedbackType.Critical, this);
+                false, FeedbackType.Error, this);
 
             // Only an explicit No aborts; any other answer from the dialog goes on to clear the
             // archive.

@@ -206,7 +206,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             var questionResult = FeedbackDialog.ShowQuestionMessage(
                 TextService.GetUiInstanceString("ManageMessageCsvFilesDialog.ClearFeedback.ClearCsvFiles"),
                 TextService.GetUiInstanceString("ManageMessageCsvFilesDialog.ClearFeedback.ConfirmClearCsvFiles"),
-                false, FeedbackType.Critical, this);
+                false, FeedbackType.Error, this);
 
             // Only an explicit No aborts; any other answer goes on to clear the files.
             if (questionResult == QuestionResult.No)

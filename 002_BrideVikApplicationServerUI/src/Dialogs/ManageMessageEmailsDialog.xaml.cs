@@ -218,7 +218,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 					? TextService.GetUiText("ManageMessageEmailsDialog.TestFeedback.Succeeded")
 					: TextService.UiInstance.GetParametrizedText("ManageMessageEmailsDialog.TestFeedback.Failed", failedReason);
 
-				FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("ManageMessageEmailsDialog.TestFeedback.Test"), message.Text, String.IsNullOrEmpty(failedReason) ? FeedbackType.Information : FeedbackType.Error, this);
+				FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("ManageMessageEmailsDialog.TestFeedback.Test"), message.Text, String.IsNullOrEmpty(failedReason) ? FeedbackType.Info : FeedbackType.Error, this);
 			}
 		}
 

@@ -101,22 +101,22 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 			return new List<DiagnosisInfoPropertyListItem>
 			{
 				CreateProperty("OperatorDeviceDiagnosisInfoDialog.Group.Read"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.NumberOfCompletedDataRequests),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.AverageDurationOfCompletedDataRequests, "0"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LongestDurationOfCompletedDataRequests, "0"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastRequestErrors, isErrorItem:true),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastDataPointsReadOn),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastReadTime, "0"),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.MaxReadTime, "0"),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastReadErrorOn, isErrorItem:true),
 
 				CreateProperty("OperatorDeviceDiagnosisInfoDialog.Group.Write"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.NumberOfCompletedWriteRequests),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.AverageDurationOfCompletedWriteRequests, "0"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LongestDurationOfCompletedWriteRequests, "0"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastWriteRequestErrors, isErrorItem:true),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastDataPointsWrittenOn),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastWriteTime, "0"),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.MaxWriteTime, "0"),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastWriteErrorOn, isErrorItem:true),
 
 				CreateProperty("OperatorDeviceDiagnosisInfoDialog.Group.ReadDataTables"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.NumberOfCompletedReadDataTableRequests),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.AverageDurationOfCompletedReadDataTableRequests, "0"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LongestDurationOfCompletedReadDataTableRequests, "0"),
-				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.LastReadDataTableRequestErrors, isErrorItem:true)
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.DataTablesLastDataPointsReadOn),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.DataTablesLastReadTime, "0"),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.DataTablesMaxReadTime, "0"),
+				CreateProperty(OperatorDeviceAppManagerRequestPropertyIdType.DataTablesLastReadErrorOn, isErrorItem:true)
 			};
 		}
 

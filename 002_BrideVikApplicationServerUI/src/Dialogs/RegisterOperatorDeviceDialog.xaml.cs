@@ -273,11 +273,11 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
                 switch (state)
                 {
-                    case RegistrationState.RegistrationNotPossible:
+                    case RegistrationState.NoRegistrationPossible:
                         newStatusText = TextService.UiInstance.GetText("RegisterOperatorDeviceDialog.Status.NoRegistrationPossible");
                         break;
 
-                    case RegistrationState.RegistrationPossible:
+                    case RegistrationState.RegistrationAllowed:
                         newStatusText = TextService.UiInstance.GetParametrizedText("RegisterOperatorDeviceDialog.Status.RegistrationAllowed", remainingTime);
                         isRegistrationPossible = true;
                         break;
@@ -381,7 +381,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             var data = new QrCodeData
             {
                 // In gateway mode, don't include server name since user selects from discovered gateways
-                ServerName = (gatewayOperationMode == GatewayOperationMode.Gateway) ? "" : serverName,
+                ServerName = (gatewayOperationMode == GatewayOperationMode.LanOnly) ? "" : serverName,
                 LocalIpAddress = serverAddressInfo.LocalIpAddress,
                 LocalPort = serverAddressInfo.LocalPort,
                 Pin = serverPinTextBox.Text,

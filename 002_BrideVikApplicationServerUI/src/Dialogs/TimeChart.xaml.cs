@@ -157,11 +157,11 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
         {
             if (IsRelativeTimeAxis)
             {
-                return new TimeAxisZoomer(TimeAxisDisplayMode.Relative);
+                return new TimeAxisZoomer(TimeAxisDisplayMode.Cycles);
             }
             else
             {
-                return new TimeAxisZoomer(TimeAxisDisplayMode.Absolute);
+                return new TimeAxisZoomer(TimeAxisDisplayMode.Time);
             }
         }
 
@@ -245,7 +245,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
         /// </summary>
         AxisChartDescription CreateAxisChartDescription()
         {
-            var timeAxisDisplayMode = IsRelativeTimeAxis ? TimeAxisDisplayMode.Relative : TimeAxisDisplayMode.Absolute;
+            var timeAxisDisplayMode = IsRelativeTimeAxis ? TimeAxisDisplayMode.Cycles : TimeAxisDisplayMode.Time;
 
             SeriesData<ChartPoint[]> chartPointsWrapper = null;
             chartPointsWrapper = ChartDescriptionCreatorHelper.GetChartPointsForTimeAxisLineChart(this.GetDataTable(), timeAxisDisplayMode, DataPointTimeZoneType.Local , m_TimeAxisZoomer.CurrentRange);

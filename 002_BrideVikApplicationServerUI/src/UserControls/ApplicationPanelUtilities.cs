@@ -17,7 +17,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     {
       var msg = TextService.GetUiInstanceString("Application.ConfirmSystemErrors");
       var title = TextService.GetUiInstanceString("Application.ConfirmSystemErrors.ConfirmClear");
-      var result = FeedbackDialog.ShowQuestionMessage(msg, title, false, FeedbackType.Confirmation, owner);
+      var result = FeedbackDialog.ShowQuestionMessage(msg, title, false, FeedbackType.Question, owner);
       // Errors are confirmed only after explicit Yes; any other answer leaves them active.
       if (result == QuestionResult.Yes)
       {

@@ -179,7 +179,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
             FeedbackDialog.ShowMessage(
               TextService.GetUiInstanceString("Applications.InstallApplicationTitle"), 
               TextService.GetUiInstanceString("Applications.InstallationSucceeded"), 
-              FeedbackType.OkOnly, null);
+              FeedbackType.Info, null);
           }
           else
           {
@@ -424,7 +424,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
           if (success)
           {
             UpdateList();
-            FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("Applications.UninstallApplication"), TextService.GetUiInstanceString("Applications.UninstallSucceeded"), FeedbackType.OkOnly, null);
+            FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("Applications.UninstallApplication"), TextService.GetUiInstanceString("Applications.UninstallSucceeded"), FeedbackType.Info, null);
 
           }
           else
@@ -520,7 +520,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
               .FirstOrDefault(a => a.ApplicationGuid == info.ApplicationGuid);
 
             FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("Applications.UpdateApplicationTitle"),
-               TextService.GetUiInstanceString("Applications.UpdateSucceeded"), FeedbackType.OkOnly, null);
+               TextService.GetUiInstanceString("Applications.UpdateSucceeded"), FeedbackType.Info, null);
             return;
           }
 

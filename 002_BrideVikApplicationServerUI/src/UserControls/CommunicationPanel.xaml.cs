@@ -87,8 +87,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
             // The combo box has no separate manual entry: manual forwarding is shown as the UPnP
             // entry, and the radio buttons below tell the two apart.
-            var selectedEntryMode = selectedMode == GatewayOperationMode.ManualForwarding
-                ? GatewayOperationMode.UpnpForwarding
+            var selectedEntryMode = selectedMode == GatewayOperationMode.DirectManual
+                ? GatewayOperationMode.DirectUpnp
                 : selectedMode;
 
             // First throws if no entry in AllEntries has the mode read from the configuration, so
@@ -105,10 +105,10 @@ namespace BrideVik.ApplicationServer.UI.UserControls
             // The radio buttons are only touched for the two forwarding modes; for any other mode
             // they keep their last state, which GetSelectedMode reads again if the user later
             // picks the forwarding entry.
-            if (selectedMode == GatewayOperationMode.UpnpForwarding
-                || selectedMode == GatewayOperationMode.ManualForwarding)
+            if (selectedMode == GatewayOperationMode.DirectUpnp
+                || selectedMode == GatewayOperationMode.DirectManual)
             {
-                useUpnpRadioButton.IsChecked = selectedMode == GatewayOperationMode.UpnpForwarding;
+                useUpnpRadioButton.IsChecked = selectedMode == GatewayOperationMode.DirectUpnp;
                 // IsChecked is a nullable bool, so the negation keeps null as null; only the two
                 // forwarding modes reach here, where it is true or false.
                 manualRadioButton.IsChecked = !useUpnpRadioButton.IsChecked;
@@ -117,7 +117,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
             // Collapsed here, while the selection handler uses Hidden, so the layout after loading
             // differs from the layout after a user change.
             this.portForwardingPanel.Visibility
-                = selectedEntryMode == GatewayOperationMode.UpnpForwarding
+                = selectedEntryMode == GatewayOperationMode.DirectUpnp
                     ? Visibility.Visible
                     : Visibility.Collapsed;
 
@@ -153,7 +153,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     if (entry != null)
                     {
                         portForwardingPanel.Visibility
-                            = entry.Value == GatewayOperationMode.UpnpForwarding
+                            = entry.Value == GatewayOperationMode.DirectUpnp
                                 ? Visibility.Visible
                                 : Visibility.Hidden;
                     }
@@ -202,7 +202,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     // Entering or leaving offline mode changes the login kind, so the operator is
                     // told about the effect on users; the message is queued so it shows after the
                     // task dialog has closed.
-                    if (newMode == GatewayOperationMode.Offline || oldMode == GatewayOperationMode.Offline)
+                    if (newMode == GatewayOperationMode.OfflineServer || oldMode == GatewayOperationMode.OfflineServer)
                     {
                         this.Dispatcher.BeginInvoke(new Action(
                             () =>
@@ -260,7 +260,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                     // Switching to offline moves the server to an offline login, unless it already
                     // has one or the licence is bound to hardware.
-                    if (newMode == GatewayOperationMode.Offline)
+                    if (newMode == GatewayOperationMode.OfflineServer)
                     {
                         try
                         {
@@ -292,7 +292,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                     // Leaving offline mode moves the server back to an online login with the
                     // stored name and password; if either is empty, the offline login stays.
-                    if (newMode != GatewayOperationMode.Offline)
+                    if (newMode != GatewayOperationMode.OfflineServer)
                     {
                         try
                         {
@@ -334,11 +334,11 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                 // The UPnP entry stands for both forwarding modes, so the radio button picks the
                 // mode; an unchecked or null state means manual forwarding.
-                if (selectedMode == GatewayOperationMode.UpnpForwarding)
+                if (selectedMode == GatewayOperationMode.DirectUpnp)
                 {
                     selectedMode = useUpnpRadioButton.IsChecked != null && useUpnpRadioButton.IsChecked.Value
-                        ? GatewayOperationMode.UpnpForwarding
-                        : GatewayOperationMode.ManualForwarding;
+                        ? GatewayOperationMode.DirectUpnp
+                        : GatewayOperationMode.DirectManual;
                 }
 
                 return selectedMode;
@@ -498,7 +498,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
             // A licence problem reported by the application access state takes priority over the
             // login state in the label and icon.
             if (App.ServerStatusProvider.ApplicationAccess.State
-                 == ApplicationAccessListenerState.CheckLicenseProblem)
+                 == ApplicationAccessListenerState.RelayNotSupported)
             {
                 provider = App.ServerStatusProvider.ApplicationAccess;
             }

@@ -76,7 +76,7 @@ public partial class CommunicationSetupStatesPanel : UserControl
             return;
         }
 
-        if (gatewayOperationMode == GatewayOperationMode.Client)
+        if (gatewayOperationMode == GatewayOperationMode.Relay)
         {
             messagingServicePanel.Visibility = Visibility.Visible;
             ipAddressesPanel.Visibility = Visibility.Collapsed;
@@ -102,7 +102,7 @@ public partial class CommunicationSetupStatesPanel : UserControl
     private void InstallAllButton_OnClick(object sender, RoutedEventArgs e)
     {
         if (FeedbackDialog.ShowQuestionMessage(TextService.UiInstance.GetString("CommunicationSetupStates.ReinstallAll"),
-            TextService.UiInstance.GetString("CommunicationSetupStates.RepairCommunicationSetupFeedback.RenewCertificate"), true, FeedbackType.QuestionYesNo) != QuestionResult.Yes)
+            TextService.UiInstance.GetString("CommunicationSetupStates.RepairCommunicationSetupFeedback.RenewCertificate"), true, FeedbackType.Question) != QuestionResult.Yes)
         {
             return;
         }
@@ -113,7 +113,7 @@ public partial class CommunicationSetupStatesPanel : UserControl
         {
             var result = ServerUiUtilities.InstallAllCommunicationSetups();
             var resultText = result.Succeeded ? "CommunicationSetupStates.Succeeded" : "CommunicationSetupStates.Failed";
-            return new TaskExecutionResult(result.Succeeded ? TaskExecutionResultType.Success : TaskExecutionResultType.Error, TextService.GetUiText(resultText));
+            return new TaskExecutionResult(result.Succeeded ? TaskExecutionResultType.Succeeded : TaskExecutionResultType.Error, TextService.GetUiText(resultText));
         });
 
         TaskExecutionDialog.ShowDialog(Window.GetWindow(this),
@@ -140,25 +140,25 @@ public partial class CommunicationSetupStatesPanel : UserControl
         appliedSetupTypes.Add(setupType);
 
         // when repairing the https communication, ask if the certificate may be renewed with the new configuration
-        if (csd.CommunicationSetupState.SetupType == CommunicationSetupType.Https)
+        if (csd.CommunicationSetupState.SetupType == CommunicationSetupType.HttpsCertificateBinding)
         {
             // Declining the certificate renewal cancels the whole repair, not only the renewal.
             if (FeedbackDialog.ShowQuestionMessage(TextService.UiInstance.GetString("CommunicationSetupStates.RepairCommunicationSetupFeedback.Title"),
-                TextService.UiInstance.GetString("CommunicationSetupStates.RepairCommunicationSetupFeedback.RenewCertificate"), true, FeedbackType.QuestionYesNo) != QuestionResult.Yes)
+                TextService.UiInstance.GetString("CommunicationSetupStates.RepairCommunicationSetupFeedback.RenewCertificate"), true, FeedbackType.Question) != QuestionResult.Yes)
             {
                 return;
             }
 
             // Repairing HTTPS also repairs the messaging host, so it picks up the renewed
             // certificate.
-            appliedSetupTypes.Add(CommunicationSetupType.MessagingHost);
+            appliedSetupTypes.Add(CommunicationSetupType.HttpNamespaceReservation);
         }
 
         Func<Task<TaskExecutionResult>> executionFunc = () => Task.Run(() =>
         {
             // The list is copied here, inside the deferred function, so the array reflects the
             // types collected above.
-            return ExecuteCommunicationSetup(appliedSetupTypes.ToArray(), CommunicationSetupActionType.Repair);
+            return ExecuteCommunicationSetup(appliedSetupTypes.ToArray(), CommunicationSetupActionType.Install);
         });
 
         // show feedback dialog
@@ -183,10 +183,10 @@ public partial class CommunicationSetupStatesPanel : UserControl
             {
                 // A repair is a remove followed by the same action. The result of the remove is
                 // ignored; only the second call decides success.
-                if (action == CommunicationSetupActionType.Repair)
+                if (action == CommunicationSetupActionType.Install)
                 {
                     // remove first, repair might fail
-                    App.CommonConfigurationService.ExcecuteCommunicationSetups(setupTypes, CommunicationSetupActionType.Remove);
+                    App.CommonConfigurationService.ExcecuteCommunicationSetups(setupTypes, CommunicationSetupActionType.Uninstall);
                 }
 
                 actionResult = App.CommonConfigurationService.ExcecuteCommunicationSetups(setupTypes, action);
@@ -204,7 +204,7 @@ public partial class CommunicationSetupStatesPanel : UserControl
             var succeeded = actionResult.Succeeded;
 
             var resultText = succeeded ? "CommunicationSetupStates.Succeeded" : "CommunicationSetupStates.Failed";
-            return new TaskExecutionResult(succeeded ? TaskExecutionResultType.Success : TaskExecutionResultType.Error, TextService.GetUiText(resultText));
+            return new TaskExecutionResult(succeeded ? TaskExecutionResultType.Succeeded : TaskExecutionResultType.Error, TextService.GetUiText(resultText));
         });
     }
 
@@ -233,8 +233,8 @@ public partial class CommunicationSetupStatesPanel : UserControl
         // entirely.
         try
         {
-            webApiKeyCertificateInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.WebApiTraffic);
-            communicationKeyCertificateInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.UnifiedCommunication);
+            webApiKeyCertificateInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.ClientCertificate);
+            communicationKeyCertificateInfo = App.CommonConfigurationService.GetCertificateInfo(CertificateType.RootCertificate);
             certificateCreationSettings = App.CommonConfigurationService.GetCertificateCreationSettings();
         }
         catch (Exception ex)

@@ -12,7 +12,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     private readonly string m_ApplicationGuid;
 
     public DataPointRecordingsStateConnector(string applicationGuid, IDiagnosisInfoDialogCloseSupport closeSupport)
-      : base(TextService.GetUiText("DataPointRecordingsStateConnector.ObjectName"), DiagnosisObjectType.ApplicationServer, TextService.GetUiText("DataPointRecordingsStateConnector.NoneToolTipText"), closeSupport)
+      : base(TextService.GetUiText("DataPointRecordingsStateConnector.ObjectName"), DiagnosisObjectType.OverallDataPointRecording, TextService.GetUiText("DataPointRecordingsStateConnector.NoneToolTipText"), closeSupport)
     {
       m_ApplicationGuid = applicationGuid;
     }
@@ -77,7 +77,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       try
       {
         // Errors are only traced, so a failed clear is not reported to the user.
-        App.ApplicationConfigurationService.ClearDiagnosisData(m_ApplicationGuid, DiagnosisObjectType.ApplicationServer, null);
+        App.ApplicationConfigurationService.ClearDiagnosisData(m_ApplicationGuid, DiagnosisObjectType.OverallDataPointRecording, null);
       }
       catch (Exception ex)
       {
@@ -97,13 +97,13 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       List<DiagnosisInfoPropertyListItem> listItems = new List<DiagnosisInfoPropertyListItem>
       {
         CreateProperty("DataPointRecordingsStateConnector.Group.GeneralErrors"),
-        CreateProperty(OverallDataPointRecordingPropertyIdType.AbortTriggerCount, null, null, true),
+        CreateProperty(OverallDataPointRecordingPropertyIdType.GeneralLastErrorText, null, null, true),
 
         CreateProperty("DataPointRecordingsStateConnector.Group.ReadDataPoints"),
-        CreateProperty(OverallDataPointRecordingPropertyIdType.ActiveDataPointCount),
-        CreateProperty(OverallDataPointRecordingPropertyIdType.ActiveTriggeredDataPointCount),
+        CreateProperty(OverallDataPointRecordingPropertyIdType.ReadDataPointsLastTime),
+        CreateProperty(OverallDataPointRecordingPropertyIdType.ReadDataPointsLastCount),
 
-        CreateProperty(OverallDataPointRecordingPropertyIdType.TotalMemoryFootPrint, null, null, true),
+        CreateProperty(OverallDataPointRecordingPropertyIdType.ReadDataPointsLastDataPointsText),
       };
 
       ConfigurationRecordingDataPoint[] recordingDataPoints = GetRecordingDataPoints();
@@ -117,9 +117,9 @@ namespace BrideVik.ApplicationServer.UI.UserControls
           // UpdateListItemValues.
           string csvFileName = item.EndPointName + "." + item.DataPointName;
           listItems.Add(CreateProperty(TextService.UiInstance.GetParametrizedText("DataPointRecordingsStateConnector.Group.SpecificRecording", item.DataPointName)));
-          listItems.Add(CreateProperty(DataPointRecordingPropertyIdType.MemoryFootPrint, null, csvFileName));
-          listItems.Add(CreateProperty(DataPointRecordingPropertyIdType.ActiveLines, null, csvFileName));
-          listItems.Add(CreateProperty(DataPointRecordingPropertyIdType.TriggerCount, null, csvFileName));
+          listItems.Add(CreateProperty(DataPointRecordingPropertyIdType.CurrentRecordedValuesCount, null, csvFileName));
+          listItems.Add(CreateProperty(DataPointRecordingPropertyIdType.LastLoadTime, null, csvFileName));
+          listItems.Add(CreateProperty(DataPointRecordingPropertyIdType.LastSaveTime, null, csvFileName));
         }
       }
 
@@ -130,7 +130,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     {
       try
       {
-        ServiceDiagnosisData[] diagDatas = App.ApplicationConfigurationService.GetServiceDiagnosisDatas(m_ApplicationGuid, new string[] { DiagnosisObjectType.ApplicationServer.ToString() }, false);
+        ServiceDiagnosisData[] diagDatas = App.ApplicationConfigurationService.GetServiceDiagnosisDatas(m_ApplicationGuid, new string[] { DiagnosisObjectType.OverallDataPointRecording.ToString() }, false);
         // Only the first returned data set is used; a null or empty result gives null.
         return diagDatas?.FirstOrDefault();
       }

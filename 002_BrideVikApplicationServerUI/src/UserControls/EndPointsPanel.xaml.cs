@@ -263,11 +263,11 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 			}
 			if (diagnosisData == null)
 			{
-				endPointViewModel.UpdateOnlineState(DiagnosisEndPointConnectionState.Undefined, null);
+				endPointViewModel.UpdateOnlineState(DiagnosisEndPointConnectionState.None, null);
 				return;
 			}
 
-			var state = ApplicationPanelUtilities.GetPropertyValueOrNull<DiagnosisEndPointConnectionState>(diagnosisData?.Properties, DiagnosisPropertyIds.EndPointConnectionState, DiagnosisEndPointConnectionState.Undefined);
+			var state = ApplicationPanelUtilities.GetPropertyValueOrNull<DiagnosisEndPointConnectionState>(diagnosisData?.Properties, DiagnosisPropertyIds.EndPointConnectionState, DiagnosisEndPointConnectionState.None);
 			// The state's enum name forms the text id, for example
 			// "Application.EndPointOnlineState.Undefined", so renaming an enum member needs a
 			// matching text entry.

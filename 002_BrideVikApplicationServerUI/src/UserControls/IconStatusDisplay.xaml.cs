@@ -21,7 +21,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     {
       // Only UnauthorizedAccess shows the warning icon; every other state, including null, hides
       // it.
-      Visibility visibilty = currentStatus == DiagnosisEndPointConnectionState.UnauthorizedAccess ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+      Visibility visibilty = currentStatus == DiagnosisEndPointConnectionState.ConnectionError ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
       // Visibility is only assigned when it differs, to avoid a layout update on each status poll.
       if(this.Visibility != visibilty)
         this.Visibility = visibilty;

@@ -210,7 +210,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     if (!traceEntries.Any())
                     {
                         UIUtilities.SetBusyState(false);
-                        FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("Logs.History"), TextService.GetUiInstanceString("Logs.Feedback.NoOlderEntriesAvailable"), FeedbackType.Information);
+                        FeedbackDialog.ShowMessage(TextService.GetUiInstanceString("Logs.History"), TextService.GetUiInstanceString("Logs.Feedback.NoOlderEntriesAvailable"), FeedbackType.Info);
                     }
                 }
                 catch (Exception ex)
@@ -380,7 +380,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
             // The first entry, with a null severity, means no filtering; it is selected in the
             // constructor.
             entries.Add(new SeverityFilterEntry(null, TextService.GetUiText("Logs.SeverityFilter.All")));
-            entries.Add(new SeverityFilterEntry(AppTraceSeverity.Normal, TextService.UiInstance.GetText("Logs.SeverityFilter.Information")));
+            entries.Add(new SeverityFilterEntry(AppTraceSeverity.Information, TextService.UiInstance.GetText("Logs.SeverityFilter.Information")));
             entries.Add(new SeverityFilterEntry(AppTraceSeverity.Critical, TextService.UiInstance.GetText("Logs.SeverityFilter.Critical")));
             entries.Add(new SeverityFilterEntry(AppTraceSeverity.Operation, TextService.UiInstance.GetText("Logs.SeverityFilter.Operation")));
             return entries;

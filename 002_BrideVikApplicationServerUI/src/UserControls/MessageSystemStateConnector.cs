@@ -94,25 +94,25 @@ namespace BrideVik.ApplicationServer.UI.UserControls
          return new List<DiagnosisInfoPropertyListItem>()
          {
             CreateProperty("MessageSystemStateConnector.Group.General"),
-            CreateProperty(MessageSystemPropertyIdType.BufferMsgCnt,        numberFormat: null, tag: null, isErrorItem: true),
+            CreateProperty(MessageSystemPropertyIdType.GeneralLastErrorText, numberFormat: null, tag: null, isErrorItem: true),
 
             CreateProperty("MessageSystemStateConnector.Group.ReadTriggers"),
-            CreateProperty(MessageSystemPropertyIdType.ReadPlc,             numberFormat: null, tag: null, isErrorItem: true),
-            CreateProperty(MessageSystemPropertyIdType.ResetPlc),
-            CreateProperty(MessageSystemPropertyIdType.ReadAS),
-            CreateProperty(MessageSystemPropertyIdType.ResetAS),
+            CreateProperty(MessageSystemPropertyIdType.ReadTriggerDataPointsLastErrorText, numberFormat: null, tag: null, isErrorItem: true),
+            CreateProperty(MessageSystemPropertyIdType.ReadTriggerDataPointsMinTime),
+            CreateProperty(MessageSystemPropertyIdType.ReadTriggerDataPointsMaxTime),
+            CreateProperty(MessageSystemPropertyIdType.ReadTriggerDataPointsLastTime),
 
             CreateProperty("MessageSystemStateConnector.Group.ReadMessageDataPoints"),
-            CreateProperty(MessageSystemPropertyIdType.ReadData,            numberFormat: null, tag: null, isErrorItem: true),
-            CreateProperty(MessageSystemPropertyIdType.ErrorDataId),
-            CreateProperty(MessageSystemPropertyIdType.ErrorText),
-            CreateProperty(MessageSystemPropertyIdType.ErrorCause),
+            CreateProperty(MessageSystemPropertyIdType.ReadMessageDataPointsLastErrorText, numberFormat: null, tag: null, isErrorItem: true),
+            CreateProperty(MessageSystemPropertyIdType.ReadMessageDataPointsMinTime),
+            CreateProperty(MessageSystemPropertyIdType.ReadMessageDataPointsMaxTime),
+            CreateProperty(MessageSystemPropertyIdType.ReadMessageDataPointsLastTime),
 
             CreateProperty("MessageSystemStateConnector.Group.ArchiveSave"),
-            CreateProperty(MessageSystemPropertyIdType.WriteData,           numberFormat: null, tag: null, isErrorItem: true),
-            CreateProperty(MessageSystemPropertyIdType.ErrorDataIdArchive),
-            CreateProperty(MessageSystemPropertyIdType.ErrorTextArchive),
-            CreateProperty(MessageSystemPropertyIdType.ErrorCauseArchive)
+            CreateProperty(MessageSystemPropertyIdType.ArchiveSaveLastErrorText, numberFormat: null, tag: null, isErrorItem: true),
+            CreateProperty(MessageSystemPropertyIdType.ArchiveSaveMinTime),
+            CreateProperty(MessageSystemPropertyIdType.ArchiveSaveMaxTime),
+            CreateProperty(MessageSystemPropertyIdType.ArchiveSaveLastTime)
          };
       }
 

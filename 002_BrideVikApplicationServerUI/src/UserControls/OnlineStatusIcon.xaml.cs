@@ -136,7 +136,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
          DiagnosisEndPointConnectionState? state = ConnectionState;
          if (HasErrors != null)
          {
-            state = HasErrors == true ? DiagnosisEndPointConnectionState.CommunicationInterrupt : DiagnosisEndPointConnectionState.OnLine;
+            state = HasErrors == true ? DiagnosisEndPointConnectionState.ConnectionError : DiagnosisEndPointConnectionState.Connected;
          }
 
          m_OnlineStatusDisplay.UpdateCurrentStatus(state);

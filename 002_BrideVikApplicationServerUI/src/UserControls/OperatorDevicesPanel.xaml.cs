@@ -180,9 +180,9 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 // A failure to read the login state only traces and aborts, with no message to the
                 // operator.
                 if (App.CommonConfigurationService.GetServerLoginState() !=
-                    ServerLoginState.ServerLoginEnabled)
+                    ServerLoginState.Succeeded)
                 {
-                    const FeedbackType feedbackType = FeedbackType.Hint;
+                    const FeedbackType feedbackType = FeedbackType.Info;
                     FeedbackDialog.ShowMessage(TextService.UiInstance.GetString("RegisterOperatorDeviceDialog.RegisterNewOperatorDevice"),
                         TextService.UiInstance.GetString("Application.Feedback.UserRegistrationNotPossible"), feedbackType);
                     return;
@@ -232,11 +232,11 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 return false;
             }
 
-            if (serverLicenseInfo.PeriodUsageType == LicensePeriodUsageType.Operating)
+            if (serverLicenseInfo.PeriodUsageType == LicensePeriodUsageType.Perpetual)
             {
                 if (allUsersCount >= serverLicenseInfo.MaxUsersCount && serverLicenseInfo.MaxUsersCount >= 0)
                 {
-                    const FeedbackType feedbackType = FeedbackType.Hint;
+                    const FeedbackType feedbackType = FeedbackType.Info;
                     FeedbackDialog.ShowMessage(TextService.UiInstance.GetString("RegisterOperatorDeviceDialog.RegisterNewOperatorDevice"),
                         TextService.UiInstance.GetString("Application.RegisterNewOperatorDevice.Feedback.MaxUsersReached"), feedbackType);
                     return false;
@@ -245,7 +245,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 // Compared with local time, and a null expiry never blocks registration.
                 if (serverLicenseInfo.ServiceExpiresOn != null && serverLicenseInfo.ServiceExpiresOn < DateTime.Now)
                 {
-                    const FeedbackType feedbackType = FeedbackType.Hint;
+                    const FeedbackType feedbackType = FeedbackType.Info;
                     FeedbackDialog.ShowMessage(TextService.UiInstance.GetString("RegisterOperatorDeviceDialog.RegisterNewOperatorDevice"),
                         TextService.UiInstance.GetString("Application.RegisterNewOperatorDevice.Feedback.LicenseExpired"), feedbackType);
                     return false;
@@ -319,7 +319,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
             // Others get an information message.
             if (user.ConfigurationUser.UserManagementMode != UserManagementMode.LocalUserManagement)
             {
-                var feedbackType = FeedbackType.Information;
+                var feedbackType = FeedbackType.Info;
                 FeedbackDialog.ShowMessage(TextService.UiInstance.GetString("Application.ChangeUserRole.Feedback.Title"),
                     TextService.UiInstance.GetString("Application.ChangeUserRole.Feedback.CannotChangeUserRole"), feedbackType);
                 return;
@@ -389,39 +389,39 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
             if (diagnosisData == null)
             {
-                userModel.UpdateOnlineState(DiagnosisEndPointConnectionState.NotConnected, null);
+                userModel.UpdateOnlineState(DiagnosisEndPointConnectionState.None, null);
                 return;
             }
 
             var connectionState = ApplicationPanelUtilities.GetPropertyValueOrNull(diagnosisData.Properties,
-                DiagnosisProperty.EndPointConnectionState, DiagnosisEndPointConnectionState.NotConnected);
+                DiagnosisProperty.EndPointConnectionState, DiagnosisEndPointConnectionState.None);
 
             var readState = ApplicationPanelUtilities.GetPropertyValueOrNull(diagnosisData.Properties,
-                DiagnosisProperty.DiagnosisReadState, DiagnosisReadState.Unknown);
+                DiagnosisProperty.DiagnosisReadState, DiagnosisReadState.None);
 
             // Aggregated read errors override the reported connection state, so such a device
             // shows as connected with read errors.
-            if (readState == DiagnosisReadState.CompleteOrAggregatedReadErrors)
+            if (readState == DiagnosisReadState.ReadingWithErrors)
             {
-                connectionState = DiagnosisEndPointConnectionState.ConnectedFailedToRead;
+                connectionState = DiagnosisEndPointConnectionState.ConnectionError;
             }
 
             switch (connectionState)
             {
-                case DiagnosisEndPointConnectionState.NotConnected:
-                    userModel.UpdateOnlineState(DiagnosisEndPointConnectionState.NotConnected,
+                case DiagnosisEndPointConnectionState.None:
+                    userModel.UpdateOnlineState(DiagnosisEndPointConnectionState.None,
                         TextService.GetUiText("Application.OperatorDeviceOnlineState.NotConnected"));
                     break;
                 // Every state other than NotConnected is reduced to Connected or
                 // ConnectedFailedToRead.
                 default:
                     {
-                        var hasReadErrors = connectionState == DiagnosisEndPointConnectionState.ConnectedFailedToRead;
+                        var hasReadErrors = connectionState == DiagnosisEndPointConnectionState.ConnectionError;
                         var text = hasReadErrors
                             ? "Application.OperatorDeviceOnlineState.ConnectedWithReadErrors"
                             : "Application.OperatorDeviceOnlineState.Connected";
                         userModel.UpdateOnlineState(hasReadErrors
-                                ? DiagnosisEndPointConnectionState.ConnectedFailedToRead
+                                ? DiagnosisEndPointConnectionState.ConnectionError
                                 : DiagnosisEndPointConnectionState.Connected,
                             TextService.GetUiText(text));
                     }

@@ -111,14 +111,14 @@ namespace BrideVik.ApplicationServer.UI.UserControls
         /// </summary>
         private void UpdateControls(BrideVik.ApplicationServer.Interfaces.ServerAddressInfo serverAddressInfo, GatewayOperationMode mode, NetworkAdapterInfo networkAdapterInfo, string messagingServiceUrl)
         {
-            if (mode == GatewayOperationMode.Messaging)
+            if (mode == GatewayOperationMode.Relay)
             {
                 messagingServicePanel.Visibility = Visibility.Visible;
                 internetPanel.Visibility = Visibility.Collapsed;
                 portPanel.Visibility = Visibility.Collapsed;
                 localNetworkPanel.Visibility = Visibility.Collapsed;
             }
-            else if (mode == GatewayOperationMode.Manual || mode == GatewayOperationMode.Direct)
+            else if (mode == GatewayOperationMode.LanOnly || mode == GatewayOperationMode.OfflineServer)
             {
                 internetPanel.Visibility = Visibility.Collapsed;
                 portPanel.Visibility = Visibility.Visible;
@@ -133,15 +133,15 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 messagingServicePanel.Visibility = Visibility.Collapsed;
                 internetPanel.Visibility = Visibility.Visible;
 
-                externalIpAddressPanel.Visibility = mode == GatewayOperationMode.Disabled || mode == GatewayOperationMode.Online 
+                externalIpAddressPanel.Visibility = mode == GatewayOperationMode.DirectUpnp || mode == GatewayOperationMode.DirectManual 
                     ? Visibility.Visible 
                     : Visibility.Collapsed;
 
-                internetHintLabel.Visibility = mode != GatewayOperationMode.Disabled && !IsReadOnlyPanel
+                internetHintLabel.Visibility = mode != GatewayOperationMode.DirectUpnp && !IsReadOnlyPanel
                     ? Visibility.Visible 
                     : Visibility.Collapsed;
 
-                setExternalIpAddressButton.Visibility = mode == GatewayOperationMode.Online && !IsReadOnlyPanel
+                setExternalIpAddressButton.Visibility = mode == GatewayOperationMode.DirectManual && !IsReadOnlyPanel
                     ? Visibility.Visible 
                     : Visibility.Collapsed;
 
@@ -151,7 +151,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                 // This overrides the hint visibility set above, so in effect only Online shows the
                 // hint, whether or not the panel is read-only.
-                internetHintLabel.Visibility = mode == GatewayOperationMode.Online 
+                internetHintLabel.Visibility = mode == GatewayOperationMode.DirectManual 
                     ? Visibility.Visible 
                     : Visibility.Collapsed;
 
@@ -239,7 +239,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     // replaces it. Disabled mode shows not found, other modes show not set.
                     if (string.IsNullOrEmpty(serverAddressInfo.PublicAddress))
                     {
-                        if (mode == GatewayOperationMode.Disabled)
+                        if (mode == GatewayOperationMode.DirectUpnp)
                         {
                             GetNotFoundText().BindToProperty(publicAddressTextBox, TextBox.TextProperty);
                         }
@@ -256,7 +256,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                     // Manual and Direct show the local port; other modes show the public port
                     // under a different label.
-                    if (mode == GatewayOperationMode.Manual || mode == GatewayOperationMode.Direct)
+                    if (mode == GatewayOperationMode.LanOnly || mode == GatewayOperationMode.OfflineServer)
                     {
                         // Invariant culture keeps group separators out of the text, so
                         // SetPortButton can parse it back. For example, 8080 becomes "8080".
@@ -433,7 +433,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     TextService.GetUiText("ServerIdentity.SetPortFeedback.Title"),
                     TextService.GetUiText("ServerIdentity.SetPortFeedback.Message"),
                     () => SetNewPortAsync(dialog.NewPortNumber),
-                    CloseButtonType.Ok, false, false, null, true);
+                    CloseButtonType.Close, false, false, null, true);
             }
 
             if (UpdateRequested != null)
@@ -450,7 +450,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
         {
             return Task.Run(() =>
             {
-                return new TaskExecutionResult(TaskExecutionResultType.Successful,
+                return new TaskExecutionResult(TaskExecutionResultType.Succeeded,
                     TextService.GetUiText("ServerIdentity.SetPortFeedback.RestartApplication"));
             });
         }
@@ -471,7 +471,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     GatewayReachabilityViaMessagingServiceType messagingServiceConnection = App.CommonConfigurationService.GetGatewayReachabilityViaMessagingService();
                     if (messagingServiceConnection == GatewayReachabilityViaMessagingServiceType.OkAlive)
                     {
-                        return Task.FromResult(new TaskExecutionResult(TaskExecutionResultType.Successful, TextService.GetUiText("ServerIdentity.ConnectionTest.Succeeded")));
+                        return Task.FromResult(new TaskExecutionResult(TaskExecutionResultType.Succeeded, TextService.GetUiText("ServerIdentity.ConnectionTest.Succeeded")));
                     }
                 }
                 catch (Exception ex)
@@ -479,14 +479,14 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     AppTracer.WriteLine(ex);
                 }
 
-                return Task.FromResult(new TaskExecutionResult(TaskExecutionResultType.Failed, TextService.GetUiText("ServerIdentity.ConnectionTest.Failed")));
+                return Task.FromResult(new TaskExecutionResult(TaskExecutionResultType.Error, TextService.GetUiText("ServerIdentity.ConnectionTest.Failed")));
             };
 
             TaskExecutionDialog.ShowDialog(Window.GetWindow(this),
                 TextService.GetUiText("ServerIdentity.ConnectionTest"),
                 TextService.GetUiText("ServerIdentity.ConnectionTest.Connecting"),
                 task,
-                CloseButtonType.NoYes);
+                CloseButtonType.Close);
         }
 
         private void DirectConnectionTestButton_OnClick(object sender, RoutedEventArgs args)
@@ -503,14 +503,14 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                         // the task.
                         if (App.CommonConfigurationService.IsDirectInternetReachableViaOnlineService())
                         {
-                            return new TaskExecutionResult(TaskExecutionResultType.Successful, TextService.GetUiText("ServerIdentity.ConnectionTest.Succeeded"));
+                            return new TaskExecutionResult(TaskExecutionResultType.Succeeded, TextService.GetUiText("ServerIdentity.ConnectionTest.Succeeded"));
                         }
                     }
                     catch (Exception ex)
                     {
                         AppTracer.WriteLine(ex);
                     }
-                    return new TaskExecutionResult(TaskExecutionResultType.Failed, TextService.GetUiText("ServerIdentity.ConnectionTest.Failed"));
+                    return new TaskExecutionResult(TaskExecutionResultType.Error, TextService.GetUiText("ServerIdentity.ConnectionTest.Failed"));
                 });
             };
 
@@ -518,7 +518,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 TextService.GetUiText("ServerIdentity.ConnectionTest"),
                 TextService.GetUiText("ServerIdentity.ConnectionTest.Connecting"),
                 task,
-                CloseButtonType.NoYes);
+                CloseButtonType.Close);
         }
     }
 }

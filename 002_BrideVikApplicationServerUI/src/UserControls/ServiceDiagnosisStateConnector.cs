@@ -30,6 +30,11 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       public IMultiLanguageText DisplayObjectName { get; }
 
       /// <summary>
+      /// The service's diagnosis object of this type carries the type's name.
+      /// </summary>
+      public string DiagnosisObjectName => DiagnosisObjectType.ToString();
+
+      /// <summary>
       /// Shows the dialog modally, owned by the window that contains parent, and returns only after
       /// it closes.
       /// </summary>

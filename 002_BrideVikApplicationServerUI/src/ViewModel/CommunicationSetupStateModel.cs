@@ -98,7 +98,7 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
             // The same numeric State is read as PortState for Firewall and as SetupState for all
             // other setup types. Each enum must therefore match the values reported for its setup
             // type.
-            if (m_ConfigurationSetupState.SetupType != CommunicationSetupType.Firewall)
+            if (m_ConfigurationSetupState.SetupType != CommunicationSetupType.PortFirewallException)
             {
                 var uiTextId = "CommunicationSetupStates." + m_ConfigurationSetupState.SetupType.ToString() + "." + GetSetupState().ToString();
                 return TextService.UiInstance.GetText(uiTextId);

@@ -55,7 +55,7 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
       m_ConfigurationEndPoint = configurationEndPoint;
       // The online state stays Invalid, and the tooltip text null, until UpdateOnlineState is
       // first called.
-      m_OnlineConnectionState = DiagnosisEndPointConnectionState.Invalid;
+      m_OnlineConnectionState = DiagnosisEndPointConnectionState.None;
       SetParametersDisplayText(endPointAdapter);
     }
 

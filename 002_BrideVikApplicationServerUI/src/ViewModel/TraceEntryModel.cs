@@ -149,7 +149,7 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
       {
         switch (Severity)
         {
-          case AppTraceSeverity.Info:
+          case AppTraceSeverity.Information:
             return m_InformationBitmapSource;
           case AppTraceSeverity.Operation:
             return m_OperationBitmapSource;

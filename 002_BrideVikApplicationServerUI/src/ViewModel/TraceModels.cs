@@ -26,7 +26,7 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
     {
       Value = value;
       // The text key comes from the enum member name, for example Standard gives
-      // "NotificationLevelType.Standard". The text is fixed at construction, so following a
+      // "NotificationLevelType.Instant". The text is fixed at construction, so following a
       // language change needs new entries.
       DisplayName = TextService.UiInstance.GetText("NotificationLevelType." + value.ToString());
     }
@@ -40,8 +40,8 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
       // listed here.
       return new List<PushNotificationLevelTypeEntry>()
       {
-        new PushNotificationLevelTypeEntry(NotificationLevelType.No),
-        new PushNotificationLevelTypeEntry(NotificationLevelType.Standard)
+        new PushNotificationLevelTypeEntry(NotificationLevelType.Off),
+        new PushNotificationLevelTypeEntry(NotificationLevelType.Instant)
       };
     }
   }
@@ -80,10 +80,10 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
                 // written out rather than derived: Offline uses "OperationMode.OfflineServer".
                 return new List<GatewayOperationModeEntry>
                 {
-                    new GatewayOperationModeEntry(GatewayOperationMode.LocalNetwork, TextService.UiInstance.GetText("OperationMode.LocalNetwork")),
-                    new GatewayOperationModeEntry(GatewayOperationMode.InternetDirect, TextService.UiInstance.GetText("OperationMode.InternetDirect")),
-                    new GatewayOperationModeEntry(GatewayOperationMode.InternetRelay, TextService.UiInstance.GetText("OperationMode.InternetRelay")),
-                    new GatewayOperationModeEntry(GatewayOperationMode.Offline, TextService.UiInstance.GetText("OperationMode.OfflineServer"))
+                    new GatewayOperationModeEntry(GatewayOperationMode.LanOnly, TextService.UiInstance.GetText("OperationMode.LocalNetwork")),
+                    new GatewayOperationModeEntry(GatewayOperationMode.DirectUpnp, TextService.UiInstance.GetText("OperationMode.InternetDirect")),
+                    new GatewayOperationModeEntry(GatewayOperationMode.Relay, TextService.UiInstance.GetText("OperationMode.InternetRelay")),
+                    new GatewayOperationModeEntry(GatewayOperationMode.OfflineServer, TextService.UiInstance.GetText("OperationMode.OfflineServer"))
                 };
             }
     }

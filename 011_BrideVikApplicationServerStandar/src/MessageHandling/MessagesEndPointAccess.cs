@@ -14,7 +14,7 @@ using BrideVik.EndPointAccessAdapter.Interfaces;
 
 namespace BrideVik.ApplicationServer.Standard.MessageHandling
 {
-    public sealed class MessagesEndPointAccess : ISystemEndPointAccess, IConnectionAccessFactory
+    public sealed class MessagesEndPointAccess : ISystemEndPointAccess, IEndPointAccess, IDataTableEndPointAccess, IConnectionAccessFactory, IDisposable
     {
         private readonly ActualMessagesCollection m_ActualMessages;
         private readonly ArchivedLatestMessagesCache m_ArchivedLatestMessagesCache;

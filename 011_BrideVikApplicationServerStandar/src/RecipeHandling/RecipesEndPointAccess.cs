@@ -13,7 +13,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 	/// <summary>
 	/// Publishes read-only recipe status data points; writing and data tables are always rejected.
 	/// </summary>
-	public sealed class RecipesEndPointAccess : ISystemEndPointAccess
+	public sealed class RecipesEndPointAccess : ISystemEndPointAccess, IEndPointAccess, IDataTableEndPointAccess, IDisposable
 	{
 		private readonly IRecipeManagerProvider m_RecipeManagerProvider;
 		private readonly IDiagnosisAccess m_DiagnosisAccess;

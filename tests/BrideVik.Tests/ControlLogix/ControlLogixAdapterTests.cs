@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
-using BrideVik.EndPointAccessAdapter.ControlLogix;
+using System.Runtime.CompilerServices;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndPointAdapter;
 using ControlLogixDevice;
 using Xunit;
 
@@ -10,13 +12,32 @@ namespace BrideVik.Tests.ControlLogix
     public class ControlLogixAdapterTests : IDisposable
     {
         private readonly ControlLogixDeviceStandIn m_Device = new ControlLogixDeviceStandIn();
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
 
-        public void Dispose() => m_Device.Dispose();
+        public void Dispose()
+        {
+            m_Service.Dispose();
+            m_Device.Dispose();
+        }
 
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/ControlLogix.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
+            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters");
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
         private IEndPointAccessAdapter Connect()
         {
-            var adapter = (IEndPointAccessAdapter)new ControlLogixAdapter().GetService(typeof(IEndPointAccessAdapter));
-            adapter.Initialize("127.0.0.1", new[] { new OnlineNamedParameter(ControlLogixAccessAdapter.PortParameter, m_Device.Port.ToString()) });
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("1834ECC4-E6D3-4925-96F6-F5EC31E08271"));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            var adapter = loaded.CreateEndPointAccessAdapter();
+            adapter.Initialize("127.0.0.1", new[] { new OnlineNamedParameter("Port", m_Device.Port.ToString()) });
             Assert.True(adapter.Connect().IsSucceeded);
             return adapter;
         }

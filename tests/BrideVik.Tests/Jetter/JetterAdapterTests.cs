@@ -1,15 +1,37 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using BrideVik.EndPointAccessAdapter.Interfaces;
-using BrideVik.EndPointAccessAdapter.Jetter;
+using BrideVik.EndPointAdapter;
 using Xunit;
 
 namespace BrideVik.Tests.Jetter
 {
-    public class JetterAdapterTests
+    public class JetterAdapterTests : IDisposable
     {
-        private static IEndPointAccessAdapter Connect(string address)
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+
+        public void Dispose() => m_Service.Dispose();
+
+        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Jetter.
+        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
+            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters");
+
+        // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
+        // The stand-in controller lives in the adapter's Jet64AppDotNet, loaded once from that folder.
+        private IEndPointAccessAdapter Connect(string address)
         {
-            var adapter = (IEndPointAccessAdapter)new JetterAdapter().GetService(typeof(IEndPointAccessAdapter));
+            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("6CFE8442-E7D5-4E9A-B052-DA73D2BC3E90"));
+            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
+            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
+            var adapter = loaded.CreateEndPointAccessAdapter();
             adapter.Initialize(address, new OnlineNamedParameter[0]);
             return adapter;
         }

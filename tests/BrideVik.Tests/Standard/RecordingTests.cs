@@ -50,7 +50,7 @@ namespace BrideVik.Tests.Standard
                 });
                 var lines = File.ReadAllLines(csvFile);
                 Assert.Equal("Timestamp,Speed", lines[0]);
-                Assert.Contains(lines, line => line.EndsWith(",7"));
+                Assert.Contains(lines.Skip(1), line => line.EndsWith(",8"));
 
                 actions.Dispose();
                 StandardTestEndPoint.WaitUntil(() => recorder.IsDisposed);

@@ -56,13 +56,13 @@ namespace BrideVik.Tests.Standard
             return new EndPointAdapterData { Name = "Local", EndPointType = EndPointType.LocalDataPoints, DataPoints = dataPoints.ToArray() };
         }
 
-        public static void WaitUntil(Func<bool> condition, int timeoutInMilliseconds = 10000)
+        public static void WaitUntil(Func<bool> condition, Func<string> describe = null, int timeoutInMilliseconds = 10000)
         {
             var stopwatch = System.Diagnostics.Stopwatch.StartNew();
             while (!condition())
             {
                 if (stopwatch.ElapsedMilliseconds > timeoutInMilliseconds)
-                    throw new TimeoutException("Condition not met in time.");
+                    throw new TimeoutException("Condition not met in time. " + describe?.Invoke());
                 System.Threading.Thread.Sleep(50);
             }
         }

@@ -516,7 +516,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 				serviceHost.Credentials.ServiceCertificate.Certificate = m_ActiveCertificate;
 			}
 
-			var webHttpBinding = new WebHttpBinding();
+			// The security mode is given at construction: Mono picks the http or https transport there.
+			var webHttpBinding = new WebHttpBinding(isSecured ? WebHttpSecurityMode.Transport : WebHttpSecurityMode.None);
 			if (isSecured)
 				webHttpBinding.Security.Mode = WebHttpSecurityMode.Transport;
 			webHttpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.None;

@@ -55,8 +55,15 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.HttpNam
 
         public HttpApi()
         {
-            Initialize();
-            m_IsInitialized = true;
+            try
+            {
+                Initialize();
+                m_IsInitialized = true;
+            }
+            catch (DllNotFoundException)
+            {
+                // No http.sys on this machine (e.g. under Mono): the queries fail where the caller catches.
+            }
         }
 
         /// <summary>

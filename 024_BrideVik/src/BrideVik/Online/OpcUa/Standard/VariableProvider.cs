@@ -104,7 +104,7 @@ namespace BrideVik.Online.OpcUa.Standard
             // The synchronous wait runs with no synchronization context, so a continuation that
             // needs the calling context cannot deadlock the wait. All exceptions from the wait are
             // swallowed.
-            using (var awaiter = new AwaitWithoutSynchronizationContextHelper())
+            using (var awaiter = new BrideVik.AwaitWithoutSynchronizationContextHelper())
             {
                 List<Task> tasks = new List<Task>();
 
