@@ -64,6 +64,10 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
         // null until Initialize runs.
         InitializeComponent();
         Title = "Unified-E App Manager";
+        TextService.GetUiText("MainWindow.Tab.Communication").BindToProperty(communicationTab, HeaderedContentControl.HeaderProperty);
+        TextService.GetUiText("MainWindow.Tab.Diagnosis").BindToProperty(diagnosisTab, HeaderedContentControl.HeaderProperty);
+        TextService.GetUiText("MainWindow.Tab.Applications").BindToProperty(applicationsTab, HeaderedContentControl.HeaderProperty);
+        TextService.GetUiText("MainWindow.Tab.Logs").BindToProperty(logsTab, HeaderedContentControl.HeaderProperty);
         mainToolBar.Loaded += delegate (
             object sender,
             RoutedEventArgs args)
@@ -716,8 +720,8 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
             {
                 str = str + Environment.NewLine + helpText.Text;
             }
-            FeedbackWindowDialog.ShowDialog("Unified-E App Manager", str, owner: this,
-               cancelCallback: m_FailedDialogCancellation);
+            FeedbackWindowDialog.ShowDialog("Unified-E App Manager", str, true, owner: this,
+               cancallationCallback: m_FailedDialogCancellation);
             m_LastDisplayedErrorText = stateText;
         }
     }

@@ -809,11 +809,17 @@ namespace BrideVik.ApplicationServer.Core
 
 namespace BrideVik.ApplicationServer.Core.WcfServices
 {
-	public class DetailedWebFaultException : WebFaultException<string>
+	/// <summary>
+	/// Answered with its HTTP status and text by DetailedWebFaultErrorHandler (Mono has no WebFaultException).
+	/// </summary>
+	public class DetailedWebFaultException : FaultException<string>
 	{
 		public DetailedWebFaultException(string errorText, HttpStatusCode statusCode)
-			: base(errorText, statusCode)
+			: base(errorText, errorText)
 		{
+			StatusCode = statusCode;
 		}
+
+		public HttpStatusCode StatusCode { get; }
 	}
 }

@@ -3,6 +3,7 @@ namespace BrideVik.ApplicationServer.Interfaces
     public enum ImagePositionType
     {
         Left,
-        Right
+        Right,
+        LeftOfTheText
     }
 }

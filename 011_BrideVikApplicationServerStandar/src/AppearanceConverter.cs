@@ -21,7 +21,9 @@ namespace BrideVik.ApplicationServer.Standard
             type = Nullable.GetUnderlyingType(type) ?? type;
 
             if (type == typeof(string))
-                return propertyType.ToString().EndsWith("Color", StringComparison.Ordinal) ? ToHtmlColor(value) : value;
+                return value;
+            if (type == typeof(ColorAppearanceDescription))
+                return new ColorAppearanceDescription { Mode = ColorAppearanceMode.Constant, Color = ToHtmlColor(value) };
             if (type == typeof(double))
                 return double.Parse(value, CultureInfo.InvariantCulture);
             if (type == typeof(bool))
@@ -42,7 +44,7 @@ namespace BrideVik.ApplicationServer.Standard
         }
 
         /// <summary>"a, r, g, b" or "r, g, b" in decimal becomes "#AARRGGBB"; anything else stays as it is.</summary>
-        private static string ToHtmlColor(string value)
+        public static string ToHtmlColor(string value)
         {
             string[] parts = value.Split(',');
             if (parts.Length < 3 || parts.Length > 4)

@@ -562,7 +562,6 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             }
             catch (Exception ex)
             {
-                System.IO.File.AppendAllText("/tmp/h14/diag.log", DateTime.Now.ToString("HH:mm:ss.fff") + " " + sqlQuery.CommandText + " => " + ex.GetType().Name + ": " + ex.Message + "\n");
             }
             return false;
         }

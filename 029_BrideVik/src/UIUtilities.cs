@@ -95,6 +95,20 @@ namespace BrideVik
         }
 
         /// <summary>
+        /// The texts of the shared controls ("SharedControls.*", "SystemText.*"), embedded per
+        /// language; the program adds them to its own text sources.
+        /// </summary>
+        public static IEnumerable<TextLanguageSource> GetTextLanguageSources()
+        {
+            var assembly = typeof(UIUtilities).Assembly;
+            return new[]
+            {
+                new TextLanguageSource(TextLanguages.German, "_TextService.SharedControls-de-de.xml", TextLanguageSourceType.EmbeddedResource, assembly),
+                new TextLanguageSource(TextLanguages.English, "_TextService.SharedControls-en-us.xml", TextLanguageSourceType.EmbeddedResource, assembly),
+            };
+        }
+
+        /// <summary>
         /// A resource image of the assembly, path like "/_Resources/error.png".
         /// </summary>
         public static BitmapImage GetImageFromResource(Assembly assembly, string path)

@@ -158,7 +158,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 TextService.GetUiText("CertificateDialog.RenewingCertificate.Message"),
                 RenewCertificateMethodAsync,
                 CloseButtonType.Close,
-                assignToOwner: false, autoCloseOnSuccess: false);
+                closeAfterExecuted: false);
 
             // Reads both certificates again after the renewal dialog closes so the panels show the
             // renewed data. A read failure is only traced and leaves the old data on screen.

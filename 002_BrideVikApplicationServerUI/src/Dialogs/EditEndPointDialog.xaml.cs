@@ -222,7 +222,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 						
 						var text = TextService.UiInstance.GetText("EditEndPoint.Feedback.InvalidAddress").Text;
 
-						FeedbackDialog.ShowCriticalErrorMessage(title: caption, bodyText: text, owner: this);
+						FeedbackDialog.ShowCriticalErrorMessage(title: caption, text: text, owner: this);
 
 						e.Cancel = true;
 						

@@ -31,7 +31,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 			InitializeComponent();
 
-			TextService.UiInstance.GetParametrizedText("EditUser.EditUser", user.UserName).BindToProperty(dependencyObject: this, dependencyProperty: Window.TitleProperty);
+			TextService.UiInstance.GetParametrizedText("EditUser.EditUser", user.UserName).BindToProperty(target: this, property: Window.TitleProperty);
 
 			userRoleComboBox.Initialize(allUserRoles);
 

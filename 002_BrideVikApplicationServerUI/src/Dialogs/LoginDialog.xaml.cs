@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.Web.ApiClient;
 using BrideVik.Web.Interfaces;
@@ -367,7 +368,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                         Password = passwordBox.Password
                     };
 
-                    var response = await client.GetMachineLicenseKeyAsync(request);
+                    var response = await client.GetMachineLicenseKeyAsync(request, System.Threading.CancellationToken.None);
                     // The returned key replaces whatever the user had typed into the licence key
                     // box.
                     licenseKeyTextBox.Text = response.Licensekey;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.Web.Interfaces;
 using BrideVik.Web.ApiClient;

@@ -148,7 +148,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 			// gives
 			// "OperatorDeviceDiagnosisInfoDialog.OperatorDeviceAppManagerRequestPropertyIdType.NumberOfCompletedDataRequests",
 			// so renaming a member needs the matching text entry renamed.
-			string key = nameof(OperatorDeviceDiagnosisInfoDialog) + "." + "OperatorDeviceAppManagerRequestPropertyIdType" + "." +
+			string key = "OperatorDeviceDiagnosisInfoDialog" + "." + "OperatorDeviceAppManagerRequestPropertyIdType" + "." +
 					 propertyId.ToString();
 
 			return new DiagnosisInfoPropertyListItem((int) propertyId, TextService.GetUiText(key), numberFormat,

@@ -141,7 +141,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
         /// </summary>
         private async Task<string> GetMachineLicenseKeyAsync()
         {
-            var parent = BrideVik.EndPointAccessAdapter.Interfaces.UIUtilities
+            var parent = BrideVik.UIUtilities
                 .FindLogicalParent<ManageLicenseDialog>(this);
 
             return await parent.GetMachineLicenseKeyAsync();

@@ -10,6 +10,7 @@ using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.App;
 using BrideVik.App.Charting;
+using PclColor = BrideVik.Shared.Portable.Color;
 
 namespace BrideVik.ApplicationServer.UI.Dialogs
 {
@@ -275,24 +276,29 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
             var seriesDataDescription = new ChartSeriesDataDescription
             (
-                seriesName: "Data",
-                color: "#0000FF",
-                value2LabelFormat: "0.00",
-                chartPoints: chartPointsWrapper.Data,
-                chartNumericAxisDescription: new ChartNumericAxisDescription
+                verticalAxis: new ChartNumericAxisDescription
                 (
                     min: minY.Value,
                     max: maxY.Value,
-                    labelValueFormat: "0.00",
-                    chartNumericAxisTickDescriptions: chartNumericAxisTickDescriptions
-                )
+                    ticks: chartNumericAxisTickDescriptions,
+                    displayName: null,
+                    unitName: null,
+                    numberFormat: "0.00",
+                    hideDisplayNameInAxisLabel: true
+                ),
+                chartPoints: chartPointsWrapper.Data,
+                displayName: "Data",
+                lineColor: "#0000FF",
+                unitName: null,
+                numberFormat: "0.00",
+                isVisibleInLegend: false
             );
 
             var timeAxisRange = m_TimeAxisZoomer.CurrentRange;
             // With no zoom range set, the horizontal axis spans the range of the series data.
             if (timeAxisRange == null)
             {
-                timeAxisRange = AxisChartDescriptionCreator.GetAppliedTimeAxisRange(new[] { seriesDataDescription });
+                timeAxisRange = AxisChartDescriptionCreator.GetAppliedTimeAxisRange(new[] { seriesDataDescription }, null, null);
             }
 
             var timeLabelFormat = NumberFormat.TimeSpanFormat;
@@ -301,16 +307,20 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             (
                 min: timeAxisRange.Min,
                 max: timeAxisRange.Max,
-                labelValueFormat: timeLabelFormat,
-                chartTimeAxisTickDescriptions: chartTimeAxisTickDescriptions2
+                ticks: chartTimeAxisTickDescriptions2,
+                displayName: null,
+                unitName: null,
+                numberFormat: timeLabelFormat
             );
 
             return new AxisChartDescription
             (
                 chartType: ChartType.Line,
-                horizontalAxisDescription: chartTimeAxisDescription,
-                seriesDataDescriptions: new[] { seriesDataDescription },
-                verticalAxisDescription: null
+                chartSeries: new[] { seriesDataDescription },
+                horizontalAxis: chartTimeAxisDescription,
+                verticalAxis: null,
+                hasCustomCategoryColors: false,
+                hasLegendForCategoryNames: false
             );
         }
 

@@ -37,8 +37,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       if (owner == null) throw new ArgumentNullException("owner");
       if (applicationGuid == null) throw new ArgumentNullException("applicationGuid");
       if (closeSupport == null) throw new ArgumentNullException("closeSupport");
-      var leftItems = new DiagnosisErrorLogItemDialogContext(applicationGuid, DiagnosisErrorLogItemMode.LeftItems);
-      var rightItems = new DiagnosisErrorLogItemDialogContext(applicationGuid, DiagnosisErrorLogItemMode.RightItems);
+      var leftItems = new DiagnosisErrorLogItemDialogContext(applicationGuid, DiagnosisErrorLogItemMode.ActiveErrors);
+      var rightItems = new DiagnosisErrorLogItemDialogContext(applicationGuid, DiagnosisErrorLogItemMode.ArchivedErrors);
       var dialog = new DiagnosisErrorLogItemDialog(leftItems, rightItems, closeSupport);
       // The owner is the window containing the element; ShowDialog blocks until the dialog closes
       // or a close request arrives.

@@ -234,7 +234,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 Window.GetWindow(this),
                 TextService.GetUiText("CommunicationPanel.SetOperationModeFeedback.Title"),
                 TextService.GetUiText("CommunicationPanel.SetOperationModeFeedback.Message"),
-                () => this.SetOperationModeActionAsync(newMode));
+                () => this.SetOperationModeActionAsync(newMode), CloseButtonType.Close);
         }
 
         ///////////////////////////////////////////////////////////////////////////////

@@ -119,7 +119,7 @@ public partial class CommunicationSetupStatesPanel : UserControl
         TaskExecutionDialog.ShowDialog(Window.GetWindow(this),
             TextService.GetUiText("CommunicationSetupStates.ReinstallAll"),
             TextService.GetUiText("CommunicationSetupStates.RepairCommunicationSetupFeedback.Message"),
-            executionFunc);
+            executionFunc, CloseButtonType.Close);
 
         // Runs after the modal dialog returns, so the refresh sees the outcome of the reinstall.
         OnUpdateRequested();
@@ -165,7 +165,7 @@ public partial class CommunicationSetupStatesPanel : UserControl
         TaskExecutionDialog.ShowDialog(Window.GetWindow(this),
             TextService.GetUiText("CommunicationSetupStates.RepairCommunicationSetupFeedback.Title"),
             TextService.GetUiText("CommunicationSetupStates.RepairCommunicationSetupFeedback.Message"),
-            executionFunc);
+            executionFunc, CloseButtonType.Close);
 
         OnUpdateRequested();
     }

@@ -77,7 +77,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       try
       {
         // Errors are only traced, so a failed clear is not reported to the user.
-        App.ApplicationConfigurationService.ClearDiagnosisData(m_ApplicationGuid, DiagnosisObjectType.OverallDataPointRecording, null);
+        App.ApplicationConfigurationService.ClearDiagnosisData(m_ApplicationGuid, (int)DiagnosisObjectType.OverallDataPointRecording, null);
       }
       catch (Exception ex)
       {

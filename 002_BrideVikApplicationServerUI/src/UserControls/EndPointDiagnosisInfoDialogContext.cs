@@ -6,6 +6,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
     using BrideVik.ApplicationServer.Configuration.Interfaces;
     using BrideVik.ApplicationServer.Standard.Annotations;
+    using BrideVik.ApplicationServer.Standard.Diagnosis;
     using BrideVik.DiagnosisInfo;
 
     /// <summary>
@@ -93,7 +94,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
         {
             try
             {
-                App.ApplicationConfigurationService.ClearDiagnosisData(this.m_ApplicationGuid, (int)DiagnosisType.EndPoint, this.m_EndPointName);
+                App.ApplicationConfigurationService.ClearDiagnosisData(this.m_ApplicationGuid, (int)DiagnosisObjectType.EndPoint, this.m_EndPointName);
             }
             catch (Exception ex)
             {

@@ -19,6 +19,7 @@ using BrideVik.ApplicationServer.UI.ViewModel;
 using BrideVik.DiagnosisInfo;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.TaskExecution;
 
 namespace BrideVik.ApplicationServer.UI.UserControls
 {
@@ -215,7 +216,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 			// The flag is cleared right after Show returns, so it covers the whole test only if
 			// Show blocks until the dialog closes.
 			App.IsAsyncOperationRunning = true;
-			ConnectionTest.ConnectionTestDialog.Show(Application.Current.MainWindow, () => Task.Run(() =>
+			TaskExecutionDialog.ShowDialog(Application.Current.MainWindow, TextService.GetUiText("ServerIdentity.ConnectionTest"), TextService.GetUiText("ServerIdentity.ConnectionTest.Connecting"), () => Task.Run(() =>
 			{
 				OperationResult operationResult = null;
 				// An empty endpoint name, or a service that returns null, ends as an "Unknown
@@ -237,8 +238,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 				{
 					operationResult = new OperationResult { ResultText = "Unknown error" };
 				}
-				return ConnectionTest.ConnectionTestDialog.CreateTaskExecutionResult(operationResult.IsSucceeded, operationResult.ResultText);
-			}));
+				return new TaskExecutionResult(operationResult.IsSucceeded ? TaskExecutionResultType.Succeeded : TaskExecutionResultType.Error, TextService.UiInstance.GetInvariantText(operationResult.ResultText));
+			}), CloseButtonType.Close);
 			App.IsAsyncOperationRunning = false;
 		}
 
@@ -267,7 +268,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 				return;
 			}
 
-			var state = ApplicationPanelUtilities.GetPropertyValueOrNull<DiagnosisEndPointConnectionState>(diagnosisData?.Properties, DiagnosisPropertyIds.EndPointConnectionState, DiagnosisEndPointConnectionState.None);
+			var state = ApplicationPanelUtilities.GetPropertyValueOrNull<DiagnosisEndPointConnectionState>(diagnosisData?.Properties, (int)EndPointPropertyIdType.CurrentConnectionState, DiagnosisEndPointConnectionState.None);
 			// The state's enum name forms the text id, for example
 			// "Application.EndPointOnlineState.Undefined", so renaming an enum member needs a
 			// matching text entry.

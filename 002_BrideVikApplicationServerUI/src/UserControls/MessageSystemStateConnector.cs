@@ -70,7 +70,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
          try
          {
             App.ApplicationConfigurationService.ClearDiagnosisData(m_ApplicationGuid,
-                                                                   DiagnosisObjectType.MessageSystem,
+                                                                   (int)DiagnosisObjectType.MessageSystem,
                                                                    null);
          }
          catch (Exception exception)

@@ -393,11 +393,14 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 return;
             }
 
+            // An operator device has no connection property of its own: it counts as connected while
+            // its read state is set, which the service resets to None once the device stops reading.
             var connectionState = ApplicationPanelUtilities.GetPropertyValueOrNull(diagnosisData.Properties,
-                DiagnosisProperty.EndPointConnectionState, DiagnosisEndPointConnectionState.None);
+                (int)OperatorDeviceAppManagerRequestPropertyIdType.CurrentReadState, DiagnosisReadState.None) == DiagnosisReadState.None
+                ? DiagnosisEndPointConnectionState.None : DiagnosisEndPointConnectionState.Connected;
 
             var readState = ApplicationPanelUtilities.GetPropertyValueOrNull(diagnosisData.Properties,
-                DiagnosisProperty.DiagnosisReadState, DiagnosisReadState.None);
+                (int)OperatorDeviceAppManagerRequestPropertyIdType.CurrentReadState, DiagnosisReadState.None);
 
             // Aggregated read errors override the reported connection state, so such a device
             // shows as connected with read errors.

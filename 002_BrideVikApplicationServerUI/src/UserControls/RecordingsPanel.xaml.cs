@@ -77,7 +77,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
       // No data points, or a failed lookup above, ends here with an info message and no recordings
       // dialog.
-      if (!BrideVik.Shared.Common.SharedUtilities.AnyAllowNull(configurationRecordingDataPoints))
+      if (!SharedUtilities.AnyAllowNull(configurationRecordingDataPoints))
       {
         FeedbackDialog.ShowMessage(TextService.UiInstance.GetString("Application.Feedback.RecordingsTitle"),
           TextService.UiInstance.GetString("Application.Feedback.RecordingsNotAvailable"),

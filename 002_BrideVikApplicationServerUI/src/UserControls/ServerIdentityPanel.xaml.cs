@@ -443,13 +443,22 @@ namespace BrideVik.ApplicationServer.UI.UserControls
         }
 
         /// <summary>
-        /// The port number is not used here; the task only reports success together with a restart
-        /// message.
+        /// Saves the port at the service; success comes with a restart message, a failure is traced
+        /// and reported with its message.
         /// </summary>
         private Task<TaskExecutionResult> SetNewPortAsync(int newPortNumber)
         {
             return Task.Run(() =>
             {
+                try
+                {
+                    App.CommonConfigurationService.SetPort(newPortNumber);
+                }
+                catch (Exception ex)
+                {
+                    AppTracer.WriteLine(ex);
+                    return new TaskExecutionResult(TextService.GetUiText("ServerIdentity.SetPortFeedback.Failed"), TextService.UiInstance.GetInvariantText(ex.Message));
+                }
                 return new TaskExecutionResult(TaskExecutionResultType.Succeeded,
                     TextService.GetUiText("ServerIdentity.SetPortFeedback.RestartApplication"));
             });

@@ -98,6 +98,9 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
 			m_EnvironmentService = new EnvironmentService();
             WriteInitializeLogFile(m_EnvironmentService, initializationMode);
 			m_GlobalSettings = CreateGlobalSettingsManager();
+			string webServiceUrl = m_GlobalSettings.GetSettingValue<string>(ServiceSettings.General.WebServiceUrl);
+			if (!string.IsNullOrEmpty(webServiceUrl))
+				BrideVik.Web.ApiClient.WebServiceClientBase.DefaultBaseAddress = webServiceUrl;
 
 			m_CommunicationSetupManager = new CommunicationSetupManager();
 

@@ -32,6 +32,11 @@ namespace BrideVik.Tests.Core
             Directory.CreateDirectory(Path.Combine(m_Directory, "data", appGuid));
             PackageDataFilePersistence.SaveToDirectory(new ApplicationInfoData { ApplicationName = "Line1", ApplicationId = "line1", ApplicationVersion = "1.0.0.0" }, configDirectory);
             PackageDataFilePersistence.SaveToDirectory(new EndPointAccessData(), configDirectory);
+            PackageDataFilePersistence.SaveToDirectory(new PresentationData
+            {
+                AppManagerInterfaceVersion = "1.35.0.0", Views = new ViewDescription[0],
+                LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", LanguageName = "English", Texts = new TextDescription[0] } }
+            }, configDirectory);
 
             Settings = new SettingsManager(Path.Combine(m_Directory, "GlobalSettings.xml"));
             Settings.SetSettingValue(ServiceSettings.General.IsOfflineServerLogin, true);
@@ -153,7 +158,7 @@ namespace BrideVik.Tests.Core
 
                 Assert.False(server.AccessControlService.IsAccessAllowed("1#wrong", "127.0.0.1", out application, out user));
                 Assert.Null(user);
-                Assert.Equal(1, server.AccessControlService.GetSuspiciousIpAddresses().Count());
+                Assert.Single(server.AccessControlService.GetSuspiciousIpAddresses());
             }
         }
 

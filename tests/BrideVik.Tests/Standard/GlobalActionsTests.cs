@@ -10,7 +10,7 @@ namespace BrideVik.Tests.Standard
     public class GlobalActionsTests
     {
         [Fact]
-        public void ActionsRunOnConditionAndPeriod()
+        public async System.Threading.Tasks.Task ActionsRunOnConditionAndPeriod()
         {
             string directory = StandardTestEndPoint.NewDirectory();
             var data = StandardTestEndPoint.CreateLocalData("Speed", "5", "Alarm", "0", "Copy", "0");
@@ -49,7 +49,7 @@ namespace BrideVik.Tests.Standard
                 StandardTestEndPoint.WaitUntil(() => access.ReadValues(new[] { "Local.Copy" })[0].Value == "60");
 
                 actions.Dispose();
-                Assert.True(actions.WaitUntilFinishedTask.Wait(5000));
+                await actions.WaitUntilFinishedTask;
                 cache.Dispose();
                 endPoint.Dispose();
             }

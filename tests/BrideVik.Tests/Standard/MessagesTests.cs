@@ -55,12 +55,14 @@ namespace BrideVik.Tests.Standard
             var systemArchive = new MessageArchive { Name = "{1F746605-77A5-4D61-926A-E251036C231B}", FileInterval = MessageArchiveFileInterval.Monthly };
             var csvArchive = new MessageArchive
             {
-                Name = "Alarms", FileInterval = MessageArchiveFileInterval.Monthly,
+                Name = "Alarms", FileInterval = MessageArchiveFileInterval.Monthly, MessageFilter = new MessageFilterDescription { FilteredMessageClassIds = new long[] { 7 } },
                 Columns = new[] { MessageTableColumnType.TimeStamp, MessageTableColumnType.MessageNumber, MessageTableColumnType.MessageState },
             };
             var messagesData = new MessagesData { Messages = new[] { message }, SystemArchive = systemArchive, CsvFileArchives = new[] { csvArchive } };
             var granted = new[] { new AccessProtectedObjectData { ObjectScope = AccessProtectedObjectScope.Alarms, ObjectId = "M1", GrantedRoles = new[] { "Operator" } } };
-            var presentationData = new PresentationData { LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", LanguageName = "English", Texts = new[] { new TextDescription { TextId = "T1", DisplayText = "Pressure too high" } } } } };
+            var presentationData = new PresentationData { LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", LanguageName = "English", Texts = new[] { new TextDescription { TextId = "T1", DisplayText = "Pressure too high" } } } },
+                MessagesDisplayConfiguration = new MessagesDisplayConfigurationData { Messages = new[] { new MessageDisplayDescription { MessageId = 100, Number = 12, MessageTextId = "T1" } } },
+            };
             var textService = new TextService(new SpecificTextServiceSupport((Dispatcher)null), ApplicationServerStandardUtilities.GetTextLanguageSources(), "en-us", false);
 
             using (var smtp = new SmtpStandIn())
@@ -97,6 +99,7 @@ namespace BrideVik.Tests.Standard
                 string csvFile = Path.Combine(csvContext.CsvFilesDirectory, DateTime.Now.ToString("yyyy_MM") + "_Alarms.csv");
                 StandardTestEndPoint.WaitUntil(() => File.Exists(csvFile) && File.ReadAllLines(csvFile).Length == 3, () => string.Join(" | ", Directory.GetFiles(directory, "*", SearchOption.AllDirectories)) + (File.Exists(csvFile) ? File.ReadAllText(csvFile) : ""));
                 Assert.Equal("Time stamp,Message number,State", File.ReadAllLines(csvFile)[0]);
+                Assert.EndsWith(",12,Active", File.ReadAllLines(csvFile)[1]);
 
                 StandardTestEndPoint.WaitUntil(() => { lock (smtp.Mails) return smtp.Mails.Count > 0; });
                 System.Threading.Thread.Sleep(500);

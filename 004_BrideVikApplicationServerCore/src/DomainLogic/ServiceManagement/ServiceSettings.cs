@@ -63,6 +63,7 @@ public static class ServiceSettings
         public SettingDescription<bool> IsHardwareBoundLicense { get; private set; }
         public SettingDescription<string> HardwareLicenseKeyContent { get; private set; }
         public SettingDescription<string> HardwareLicenseKeySignature { get; private set; }
+        public SettingDescription<string> WebServiceUrl { get; private set; }
 
         internal GeneralSettings()
         {
@@ -93,6 +94,8 @@ public static class ServiceSettings
             this.IsHardwareBoundLicense = new SettingDescription<bool>("General", "IsHardwareBoundLicense", false);
             this.HardwareLicenseKeyContent = new SettingDescription<string>("General", "HardwareLicenseKeyContent", null);
             this.HardwareLicenseKeySignature = new SettingDescription<string>("General", "HardwareLicenseKeySignature", null);
+            // The portal address; unset means WebServiceClientBase.DefaultBaseAddress.
+            this.WebServiceUrl = new SettingDescription<string>("General", "WebServiceUrl", null);
         }
     }
 

@@ -577,6 +577,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 				serviceHost.Description.Behaviors.Add(debugBehavior);
 			}
 
+			serviceHost.Description.Behaviors.Add(new DetailedWebFaultErrorHandler());
+
 			// Open the service host in blocking mode.
 			serviceHost.Open();
 

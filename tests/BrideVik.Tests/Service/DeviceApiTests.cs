@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using BrideVik.ApplicationServer.Configuration.Interfaces;
+using BrideVik.ApplicationServer.Core.DomainLogic;
+using BrideVik.ApplicationServer.Core.WcfServices;
+using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.Tests.Core;
+using BrideVik.Web.Interfaces;
+using ModbusDevice;
+using Xunit;
+
+namespace BrideVik.Tests.Service
+{
+    /// <summary>
+    /// Jobs of the started core: IsAlive over HTTPS, an application package installed through the
+    /// configuration service with one end point on the Modbus device stand-in, a device registered with
+    /// the PIN, and values read and written over HTTPS.
+    /// </summary>
+    [Collection("CoreServices")]
+    public class DeviceApiTests
+    {
+        public DeviceApiTests(CoreServicesFixture fixture)
+        {
+        }
+
+        [Fact]
+        public void IsAliveAnswersOverHttpsOnTheConfiguredPort()
+        {
+            int port = ServiceHttps.Port;
+
+            Assert.Contains(">true<", ServiceHttps.Get("IRegistrationService", "IsAlive"));
+            var configuration = new WcfConfigurationService();
+            Assert.Equal(port, configuration.GetPort());
+            Assert.Equal(ApplicationAccessListenerState.Started, configuration.GetApplicationAccessListenerState());
+        }
+
+        [Fact]
+        public void InstalledPackageServesARegisteredDeviceAndRefusesWrongTokenAndControlPin()
+        {
+            using (var device = new ModbusTcpDevice())
+            {
+                device.HoldingRegisters[10] = 1234;
+                device.Coils[3] = true;
+                var configuration = new WcfConfigurationService();
+                string name = "Line-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                var installed = configuration.InstallApplication(TestPackage.Create(device.Port), name);
+                Assert.Equal(InstallApplicationResultType.Installed, installed.ResultType);
+                try
+                {
+                    Assert.Contains(configuration.GetInstalledApplications(), a => a.ApplicationGuid == installed.AppGuid);
+                    string pin = configuration.StartRegistrationProcess(installed.AppGuid, "Panel1", UserManagementMode.NoLocalUserManagement, null).GeneratedPin;
+
+                    const string clientKey = "client-key-0815";
+                    var register = new RegisterRequest
+                    {
+                        DeviceName = "Tablet",
+                        ServerApplicationName = name,
+                        CypheredKey = Convert.ToBase64String(Encoding.Unicode.GetBytes(WebUtilities.GetEncryptOrDecryptWithXor(clientKey, pin)))
+                    };
+                    Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IRegistrationService", "Register", register, out RegistrationResult registered));
+                    Assert.Equal(RegistrationResultErrorType.Success, registered.Error);
+                    string token = SymmetricEncryption.DecryptFromBase64String(registered.CypheredUserId, clientKey) + "#" +
+                                   SymmetricEncryption.DecryptFromBase64String(registered.CypheredPassword, clientKey);
+                    string controlPin = SymmetricEncryption.DecryptFromBase64String(registered.CypheredControlPin, clientKey);
+                    Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IRegistrationService", "ConfirmNewUserIdentity", new ConfirmNewUserIdentityRequest { UserToken = token }, out object _));
+                    Assert.Equal("Tablet", configuration.GetLastRegisteredUser(installed.AppGuid).DeviceName);
+
+                    Assert.Equal(new[] { "1234", "1" }, ReadValues(token, "Speed", "Running"));
+
+                    var write = new SetValuesRequest { UserToken = token, ControlPin = controlPin + "9", DataPoints = new[] { "Speed" }, NewValues = new[] { "77" } };
+                    ServiceHttps.Post("IEndPointAccessService", "SetValues", write, out SetControlValuesResult refused);
+                    Assert.Equal(SetControlValuesResult.InvalidControlPassword, refused);
+                    write.ControlPin = controlPin;
+                    ServiceHttps.Post("IEndPointAccessService", "SetValues", write, out SetControlValuesResult written);
+                    Assert.Equal(SetControlValuesResult.Success, written);
+                    Assert.Equal(77, device.HoldingRegisters[10]);
+
+                    var wrongToken = new GetValuesRequest { UserToken = token + "x", DataPoints = new[] { "Speed" } };
+                    Assert.Equal(HttpStatusCode.Forbidden, ServiceHttps.Post("IEndPointAccessService", "GetValues", wrongToken, out StatusValue[] _));
+                }
+                finally
+                {
+                    configuration.UninstallApplication(installed.AppGuid);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The first reads may still be pending while the end point connects.
+        /// </summary>
+        private static string[] ReadValues(string token, params string[] dataPoints)
+        {
+            var request = new GetValuesRequest { UserToken = token, LanguageId = "en-US", DataPoints = dataPoints };
+            StatusValue[] values = null;
+            for (int i = 0; i < 50; i++)
+            {
+                Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IEndPointAccessService", "GetValues", request, out values));
+                if (values.All(v => v.AccessState == AccessState.Succeeded))
+                    break;
+                Thread.Sleep(200);
+            }
+            return values.Select(v => v.AccessState == AccessState.Succeeded ? v.Value : v.AccessState.ToString()).ToArray();
+        }
+    }
+}

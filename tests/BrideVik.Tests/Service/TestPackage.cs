@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using BrideVik.ApplicationServer.Configuration.Interfaces;
+using BrideVik.ApplicationServer.Core.WcfServices;
+using BrideVik.ApplicationServer.Core.DomainLogic;
+using BrideVik.ApplicationServer.Interfaces;
+
+namespace BrideVik.Tests.Service
+{
+    /// <summary>
+    /// A small application package (zip of the package's XML files): application info, one end point on
+    /// the Modbus device stand-in (adapter found in the core's "EndPoint Adapters"), two data points and
+    /// a presentation.
+    /// </summary>
+    internal static class TestPackage
+    {
+        /// <summary>
+        /// The Modbus adapter as the build lays it out beside the service exe, installed into the running
+        /// core as an adapter package through the configuration service.
+        /// </summary>
+        private static readonly Lazy<EndPointAdapterPackageDescriptionData> ModbusAdapter = new Lazy<EndPointAdapterPackageDescriptionData>(() =>
+        {
+            string layout = Path.Combine(RepositoryRoot(), "004_BrideVikApplicationServerCore", "bin",
+#if DEBUG
+                "Debug",
+#else
+                "Release",
+#endif
+                "EndPoint Adapters", "Modbus");
+            string package = Path.Combine(Path.GetTempPath(), "h15-adapter-" + Guid.NewGuid().ToString("N") + ".zip");
+            ZipFile.CreateFromDirectory(layout, package);
+            var result = new WcfConfigurationService().InstallEndPointAdapter(package);
+            File.Delete(package);
+            if (result.ResultType != InstallEndPointAdapterResultType.Succeeded && result.ResultType != InstallEndPointAdapterResultType.AdapterAlreadyInstalled)
+                throw new InvalidOperationException("Modbus adapter not installed: " + result.ResultType);
+            return CoreServices.EndPointAdapterService.LoadAdapterDescriptionFromDirectory(layout);
+        });
+
+        private static string RepositoryRoot([CallerFilePath] string thisFile = "") =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", ".."));
+
+        public static string Create(int modbusPort)
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "h15-package-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            PackageDataFilePersistence.SaveToDirectory(new ApplicationInfoData { ApplicationName = "Line", ApplicationId = "line", ApplicationVersion = "1.0.0.0", CreatedOn = DateTime.Now }, directory);
+            var modbus = ModbusAdapter.Value;
+            PackageDataFilePersistence.SaveToDirectory(new EndPointAccessData
+            {
+                Adapters = new[]
+                {
+                    new EndPointAdapterData
+                    {
+                        Name = "Plc", Address = "127.0.0.1", EndPointType = EndPointType.Adapter, PackageDescription = modbus,
+                        Parameters = new[] { new NamedParameterData { Name = "CommunicationType", Value = "Tcp" }, new NamedParameterData { Name = "TcpPort", Value = modbusPort.ToString() } },
+                        DataPoints = new[]
+                        {
+                            new DataPointData { Name = "Speed", Address = "H:10:INT", Type = DataPointDataType.ReadWrite, IsControlPinRequired = true },
+                            new DataPointData { Name = "Running", Address = "C:3:BOOL", Type = DataPointDataType.Read }
+                        }
+                    }
+                }
+            }, directory);
+            PackageDataFilePersistence.SaveToDirectory(new PresentationData
+            {
+                Views = new ViewDescription[0],
+                LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", LanguageName = "English", Texts = new TextDescription[0] } }
+            }, directory);
+
+            string package = directory + ".zip";
+            ZipFile.CreateFromDirectory(directory, package);
+            Directory.Delete(directory, true);
+            return package;
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.ApplicationServer.Standard.DataPoints;
+using BrideVik.ApplicationServer.Standard.Diagnosis;
+using BrideVik.ApplicationServer.Standard.LocalDataPoints;
+using BrideVik.ApplicationServer.Standard.RecipeHandling;
+using Xunit;
+
+namespace BrideVik.Tests.Standard
+{
+    public class RecipeManagerTests
+    {
+        private static RecipeDatasetParametersData Temperature(string value) => new RecipeDatasetParametersData
+        {
+            ParameterGroups = new[] { new RecipeDatasetGroupData { GroupName = "Oven", Steps = new[] { new RecipeDatasetStepData { StepIndex = 0, Parameters = new[] { new RecipeDatasetParameterData { Name = "Temperature", Value = value } } } } } },
+        };
+
+        [Fact]
+        public async Task DatasetIsSavedReadActivatedAndRemoved()
+        {
+            string directory = StandardTestEndPoint.NewDirectory();
+            var data = StandardTestEndPoint.CreateLocalData("Temperature", "20");
+            var recipeTypes = new RecipeTypesData
+            {
+                RecipeTypes = new[]
+                {
+                    new RecipeTypeData
+                    {
+                        Name = "Bread", Version = "1", EnableDatasetFolderManagement = true,
+                        ParameterGroups = new[]
+                        {
+                            new RecipeTypeGroupData
+                            {
+                                Name = "Oven", StepType = RecipeTypeStepType.Fixed, StepCount = 1,
+                                Parameters = new[] { new RecipeTypeParameterData { Name = "Temperature", DefaultValue = "20", StepDetails = new[] { new RecipeTypeParameterStepDetailsData { LoadDataPoint = "Local.Temperature" } } } },
+                            },
+                        },
+                    },
+                },
+            };
+
+            using (var storage = new LocalDataPointPersistenceStorage(new LocalDataPointContext(directory)))
+            {
+                var diagnosis = new DiagnosisAccess();
+                var cache = StandardTestEndPoint.CreateCache(directory, data, storage, new GlobalScriptFunctionData[0], diagnosis, out var endPoint);
+                var access = new SpecificSimpleValueTagServiceAccess(cache);
+                var manager = new RecipeManager(recipeTypes, new RecipeManagerContext(access, Path.Combine(directory, "Recipes"), diagnosis));
+
+                Assert.Equal(RecipeCreateResultType.Succeeded, (await manager.CreateFolderAsync("Bread", "Rye", null)).ResultType);
+                Assert.Equal(RecipeCreateResultType.AlreadyPlaced, (await manager.CreateFolderAsync("Bread", "Rye", null)).ResultType);
+                Assert.Contains((await manager.GetAllFoldersAsync("Bread")).FolderInfos, a => a.FolderName == "Rye");
+
+                var saved = await manager.CreateOrSaveDatasetAsync("Bread", "Rye", "Dark", null, false, "first", "dark rye", Temperature("230"), "tester");
+                Assert.Equal(RecipeCreateResultType.Succeeded, saved.ResultType);
+                Assert.Equal("Dark", (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Single().Name);
+                var read = await manager.ReadDatasetAsync("Bread", "Rye", "Dark", null, false);
+                Assert.Equal(RecipeReadDatasetResultType.Succeeded, read.ResultType);
+                Assert.Equal("230", read.Dataset.Parameters.ParameterGroups.Single().Steps.Single().Parameters.Single().Value);
+                Assert.Equal(RecipeReadDatasetResultType.UnknownDataset, (await manager.ReadDatasetAsync("Bread", "Rye", "Missing", null, false)).ResultType);
+
+                var activated = await manager.ActivateDatasetAsync("Bread", "Rye", "Dark", "dark rye", "first", null, DatasetActivationMode.FromStorageOnly, "tester", null);
+                Assert.Equal(RecipeActivateDatasetResultType.Succeeded, activated.ResultType);
+                Assert.Equal("230", access.ReadValues(new[] { "Local.Temperature" })[0].Value);
+                var active = await manager.ReadActiveDatasetAsync("Bread");
+                Assert.Equal(ActiveDatasetState.Activated, active.State);
+                Assert.Equal("Dark", active.DatasetName);
+
+                // The active dataset stays; another one goes.
+                Assert.Equal(RecipeRemoveResultType.Failed, (await manager.RemoveDatasetAsync("Bread", "Rye", "Dark")).ResultType);
+                await manager.CreateOrSaveDatasetAsync("Bread", "Rye", "Light", null, false, null, null, Temperature("200"), "tester");
+                Assert.Equal(2, (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Count());
+                Assert.Equal(RecipeRemoveResultType.Succeeded, (await manager.RemoveDatasetAsync("Bread", "Rye", "Light")).ResultType);
+                Assert.Equal("Dark", (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Single().Name);
+
+                manager.Dispose();
+                cache.Dispose();
+                endPoint.Dispose();
+            }
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.ApplicationServer.Standard;
+using BrideVik.ApplicationServer.Standard.AppUpgraders;
+using BrideVik.ApplicationServer.Standard.GlobalActions;
+using Xunit;
+
+namespace BrideVik.Tests.Standard
+{
+    public class UpgraderTests
+    {
+        private static readonly string Current = ApplicationServerUtilities.AppManagerInterfaceVersionAsString;
+
+        [Fact]
+        public void EndPointAccessDataGetsScriptsAndRecordingIds()
+        {
+            string directory = StandardTestEndPoint.NewDirectory();
+            var persistence = new RecordingPersistenceSupport(directory);
+            Directory.CreateDirectory(persistence.RecordingsDirectory);
+            string recordingFile = Path.Combine(persistence.RecordingsDirectory, "Log.xml");
+            File.WriteAllText(recordingFile, "<Recordings fullDataPointName=\"Plc.Log\" />");
+            var data = new EndPointAccessData
+            {
+                AppManagerInterfaceVersion = "1.33.0.0",
+                Adapters = new[]
+                {
+                    new EndPointAdapterData
+                    {
+                        Name = "Plc",
+                        DataPoints = new[]
+                        {
+                            new DataPointData { Name = "Sum", IsExpression = true, Address = "[Plc.A] + [Plc.B]" },
+                            new DataPointData { Name = "Log", Recording = new DataPointRecordingData { RecordingDataPoint = "Plc.A" } },
+                        },
+                    },
+                },
+            };
+
+            Assert.Equal(EndPointAccessDataUpgradeResult.Upgraded, EndPointAccessDataUpgrader.Upgrade(data, persistence));
+
+            Assert.Equal(Current, data.AppManagerInterfaceVersion);
+            var script = Assert.IsType<ScriptDataPointInfo>(data.Adapters[0].DataPoints[0].AdditionalInfo);
+            Assert.Equal(new[] { "Plc.A", "Plc.B" }, script.ReadScript.InParameters.Select(a => a.DataPoint));
+            Assert.Equal("return p1 + p2;", script.ReadScript.Script);
+            Assert.Equal("Plc.Log", Assert.IsType<DataPointRecordingData>(data.Adapters[0].DataPoints[1].AdditionalInfo).PersistenceId);
+            Assert.Contains("persistenceId=\"Plc.Log\"", File.ReadAllText(recordingFile));
+            Assert.Equal(EndPointAccessDataUpgradeResult.None, EndPointAccessDataUpgrader.Upgrade(data, persistence));
+        }
+
+        [Fact]
+        public void MessagesDataGetsTextDescriptionsAndIds()
+        {
+            var data = new MessagesData { Messages = new[] { new MessageData { TextId = "T1" }, new MessageData { TextId = "T2" } } };
+
+            Assert.Equal(MessagesDataUpgrader.UpgradeResult.Upgraded, MessagesDataUpgrader.Upgrade(data));
+
+            Assert.Equal(Current, data.AppManagerInterfaceVersion);
+            Assert.Equal("T2", data.Messages[1].TextDescription.TextId);
+            Assert.Equal(new long[] { 1, 2 }, data.Messages.Select(a => a.MessageId));
+            Assert.Equal(MessagesDataUpgrader.UpgradeResult.None, MessagesDataUpgrader.Upgrade(data));
+        }
+
+        [Fact]
+        public void AccessControlOfAReferencedViewMovesToItsContainer()
+        {
+            var reference = new ViewReferenceDescription { Id = "Ref1", ViewId = "V2" };
+            var presentation = new PresentationData
+            {
+                Views = new[]
+                {
+                    new ViewDescription { ViewId = "V1", ViewElements = new ILayoutPanelElementDescription[] { reference } },
+                    new ViewDescription { ViewId = "V2", ViewElements = new ILayoutPanelElementDescription[0] },
+                },
+            };
+            var data = new AccessControlData
+            {
+                AppManagerInterfaceVersion = "1.31.0.0",
+                AccessProtectedObjects = new[] { new AccessProtectedObjectData { ObjectScope = AccessProtectedObjectScope.HmiView, ObjectId = "V2", GrantedRoles = new[] { "Admin" } } },
+            };
+
+            Assert.Equal(AccessControlDataUpgradeResult.Upgraded, AccessControlDataUpgrader.Upgrade(data, presentation));
+
+            Assert.Equal(Current, data.AppManagerInterfaceVersion);
+            Assert.Equal(AccessProtectedObjectScope.HmiViewContainer, data.AccessProtectedObjects[0].ObjectScope);
+            var moved = data.AccessProtectedObjects[1];
+            Assert.Equal(AccessProtectedObjectScope.HmiView, moved.ObjectScope);
+            Assert.Equal("Ref1", moved.ObjectId);
+            Assert.Equal(new[] { "Admin" }, moved.GrantedRoles);
+        }
+
+        [Fact]
+        public void PresentationDataFromFirstVersionReachesCurrentVersion()
+        {
+            var data = new PresentationData
+            {
+                LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", Texts = new TextDescription[0] } },
+                Views = new[]
+                {
+                    new ViewDescription
+                    {
+                        Id = "V1", IsRootView = true, ItemAppearances = new ItemAppearanceDescription[0],
+                        MessageListPanels = new[] { new MessageListPanelDescription { Id = "P1", ItemAppearances = new ItemAppearanceDescription[0], MessageList = new MessageListDescription { DataPoint = "Msg.ActualMessages" } } },
+                    },
+                },
+            };
+            var panel = data.Views[0].MessageListPanels[0];
+
+            Assert.Equal(PresentationDataUpgradeResult.Upgraded, PresentationDataUpgrader.Upgrade(data));
+
+            Assert.Equal(Current, data.AppManagerInterfaceVersion);
+            Assert.Equal("Msg.ActualMessages", panel.DataPoint);
+            Assert.Equal(25, panel.InitialMaxRowRount);
+            Assert.NotEmpty(panel.LayoutElements);
+            Assert.NotEmpty(data.DefaultItemAppearances);
+            Assert.Equal(PresentationDataUpgradeResult.None, PresentationDataUpgrader.Upgrade(data));
+        }
+    }
+}
