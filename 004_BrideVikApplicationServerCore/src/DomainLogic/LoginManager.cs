@@ -59,7 +59,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
             get
             {
                 if (m_HardwareId == null)
-                    m_HardwareId = CreateHardwareIdOrNull();
+                    m_HardwareId = Licensing.HardwareIdUtilities.GetHardwareId();
                 return m_HardwareId;
             }
         }
@@ -332,45 +332,6 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
                 && m_ServerLoginState == ServerLoginState.NoInternet)
             {
                 Task.Run(() => Login(false));
-            }
-        }
-
-        /// <summary>
-        /// Hash of the machine's own id (Windows: the MachineGuid of the cryptography key; elsewhere
-        /// /etc/machine-id), shown as 16 hex digits in groups of four.
-        /// </summary>
-        private static string CreateHardwareIdOrNull()
-        {
-            try
-            {
-                string machineId = null;
-                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                {
-                    using (var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64)
-                                                                .OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
-                    {
-                        machineId = key?.GetValue("MachineGuid") as string;
-                    }
-                }
-                else if (System.IO.File.Exists("/etc/machine-id"))
-                {
-                    machineId = System.IO.File.ReadAllText("/etc/machine-id").Trim();
-                }
-
-                if (string.IsNullOrEmpty(machineId))
-                    return null;
-
-                using (var sha256 = SHA256.Create())
-                {
-                    var hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(machineId.ToUpperInvariant()));
-                    var hex = string.Concat(hash.Take(8).Select(a => a.ToString("X2")));
-                    return string.Join("-", Enumerable.Range(0, 4).Select(i => hex.Substring(i * 4, 4)));
-                }
-            }
-            catch (Exception e)
-            {
-                AppTracer.WriteLine(e);
-                return null;
             }
         }
     }

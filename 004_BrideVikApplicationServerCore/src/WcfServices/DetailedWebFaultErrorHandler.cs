@@ -22,7 +22,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
         {
             if (error is DetailedWebFaultException webFault)
             {
-                fault = Message.CreateMessage(version, null, webFault.Detail);
+                fault = Message.CreateMessage(version, null, (object)webFault.Detail);
                 fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty { StatusCode = webFault.StatusCode });
             }
         }

@@ -98,57 +98,33 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
             return AdapterUtilities.GetSucceededResult();
         }
 
-        public EndPointReadValuesResult ReadValues(EndPointReadValuesRequest request)
+        public EndPointReadValuesResult ReadValues(EndPointReadValuesRequest request) =>
+            Call(client => client.ReadValues(request), error => new EndPointReadValuesResult { Result = error });
+
+        public EndPointOperationResult WriteValues(EndPointWriteValuesRequest request) =>
+            Call(client => client.WriteValues(request), error => error);
+
+        public EndPointReadDataTablesResult ReadDataTables(EndPointReadDataTablesRequest request) =>
+            Call(client => client.ReadDataTables(request), error => new EndPointReadDataTablesResult { Result = error });
+
+        /// <summary>
+        /// Calls the connected client; without a connection, or when the call throws, the error result is wrapped instead.
+        /// </summary>
+        private T Call<T>(Func<EndPointAccessClientBase, T> call, Func<EndPointOperationResult, T> wrapError)
         {
             var client = m_Client;
             if (client == null)
             {
-                return new EndPointReadValuesResult { Result = AdapterUtilities.GetErrorResult("Not connected") };
+                return wrapError(AdapterUtilities.GetErrorResult("Not connected"));
             }
 
             try
             {
-                return client.ReadValues(request);
+                return call(client);
             }
             catch (Exception ex)
             {
-                return new EndPointReadValuesResult { Result = AdapterUtilities.GetErrorResult(GetErrorMessage(ex)) };
-            }
-        }
-
-        public EndPointOperationResult WriteValues(EndPointWriteValuesRequest request)
-        {
-            var client = m_Client;
-            if (client == null)
-            {
-                return AdapterUtilities.GetErrorResult("Not connected");
-            }
-
-            try
-            {
-                return client.WriteValues(request);
-            }
-            catch (Exception ex)
-            {
-                return AdapterUtilities.GetErrorResult(GetErrorMessage(ex));
-            }
-        }
-
-        public EndPointReadDataTablesResult ReadDataTables(EndPointReadDataTablesRequest request)
-        {
-            var client = m_Client;
-            if (client == null)
-            {
-                return new EndPointReadDataTablesResult { Result = AdapterUtilities.GetErrorResult("Not connected") };
-            }
-
-            try
-            {
-                return client.ReadDataTables(request);
-            }
-            catch (Exception ex)
-            {
-                return new EndPointReadDataTablesResult { Result = AdapterUtilities.GetErrorResult(GetErrorMessage(ex)) };
+                return wrapError(AdapterUtilities.GetErrorResult(GetErrorMessage(ex)));
             }
         }
 

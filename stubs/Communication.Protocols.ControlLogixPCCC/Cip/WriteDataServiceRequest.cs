@@ -3,28 +3,19 @@ using System.IO;
 
 namespace Communication.Protocols.ControlLogixPCCC.Cip
 {
-    public class WriteDataServiceRequest
+    public class WriteDataServiceRequest : TagServiceRequest
     {
-        public byte Service { get; set; }
-        public byte PathSize { get; set; }
-        public byte[] Path { get; set; }
         public ushort DataType { get; set; }
         public ushort StructHandle { get; set; }
         public ushort Elements { get; set; }
         public byte[] Data { get; set; }
 
-        public byte[] Pack()
+        protected override void WriteServiceFields(BinaryWriter writer)
         {
-            var stream = new MemoryStream();
-            var writer = new BinaryWriter(stream);
-            writer.Write(Service);
-            writer.Write(PathSize);
-            writer.Write(Path);
             writer.Write(DataType);
             if (DataType == 0x02A0) writer.Write(StructHandle);
             writer.Write(Elements);
             writer.Write(Data ?? new byte[0]);
-            return stream.ToArray();
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.EndPointAdapter;
 using Xunit;
@@ -14,24 +13,13 @@ namespace BrideVik.Tests.AdapterHost
     /// </summary>
     public class EndPointAdapterServiceTests
     {
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = "")
-        {
-#if DEBUG
-            const string configuration = "Debug";
-#else
-            const string configuration = "Release";
-#endif
-            var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", ".."));
-            return Path.Combine(root, "004_BrideVikApplicationServerCore", "bin", configuration, "EndPoint Adapters");
-        }
-
         private static EndPointAdapterPackageDescriptionData CopyOf(EndPointAdapterPackageDescriptionData d, string guid, Version interfaceVersion) =>
             new EndPointAdapterPackageDescriptionData { AdapterGuid = guid, Name = d.Name, AdapterVersion = d.AdapterVersion, InterfaceVersion = interfaceVersion };
 
         [Fact]
         public void AdapterIsFoundByItsDescriptorAndLoadedWhenTheVersionsFit()
         {
-            using (var service = new EndPointAdapterService(AdaptersDirectory(), null, false))
+            using (var service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false))
             {
                 var installed = service.AvailableAdapters.Single(a => Path.GetFileName(a.Directory) == "Modbus");
                 var description = installed.AdapterDescription;

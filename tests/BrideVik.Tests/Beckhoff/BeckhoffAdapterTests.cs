@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using TwinCAT.Ads;
 using Xunit;
 
@@ -13,7 +11,7 @@ namespace BrideVik.Tests.Beckhoff
 {
     public class BeckhoffAdapterTests : IDisposable
     {
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
         private const string NetId = "127.0.0.1.1.1";
         private const long Group = 0x4020;
         private readonly AdsDevice m_Plc;
@@ -33,33 +31,10 @@ namespace BrideVik.Tests.Beckhoff
                 new AdsDatatypeArrayInfo(1, 4)));
         }
 
-        private sealed class Feedback : IEndPointAdapterFeedbackContext
-        {
-            public readonly List<string> Messages = new List<string>();
-            public void AddMessage(string message) => Messages.Add(message);
-            public string LanguageId => "en";
-        }
-
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Beckhoff.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
-
         public void Dispose() => m_Service.Dispose();
 
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
-        private LoadedEndPointAdapter Load()
-        {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("A97082D4-BF67-4439-819F-3DA0C61CEBC7"));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            return loaded;
-        }
+        private LoadedEndPointAdapter Load() => LaidOutAdapters.Load(m_Service, "A97082D4-BF67-4439-819F-3DA0C61CEBC7");
 
         private IEndPointAccessAdapter Access(string address = NetId)
         {
@@ -91,7 +66,7 @@ namespace BrideVik.Tests.Beckhoff
         {
             var loaded = Load();
             var support = loaded.EndPointAccessSupport;
-            var feedback = new Feedback();
+            var feedback = new EnglishFeedback();
             Assert.Equal(new[] { "IpPort", "TimeoutMilliseconds", "RootSymbolName" },
                 ((IParametersSupport)support).GetParameterDescriptions(feedback).Select(a => a.Name));
             Assert.Equal(DataPointIdentificationType.Name, support.GetDataPointIdentificationType());
@@ -102,7 +77,7 @@ namespace BrideVik.Tests.Beckhoff
             Assert.False(addressSupport.IsAddressOkay(feedback, "127.0.0.1"));
             Assert.False(addressSupport.IsAddressOkay(feedback, "127.0.0.1.1.255"));
             Assert.False(addressSupport.IsAddressOkay(feedback, "127.0.0.1.1.x"));
-            Assert.Equal(3, feedback.Messages.Count);
+            Assert.Equal(3, feedback.Messages.Count());
         }
 
         [Fact]

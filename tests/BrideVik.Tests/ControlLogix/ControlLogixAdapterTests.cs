@@ -1,9 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using ControlLogixDevice;
 using Xunit;
 
@@ -12,7 +11,7 @@ namespace BrideVik.Tests.ControlLogix
     public class ControlLogixAdapterTests : IDisposable
     {
         private readonly ControlLogixDeviceStandIn m_Device = new ControlLogixDeviceStandIn();
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
 
         public void Dispose()
         {
@@ -20,23 +19,10 @@ namespace BrideVik.Tests.ControlLogix
             m_Device.Dispose();
         }
 
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/ControlLogix.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
-
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
         private IEndPointAccessAdapter Connect()
         {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("1834ECC4-E6D3-4925-96F6-F5EC31E08271"));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            var adapter = loaded.CreateEndPointAccessAdapter();
+            var adapter = LaidOutAdapters.Load(m_Service, "1834ECC4-E6D3-4925-96F6-F5EC31E08271").CreateEndPointAccessAdapter();
             adapter.Initialize("127.0.0.1", new[] { new OnlineNamedParameter("Port", m_Device.Port.ToString()) });
             Assert.True(adapter.Connect().IsSucceeded);
             return adapter;

@@ -1,37 +1,23 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using Xunit;
 
 namespace BrideVik.Tests.Jetter
 {
     public class JetterAdapterTests : IDisposable
     {
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
 
         public void Dispose() => m_Service.Dispose();
-
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Jetter.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
 
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
         // The stand-in controller lives in the adapter's Jet64AppDotNet, loaded once from that folder.
         private IEndPointAccessAdapter Connect(string address)
         {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("6CFE8442-E7D5-4E9A-B052-DA73D2BC3E90"));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            var adapter = loaded.CreateEndPointAccessAdapter();
+            var adapter = LaidOutAdapters.Load(m_Service, "6CFE8442-E7D5-4E9A-B052-DA73D2BC3E90").CreateEndPointAccessAdapter();
             adapter.Initialize(address, new OnlineNamedParameter[0]);
             return adapter;
         }

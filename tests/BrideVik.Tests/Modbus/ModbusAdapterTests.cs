@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using ModbusDevice;
 using Xunit;
 
@@ -18,29 +17,11 @@ namespace BrideVik.Tests.Modbus
 
         public void Dispose() => m_Device.Dispose();
 
-        private sealed class Feedback : IEndPointAdapterFeedbackContext
-        {
-            public readonly List<string> Messages = new List<string>();
-            public void AddMessage(string message) => Messages.Add(message);
-            public string LanguageId => "en";
-        }
-
-        // The build lays the adapter out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/Modbus.
-        private static string GetAdapterDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters", "Modbus");
-
         // Loaded once through the host, as the service does: it scans "EndPoint Adapters" for descriptors.
         private static readonly Lazy<LoadedEndPointAdapter> s_Loaded = new Lazy<LoadedEndPointAdapter>(() =>
         {
-            var adapterDirectory = Path.GetFullPath(GetAdapterDirectory());
-            using (var service = new EndPointAdapterService(Path.GetDirectoryName(adapterDirectory), null, false))
-                return service.GetLoadedEndPointAdapter(service.LoadAdapterDescriptionFromDirectory(adapterDirectory), null);
+            using (var service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false))
+                return service.GetLoadedEndPointAdapter(service.LoadAdapterDescriptionFromDirectory(Path.Combine(LaidOutAdapters.Folder, "Modbus")), null);
         });
 
         private static IEndPointAccessAdapter Connect(int port, int timeout = 1000)
@@ -160,7 +141,7 @@ namespace BrideVik.Tests.Modbus
         public void AddressCheckExplainsRejectedAddresses()
         {
             var support = s_Loaded.Value.DataPointSupport;
-            var feedback = new Feedback();
+            var feedback = new EnglishFeedback();
 
             Assert.True(support.IsAddressOkay(feedback, support.DefaultAddress));
             Assert.False(support.IsAddressOkay(feedback, "C:1.2:BOOL"));

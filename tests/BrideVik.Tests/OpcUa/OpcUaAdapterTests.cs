@@ -1,7 +1,6 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using System.Collections.Generic;
 using System.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
@@ -13,26 +12,10 @@ namespace BrideVik.Tests.OpcUa
     public class OpcUaAdapterTests : IDisposable
     {
         private const string AdapterGuid = "5B0E2C71-8F3A-4D6B-9C2E-41A7D3F0B6E8";
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
-
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/<folder>.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
 
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
-        private IEndPointAccessAdapter CreateAccessAdapter()
-        {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(AdapterGuid));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            return loaded.CreateEndPointAccessAdapter();
-        }
+        private IEndPointAccessAdapter CreateAccessAdapter() => LaidOutAdapters.Load(m_Service, AdapterGuid).CreateEndPointAccessAdapter();
 
         private const string ServerAddress = "opc.tcp://127.0.0.1:48401";
         private readonly OpcNodeSpace m_Server;

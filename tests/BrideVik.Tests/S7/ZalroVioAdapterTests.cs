@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using S7.Net;
 using Xunit;
 
@@ -13,7 +11,7 @@ namespace BrideVik.Tests.S7
 {
     public class ZalroVioAdapterTests : IDisposable
     {
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
         private const string Ip = "127.0.0.1";
         private readonly byte[] m_Db100;
         private readonly byte[] m_Markers;
@@ -26,33 +24,10 @@ namespace BrideVik.Tests.S7
             m_Markers = plc.AddArea(DataType.Memory, 0, 16);
         }
 
-        private sealed class Feedback : IEndPointAdapterFeedbackContext
-        {
-            public readonly List<string> Messages = new List<string>();
-            public void AddMessage(string message) => Messages.Add(message);
-            public string LanguageId => "en";
-        }
-
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/ZalroVio.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
-
         public void Dispose() => m_Service.Dispose();
 
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
-        private LoadedEndPointAdapter Load()
-        {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse("AADA0337-6008-4561-9DD7-A69CB2A63177"));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            return loaded;
-        }
+        private LoadedEndPointAdapter Load() => LaidOutAdapters.Load(m_Service, "AADA0337-6008-4561-9DD7-A69CB2A63177");
 
         private IEndPointAccessAdapter Access(string rack = "0", string slot = "1")
         {
@@ -89,7 +64,7 @@ namespace BrideVik.Tests.S7
         public void DescribesParametersAndChecksAddresses()
         {
             var loaded = Load();
-            var feedback = new Feedback();
+            var feedback = new EnglishFeedback();
             var support = loaded.EndPointAccessSupport;
             var parameters = ((IParametersSupport)support).GetParameterDescriptions(feedback).ToList();
             Assert.Equal(new[] { "PLC", "RACK", "SLOT", "TIMEOUT" }, parameters.Select(a => a.Name));

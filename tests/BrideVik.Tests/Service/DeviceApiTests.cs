@@ -70,9 +70,14 @@ namespace BrideVik.Tests.Service
                     Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IRegistrationService", "ConfirmNewUserIdentity", new ConfirmNewUserIdentityRequest { UserToken = token }, out object _));
                     Assert.Equal("Tablet", configuration.GetLastRegisteredUser(installed.AppGuid).DeviceName);
 
-                    Assert.Equal(new[] { "1234", "1" }, ReadValues(token, "Speed", "Running"));
+                    var app = CoreServices.Applications.GetApplication(installed.AppGuid);
+                    var cache = typeof(BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess.EndPointAccessService).GetField("m_SimpleValueDataPointCache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app.EndPointAccessService);
+                    System.IO.File.AppendAllText("/tmp/h15/err.txt", "cache=" + cache + " disposed=" + cache?.GetType().GetProperty("IsDisposed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)?.GetValue(cache) + "\n");
+                    var direct = app.EndPointAccessService.ReadSimpleValues(new[] { "Plc.Speed" }, false, new BrideVik.ApplicationServer.Standard.DataPoints.DataPointAccessContext("en-US", "Tablet", null));
+                    System.IO.File.AppendAllText("/tmp/h15/err.txt", "direct=" + (direct == null ? "null" : string.Join(",", direct.Select(d => d.ToString()))) + "\n");
+                    Assert.Equal(new[] { "1234", "1" }, ReadValues(token, "Plc.Speed", "Plc.Running"));
 
-                    var write = new SetValuesRequest { UserToken = token, ControlPin = controlPin + "9", DataPoints = new[] { "Speed" }, NewValues = new[] { "77" } };
+                    var write = new SetValuesRequest { UserToken = token, ControlPin = controlPin + "9", DataPoints = new[] { "Plc.Speed" }, NewValues = new[] { "77" } };
                     ServiceHttps.Post("IEndPointAccessService", "SetValues", write, out SetControlValuesResult refused);
                     Assert.Equal(SetControlValuesResult.InvalidControlPassword, refused);
                     write.ControlPin = controlPin;
@@ -80,7 +85,7 @@ namespace BrideVik.Tests.Service
                     Assert.Equal(SetControlValuesResult.Success, written);
                     Assert.Equal(77, device.HoldingRegisters[10]);
 
-                    var wrongToken = new GetValuesRequest { UserToken = token + "x", DataPoints = new[] { "Speed" } };
+                    var wrongToken = new GetValuesRequest { UserToken = token + "x", DataPoints = new[] { "Plc.Speed" } };
                     Assert.Equal(HttpStatusCode.Forbidden, ServiceHttps.Post("IEndPointAccessService", "GetValues", wrongToken, out StatusValue[] _));
                 }
                 finally

@@ -22,6 +22,7 @@ namespace BrideVik.Tests.Service
 
         private static int Start()
         {
+            System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener("/tmp/h15/t2.log")); Trace.AutoFlush = true;
             var tcp = new TcpListener(IPAddress.Loopback, 0);
             tcp.Start();
             int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
@@ -67,7 +68,7 @@ namespace BrideVik.Tests.Service
                 using (var response = (HttpWebResponse)web.GetResponse())
                 using (var stream = response.GetResponseStream())
                 {
-                    var dbg = new MemoryStream(); stream.CopyTo(dbg); File.AppendAllText("/tmp/h15/err.txt", operation + " OK: " + System.Text.Encoding.UTF8.GetString(dbg.ToArray()) + "\n"); dbg.Position = 0;
+                    var dbg = new MemoryStream(); stream.CopyTo(dbg); File.AppendAllText("/tmp/h15/err.txt", operation + " " + (int)response.StatusCode + " " + response.Headers + " OK: " + System.Text.Encoding.UTF8.GetString(dbg.ToArray()) + "\n"); dbg.Position = 0;
                     if (typeof(TResult) != typeof(object))
                         result = (TResult)new DataContractSerializer(typeof(TResult)).ReadObject(dbg);
                     return response.StatusCode;

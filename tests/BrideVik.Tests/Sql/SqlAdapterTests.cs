@@ -1,9 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using Xunit;
 
 namespace BrideVik.Tests.Sql
@@ -27,24 +26,10 @@ namespace BrideVik.Tests.Sql
 
         private static string Password => Environment.GetEnvironmentVariable("BRIDEVIK_TEST_MYSQL_PASSWORD") ?? "bridevik-pw";
 
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = "")
-        {
-#if DEBUG
-            const string configuration = "Debug";
-#else
-            const string configuration = "Release";
-#endif
-            var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", ".."));
-            return Path.Combine(root, "004_BrideVikApplicationServerCore", "bin", configuration, "EndPoint Adapters");
-        }
-
         private static LoadedEndPointAdapter LoadSqlAdapter()
         {
-            var service = new EndPointAdapterService(AdaptersDirectory(), null, false);
-            var installed = service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(SqlAdapterGuid));
-            var loaded = service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            return loaded;
+            var service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
+            return LaidOutAdapters.Load(service, SqlAdapterGuid);
         }
 
         private static OnlineNamedParameter[] Parameters(string password) => new[]

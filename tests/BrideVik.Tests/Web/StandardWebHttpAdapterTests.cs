@@ -1,7 +1,6 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using System.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using Xunit;
@@ -11,26 +10,10 @@ namespace BrideVik.Tests.Web
     public class StandardWebHttpAdapterTests : IDisposable
     {
         private const string AdapterGuid = "C3F1A9D2-6B4E-4F0A-8E7D-2A5B9C1D3E4F";
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
-
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/<folder>.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
 
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
-        private IEndPointAccessAdapter CreateAccessAdapter()
-        {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(AdapterGuid));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            return loaded.CreateEndPointAccessAdapter();
-        }
+        private IEndPointAccessAdapter CreateAccessAdapter() => LaidOutAdapters.Load(m_Service, AdapterGuid).CreateEndPointAccessAdapter();
 
         private readonly WebEndPointServer m_Server = new WebEndPointServer();
 

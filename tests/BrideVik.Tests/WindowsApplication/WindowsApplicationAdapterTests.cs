@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
-using System.IO;
-using System.Runtime.CompilerServices;
 using BrideVik.EndPointAdapter;
+using BrideVik.Tests.AdapterHost;
 using BrideVik.EndPointAccessAdapter.Interfaces;
 using BrideVik.EndpointAccessAdapter.WindowsApplication.Library;
 using Xunit;
@@ -15,26 +14,10 @@ namespace BrideVik.Tests.WindowsApplication
     public class WindowsApplicationAdapterTests : IDisposable
     {
         private const string AdapterGuid = "8E4D2B6A-1C3F-4A5E-9B7D-0F2E4C6A8B1D";
-        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(AdaptersDirectory(), null, false);
-
-        // The build lays the adapters out beside the service exe: 004/bin/<Configuration>/EndPoint Adapters/<folder>.
-        private static string AdaptersDirectory([CallerFilePath] string thisFile = null) =>
-            Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "..", "004_BrideVikApplicationServerCore", "bin",
-#if DEBUG
-                "Debug",
-#else
-                "Release",
-#endif
-                "EndPoint Adapters");
+        private readonly EndPointAdapterService m_Service = new EndPointAdapterService(LaidOutAdapters.Folder, null, false);
 
         // Loads the adapter the way the service does: EndPointAdapterService over the laid-out folder.
-        private IEndPointAccessAdapter CreateAccessAdapter()
-        {
-            var installed = m_Service.AvailableAdapters.Single(a => Guid.Parse(a.AdapterDescription.AdapterGuid) == Guid.Parse(AdapterGuid));
-            var loaded = m_Service.GetLoadedEndPointAdapter(installed.AdapterDescription, null);
-            Assert.Equal(EndPointAdapterAvailabilityType.Installed, loaded.Availability);
-            return loaded.CreateEndPointAccessAdapter();
-        }
+        private IEndPointAccessAdapter CreateAccessAdapter() => LaidOutAdapters.Load(m_Service, AdapterGuid).CreateEndPointAccessAdapter();
 
         private readonly string m_Channel = "Test" + Guid.NewGuid().ToString("N");
         private readonly ApplicationDataPoints m_Application;

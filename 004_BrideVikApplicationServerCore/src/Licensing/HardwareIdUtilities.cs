@@ -6,8 +6,9 @@ using System.Text;
 namespace BrideVik.Licensing
 {
     /// <summary>
-    /// Id of this machine for a hardware-bound licence; the service (LoginManager) derives its id
-    /// the same way, so a licence bound here is accepted there. Null when the machine id can't be read.
+    /// Id of this machine for a hardware-bound licence (used by the service's LoginManager and the admin program):
+    /// a hash of the machine's own id (Windows: the MachineGuid of the cryptography key; elsewhere /etc/machine-id),
+    /// shown as 16 hex digits in groups of four. Null when the machine id can't be read.
     /// </summary>
     public static class HardwareIdUtilities
     {
