@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -48,7 +47,9 @@ namespace BrideVik.Tests.Service
                 device.Coils[3] = true;
                 var configuration = new WcfConfigurationService();
                 string name = "Line-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                var installed = configuration.InstallApplication(TestPackage.Create(device.Port), name);
+                string package = TestPackage.Create(device.Port);
+                var installed = configuration.InstallApplication(package, name);
+                File.Delete(package);
                 Assert.Equal(InstallApplicationResultType.Installed, installed.ResultType);
                 try
                 {
@@ -70,11 +71,13 @@ namespace BrideVik.Tests.Service
                     Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IRegistrationService", "ConfirmNewUserIdentity", new ConfirmNewUserIdentityRequest { UserToken = token }, out object _));
                     Assert.Equal("Tablet", configuration.GetLastRegisteredUser(installed.AppGuid).DeviceName);
 
-                    var app = CoreServices.Applications.GetApplication(installed.AppGuid);
-                    var cache = typeof(BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess.EndPointAccessService).GetField("m_SimpleValueDataPointCache", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(app.EndPointAccessService);
-                    System.IO.File.AppendAllText("/tmp/h15/err.txt", "cache=" + cache + " disposed=" + cache?.GetType().GetProperty("IsDisposed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)?.GetValue(cache) + "\n");
-                    var direct = app.EndPointAccessService.ReadSimpleValues(new[] { "Plc.Speed" }, false, new BrideVik.ApplicationServer.Standard.DataPoints.DataPointAccessContext("en-US", "Tablet", null));
-                    System.IO.File.AppendAllText("/tmp/h15/err.txt", "direct=" + (direct == null ? "null" : string.Join(",", direct.Select(d => d.ToString()))) + "\n");
+                    // A device fetches the presentation and registers its session before it reads values.
+                    Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IPresentationService", "GetPresentationData", new GetPresentationDataRequest { UserToken = token }, out PresentationData presentation));
+                    Assert.Equal("en-US", presentation.LanguageTexts.Single().LanguageId);
+                    var session = new RegisterUserSessionRequest { UserToken = token, ApplicationInstalledOn = presentation.InstalledOn };
+                    Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IPresentationService", "RegisterUserSession", session, out RegisterUserSessionResult _));
+
+                    Assert.True(configuration.CheckConnection(installed.AppGuid, "Plc").IsSucceeded);
                     Assert.Equal(new[] { "1234", "1" }, ReadValues(token, "Plc.Speed", "Plc.Running"));
 
                     var write = new SetValuesRequest { UserToken = token, ControlPin = controlPin + "9", DataPoints = new[] { "Plc.Speed" }, NewValues = new[] { "77" } };

@@ -22,7 +22,6 @@ namespace BrideVik.Tests.Service
 
         private static int Start()
         {
-            System.Diagnostics.Trace.Listeners.Add(new TextWriterTraceListener("/tmp/h15/t2.log")); Trace.AutoFlush = true;
             var tcp = new TcpListener(IPAddress.Loopback, 0);
             tcp.Start();
             int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
@@ -32,6 +31,7 @@ namespace BrideVik.Tests.Service
             script.WaitForExit();
             if (script.ExitCode != 0)
                 throw new InvalidOperationException("httpcfg failed");
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => Process.Start(new ProcessStartInfo("httpcfg", "-del -port " + port) { UseShellExecute = false }).WaitForExit();
 
             // The test's client trusts the server's self-signed certificate.
             ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
@@ -68,15 +68,13 @@ namespace BrideVik.Tests.Service
                 using (var response = (HttpWebResponse)web.GetResponse())
                 using (var stream = response.GetResponseStream())
                 {
-                    var dbg = new MemoryStream(); stream.CopyTo(dbg); File.AppendAllText("/tmp/h15/err.txt", operation + " " + (int)response.StatusCode + " " + response.Headers + " OK: " + System.Text.Encoding.UTF8.GetString(dbg.ToArray()) + "\n"); dbg.Position = 0;
                     if (typeof(TResult) != typeof(object))
-                        result = (TResult)new DataContractSerializer(typeof(TResult)).ReadObject(dbg);
+                        result = (TResult)new DataContractSerializer(typeof(TResult)).ReadObject(stream);
                     return response.StatusCode;
                 }
             }
             catch (WebException e) when (e.Response is HttpWebResponse error)
             {
-                File.AppendAllText("/tmp/h15/err.txt", operation + ": " + new StreamReader(error.GetResponseStream()).ReadToEnd() + "\n");
                 return error.StatusCode;
             }
         }

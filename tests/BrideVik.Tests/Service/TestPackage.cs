@@ -3,8 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using BrideVik.ApplicationServer.Configuration.Interfaces;
-using BrideVik.ApplicationServer.Core.WcfServices;
 using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Interfaces;
 
@@ -18,8 +16,9 @@ namespace BrideVik.Tests.Service
     internal static class TestPackage
     {
         /// <summary>
-        /// The Modbus adapter as the build lays it out beside the service exe, installed into the running
-        /// core as an adapter package through the configuration service.
+        /// The Modbus adapter as the build lays it out beside the service exe, laid out the same way beside
+        /// the core loaded by the tests (the configuration service's adapter install copies with Windows'
+        /// elevated cmd, which is not there under Mono).
         /// </summary>
         private static readonly Lazy<EndPointAdapterPackageDescriptionData> ModbusAdapter = new Lazy<EndPointAdapterPackageDescriptionData>(() =>
         {
@@ -30,12 +29,14 @@ namespace BrideVik.Tests.Service
                 "Release",
 #endif
                 "EndPoint Adapters", "Modbus");
-            string package = Path.Combine(Path.GetTempPath(), "h15-adapter-" + Guid.NewGuid().ToString("N") + ".zip");
-            ZipFile.CreateFromDirectory(layout, package);
-            var result = new WcfConfigurationService().InstallEndPointAdapter(package);
-            File.Delete(package);
-            if (result.ResultType != InstallEndPointAdapterResultType.Succeeded && result.ResultType != InstallEndPointAdapterResultType.AdapterAlreadyInstalled)
-                throw new InvalidOperationException("Modbus adapter not installed: " + result.ResultType);
+            string target = Path.Combine(CoreServices.EnvironmentService.EndPointAdaptersDirectory, "Modbus");
+            foreach (string file in Directory.GetFiles(layout, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(target, file.Substring(layout.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy, true);
+            }
+            CoreServices.EndPointAdapterService.Refresh();
             return CoreServices.EndPointAdapterService.LoadAdapterDescriptionFromDirectory(layout);
         });
 
@@ -54,7 +55,7 @@ namespace BrideVik.Tests.Service
                 {
                     new EndPointAdapterData
                     {
-                        Name = "Plc", Address = "127.0.0.1", EndPointType = EndPointType.Adapter, PackageDescription = modbus,
+                        Name = "Plc", Address = "127.0.0.1", EndPointType = EndPointType.Direct, PackageDescription = modbus,
                         Parameters = new[] { new NamedParameterData { Name = "CommunicationType", Value = "Tcp" }, new NamedParameterData { Name = "TcpPort", Value = modbusPort.ToString() } },
                         DataPoints = new[]
                         {
