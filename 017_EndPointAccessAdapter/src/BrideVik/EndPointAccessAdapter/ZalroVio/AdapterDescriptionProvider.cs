@@ -13,8 +13,8 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
         /// </summary>
         public EndPointAdapterDescription GetAdapterDescription()
         {
-            // The object id identifies this adapter and should stay fixed. minimumIntervalInMs
-            // sets the smallest allowed polling interval.
+            // The adapter GUID identifies this adapter and should stay fixed. sortId
+            // sets the adapter's place in the list of adapters.
             return new EndPointAdapterDescription(
                 adapterGuid: "{AADA0337-6008-4561-9DD7-A69CB2A63177}",
                 publisher: "Example Controls Ltd",
