@@ -5,13 +5,15 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.ApplicationServer.Standard;
 
 namespace BrideVik.Tests.Service
 {
     /// <summary>
     /// A small application package (zip of the package's XML files): application info, one end point on
     /// the Modbus device stand-in (adapter found in the core's "EndPoint Adapters"), two data points and
-    /// a presentation.
+    /// a presentation, a role "Operator", a recording of "Plc.Speed", a message raised while "Plc.Running" is 1 (pushed to devices) and a recipe type
+    /// "Bread" whose parameter loads into "Plc.Speed".
     /// </summary>
     internal static class TestPackage
     {
@@ -60,7 +62,8 @@ namespace BrideVik.Tests.Service
                         DataPoints = new[]
                         {
                             new DataPointData { Name = "Speed", Address = "H:10:INT", Type = DataPointDataType.ReadWrite, IsControlPinRequired = true },
-                            new DataPointData { Name = "Running", Address = "C:3:BOOL", Type = DataPointDataType.Read }
+                            new DataPointData { Name = "Running", Address = "C:3:BOOL", Type = DataPointDataType.Read },
+                            new DataPointData { Name = "SpeedLog", Type = DataPointDataType.Table, AdditionalInfo = new DataPointRecordingData { RecordingDataPoint = "Plc.Speed", PersistenceId = "SpeedLog1", RecordingIntervalInSeconds = 1, MaxCacheSize = 100 } }
                         }
                     }
                 }
@@ -68,7 +71,39 @@ namespace BrideVik.Tests.Service
             PackageDataFilePersistence.SaveToDirectory(new PresentationData
             {
                 Views = new ViewDescription[0],
-                LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", LanguageName = "English", Texts = new TextDescription[0] } }
+                LanguageTexts = new[] { new LanguageTextData { LanguageId = "en-US", LanguageName = "English", Texts = new[] { new TextDescription { TextId = "T1", DisplayText = "Line running" } } } }
+            }, directory);
+            PackageDataFilePersistence.SaveToDirectory(new AccessControlData { Roles = new[] { new RoleData { Name = "Operator" } }, AccessProtectedObjects = new AccessProtectedObjectData[0] }, directory);
+            PackageDataFilePersistence.SaveToDirectory(new MessagesData
+            {
+                AppManagerInterfaceVersion = ApplicationServerUtilities.AppManagerInterfaceVersionAsString,
+                Messages = new[]
+                {
+                    new MessageData
+                    {
+                        Id = "M1", MessageId = 1, TextId = "T1", TextDescription = new StatusImageLabelTextDescription { TextId = "T1" }, DataPoint = "Plc.Running",
+                        IsActiveCondition = ConditionType.Equal, CompareType = ConditionCompareType.Numeric, Parameter1 = "1", EvaluationRateInSeconds = 1,
+                        AcknowledgeType = MessageAcknowledgeType.NotAcknowledgeable, ArchiveLogEvents = MessageLogEvents.Arrived, PushNotificationLogEvents = MessageLogEvents.Arrived
+                    }
+                }
+            }, directory);
+            PackageDataFilePersistence.SaveToDirectory(new RecipeTypesData
+            {
+                RecipeTypes = new[]
+                {
+                    new RecipeTypeData
+                    {
+                        Name = "Bread", Version = "1", EnableDatasetFolderManagement = true,
+                        ParameterGroups = new[]
+                        {
+                            new RecipeTypeGroupData
+                            {
+                                Name = "Oven", StepType = RecipeTypeStepType.Fixed, StepCount = 1,
+                                Parameters = new[] { new RecipeTypeParameterData { Name = "Speed", DefaultValue = "0", StepDetails = new[] { new RecipeTypeParameterStepDetailsData { LoadDataPoint = "Plc.Speed" } } } }
+                            }
+                        }
+                    }
+                }
             }, directory);
 
             string package = directory + ".zip";

@@ -1,0 +1,203 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using BrideVik.ApplicationServer.Configuration.Interfaces;
+using BrideVik.ApplicationServer.Core.DomainLogic;
+using BrideVik.ApplicationServer.Core.WcfServices;
+using BrideVik.ApplicationServer.Interfaces;
+using BrideVik.DiagnosisReport;
+using BrideVik.Tests.Core;
+using BrideVik.Web.Interfaces;
+using ModbusDevice;
+using Xunit;
+
+namespace BrideVik.Tests.Service
+{
+    /// <summary>
+    /// The test package installed in the started core, one device registered with the PIN and its
+    /// session registered, as DeviceApiTests does.
+    /// </summary>
+    internal sealed class InstalledLine : IDisposable
+    {
+        public readonly ModbusTcpDevice Device = new ModbusTcpDevice();
+        public readonly WcfConfigurationService Configuration = new WcfConfigurationService();
+        public readonly string AppGuid;
+        public readonly string Token;
+
+        public InstalledLine()
+        {
+            int port = ServiceHttps.Port;
+            string name = "Line-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string package = TestPackage.Create(Device.Port);
+            var installed = Configuration.InstallApplication(package, name);
+            File.Delete(package);
+            Assert.Equal(InstallApplicationResultType.Installed, installed.ResultType);
+            AppGuid = installed.AppGuid;
+            string pin = Configuration.StartRegistrationProcess(AppGuid, "Panel1", UserManagementMode.NoLocalUserManagement, null).GeneratedPin;
+            const string clientKey = "client-key-0815";
+            var register = new RegisterRequest { DeviceName = "Tablet", ServerApplicationName = name, CypheredKey = Convert.ToBase64String(Encoding.Unicode.GetBytes(WebUtilities.GetEncryptOrDecryptWithXor(clientKey, pin))) };
+            Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IRegistrationService", "Register", register, out RegistrationResult registered));
+            Token = SymmetricEncryption.DecryptFromBase64String(registered.CypheredUserId, clientKey) + "#" + SymmetricEncryption.DecryptFromBase64String(registered.CypheredPassword, clientKey);
+            ServiceHttps.Post("IRegistrationService", "ConfirmNewUserIdentity", new ConfirmNewUserIdentityRequest { UserToken = Token }, out object _);
+            ServiceHttps.Post("IPresentationService", "GetPresentationData", new GetPresentationDataRequest { UserToken = Token }, out PresentationData presentation);
+            ServiceHttps.Post("IPresentationService", "RegisterUserSession", new RegisterUserSessionRequest { UserToken = Token, ApplicationInstalledOn = presentation.InstalledOn }, out RegisterUserSessionResult _);
+        }
+
+        public T Post<T>(string contract, string operation, object request)
+        {
+            var post = typeof(ServiceHttps).GetMethod(nameof(ServiceHttps.Post)).MakeGenericMethod(request.GetType(), typeof(T));
+            var arguments = new object[] { contract, operation, request, null };
+            Assert.Equal(HttpStatusCode.OK, post.Invoke(null, arguments));
+            return (T)arguments[3];
+        }
+
+        public static void WaitUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(200);
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            Configuration.UninstallApplication(AppGuid);
+            Device.Dispose();
+        }
+    }
+
+    [Collection("CoreServices")]
+    public class ApplicationJobsTests
+    {
+        public ApplicationJobsTests(CoreServicesFixture fixture)
+        {
+        }
+
+        [Fact]
+        public void DeviceReadsTablesGetsAndConfirmsNotificationsAndWorksWithRecipes()
+        {
+            using (var line = new InstalledLine())
+            {
+                // The package's recording of Plc.Speed is read as a data table.
+                var tables = new GetDataTablesRequest { UserToken = line.Token, LanguageId = "en-US", DataPoints = new[] { new DataTableDataPoint { DataPoint = "Plc.SpeedLog", Parameters = new DataPointParameter[0] } } };
+                InstalledLine.WaitUntil(() => line.Post<DataTableValue[]>("IEndPointAccessService", "GetDataTables", tables).Single() is DataTableValue table && table.AccessState == AccessState.Succeeded && table.DataTable.Any());
+
+                // The package's message is raised while the coil is set and pushed to the device.
+                line.Device.Coils[3] = true;
+                var pending = new GetPropertyRequest { UserToken = line.Token };
+                InstalledLine.WaitUntil(() => line.Post<AppNotification[]>("INotificationService", "GetPendingNotifications", pending).Length == 1);
+                var notification = line.Post<AppNotification[]>("INotificationService", "GetPendingNotifications", pending).Single();
+                Assert.Equal("Line running", notification.LanguageSpecificMessage.MessageText);
+                var confirm = new ConfirmNotificationRequest { UserToken = line.Token, Id = notification.MessageId, ConfirmationType = NotificationConfirmationType.Received };
+                Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("INotificationService", "ConfirmNotification", confirm, out object _));
+                Assert.Empty(line.Post<AppNotification[]>("INotificationService", "GetPendingNotifications", pending));
+
+                // Recipes: a folder and a dataset are made, read back and activated into the PLC.
+                Assert.Equal(RecipeCreateResultType.Succeeded, line.Post<RecipeCreateResult>("IRecipeService", "CreateFolder", new CreateFolderRequest { UserToken = line.Token, RecipeTypeName = "Bread", FolderName = "Rye" }).ResultType);
+                var parameters = new RecipeDatasetParametersData { ParameterGroups = new[] { new RecipeDatasetGroupData { GroupName = "Oven", Steps = new[] { new RecipeDatasetStepData { StepIndex = 0, Parameters = new[] { new RecipeDatasetParameterData { Name = "Speed", Value = "230" } } } } } } };
+                var save = new CreateOrSaveDatasetRequest { UserToken = line.Token, RecipeTypeName = "Bread", FolderName = "Rye", DatasetName = "Dark", NewParameters = parameters };
+                Assert.Equal(RecipeCreateResultType.Succeeded, line.Post<RecipeCreateResult>("IRecipeService", "CreateOrSaveDataset", save).ResultType);
+                var read = line.Post<ReadDatasetResult>("IRecipeService", "ReadDataset", new ReadDatasetRequest { UserToken = line.Token, RecipeTypeName = "Bread", FolderName = "Rye", DatasetName = "Dark" });
+                Assert.Equal("230", read.Dataset.Parameters.ParameterGroups.Single().Steps.Single().Parameters.Single().Value);
+                var activate = new ActivateDatasetRequest { UserToken = line.Token, RecipeTypeName = "Bread", FolderName = "Rye", DatasetName = "Dark", ActivateDatasetMode = DatasetActivationMode.FromStorageOnly };
+                Assert.Equal(RecipeActivateDatasetResultType.Succeeded, line.Post<ActivateDatasetResult>("IRecipeService", "ActivateDataset", activate).ResultType);
+                Assert.Equal(230, line.Device.HoldingRegisters[10]);
+            }
+        }
+
+        [Fact]
+        public void RemoteInstallerNeedsTheServerPasswordAndTheGrant()
+        {
+            using (var line = new InstalledLine())
+            {
+                string password = line.Configuration.GetServerPassword();
+                var list = line.Post<GetInstalledApplicationsResult>("IApplicationInstallerService", "GetInstalledApplications", new GetInstalledApplicationsRequest { GatewayPassword = password });
+                Assert.Equal(GetInstalledApplicationsResultType.Success, list.ResultType);
+                Assert.Contains(list.InstalledApplications, a => a.ApplicationGuid == line.AppGuid);
+                Assert.Equal(GetInstalledApplicationsResultType.Unauthorized, line.Post<GetInstalledApplicationsResult>("IApplicationInstallerService", "GetInstalledApplications", new GetInstalledApplicationsRequest { GatewayPassword = password + "x" }).ResultType);
+
+                line.Configuration.SetIsRemoteInstallGranted(false);
+                var install = new InstallApplicationRequest { GatewayPassword = password + "x", DisplayName = "Remote", ApplicationPackage = new byte[] { 1 } };
+                Assert.Equal(InstallApplicationResultType.Unauthorized, line.Post<InstallApplicationResultType>("IApplicationInstallerService", "InstallApplication", install));
+                install.GatewayPassword = password;
+                Assert.Equal(InstallApplicationResultType.ControlForbidden, line.Post<InstallApplicationResultType>("IApplicationInstallerService", "InstallApplication", install));
+            }
+        }
+
+        [Fact]
+        public void ConfigurationServiceManagesUsersSettingsRecordingsTracesAndDiagnosis()
+        {
+            using (var line = new InstalledLine())
+            {
+                var configuration = line.Configuration;
+                var user = configuration.GetAllUsers(line.AppGuid).Single();
+                Assert.Equal(new[] { "Operator" }, configuration.GetAllUserRoles(line.AppGuid));
+                configuration.SetUserRole(line.AppGuid, user.UserId, "Nobody");
+                Assert.NotEqual("Nobody", configuration.GetUser(line.AppGuid, user.UserId).RoleName);
+                configuration.SetUserRole(line.AppGuid, user.UserId, "Operator");
+                Assert.Equal("Operator", configuration.GetUser(line.AppGuid, user.UserId).RoleName);
+
+                configuration.SetMessageEmailsSettings(line.AppGuid, new MessageEmailsSettingsData { SmtpHost = "127.0.0.1", SmtpPort = 2525, SenderEmailAddress = "gateway@example.com", EmailRecipients = new MessageEmailRecipientData[0] });
+                Assert.Equal(2525, configuration.GetMessageEmailsSettings(line.AppGuid).SmtpPort);
+                configuration.SetMessageCsvCultureSettings(line.AppGuid, new MessageCsvCultureSettingsData { LanguageId = "en-US", IsLocalCultureEnabled = true });
+                Assert.True(configuration.GetMessageCsvCultureSettings(line.AppGuid).IsLocalCultureEnabled);
+
+                InstalledLine.WaitUntil(() => configuration.GetAllRecordingDataPoints(line.AppGuid).Length == 1);
+                var recording = configuration.GetAllRecordingDataPoints(line.AppGuid).Single();
+                Assert.Equal("Plc.SpeedLog", recording.RecordingDataPointId);
+                line.Device.HoldingRegisters[10] = 5;
+                InstalledLine.WaitUntil(() => configuration.GetRecordingDataPointValues(line.AppGuid, recording.RecordingDataPointId).Values.Any(a => a.Value == 5));
+
+                // The service's start makes the trace listener (UnifiedEService.CreateTraceListener); the tests start CoreServices only.
+                if (AppTraceListener.Instance == null)
+                    AppTraceListener.Create(configuration.GetLogsDirectory(), typeof(BrideVik.LogStorage.LogStorage));
+                Assert.Contains(configuration.GetLatestTraces(null, 50, null).Traces, a => a.Message == "AppInstalled");
+                Assert.True(Directory.Exists(configuration.GetLogsDirectory()));
+                int? months = configuration.GetMaxLogHistoryInMonths();
+                configuration.SetMaxLogHistoryInMonths(6);
+                Assert.Equal(6, configuration.GetMaxLogHistoryInMonths());
+                configuration.SetMaxLogHistoryInMonths(months);
+
+                string reports = Path.Combine(Path.GetTempPath(), "h22-reports-" + Guid.NewGuid().ToString("N"));
+                DiagnosisHelper.SetDefaultDiagnosisHandler(reports, "Tests");
+                configuration.CreateDiagnosisReports();
+                Assert.NotEmpty(Directory.GetFiles(reports, "*", SearchOption.AllDirectories));
+                Directory.Delete(reports, true);
+
+                // A wrong token marks the caller's address as suspicious until the admin clears it.
+                ServiceHttps.Post("IEndPointAccessService", "GetValues", new GetValuesRequest { UserToken = line.Token + "x" }, out StatusValue[] _);
+                Assert.Contains(configuration.GetSuspiciousIpAddresses(), a => a.IpAddress == "127.0.0.1" && a.BadCallsCount > 0);
+                configuration.ClearSuspiciousIpAddress("127.0.0.1");
+                Assert.DoesNotContain(configuration.GetSuspiciousIpAddresses(), a => a.IpAddress == "127.0.0.1");
+            }
+        }
+
+        [Fact]
+        public void UnusableLicenceRefusesTheRightToken()
+        {
+            using (var line = new InstalledLine())
+            {
+                var values = new GetValuesRequest { UserToken = line.Token, DataPoints = new[] { "Plc.Running" } };
+                Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IEndPointAccessService", "GetValues", values, out StatusValue[] _));
+
+                var setLoginResult = typeof(LoginManager).GetMethod("SetLoginResult", BindingFlags.NonPublic | BindingFlags.Instance);
+                var login = new object[] { CoreServices.LoginManager.ServerLoginState, CoreServices.LoginManager.ServerLicenseInfo };
+                var licence = new ServerLicenseInfo { PeriodUsageType = LicensePeriodUsageType.Subscription, MaxApplicationsCount = 0, MaxUsersCount = 10, ServiceExpiresOn = DateTime.UtcNow.AddDays(30) };
+                setLoginResult.Invoke(CoreServices.LoginManager, new object[] { ServerLoginState.Succeeded, licence });
+                try
+                {
+                    Assert.Equal(ServerLicenseState.TooManyApplications, line.Configuration.GetServerLicenseState());
+                    Assert.Equal(HttpStatusCode.Forbidden, ServiceHttps.Post("IEndPointAccessService", "GetValues", values, out StatusValue[] _));
+                }
+                finally
+                {
+                    setLoginResult.Invoke(CoreServices.LoginManager, login);
+                }
+                Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("IEndPointAccessService", "GetValues", values, out StatusValue[] _));
+            }
+        }
+    }
+}
