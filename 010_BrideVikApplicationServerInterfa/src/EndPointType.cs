@@ -3,7 +3,6 @@ namespace BrideVik.ApplicationServer.Interfaces
     public enum EndPointType
     {
         Adapter,
-        Direct,
         LocalDataPoints
     }
 }

@@ -66,9 +66,9 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
       m_EndPointAccessStorage = endPointAccessStorage ?? throw new ArgumentNullException(nameof(endPointAccessStorage));
       DiagnosisAccess = diagnosisAccess;
 
-      // Direct and local data point endpoints require an adapter. An adapter exists if a package
+      // Adapter and local data point endpoints require an adapter. An adapter exists if a package
       // description is given, for simulators, or for local data points.
-      m_IsAdapterRequired = endPointAdapterData.EndPointType == EndPointType.Direct || endPointAdapterData.EndPointType == EndPointType.LocalDataPoints;
+      m_IsAdapterRequired = endPointAdapterData.EndPointType == EndPointType.Adapter || endPointAdapterData.EndPointType == EndPointType.LocalDataPoints;
       m_HasAdapter = (EndPointAdapterData?.PackageDescription != null) || isSimulatorAdapter || endPointAdapterData.EndPointType == EndPointType.LocalDataPoints;
 
       m_EndPointConnectionManager = new EndPointConnectionManager(this, m_HasAdapter, m_IsAdapterRequired);

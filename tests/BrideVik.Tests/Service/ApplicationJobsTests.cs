@@ -94,6 +94,9 @@ namespace BrideVik.Tests.Service
                 var confirm = new ConfirmNotificationRequest { UserToken = line.Token, Id = notification.MessageId, ConfirmationType = NotificationConfirmationType.Received };
                 Assert.Equal(HttpStatusCode.OK, ServiceHttps.Post("INotificationService", "ConfirmNotification", confirm, out object _));
                 Assert.Empty(line.Post<AppNotification[]>("INotificationService", "GetPendingNotifications", pending));
+                // The raised message stands in the messages end point's actual list; like a message view, the read names the message classes it shows.
+                var actual = new GetDataTablesRequest { UserToken = line.Token, LanguageId = "en-US", DataPoints = new[] { new DataTableDataPoint { DataPoint = "AEA19C6D-830E-4BE0-A413-D9AB94CD48EB.ActualMessages", Parameters = new[] { new DataPointParameter { Name = "ClassFilter", Value = "1" } } } } };
+                Assert.Equal("1", line.Post<DataTableValue[]>("IEndPointAccessService", "GetDataTables", actual).Single().DataTable.Single()[2]);
 
                 // Recipes: a folder and a dataset are made, read back and activated into the PLC.
                 Assert.Equal(RecipeCreateResultType.Succeeded, line.Post<RecipeCreateResult>("IRecipeService", "CreateFolder", new CreateFolderRequest { UserToken = line.Token, RecipeTypeName = "Bread", FolderName = "Rye" }).ResultType);
@@ -130,6 +133,9 @@ namespace BrideVik.Tests.Service
         [Fact]
         public void ConfigurationServiceManagesUsersSettingsRecordingsTracesAndDiagnosis()
         {
+            // The service's start makes the trace listener (UnifiedEService.CreateTraceListener) before it installs; the tests start CoreServices only.
+            if (AppTraceListener.Instance == null)
+                AppTraceListener.Create(new WcfConfigurationService().GetLogsDirectory(), typeof(BrideVik.LogStorage.LogStorage));
             using (var line = new InstalledLine())
             {
                 var configuration = line.Configuration;
@@ -145,16 +151,23 @@ namespace BrideVik.Tests.Service
                 configuration.SetMessageCsvCultureSettings(line.AppGuid, new MessageCsvCultureSettingsData { LanguageId = "en-US", IsLocalCultureEnabled = true });
                 Assert.True(configuration.GetMessageCsvCultureSettings(line.AppGuid).IsLocalCultureEnabled);
 
+                // The package's Modbus end point: listed with its adapter, checked, given a custom port the check refuses, and reset.
+                Assert.True(configuration.GetAllEndPoints(line.AppGuid).Single().IsAdapterInstalled);
+                Assert.True(configuration.CheckConnection(line.AppGuid, "Plc").IsSucceeded);
+                configuration.SetCustomEndPointParameters(line.AppGuid, "Plc", "127.0.0.1", new[] { new NamedParameterData { Name = "TcpPort", Value = "1" } });
+                Assert.Contains(configuration.GetAllEndPoints(line.AppGuid).Single().Parameters, a => a.Name == "TcpPort" && a.Value == "1");
+                Assert.False(configuration.CheckConnection(line.AppGuid, "Plc").IsSucceeded);
+                configuration.ResetEndPointParameters(line.AppGuid, "Plc");
+                Assert.Contains(configuration.GetAllEndPoints(line.AppGuid).Single().Parameters, a => a.Name == "TcpPort" && a.Value == line.Device.Port.ToString());
+
                 InstalledLine.WaitUntil(() => configuration.GetAllRecordingDataPoints(line.AppGuid).Length == 1);
                 var recording = configuration.GetAllRecordingDataPoints(line.AppGuid).Single();
                 Assert.Equal("Plc.SpeedLog", recording.RecordingDataPointId);
                 line.Device.HoldingRegisters[10] = 5;
                 InstalledLine.WaitUntil(() => configuration.GetRecordingDataPointValues(line.AppGuid, recording.RecordingDataPointId).Values.Any(a => a.Value == 5));
 
-                // The service's start makes the trace listener (UnifiedEService.CreateTraceListener); the tests start CoreServices only.
-                if (AppTraceListener.Instance == null)
-                    AppTraceListener.Create(configuration.GetLogsDirectory(), typeof(BrideVik.LogStorage.LogStorage));
                 Assert.Contains(configuration.GetLatestTraces(null, 50, null).Traces, a => a.Message == "AppInstalled");
+                AppTraceListener.Instance.Save(); // as the service's AutoSaveTimer does
                 Assert.True(Directory.Exists(configuration.GetLogsDirectory()));
                 int? months = configuration.GetMaxLogHistoryInMonths();
                 configuration.SetMaxLogHistoryInMonths(6);

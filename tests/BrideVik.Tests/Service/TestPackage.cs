@@ -57,7 +57,7 @@ namespace BrideVik.Tests.Service
                 {
                     new EndPointAdapterData
                     {
-                        Name = "Plc", Address = "127.0.0.1", EndPointType = EndPointType.Direct, PackageDescription = modbus,
+                        Name = "Plc", Address = "127.0.0.1", EndPointType = EndPointType.Adapter, PackageDescription = modbus,
                         Parameters = new[] { new NamedParameterData { Name = "CommunicationType", Value = "Tcp" }, new NamedParameterData { Name = "TcpPort", Value = modbusPort.ToString() } },
                         DataPoints = new[]
                         {
@@ -81,7 +81,7 @@ namespace BrideVik.Tests.Service
                 {
                     new MessageData
                     {
-                        Id = "M1", MessageId = 1, TextId = "T1", TextDescription = new StatusImageLabelTextDescription { TextId = "T1" }, DataPoint = "Plc.Running",
+                        Id = "M1", MessageId = 1, MessageClassId = 1, TextId = "T1", TextDescription = new StatusImageLabelTextDescription { TextId = "T1" }, DataPoint = "Plc.Running",
                         IsActiveCondition = ConditionType.Equal, CompareType = ConditionCompareType.Numeric, Parameter1 = "1", EvaluationRateInSeconds = 1,
                         AcknowledgeType = MessageAcknowledgeType.NotAcknowledgeable, ArchiveLogEvents = MessageLogEvents.Arrived, PushNotificationLogEvents = MessageLogEvents.Arrived
                     }
