@@ -5,7 +5,7 @@ using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Data.SqlClient;
 using System.Linq;
-using MySqlConnector;
+using MySql.Data.MySqlClient;
 
 namespace BrideVik.EndPointAccessAdapter.Sql
 {
@@ -207,7 +207,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 connectionString = ReplacePasswordPlaceHolder(customConnectionString, password);
             }
 
-            return new ConnectionCreator(MySqlConnectorFactory.Instance, connectionString,
+            return new ConnectionCreator(MySqlClientFactory.Instance, connectionString,
                         new CommandParameterInfo(CommandParameterInfoType.PlaceHolderWithStartSymbolAndName, "@"));
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Data.OleDb;
 using System.Data.Odbc;
 using System.Data.SqlClient;
-using MySqlConnector;
+using MySql.Data.MySqlClient;
 
 namespace BrideVik.EndPointAccessAdapter.Sql
 {

@@ -13,7 +13,7 @@ namespace BrideVik.Tests.Sql
     /// .ci/services. The connection string and password are adapter parameters; the environment
     /// variables BRIDEVIK_TEST_MYSQL and BRIDEVIK_TEST_MYSQL_PASSWORD override the defaults.
     /// An unreachable database fails the tests. AutoEnlist=false: under Mono an earlier net.tcp
-    /// (WCF) test leaves an ambient transaction on pool threads, which MySqlConnector would join.
+    /// (WCF) test leaves an ambient transaction on pool threads, which MySql.Data would join.
     /// </summary>
     public class SqlAdapterTests
     {
@@ -22,7 +22,7 @@ namespace BrideVik.Tests.Sql
 
         private static string ConnectionString =>
             Environment.GetEnvironmentVariable("BRIDEVIK_TEST_MYSQL")
-            ?? "Server=127.0.0.1;Port=3306;Database=bridevik_test;Uid=bridevik;Pwd={Password};SslMode=None;AutoEnlist=false";
+            ?? "Server=127.0.0.1;Port=3306;Database=bridevik_test;Uid=bridevik;Pwd={Password};SslMode=Disabled;AutoEnlist=false";
 
         private static string Password => Environment.GetEnvironmentVariable("BRIDEVIK_TEST_MYSQL_PASSWORD") ?? "bridevik-pw";
 
