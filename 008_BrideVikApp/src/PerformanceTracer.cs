@@ -23,10 +23,19 @@ namespace BrideVik.App
                 m_Text = m_Text + " (" + description + ")";
             }
 
-            m_StartTick = SharedUtilities.GetTickCount64();
+            m_StartTick = GetTickCount64();
         }
 
         public void Dispose()
         { }
+
+        /// <summary>
+        /// Milliseconds since DateTime.MinValue on the UTC wall clock, so the value moves if the
+        /// system clock is changed.
+        /// </summary>
+        public static long GetTickCount64()
+        {
+            return (long)(DateTime.UtcNow - DateTime.MinValue).TotalMilliseconds;
+        }
     }
 }

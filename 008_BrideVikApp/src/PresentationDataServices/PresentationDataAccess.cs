@@ -71,7 +71,7 @@ namespace BrideVik.App.PresentationDataServices
             }
 
             var statusTextTypeData = GetStatusTextType(statusTextType);
-            if (statusTextTypeData != null && SharedUtilities.AnyAllowNull(statusTextTypeData.StatusTexts))
+            if (statusTextTypeData != null && AnyAllowNull(statusTextTypeData.StatusTexts))
             {
                 foreach (var statusTextData in statusTextTypeData.StatusTexts)
                 {
@@ -489,6 +489,11 @@ namespace BrideVik.App.PresentationDataServices
                         text.DisplayText);
                 }
             }
+        }
+
+        private static bool AnyAllowNull<T>(T[] array)
+        {
+            return array != null && array.Length != 0;
         }
     }
 }
