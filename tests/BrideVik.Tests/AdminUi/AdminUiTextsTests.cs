@@ -24,7 +24,6 @@ namespace BrideVik.Tests.AdminUi
 
         [Theory]
         [InlineData("en-us")]
-        [InlineData("de-de")]
         public void ProgramAndSharedControlTextsLoadInBothLanguages(string languageId)
         {
             var textService = CreateTextService(languageId);

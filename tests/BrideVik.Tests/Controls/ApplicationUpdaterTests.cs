@@ -9,7 +9,7 @@ namespace BrideVik.Tests.Controls
         [Fact]
         public void ClearPreviousUpdateFilesDeletesOnlyLowerVersions()
         {
-            var root = Path.Combine(Path.GetTempPath(), "h12-updates-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "updates-" + Guid.NewGuid().ToString("N"));
             foreach (var name in new[] { "1.4.9", "1.10.0", "1.5.0", "2.0", "notes" })
                 Directory.CreateDirectory(Path.Combine(root, name));
             try

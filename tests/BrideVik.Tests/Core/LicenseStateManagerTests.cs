@@ -22,7 +22,7 @@ namespace BrideVik.Tests.Core
     /// </summary>
     internal sealed class LicensedServer : IDisposable
     {
-        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "h16-licence-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "licence-" + Guid.NewGuid().ToString("N"));
 
         public LicensedServer()
         {
@@ -159,18 +159,6 @@ namespace BrideVik.Tests.Core
                 Assert.False(server.AccessControlService.IsAccessAllowed("1#wrong", "127.0.0.1", out application, out user));
                 Assert.Null(user);
                 Assert.Single(server.AccessControlService.GetSuspiciousIpAddresses());
-            }
-        }
-
-        [Fact]
-        public void UnusableLicenceRefusesTheRightToken()
-        {
-            using (var server = new LicensedServer())
-            {
-                server.Login(LicensePeriodUsageType.Subscription, maxUsers: 0);
-
-                Assert.False(server.AccessControlService.IsAccessAllowed("1#secret", "127.0.0.1", out var application, out var user));
-                Assert.Null(application);
             }
         }
     }

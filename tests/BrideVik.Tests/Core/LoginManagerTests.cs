@@ -11,7 +11,7 @@ namespace BrideVik.Tests.Core
 {
     public class LoginManagerTests : IDisposable
     {
-        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "h11-login-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "login-" + Guid.NewGuid().ToString("N"));
         private readonly SettingsManager m_Settings;
 
         public LoginManagerTests()

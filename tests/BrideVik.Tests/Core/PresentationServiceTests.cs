@@ -8,7 +8,7 @@ namespace BrideVik.Tests.Core
 {
     public class PresentationServiceTests : IDisposable
     {
-        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "h11-presentation-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "presentation-" + Guid.NewGuid().ToString("N"));
 
         public PresentationServiceTests()
         {

@@ -12,7 +12,7 @@ namespace BrideVik.Tests.Core
 {
     public class PushNotificationDispatcherTests : IDisposable
     {
-        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "h11-push-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_Directory = Path.Combine(Path.GetTempPath(), "push-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {

@@ -174,7 +174,7 @@ namespace BrideVik.Tests.Service
                 Assert.Equal(6, configuration.GetMaxLogHistoryInMonths());
                 configuration.SetMaxLogHistoryInMonths(months);
 
-                string reports = Path.Combine(Path.GetTempPath(), "h22-reports-" + Guid.NewGuid().ToString("N"));
+                string reports = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid().ToString("N"));
                 DiagnosisHelper.SetDefaultDiagnosisHandler(reports, "Tests");
                 configuration.CreateDiagnosisReports();
                 Assert.NotEmpty(Directory.GetFiles(reports, "*", SearchOption.AllDirectories));

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
+using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Core.WcfServices;
 using BrideVik.Tests.Core;
 using BrideVik.Web.ApiClient;
@@ -45,10 +46,10 @@ namespace BrideVik.Tests.Service
                         state = configuration.GetServerLoginState();
                     }
 
-                    // Without a network gateway the login stops before asking the portal.
-                    Assert.Contains(state, new[] { ServerLoginState.LoginServerError, ServerLoginState.NoInternet });
-                    if (state == ServerLoginState.LoginServerError)
-                        Assert.Contains("PUT /api/Gateways/Login", portal.Requests);
+                    // The portal refuses; only without a default gateway (no internet) does the login stop before asking it.
+                    bool online = CoreServices.ConnectivityManager.IsInternetConnected;
+                    Assert.Equal(online ? ServerLoginState.LoginServerError : ServerLoginState.NoInternet, state);
+                    Assert.Equal(online, portal.Requests.Contains("PUT /api/Gateways/Login"));
                     Assert.Equal(port, configuration.GetPort());
                 }
                 finally

@@ -47,7 +47,7 @@ namespace BrideVik.Tests.Service
 
         public static string Create(int modbusPort)
         {
-            string directory = Path.Combine(Path.GetTempPath(), "h15-package-" + Guid.NewGuid().ToString("N"));
+            string directory = Path.Combine(Path.GetTempPath(), "package-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
             PackageDataFilePersistence.SaveToDirectory(new ApplicationInfoData { ApplicationName = "Line", ApplicationId = "line", ApplicationVersion = "1.0.0.0", CreatedOn = DateTime.Now }, directory);
             var modbus = ModbusAdapter.Value;
