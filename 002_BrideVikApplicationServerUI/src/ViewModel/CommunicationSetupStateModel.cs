@@ -95,10 +95,9 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
         /// <returns></returns>
         public IMultiLanguageText GetStateDescription()
         {
-            // The same numeric State is read as PortState for Firewall and as SetupState for all
-            // other setup types. Each enum must therefore match the values reported for its setup
-            // type.
-            if (m_ConfigurationSetupState.SetupType != CommunicationSetupType.PortFirewallException)
+            // The same numeric State is read as PortState for PortForwarding and as SetupState for
+            // all other setup types, as the service reports them.
+            if (m_ConfigurationSetupState.SetupType != CommunicationSetupType.PortForwarding)
             {
                 var uiTextId = "CommunicationSetupStates." + m_ConfigurationSetupState.SetupType.ToString() + "." + GetSetupState().ToString();
                 return TextService.UiInstance.GetText(uiTextId);
@@ -108,8 +107,6 @@ namespace BrideVik.ApplicationServer.UI.ViewModel
                 string uiTextId;
                 if (m_ConfigurationSetupState.IsInstalling)
                 {
-                    // A firewall setup that is installing uses the PortForwarding text id, not one
-                    // under Firewall.
                     uiTextId = "CommunicationSetupStates.PortForwarding.Installing";
                 }
                 else

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
+using BrideVik.ApplicationServer.Standard.Diagnosis;
 using BrideVik.ApplicationServer.UI;
+using BrideVik.ImportExport;
+using BrideVik.Web.Interfaces;
 using Xunit;
 
 namespace BrideVik.Tests.AdminUi
@@ -35,14 +38,33 @@ namespace BrideVik.Tests.AdminUi
             Assert.True(textService.IsTextMissing(textService.GetText("No.Such.Key")));
         }
 
+        // Every id the screens build from an enum member (prefix + name) or pass as a constant.
         [Fact]
-        public void EveryServerLoginStateHasAStatusText()
+        public void EveryTextIdTheScreensBuildHasAText()
         {
             var textService = CreateTextService("en-us");
+            IEnumerable<string> Members(Type enumType, string prefix) => Enum.GetNames(enumType).Select(name => prefix + name);
+            const string errorLogItem = "SharedControls.DiagnosisErrorLogItemDialog.ComponentName.";
 
-            var missing = Enum.GetNames(typeof(ServerLoginState))
-                .Where(name => textService.IsTextMissing(textService.GetText("ServerState.Login." + name)));
-            Assert.Empty(missing);
+            var ids = Members(typeof(ServerLoginState), "ServerState.Login.")
+                .Concat(Members(typeof(BindHardwareLicenseResultType), "ManageLicenseDialog.ResultType."))
+                .Concat(Members(typeof(OperatorDeviceAppManagerRequestPropertyIdType), "OperatorDeviceDiagnosisInfoDialog.OperatorDeviceAppManagerRequestPropertyIdType."))
+                // A succeeded import shows ImportSucceeded instead.
+                .Concat(Members(typeof(ImportResultType), "SharedControls.ImportExport.ImportFailed.").Where(id => !id.EndsWith(".Succeeded")))
+                .Concat(Members(typeof(ImportExportFormatType), "SharedControls.Entries.ImportExportFormatType."))
+                .Concat(Members(typeof(ImportExportStorageType), "SharedControls.Entries.ImportExportStorageType."))
+                .Concat(new[]
+                {
+                    "Settings.ErrorWhileApplyingServiceAccount", "SharedControls.DiagnosisInfoDialog.Title", "SharedControls.EndPointDiagnosisInfoPanel.Title",
+                    // The error log names each error by the property id the service registers it under.
+                    errorLogItem + "EndPoint.LastConnectErrorText", errorLogItem + "EndPoint.LastReadErrorText", errorLogItem + "EndPoint.LastWriteErrorText",
+                    errorLogItem + "ExtendedFunctions.DataPointConnectionLastErrorText", errorLogItem + "ExtendedFunctions.ScriptLastErrorText",
+                    errorLogItem + "ExtendedFunctions.TriggerActionLastErrorText", errorLogItem + "MessageSystem.ArchiveSaveLastErrorText",
+                    errorLogItem + "MessageSystem.GeneralLastErrorText", errorLogItem + "MessageSystem.ReadMessageDataPointsLastErrorText",
+                    errorLogItem + "MessageSystem.ReadTriggerDataPointsLastErrorText", errorLogItem + "OverallDataPointRecording.GeneralLastErrorText",
+                    errorLogItem + "RecipeManagement.GeneralLastErrorText",
+                });
+            Assert.Empty(ids.Where(id => textService.IsTextMissing(textService.GetText(id))));
         }
     }
 }
