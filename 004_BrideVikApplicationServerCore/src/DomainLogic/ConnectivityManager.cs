@@ -28,7 +28,20 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
         private readonly Timer m_Timer;
         private readonly object m_UpdateLock = new object();
 
+        /// <summary>
+        /// NatAccessWrapper gives its router search 10 seconds (FindNatDeviceOrNullAsync2); a read of the mappings that has not
+        /// answered by then means no router answered.
+        /// </summary>
+        private static readonly TimeSpan RouterSearchTimeout = TimeSpan.FromSeconds(10);
+        /// <summary>
+        /// A read that found no router answers the refreshes of this long after its start.
+        /// </summary>
+        private static readonly TimeSpan NoRouterAnswerTime = TimeSpan.FromSeconds(30);
+
         private List<PortMappingData> m_PortMappings = new List<PortMappingData>();
+        private Task<List<PortMappingData>> m_PortMappingsRead;
+        private IPAddress m_PortMappingsReadAddress;
+        private DateTime m_PortMappingsReadStartUtc;
         private volatile bool m_IsInternetConnected;
         private volatile string m_LocalIpAddress;
         private volatile string m_DefaultLocalIpAddress;
@@ -139,11 +152,31 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
 
         /// <summary>
         /// Reads the router's mappings again and updates UpnpAccessibilityState for the configured port.
+        /// A running read serves every call, each waiting no longer than the read's router search may
+        /// take; a read that found no router answers the calls of the next NoRouterAnswerTime.
         /// </summary>
         public void RefreshPortMappingInfos()
         {
             var localIpAddress = GetLocalIpAddressOrNone();
-            var portMappings = Task.Run(() => OpenNatStrategy.GetPortMappingsAsync(localIpAddress)).GetAwaiter().GetResult() ?? new List<PortMappingData>();
+            Task<List<PortMappingData>> read;
+            DateTime readStartUtc;
+            lock (m_UpdateLock)
+            {
+                if (!localIpAddress.Equals(m_PortMappingsReadAddress) || (m_PortMappingsRead.IsCompleted
+                    && (!NatAccessWrapper.IsNatNotFound() || DateTime.UtcNow - m_PortMappingsReadStartUtc >= NoRouterAnswerTime)))
+                {
+                    m_PortMappingsReadAddress = localIpAddress;
+                    m_PortMappingsReadStartUtc = DateTime.UtcNow;
+                    m_PortMappingsRead = Task.Run(() => OpenNatStrategy.GetPortMappingsAsync(localIpAddress));
+                }
+
+                read = m_PortMappingsRead;
+                readStartUtc = m_PortMappingsReadStartUtc;
+            }
+
+            var wait = readStartUtc + RouterSearchTimeout - DateTime.UtcNow;
+            var isAnswered = read.Wait(wait > TimeSpan.Zero ? wait : TimeSpan.Zero);
+            var portMappings = (isAnswered ? read.Result : null) ?? new List<PortMappingData>();
             lock (m_UpdateLock)
             {
                 m_PortMappings = portMappings;
@@ -151,7 +184,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
 
             var port = m_SettingsManager.GetSettingValue(ServiceSettings.General.PortNumber);
             var result = OpenNatStrategy.IsPortForwardingInstalled(localIpAddress, port, GetServerId(), portMappings);
-            if (NatAccessWrapper.IsNatNotFound())
+            if (!isAnswered || NatAccessWrapper.IsNatNotFound())
                 SetUpnpAccessibilityState(UpnpAccessibilityState.PortMappingsNotAccessible);
             else
                 SetUpnpAccessibilityState(result.PortMappingData != null ? UpnpAccessibilityState.Opened : UpnpAccessibilityState.Closed);
@@ -170,6 +203,11 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic
 
         private void RunPortMappingAction(Func<Task> action)
         {
+            // Without a router the action would only search for it again, as long as the read did.
+            RefreshPortMappingInfos();
+            if (m_UpnpAccessibilityState == UpnpAccessibilityState.PortMappingsNotAccessible)
+                return;
+
             var previousState = m_UpnpAccessibilityState;
             SetUpnpAccessibilityState(UpnpAccessibilityState.Processing);
             try

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -185,6 +186,31 @@ namespace BrideVik.Tests.Service
                 Assert.Contains(configuration.GetSuspiciousIpAddresses(), a => a.IpAddress == "127.0.0.1" && a.BadCallsCount > 0);
                 configuration.ClearSuspiciousIpAddress("127.0.0.1");
                 Assert.DoesNotContain(configuration.GetSuspiciousIpAddresses(), a => a.IpAddress == "127.0.0.1");
+            }
+        }
+
+        [Fact]
+        public void DirectUpnpWithoutARouterAnswersNotAccessibleWithinTheRouterSearch()
+        {
+            // The test machine's network has no UPnP router; NatAccessWrapper gives the router search 10 seconds.
+            var configuration = new WcfConfigurationService();
+            var mode = configuration.GetGatewayOperationMode();
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                configuration.SetGatewayOperationMode(GatewayOperationMode.DirectUpnp);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 11);
+                Assert.Equal(UpnpAccessibilityState.PortMappingsNotAccessible, CoreServices.ConnectivityManager.UpnpAccessibilityState);
+                Assert.Equal((int)PortState.NatDeviceNotFound, configuration.GetCommunicationSetupStates().Single(a => a.SetupType == CommunicationSetupType.PortForwarding).State);
+
+                // The watcher's own check of the new mode, queued behind the call, answers from the same search.
+                watch.Restart();
+                configuration.SetPort(configuration.GetPort());
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 1);
+            }
+            finally
+            {
+                configuration.SetGatewayOperationMode(mode);
             }
         }
 
