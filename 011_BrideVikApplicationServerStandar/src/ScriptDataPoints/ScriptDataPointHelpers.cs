@@ -114,6 +114,8 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                         return false;
                     case SourceValueType.String:
                         return invariantValue;
+                    case SourceValueType.Any:
+                        return double.TryParse(invariantValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var number) ? (object) number : invariantValue;
                     case SourceValueType.Unknown:
                         return null;
                     default:

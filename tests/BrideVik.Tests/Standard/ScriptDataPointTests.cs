@@ -9,8 +9,8 @@ namespace BrideVik.Tests.Standard
 {
     public class ScriptDataPointTests
     {
-        private static ScriptDataPointParameterInfo Speed(DataPointDataType accessType) =>
-            new ScriptDataPointParameterInfo { DataPoint = "Local.Speed", AccessType = accessType, SourceValueType = SourceValueType.Double, MappedName = "speed" };
+        private static ScriptDataPointParameterInfo Speed(DataPointDataType accessType, SourceValueType type = SourceValueType.Double) =>
+            new ScriptDataPointParameterInfo { DataPoint = "Local.Speed", AccessType = accessType, SourceValueType = type, MappedName = "speed" };
 
         [Fact]
         public void ScriptReadsAndWritesThroughItsParameters()
@@ -31,10 +31,18 @@ namespace BrideVik.Tests.Standard
                 Type = ScriptDataPointType.GetScript,
                 ReadScript = new ScriptFunctionInfo { InParameters = new[] { Speed(DataPointDataType.Read) }, OutParameters = new ScriptDataPointParameterInfo[0], Script = "return undefinedFunction(speed);" },
             };
+            // Any: a number reaches the script as a number, other text as text.
+            var any = new ScriptDataPointInfo
+            {
+                SourceValueType = SourceValueType.Any,
+                Type = ScriptDataPointType.SetScript,
+                WriteScript = new ScriptFunctionInfo { InParameters = new ScriptDataPointParameterInfo[0], OutParameters = new[] { Speed(DataPointDataType.ReadWrite, SourceValueType.Any) }, Script = "speed = writeValue + 1;" },
+            };
             data.DataPoints = new List<DataPointData>(data.DataPoints)
             {
                 new DataPointData { Name = "Doubled", Type = DataPointDataType.ReadWrite, AdditionalInfo = script },
                 new DataPointData { Name = "Broken", Type = DataPointDataType.Read, AdditionalInfo = broken },
+                new DataPointData { Name = "PlusOne", Type = DataPointDataType.ReadWrite, AdditionalInfo = any },
             }.ToArray();
             var globals = new[] { new GlobalScriptFunctionData { FunctionName = "twice", ScriptCode = "function twice(x) { return x * 2; }" } };
 
@@ -52,6 +60,11 @@ namespace BrideVik.Tests.Standard
                 Assert.Equal(SetControlValuesResult.Success, written.ResultType);
                 Assert.Equal("15", access.ReadValues(new[] { "Local.Speed" })[0].Value);
                 Assert.Equal("30", access.ReadValues(new[] { "Local.Doubled" })[0].Value);
+
+                Assert.Equal(SetControlValuesResult.Success, access.WriteValues(new[] { "Local.PlusOne" }, new[] { "41" }).ResultType);
+                Assert.Equal("42", access.ReadValues(new[] { "Local.Speed" })[0].Value);
+                access.WriteValues(new[] { "Local.PlusOne" }, new[] { "x" });
+                Assert.Equal("x1", access.ReadValues(new[] { "Local.Speed" })[0].Value);
 
                 cache.Dispose();
                 endPoint.Dispose();

@@ -3,7 +3,10 @@ using System.Linq;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard;
 using BrideVik.ApplicationServer.Standard.AppUpgraders;
+using BrideVik.ApplicationServer.Standard.DataPoints;
+using BrideVik.ApplicationServer.Standard.Diagnosis;
 using BrideVik.ApplicationServer.Standard.GlobalActions;
+using BrideVik.ApplicationServer.Standard.LocalDataPoints;
 using Xunit;
 
 namespace BrideVik.Tests.Standard
@@ -20,6 +23,8 @@ namespace BrideVik.Tests.Standard
             Directory.CreateDirectory(persistence.RecordingsDirectory);
             string recordingFile = Path.Combine(persistence.RecordingsDirectory, "Log.xml");
             File.WriteAllText(recordingFile, "<Recordings fullDataPointName=\"Plc.Log\" />");
+            var local = StandardTestEndPoint.CreateLocalData("TempA", "50", "TempB", "70");
+            local.DataPoints = local.DataPoints.Concat(new[] { new DataPointData { Name = "Oven", Type = DataPointDataType.Read, IsExpression = true, Address = "[Local.TempA] + [Local.TempB] * 2" } }).ToArray();
             var data = new EndPointAccessData
             {
                 AppManagerInterfaceVersion = "1.33.0.0",
@@ -34,6 +39,7 @@ namespace BrideVik.Tests.Standard
                             new DataPointData { Name = "Log", Recording = new DataPointRecordingData { RecordingDataPoint = "Plc.A" } },
                         },
                     },
+                    local,
                 },
             };
 
@@ -46,6 +52,15 @@ namespace BrideVik.Tests.Standard
             Assert.Equal("Plc.Log", Assert.IsType<DataPointRecordingData>(data.Adapters[0].DataPoints[1].AdditionalInfo).PersistenceId);
             Assert.Contains("persistenceId=\"Plc.Log\"", File.ReadAllText(recordingFile));
             Assert.Equal(EndPointAccessDataUpgradeResult.None, EndPointAccessDataUpgrader.Upgrade(data, persistence));
+
+            // The upgraded expression computes with its inputs' numbers.
+            using (var storage = new LocalDataPointPersistenceStorage(new LocalDataPointContext(directory)))
+            {
+                var cache = StandardTestEndPoint.CreateCache(directory, local, storage, new GlobalScriptFunctionData[0], new DiagnosisAccess(), out var endPoint);
+                Assert.Equal("190", new SpecificSimpleValueTagServiceAccess(cache).ReadValues(new[] { "Local.Oven" })[0].Value);
+                cache.Dispose();
+                endPoint.Dispose();
+            }
         }
 
         [Fact]
