@@ -47,7 +47,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
       }
 
       // Lets readers skip the per-file time check when nothing is filtered.
-      this.HasFilters = this.ClassIds.Count > 0 || this.GroupIds.Count > 0 || this.DateTimeFilter != null;
+      this.HasFilters = this.ClassIds?.Count > 0 || this.GroupIds?.Count > 0 || this.DateTimeFilter != null;
     }
 
     #endregion

@@ -155,10 +155,10 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
       int maxCount)
     {
       // Loads the whole table into memory before filtering, so the row limit is applied only after
-      // every row has been read. The filter must not be null here.
+      // every row has been read. Without a filter every row matches.
       return connection.Table<Message>()
         .OrderByDescending(b => b.Id).ToArray()
-        .Where(a => filter.IsMessageMatching(a)).Take(maxCount).ToList();
+        .Where(a => filter == null || filter.IsMessageMatching(a)).Take(maxCount).ToList();
     }
 
     /// <summary>

@@ -25,17 +25,20 @@ namespace BrideVik.Tests.Standard
             public IRecipeManager RecipeManager => null;
         }
 
-        private static string[][] ReadArchive(IDataTableEndPointAccess messages, string classFilter)
+        private static string[][] ReadArchive(IDataTableEndPointAccess messages, string classFilter) =>
+            Read(messages, new[] { new NamedValueParameter { Name = "ClassFilter", Value = classFilter } }, null).DataTable.Rows.Select(a => a.Items).ToArray();
+
+        private static EndPointDataTableValueResult Read(IDataTableEndPointAccess messages, NamedValueParameter[] parameters, string lastModificationId)
         {
             var request = new EndPointReadDataTablesRequest
             {
-                DataPoints = new[] { new EndPointDataTableDataPoint { DataPointAddress = "ArchivedMessages", Parameters = new[] { new NamedValueParameter { Name = "ClassFilter", Value = classFilter } } } },
+                DataPoints = new[] { new EndPointDataTableDataPoint { DataPointAddress = "ArchivedMessages", Parameters = parameters, LastModificationId = lastModificationId } },
             };
             var result = messages.ReadDataTables(request);
             Assert.True(result.Result.IsSucceeded, result.Result.ErrorMessage);
             var value = result.Values.Single();
             Assert.Equal(DataPointAccessState.Valid, value.AccessState);
-            return value.DataTable.Rows.Select(a => a.Items).ToArray();
+            return value;
         }
 
         [Fact]
@@ -106,6 +109,14 @@ namespace BrideVik.Tests.Standard
                 var mail = smtp.Mails.Single();
                 Assert.Contains("operator@example.com", mail.Item1);
                 Assert.DoesNotContain("guest@example.com", mail.Item1);
+
+                // Without a filter: the latest rows and their id, then only what is archived after that id.
+                var latest = Read(messages, null, null);
+                Assert.Equal(3, latest.DataTable.Rows.Length);
+                Assert.Equal(EndPointDataTableModificationType.NoModifications, Read(messages, null, latest.ModificationId).ModificationType);
+                cache.WriteValues(new[] { "Local.Alarm" }, new[] { "1" }, DataPointAccessContext.GlobalContext);
+                StandardTestEndPoint.WaitUntil(() => Read(messages, null, latest.ModificationId).DataTable.Rows.Length == 1);
+                Assert.Equal(EndPointDataTableModificationType.NewRowsAppended, Read(messages, null, latest.ModificationId).ModificationType);
 
                 container.Dispose();
                 cache.Dispose();
