@@ -90,7 +90,9 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
 
         protected override OnlineDataPoint<DataTableOnlineDataPointValue> CreateOnlineDataPoint(DataPointRequestInfo requestInfo, DataPointInfo dataPointInfo, DataPointAccessContext context)
         {
-            return new DataTableValueOnlineDataPoint(dataPointInfo, context, m_MaxDataTableRowCount, null, requestInfo.Parameters);
+            // A system data point is read for this request only, so it asks its end point for the
+            // changes since the client's id.
+            return new DataTableValueOnlineDataPoint(dataPointInfo, context, m_MaxDataTableRowCount, dataPointInfo.IsSystemDataPoint ? requestInfo.LastModificiationId : null, requestInfo.Parameters);
         }
 
         protected override void UpdateOnlineDataPointValuesDirect(IEnumerable<OnlineDataPoint<DataTableOnlineDataPointValue>> onlineDataPoints, int timeoutInMilliseconds)

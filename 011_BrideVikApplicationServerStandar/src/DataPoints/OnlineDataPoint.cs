@@ -153,13 +153,13 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 
 				}
 				else if (newValue.ModificationType == EndPointDataTableModificationType.NewRowsAppended) {
-					// With a provided id the appended rows become the whole table, and both
-					// current and last id are set to the new id.
+					// With a provided id the appended rows become the whole table; the provided id
+					// stays the last id, so its client gets them as an addendum.
 					if (!string.IsNullOrEmpty(ProvidedLastModificationId)) {
 						var ndt = GetDataTable(newValue.DataTable).ToArray();
 						nextValue = new DataTableOnlineDataPointValue(
 							ndt, ndt,
-							GetDataTableModificationType(newValue.ModificationType), newValue.ModificationId, newValue.ModificationId);
+							GetDataTableModificationType(newValue.ModificationType), newValue.ModificationId, ProvidedLastModificationId);
 					}
 					else {
 						var newDataTable = GetDataTable(newValue.DataTable);

@@ -97,6 +97,16 @@ namespace BrideVik.Tests.Service
                 // The raised message stands in the messages end point's actual list; like a message view, the read names the message classes it shows.
                 var actual = new GetDataTablesRequest { UserToken = line.Token, LanguageId = "en-US", DataPoints = new[] { new DataTableDataPoint { DataPoint = "AEA19C6D-830E-4BE0-A413-D9AB94CD48EB.ActualMessages", Parameters = new[] { new DataPointParameter { Name = "ClassFilter", Value = "1" } } } } };
                 Assert.Equal("1", line.Post<DataTableValue[]>("IEndPointAccessService", "GetDataTables", actual).Single().DataTable.Single()[2]);
+                // The archive read without a filter gives a modification id; a read with that id gets only what is archived after it.
+                DataTableValue Archived(string lastId) => line.Post<DataTableValue[]>("IEndPointAccessService", "GetDataTables", new GetDataTablesRequest { UserToken = line.Token, LanguageId = "en-US", DataPoints = new[] { new DataTableDataPoint { DataPoint = "AEA19C6D-830E-4BE0-A413-D9AB94CD48EB.ArchivedMessages", LastModificiationId = lastId } } }).Single();
+                InstalledLine.WaitUntil(() => Archived(null).DataTable?.Count() == 1);
+                string archivedId = Archived(null).ModificationId;
+                Assert.Equal(DataTableModificationType.NothingChanged, Archived(archivedId).ModificationType);
+                line.Device.Coils[3] = false;
+                InstalledLine.WaitUntil(() => line.Post<DataTableValue[]>("IEndPointAccessService", "GetDataTables", actual).Single().DataTable?.Any() == false);
+                line.Device.Coils[3] = true;
+                InstalledLine.WaitUntil(() => Archived(archivedId).ModificationType == DataTableModificationType.AddendumOnly);
+                Assert.Single(Archived(archivedId).DataTable);
 
                 // Recipes: a folder and a dataset are made, read back and activated into the PLC.
                 Assert.Equal(RecipeCreateResultType.Succeeded, line.Post<RecipeCreateResult>("IRecipeService", "CreateFolder", new CreateFolderRequest { UserToken = line.Token, RecipeTypeName = "Bread", FolderName = "Rye" }).ResultType);
