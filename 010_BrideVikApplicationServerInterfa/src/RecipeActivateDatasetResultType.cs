@@ -2,8 +2,8 @@ namespace BrideVik.ApplicationServer.Interfaces
 {
     public enum RecipeActivateDatasetResultType
     {
-        Succeeded,
         Error,
+        Succeeded,
         Cancelled,
         UnknownDataset
     }

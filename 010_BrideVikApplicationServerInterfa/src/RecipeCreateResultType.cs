@@ -2,8 +2,8 @@ namespace BrideVik.ApplicationServer.Interfaces
 {
     public enum RecipeCreateResultType
     {
-        Succeeded,
         Failed,
+        Succeeded,
         AlreadyPlaced
     }
 }

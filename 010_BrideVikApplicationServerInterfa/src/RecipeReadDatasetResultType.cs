@@ -2,8 +2,8 @@ namespace BrideVik.ApplicationServer.Interfaces
 {
     public enum RecipeReadDatasetResultType
     {
-        Succeeded,
         Failed,
+        Succeeded,
         UnknownDataset
     }
 }

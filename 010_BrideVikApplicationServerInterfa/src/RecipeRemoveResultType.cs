@@ -2,7 +2,7 @@ namespace BrideVik.ApplicationServer.Interfaces
 {
     public enum RecipeRemoveResultType
     {
-        Succeeded,
-        Failed
+        Failed,
+        Succeeded
     }
 }

@@ -51,6 +51,7 @@ namespace BrideVik.Tests.Standard
                 Assert.Equal(RecipeCreateResultType.Succeeded, (await manager.CreateFolderAsync("Bread", "Rye", null)).ResultType);
                 Assert.Equal(RecipeCreateResultType.AlreadyPlaced, (await manager.CreateFolderAsync("Bread", "Rye", null)).ResultType);
                 Assert.Contains((await manager.GetAllFoldersAsync("Bread")).FolderInfos, a => a.FolderName == "Rye");
+                Assert.Equal(RecipeCreateResultType.Failed, (await manager.CreateFolderAsync("NoSuchType", "Rye", null)).ResultType);
 
                 var saved = await manager.CreateOrSaveDatasetAsync("Bread", "Rye", "Dark", null, false, "first", "dark rye", Temperature("230"), "tester");
                 Assert.Equal(RecipeCreateResultType.Succeeded, saved.ResultType);
