@@ -17,6 +17,15 @@ namespace BrideVik.Tests.Standard
             ParameterGroups = new[] { new RecipeDatasetGroupData { GroupName = "Oven", Steps = new[] { new RecipeDatasetStepData { StepIndex = 0, Parameters = new[] { new RecipeDatasetParameterData { Name = "Temperature", Value = value } } } } } },
         };
 
+        // The folder listing is dropped by the recipe folder's file watcher, which reports after the write.
+        private static async Task<int> DatasetCountAsync(RecipeManager manager, int expected)
+        {
+            int count = 0;
+            for (int i = 0; i < 50 && (count = (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Count()) != expected; i++)
+                await Task.Delay(100);
+            return count;
+        }
+
         [Fact]
         public async Task DatasetIsSavedReadActivatedAndRemoved()
         {
@@ -71,8 +80,9 @@ namespace BrideVik.Tests.Standard
                 // The active dataset stays; another one goes.
                 Assert.Equal(RecipeRemoveResultType.Failed, (await manager.RemoveDatasetAsync("Bread", "Rye", "Dark")).ResultType);
                 await manager.CreateOrSaveDatasetAsync("Bread", "Rye", "Light", null, false, null, null, Temperature("200"), "tester");
-                Assert.Equal(2, (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Count());
+                Assert.Equal(2, await DatasetCountAsync(manager, 2));
                 Assert.Equal(RecipeRemoveResultType.Succeeded, (await manager.RemoveDatasetAsync("Bread", "Rye", "Light")).ResultType);
+                Assert.Equal(1, await DatasetCountAsync(manager, 1));
                 Assert.Equal("Dark", (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Single().Name);
 
                 manager.Dispose();
