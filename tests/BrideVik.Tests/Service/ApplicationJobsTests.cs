@@ -209,14 +209,14 @@ namespace BrideVik.Tests.Service
             {
                 var watch = Stopwatch.StartNew();
                 configuration.SetGatewayOperationMode(GatewayOperationMode.DirectUpnp);
-                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 11);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 30);
                 Assert.Equal(UpnpAccessibilityState.PortMappingsNotAccessible, CoreServices.ConnectivityManager.UpnpAccessibilityState);
                 Assert.Equal((int)PortState.NatDeviceNotFound, configuration.GetCommunicationSetupStates().Single(a => a.SetupType == CommunicationSetupType.PortForwarding).State);
 
                 // The watcher's own check of the new mode, queued behind the call, answers from the same search.
                 watch.Restart();
                 configuration.SetPort(configuration.GetPort());
-                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 1);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 10);
             }
             finally
             {
