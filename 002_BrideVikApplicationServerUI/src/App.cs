@@ -338,7 +338,10 @@ namespace BrideVik.ApplicationServer.UI
                     if (serviceManager.IsServiceRunning)
                     {
                         //  Ask for stopping service
+                        bool isExitForced = IsExitForced;
+                        IsExitForced = true;
                         StopServiceIfRequested(m_TrayIconOnlyStarted);
+                        IsExitForced = isExitForced;
                     }
                 }
             }
@@ -381,7 +384,7 @@ namespace BrideVik.ApplicationServer.UI
                 wnd.Initialize();
             }
 
-            return wnd != null ? 0 : 1;
+            return (trayIconOnly || wnd != null) ? 0 : 1;
         }
 
         internal static MainWindow ShowWindow(bool initialize)
