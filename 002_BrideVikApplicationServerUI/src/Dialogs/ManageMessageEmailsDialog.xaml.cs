@@ -31,12 +31,15 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 			public string UserRole { get; }
 
+			internal string StoredUserRole { get; }
+
 			public EmailViewModel(string emailAddress, string userRole)
 			{
 				EmailAddress = emailAddress;
+				StoredUserRole = userRole;
 
-				// Null or empty roles are replaced by a localized placeholder in angle brackets,
-				// and that placeholder text is what later goes back into the saved settings.
+				// Null or empty roles are shown as a localized placeholder in angle brackets,
+				// while the original role is what later goes back into the saved settings.
 				if (String.IsNullOrEmpty(userRole))
 				{
 					UserRole = "<" + TextService.GetUiInstanceString("ManageMessageEmailsDialog.UserRoleNotSet") + ">";
@@ -320,7 +323,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 				SmtpPassword = passwordTextBox.Password,
 				SenderEmailAddress = senderEmailAddressTextBox.Text,
 				MessageLanguageId = ((LanguageInfo)languageCombobx.SelectedItem)?.LanguageId,
-				EmailRecipients = m_Emails.Select(a => new MessageEmailRecipientData { EmailAddress = a.EmailAddress, UserRole = a.UserRole }).ToArray(),
+				EmailRecipients = m_Emails.Select(a => new MessageEmailRecipientData { EmailAddress = a.EmailAddress, UserRole = a.StoredUserRole }).ToArray(),
 				EmailSubject = emailSubjectTextBox.Text
 			};
 			return enteredSettings;
