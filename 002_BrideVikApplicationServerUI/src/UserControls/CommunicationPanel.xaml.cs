@@ -19,6 +19,9 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 {
     public partial class CommunicationPanel : UserControl
     {
+        // Set by the background task when storing the new operation mode fails.
+        private volatile bool m_OperationModeSetFailed;
+
         ///////////////////////////////////////////////////////////////////////////////
         /// <summary>
         /// Initializes a new instance of the CommunicationPanel class.
@@ -179,8 +182,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                 if (newMode != GatewayOperationMode.None && newMode != oldMode)
                 {
                     // The groups stay disabled until the timer sees the stored mode match the
-                    // selection; only an exception thrown in this method enables them here
-                    // instead.
+                    // selection; an exception thrown in this method or a failed store enables
+                    // them here instead.
                     serverLoginExtendedGroupBox.IsEnabled = false;
                     serverIdentityPanel.IsEnabled = false;
                     communicationSetupGroupBox.IsEnabled = false;
@@ -188,8 +191,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                     // The timer polls every 500 ms until the stored mode equals the selected one,
                     // then enables the groups again. If setting the mode fails in the background
-                    // task, the stored mode never matches and the timer keeps running with the
-                    // groups disabled.
+                    // task, the timer is stopped below and the groups are enabled again.
                     var dispatcherTimer = new DispatcherTimer();
                     dispatcherTimer.Tick += dispatcherTimer_Tick;
                     dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
@@ -197,7 +199,19 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                     // ShowDialog is modal, so the lines below run only after the background task
                     // has ended.
+                    this.m_OperationModeSetFailed = false;
                     this.SetOperationModeWithinTaskDialog(newMode);
+
+                    if (this.m_OperationModeSetFailed)
+                    {
+                        dispatcherTimer.Stop();
+                        serverLoginExtendedGroupBox.IsEnabled = true;
+                        serverIdentityPanel.IsEnabled = true;
+                        communicationSetupGroupBox.IsEnabled = true;
+                        operationModeGroupBox.IsEnabled = true;
+                        this.UpdateOperationMode();
+                        return;
+                    }
 
                     // Entering or leaving offline mode changes the login kind, so the operator is
                     // told about the effect on users; the message is queued so it shows after the
@@ -244,8 +258,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
         private System.Threading.Tasks.Task<TaskExecutionResult> SetOperationModeActionAsync(GatewayOperationMode newMode)
         {
             // Runs on a pool thread so the configuration calls and the online key request do not
-            // block the UI thread. Each step is wrapped separately: a failure is only traced, and
-            // the result always reports success.
+            // block the UI thread. Each step is wrapped separately: a failure is traced, and
+            // the result reports an error only when storing the mode failed.
             return System.Threading.Tasks.Task.Run(
                 () =>
                 {
@@ -256,6 +270,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     catch (Exception exception)
                     {
                         AppTracer.WriteLine(exception);
+                        this.m_OperationModeSetFailed = true;
                     }
 
                     // Switching to offline moves the server to an offline login, unless it already
@@ -315,8 +330,8 @@ namespace BrideVik.ApplicationServer.UI.UserControls
                     }
 
                     return new TaskExecutionResult(
-                        TaskExecutionResultType.Succeeded,
-                        TextService.GetUiText("CommunicationPanel.SetOperationModeFeedback.Completed"));
+                        this.m_OperationModeSetFailed ? TaskExecutionResultType.Error : TaskExecutionResultType.Succeeded,
+                        this.m_OperationModeSetFailed ? null : TextService.GetUiText("CommunicationPanel.SetOperationModeFeedback.Completed"));
                 });
         }
 
