@@ -185,8 +185,10 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 				{
 					App.ApplicationConfigurationService.SetCustomEndPointParameters(ApplicationGuid, configurationEndPointViewModel.Name, editEndPointDialog.NewAddress, editedParameters);
 				}
-				catch (Exception)
+				catch (Exception exception)
 				{
+					AppTracer.WriteLine(exception);
+					FeedbackDialog.ShowCriticalErrorMessage(editEndPointDialog.Title, exception.Message, Window.GetWindow(this));
 				}
 
 				UpdateEndPointsCollection();
