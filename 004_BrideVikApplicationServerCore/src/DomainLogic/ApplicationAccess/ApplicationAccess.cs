@@ -207,20 +207,20 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         {
             get
             {
-                // The lazy value is cached for the lifetime of the instance; ResetOverride clears
-                // only the context type, so the identification type is not refreshed when the
-                // adapter changes.
+                // The lazy value is cached until ResetOverride clears it, so the identification
+                // type is refreshed when the adapter changes.
                 lock (this)
                 {
-                    if (m_DataPointIdentificationType == null)
+                    var identificationType = m_DataPointIdentificationType;
+                    if (identificationType == null)
                     {
-                        m_DataPointIdentificationType = GetDataPointIdentificationType();
+                        identificationType = GetDataPointIdentificationType();
+                        m_DataPointIdentificationType = identificationType;
                     }
-                }
 
-                // Read outside the lock; after the first computation the value is only ever set,
-                // never cleared, so this is stable.
-                return m_DataPointIdentificationType.Value;
+                    // A local copy is returned, so a concurrent reset cannot clear it mid-read.
+                    return identificationType.Value;
+                }
             }
         }
 
@@ -267,6 +267,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         {
             base.ResetOverride();
             m_DataPointContextType = null;
+            m_DataPointIdentificationType = null;
         }
 
         /// <summary>
@@ -398,7 +399,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             }
 
             // Undefined is also cached by the property, so an adapter that was unavailable at
-            // first access keeps reporting Undefined.
+            // first access keeps reporting Undefined until the next reset.
             return DataPointIdentificationType.Name;
         }
 
