@@ -87,7 +87,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             TextService = new TextService(new SpecificTextServiceSupport((Dispatcher)null), sources, "en-us", false);
 
             // The field is still 0 here, so any positive persisted value is taken. Initialize then
-            // overwrites it in LoadApplications.
+            // raises it in LoadApplications when a loaded user holds a higher id.
             var userId = CoreServices.SettingsManager.GetSettingValue<int>(ServiceSettings.General.LastUserId);
             if(userId > m_LastUserId)
                 m_LastUserId = userId;
@@ -848,9 +848,9 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// </summary>
         private void LoadApplications()
         {
-            // Discards the value read from settings in the constructor. Afterwards the field holds
-            // the highest UserId among loaded applications, or 0 when none is loaded.
-            m_LastUserId = 0;
+            // Starts from the value persisted in settings. Afterwards the field holds at least
+            // the highest UserId among loaded applications, and never less than 0.
+            m_LastUserId = Math.Max(0, CoreServices.SettingsManager.GetSettingValue<int>(ServiceSettings.General.LastUserId));
             try
             {
                 if(Directory.Exists(m_ApplicationsDataDirectory))
