@@ -101,7 +101,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess {
 			lock (this) {
 
 				if (m_UdpNotificationUsers.AnyAllowNull()) {
-					return m_UdpNotificationUsers.Values.Where(a => a.IsReceiveConfirmed == false).Select(a => a);
+					return m_UdpNotificationUsers.Values.Where(a => a.IsReceiveConfirmed == false).Select(a => a).ToList();
 				} else {
 					return new List<UdpNotificationUser>();
 				}
