@@ -467,6 +467,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
                     if (isCanceledByUser)
                     {
                         m_ApplicationServiceContext.UserRemoved(newUser);
+                        return;
                     }
                 }
 
@@ -704,7 +705,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// <returns></returns>
         public User GetUser(int userId)
         {
-            lock (m_Users)
+            lock (m_UsersDictionary)
             {
                 User user;
                 m_UsersDictionary.TryGetValue(userId, out user);
@@ -781,7 +782,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
         /// <returns></returns>
         private User GetUser(string userName, string deviceName)
         {
-            lock (m_Users)
+            lock (m_UsersDictionary)
             {
                 foreach (var user in m_UsersDictionary.Values)
                 {
