@@ -57,7 +57,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
                         settingsManager.Reload();
                     }
 
-                    if (setups.Contains(CommunicationSetupType.Certificate))
+                    if (setups.Contains(CommunicationSetupType.Certificate) && (action != CommunicationSetupActionType.Install || CommunicationSetupUtilities.AreCertificatesIntalled(certificateGuid)))
                     {
                         // A certificate action other than repair stores a null id, so no
                         // certificate is referenced afterwards.
