@@ -144,13 +144,20 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
                 m_IsUpdateRunning = true;
             }
 
-            await Task.Run(() =>
+            try
             {
-                lock (CommunicationSetupUtilities.GlobalOperationLock)
+                await Task.Run(() =>
                 {
-                    AdjustCommunicationSetupInternal();
-                }
-            });
+                    lock (CommunicationSetupUtilities.GlobalOperationLock)
+                    {
+                        AdjustCommunicationSetupInternal();
+                    }
+                });
+            }
+            catch (Exception e)
+            {
+                AppTracer.WriteLine(e);
+            }
 
             bool isRestartRequired;
             lock (this)
