@@ -62,8 +62,8 @@ internal static class DiagnosisAccessHelper
     }
 
     /// <summary>
-    /// Builds one entry per requested service name, in request order, with its root properties and
-    /// its children.
+    /// Builds one entry per requested service name that names a diagnosis object type, in request
+    /// order, with its root properties and its children.
     /// </summary>
     public static ServiceDiagnosisData[] GetServiceDiagnosisDatas(IDiagnosisAccess diagnosisAccess, string[] requestedServices, bool statusPropertiesOnly)
     {
@@ -80,9 +80,9 @@ internal static class DiagnosisAccessHelper
         foreach (var serviceRaw in requestedServices)
         {
             DiagnosisObjectType serviceObjectType;
-            // The result of TryParse is ignored, so an unknown name falls back to the default enum
-            // value. The entry still carries the raw name that was asked for.
-            Enum.TryParse(serviceRaw, out serviceObjectType);
+            // A name that does not parse to a diagnosis object type is skipped, so no entry is
+            // built for it.
+            if (!Enum.TryParse(serviceRaw, out serviceObjectType)) continue;
 
             var serviceDiagnosis = new ServiceDiagnosisData
             {
