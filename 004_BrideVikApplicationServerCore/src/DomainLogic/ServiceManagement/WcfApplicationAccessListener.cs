@@ -315,6 +315,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 
 					AppTracer.WriteLine("Task finished with " + m_State.ToString());
 				} // if
+				else if (!startTask)
+					m_State = ApplicationAccessListenerState.RelayServerNameMissing;
 
 			} // try
 			catch (Exception ex)
@@ -567,13 +569,14 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 			if (serviceHost.Description.Behaviors.Contains(typeof(ServiceDebugBehavior)))
 			{
 				var behavior = serviceHost.Description.Behaviors[typeof(ServiceDebugBehavior)] as ServiceDebugBehavior;
-				behavior.IncludeExceptionDetailInFaults = true;
+				behavior.IncludeExceptionDetailInFaults = false;
+				behavior.HttpHelpPageEnabled = false;
 			}
 			else
 			{
 				var debugBehavior = new ServiceDebugBehavior();
-				debugBehavior.IncludeExceptionDetailInFaults = true;
-				debugBehavior.HttpHelpPageEnabled = true;
+				debugBehavior.IncludeExceptionDetailInFaults = false;
+				debugBehavior.HttpHelpPageEnabled = false;
 				serviceHost.Description.Behaviors.Add(debugBehavior);
 			}
 
