@@ -115,6 +115,9 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
         {
             return Task.Run(() =>
             {
+                // Registered before the pending flag can be cleared, so later callers see a running worker.
+                m_RestartThread = Thread.CurrentThread;
+
                 // De lay is a little hack, because the restart may happen directly after a change of a cerificate.
                 // It seems there is a kind of delay from service host close to the delete of a certificate which may cause a problem.
                 Thread.Sleep(100);
