@@ -34,6 +34,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
                 // rejected by the default reader limits.
                 binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
                 binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+                binding.MaxReceivedMessageSize = int.MaxValue;
+                binding.MaxBufferSize = int.MaxValue;
                 m_ServiceHost.AddServiceEndpoint(typeof (ICommonConfigurationService), binding, typeof (ICommonConfigurationService).Name);
 
                 // Each endpoint gets its own binding instance with the same quotas, at an address
@@ -41,6 +43,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
                 binding = new NetNamedPipeBinding();
                 binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
                 binding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
+                binding.MaxReceivedMessageSize = int.MaxValue;
+                binding.MaxBufferSize = int.MaxValue;
                 m_ServiceHost.AddServiceEndpoint(typeof(IApplicationConfigurationService), binding, typeof(IApplicationConfigurationService).Name);
 
                 m_ServiceHost.Open();
