@@ -50,6 +50,8 @@ namespace NetFwTypeLib {
             set;
         }
 
+        void _VtblGap1_4();
+
         [DispId(5)]
         int Protocol
         {
@@ -76,6 +78,8 @@ namespace NetFwTypeLib {
             set;
         }
 
+        void _VtblGap2_8();
+
         [DispId(11)]
         NET_FW_RULE_DIRECTION_ Direction
         {
@@ -87,6 +91,8 @@ namespace NetFwTypeLib {
             [param: In()]
             set;
         }
+
+        void _VtblGap3_2();
 
         [DispId(13)]
         string InterfaceTypes
@@ -128,6 +134,8 @@ namespace NetFwTypeLib {
             set;
         }
 
+        void _VtblGap4_4();
+
         [DispId(18)]
         NET_FW_ACTION_ Action
         {
@@ -159,6 +167,8 @@ namespace NetFwTypeLib {
     public interface INetFwRules
         : System.Collections.IEnumerable {
 
+        void _VtblGap1_1();
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(2)]
         void Add([In()] [MarshalAs(UnmanagedType.Interface)] INetFwRule rule);
@@ -166,6 +176,8 @@ namespace NetFwTypeLib {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(3)]
         void Remove([In()] [MarshalAs(UnmanagedType.BStr)] string Name);
+
+        void _VtblGap2_1();
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(-4)]
@@ -179,6 +191,8 @@ namespace NetFwTypeLib {
     [TypeIdentifier]
     public interface INetFwPolicy2
     {
+
+        void _VtblGap1_11();
 
         [DispId(7)]
         INetFwRules Rules
