@@ -491,13 +491,13 @@ namespace BrideVik.ApplicationServer.Core
 		{
 			AppTracer.WriteLine("powerStatus = " + powerStatus.ToString());
 			// Refuses a suspend query; whether Windows honours the refusal is up to the system.
-			if (powerStatus.HasFlag(PowerBroadcastStatus.QuerySuspend))
+			if (powerStatus == PowerBroadcastStatus.QuerySuspend)
 			{
 				return false;
 			}
 			// Before suspending, persists the trace and remembers whether the listener was
 			// running, then stops it.
-			if (powerStatus.HasFlag(PowerBroadcastStatus.Suspend))
+			if (powerStatus == PowerBroadcastStatus.Suspend)
 			{
 				CoreServices.AppTracePersistenceManager.Save();
 				m_IsListeningBeforeSuspend = CoreServices.ApplicationAccessListener.IsRunning;
@@ -506,6 +506,14 @@ namespace BrideVik.ApplicationServer.Core
 			// On any kind of resume the access listener is restarted.
 			if (powerStatus.HasFlag(PowerBroadcastStatus.ResumeSuspend) || powerStatus.HasFlag(PowerBroadcastStatus.ResumeCritical) || powerStatus.HasFlag(PowerBroadcastStatus.ResumeAutomatic))
 			{
+				// A listener stopped at suspend is started again, since a restart leaves a stopped listener stopped.
+				if (m_IsListeningBeforeSuspend)
+				{
+					m_IsListeningBeforeSuspend = false;
+					var settings = CoreServices.SettingsManager;
+					CoreServices.ApplicationAccessListener.Start(settings.GetSettingValue<int>(ServiceSettings.General.PortNumber), settings.GetSettingValue<GatewayOperationMode>(ServiceSettings.General.GatewayOperationMode),
+						settings.GetSettingValue<string>(ServiceSettings.General.ServerName), settings.GetSettingValue<string>(ServiceSettings.General.ServerPassword), CoreServices.CertificateManager.GetClientCertificate());
+				}
 				CoreServices.ApplicationAccessListenerRestarter.Restart(false, false, false);
 			}
 			return base.OnPowerEvent(powerStatus);

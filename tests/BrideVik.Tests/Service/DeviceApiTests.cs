@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
+using BrideVik.ApplicationServer.Core;
 using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Core.WcfServices;
 using BrideVik.ApplicationServer.Interfaces;
@@ -36,6 +38,24 @@ namespace BrideVik.Tests.Service
             var configuration = new WcfConfigurationService();
             Assert.Equal(port, configuration.GetPort());
             Assert.Equal(ApplicationAccessListenerState.Started, configuration.GetApplicationAccessListenerState());
+        }
+
+        [Fact]
+        public void SuspendStopsTheListenerAndResumeStartsItAgain()
+        {
+            // Suspend saves the trace; the service's start makes the trace listener, the tests start CoreServices only.
+            if (AppTraceListener.Instance == null)
+                AppTraceListener.Create(new WcfConfigurationService().GetLogsDirectory(), typeof(BrideVik.LogStorage.LogStorage));
+            using (var service = new UnifiedEService())
+            {
+                var onPowerEvent = typeof(UnifiedEService).GetMethod("OnPowerEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+                var status = onPowerEvent.GetParameters()[0].ParameterType;
+                Assert.True((bool)onPowerEvent.Invoke(service, new[] { Enum.Parse(status, "Suspend") }));
+                Assert.False(CoreServices.ApplicationAccessListener.IsRunning);
+                Assert.True((bool)onPowerEvent.Invoke(service, new[] { Enum.Parse(status, "ResumeSuspend") }));
+            }
+            Assert.Equal(ApplicationAccessListenerState.Started, CoreServices.ApplicationAccessListener.State);
+            Assert.Contains(">true<", ServiceHttps.Get("IRegistrationService", "IsAlive"));
         }
 
         [Fact]
