@@ -70,6 +70,15 @@ namespace BrideVik.Tests.WindowsApplication
         }
 
         [Fact]
+        public void AddedColumnsBecomeRows()
+        {
+            m_Application.AddDataTableRows("Log", new[] { "10:00", "11:00" }, new[] { "on", "off" }, 10);
+            var rows = m_Application.GetDataTableValue("Log");
+            Assert.Equal(4, rows.Length);
+            Assert.Equal(new[] { "10:00", "on" }, rows[2]);
+        }
+
+        [Fact]
         public void ConnectFailsWhenNoApplicationServesTheChannel()
         {
             var access = CreateAdapter("NoSuchChannel");

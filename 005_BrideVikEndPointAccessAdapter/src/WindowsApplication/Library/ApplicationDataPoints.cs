@@ -334,7 +334,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
             }
             AddDataTableRowsInternal(
                 dataPointName,
-                new string[][] { column1 },
+                CreateDataTableValue(column1),
                 maxRowCount);
         }
 
@@ -354,7 +354,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
             }
             AddDataTableRowsInternal(
                 dataPointName,
-                new string[][] { column1, column2 },
+                CreateDataTableValue(column1, column2),
                 maxRowCount);
         }
 
@@ -371,7 +371,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
             string[] columnString1 = column1.Select(a => a.ToString(CultureInfo.InvariantCulture)).ToArray();
             AddDataTableRowsInternal(
                 dataPointName,
-                new string[][] { columnString1 },
+                CreateDataTableValue(columnString1),
                 maxRowCount);
         }
 
@@ -393,7 +393,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
             string[] columnString2 = column2.Select(a => a.ToString(CultureInfo.InvariantCulture)).ToArray();
             AddDataTableRowsInternal(
                 dataPointName,
-                new string[][] { columnString1, columnString2 },
+                CreateDataTableValue(columnString1, columnString2),
                 maxRowCount);
         }
 
@@ -415,7 +415,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
             string[] columnString2 = column2.Select(a => a.ToString(CultureInfo.InvariantCulture)).ToArray();
             AddDataTableRowsInternal(
                 dataPointName,
-                new string[][] { columnString1, columnString2 },
+                CreateDataTableValue(columnString1, columnString2),
                 maxRowCount);
         }
 
@@ -439,7 +439,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
             }
             AddDataTableRowsInternal(
                 dataPointName,
-                new string[][] { column1, column2, column3 },
+                CreateDataTableValue(column1, column2, column3),
                 maxRowCount);
         }
 
