@@ -111,7 +111,7 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library.NativeAccess
       if (channelName == null) throw new ArgumentNullException(nameof(channelName));
       m_CallerSynchronizationContext = SynchronizationContext.Current;
       m_PipeName = channelName;
-      m_ForceEventsInCallerThread = forceEventsInCallerThread;
+      m_ForceEventsInCallerThread = forceEventsInCallerThread && m_CallerSynchronizationContext != null;
     }
 
     public void Start()
