@@ -112,11 +112,18 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
         /// </summary>
         public void Dispose()
         {
+            // In own-thread mode the teardown runs on the dedicated thread, like Connect, so the
+            // lock is never held there while waiting for that thread.
+            if (m_StaThreadHolder != null && !m_StaThreadHolder.IsOwnThread && !m_IsDisposed)
+            {
+                m_StaThreadHolder.Invoke(new Action(Dispose));
+                return;
+            }
             // The disposed flag is set under the lock, so a reconnect already waiting on the lock
             // sees it and stops.
             lock (m_SyncObject)
             {
-                if (m_IsConnected)
+                if (m_IsConnected || m_AdsClient != null)
                     Disconnect();
                 if (m_StaThreadHolder != null)
                     m_StaThreadHolder.Dispose();
@@ -214,6 +221,14 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
         /// </returns>
         public OnlineOperationResult Connect(bool throwError)
         {
+            // In own-thread mode the whole connect runs on the dedicated thread, so the lock is
+            // never held there while waiting for that thread.
+            if (m_StaThreadHolder != null && !m_StaThreadHolder.IsOwnThread)
+            {
+                OnlineOperationResult ownThreadResult = null;
+                m_StaThreadHolder.Invoke(new Action(() => { ownThreadResult = Connect(throwError); }));
+                return ownThreadResult;
+            }
             // ReSharper disable InconsistentlySynchronizedField
             lock (m_SyncObject)
             {
@@ -298,11 +313,18 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
         /// </returns>
         public OnlineOperationResult Disconnect()
         {
+            // In own-thread mode the whole disconnect runs on the dedicated thread, like Connect.
+            if (m_StaThreadHolder != null && !m_StaThreadHolder.IsOwnThread && !m_IsDisposed)
+            {
+                OnlineOperationResult ownThreadResult = null;
+                m_StaThreadHolder.Invoke(new Action(() => { ownThreadResult = Disconnect(); }));
+                return ownThreadResult;
+            }
             lock (m_SyncObject)
             {
-                // Teardown only happens while marked connected. A client left after a lost
-                // connection stays in place until the next Connect replaces it.
-                if (m_IsConnected)
+                // Teardown happens while marked connected or while a client is still held, so a
+                // client left after a lost connection is released as well.
+                if (m_IsConnected || m_AdsClient != null)
                 {
                     try
                     {
@@ -753,8 +775,11 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
                 m_LastTryReconnectInTicks = TickCount64;
                 // Connect takes the same lock again. This is allowed because Monitor locks are
                 // reentrant on the owning thread.
-                return Connect()?.IsSucceeded ?? false;
+                if (m_StaThreadHolder == null || m_StaThreadHolder.IsOwnThread)
+                    return Connect()?.IsSucceeded ?? false;
             }
+            // Off the dedicated thread the lock is released first, because Connect runs there.
+            return Connect()?.IsSucceeded ?? false;
         }
 
         private void m_AdsClient_AdsStateChanged(object sender, AdsStateChangedEventArgs e)
@@ -844,6 +869,8 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
             {
                 IOnlineValue value = values[index];
                 SymbolInfo variable = m_SymbolInfoProvider[value.Description];
+                if (variable == null)
+                    return new OnlineOperationResult("Symbol not found");
                 int size = variable.StreamSizeInBytes;
                 if ((offset + size) > maxBlockDataSize)
                 {
@@ -1112,10 +1139,14 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
         {
             private readonly ManualResetEvent m_Event;
             private Dispatcher m_ThreadDispatcher;
+            private readonly Thread m_Thread;
+
+            internal bool IsOwnThread { get { return Thread.CurrentThread == m_Thread; } }
 
             internal BeckhoffThreadHolder()
             {
                 Thread staThread = new Thread(Run);
+                m_Thread = staThread;
                 staThread.SetApartmentState(ApartmentState.STA);
                 // The event is created before Start because Run sets it. Invoke and Dispose wait
                 // on it until the dispatcher field is assigned.

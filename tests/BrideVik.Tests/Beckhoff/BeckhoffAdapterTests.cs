@@ -151,6 +151,12 @@ namespace BrideVik.Tests.Beckhoff
             Assert.Equal(DataPointAccessState.Error, values[1].AccessState);
             Assert.Equal("Symbol not found", values[1].ErrorMessage);
             Assert.Equal(DataPointAccessState.Error, values[2].AccessState);
+            var write = access.WriteValues(new EndPointWriteValuesRequest
+            {
+                DataPointValues = new[] { new NamedDataPointValue { DataPoint = new EndPointDataPoint { DataPointAddress = "MAIN.nMissing" }, Value = "1" } }
+            });
+            Assert.False(write.IsSucceeded);
+            Assert.Equal("Symbol not found", write.ErrorMessage);
 
             var noTarget = Access("127.0.0.1.1.2");
             Assert.False(noTarget.Connect().IsSucceeded);
