@@ -279,7 +279,7 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
 				if (typeSizeInBytes != SizeInBytes)
 				{
 					// structs can be aligned to 4
-					if (IsStruct == true && (SizeInBytes - typeSizeInBytes) < 3)
+					if (IsStruct == true && (SizeInBytes - typeSizeInBytes) > 0 && (SizeInBytes - typeSizeInBytes) <= 3)
 					{
 						// OK
 					}
