@@ -530,7 +530,7 @@ namespace BrideVik.App.Charting
             // Several series get one legend entry each, keeping the original index even when
             // hidden series are skipped. A single stacked series with category names gets one
             // entry per category instead.
-            if (description.ChartSeries.Length > 1)
+            if (description.ChartSeries != null && description.ChartSeries.Length > 1)
             {
                 data = description.ChartSeries.Select((series, index) => new { Series = series, Index = index })
                     .Where(x => x.Series.IsVisibleInLegend)
@@ -824,6 +824,7 @@ namespace BrideVik.App.Charting
             int seriesIndex = allSeries.IndexOf(chartSeries);
 
             var pool = new List<DrawablePosition>();
+            var poolPoints = new List<ChartPoint>();
 
             double seriesChartRectangleLeft = coordinateCalculator.SeriesChartRectangle.Left;
             double seriesChartRectangleRight = coordinateCalculator.SeriesChartRectangle.Right;
@@ -837,6 +838,7 @@ namespace BrideVik.App.Charting
                 if(x >= seriesChartRectangleLeft - 0.00001 && x <= seriesChartRectangleRight + 0.00001)
                 {
                     pool.Add(new DrawablePosition(x, y));
+                    poolPoints.Add(point);
                 }
             }
             var lineObj = new PolylineObject()
@@ -864,10 +866,9 @@ namespace BrideVik.App.Charting
                     };
                     drawables.Add(fillObj);
 
-                    // The index here counts pooled positions, while the lookup is into all chart
-                    // points. It matches the point only when no point was dropped by the range
-                    // filter above.
-                    ChartPoint point = chartSeries.ChartPoints[i];
+                    // The index here counts pooled positions, and the lookup is into the chart
+                    // points kept by the range filter above, in the same order.
+                    ChartPoint point = poolPoints[i];
                     double rangeOfEachColumn = coordinateCalculator.GetXCoordinate(2) - coordinateCalculator.GetXCoordinate(1);
                     double left = coordinateCalculator.GetXCoordinate(point.X) - rangeOfEachColumn / 2.0;
 
