@@ -181,7 +181,7 @@ namespace BrideVik.App
                 case ConditionType.NotEqual:
                     return String.Compare(value, param1, StringComparison.InvariantCultureIgnoreCase) != 0;
                 case ConditionType.OutOfRange:
-                    return String.Compare(value, param1, StringComparison.InvariantCultureIgnoreCase) <= 0 || String.Compare(value, param2, StringComparison.InvariantCultureIgnoreCase) >= 0;
+                    return String.Compare(value, param1, StringComparison.InvariantCultureIgnoreCase) < 0 || String.Compare(value, param2, StringComparison.InvariantCultureIgnoreCase) > 0;
                 case ConditionType.AnyValueChange:
                     {
                         if (oldValue == null)

@@ -55,6 +55,7 @@ namespace BrideVik.Tests.App
             Assert.False(ConditionTypeUtilities.IsConditionMatching(ConditionType.InRange, ConditionCompareType.Numeric, "10", "20", "25"));
             Assert.False(ConditionTypeUtilities.IsConditionMatching(ConditionType.GreaterThan, ConditionCompareType.Numeric, "x", null, "25"));
             Assert.True(ConditionTypeUtilities.IsConditionMatching(ConditionType.Equal, ConditionCompareType.Text, "ON", null, "on"));
+            Assert.False(ConditionTypeUtilities.IsConditionMatching(ConditionType.OutOfRange, ConditionCompareType.Text, "B", "D", "b"));
             Assert.True(ConditionTypeUtilities.IsConditionMatching(ConditionType.BitSet, ConditionCompareType.Numeric, "2", null, "5"));
             Assert.False(ConditionTypeUtilities.IsConditionMatching(ConditionType.BitSet, ConditionCompareType.Numeric, "1", null, "5"));
             Assert.True(ConditionTypeUtilities.IsConditionMatching(ConditionType.AnyValueChange, ConditionCompareType.Numeric, null, null, "4", new ConditionTypeValueHolder("3")));
