@@ -58,7 +58,7 @@ namespace BrideVik.App
 
             try
             {
-                var dt = DateTime.Parse(dateTimeAsInvariantUtc, CultureInfo.InvariantCulture);
+                var dt = DateTime.Parse(dateTimeAsInvariantUtc, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
                 dt = DateTime.SpecifyKind(dt, DateTimeKind.Utc);
                 return GetFormattedValue(dt, cultureInfo);
             }
