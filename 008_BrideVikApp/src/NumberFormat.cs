@@ -331,7 +331,7 @@ namespace BrideVik.App
             }
 
             int escapeCharacterCount = 0;
-            for (int i=0; i<text.Length; i++)
+            for (int i=startIndex; i<text.Length; i++)
             {
                 if (text[i] == character)
                 {
