@@ -464,10 +464,10 @@ namespace BrideVik.App.PresentationDataServices
                 LanguageId = userLanguageId;
             }
 
-            // Matches case-sensitively, unlike the lookup above, so a user language differing only
-            // in case from its stored id makes First throw; the default path is safe because it
-            // returns the stored id itself.
-            m_TextData = m_PresentationData.LanguageTexts.First(a => a.LanguageId == LanguageId);
+            // Matches case-insensitively, like the lookup above, so a user language differing only
+            // in case from its stored id still finds its texts.
+            m_TextData = m_PresentationData.LanguageTexts.First(
+                a => string.Equals(a.LanguageId, LanguageId, StringComparison.OrdinalIgnoreCase));
 
             // ToDictionary throws on duplicate TextIds, so each text id must be unique within one
             // language.

@@ -28,6 +28,7 @@ namespace BrideVik.Tests.App
         [Theory]
         [InlineData("de", "Offen")]
         [InlineData("fr", "Open")]
+        [InlineData("DE", "Offen")]
         public void StatusTextOfValueInUserLanguageOrSystemLanguage(string userLanguage, string expected)
         {
             var access = new PresentationDataAccess(CreatePresentationData(), userLanguage, "en");
