@@ -74,8 +74,8 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                 case AppearancePropertyType.OrientationItemExtent:
                     return AppearancePropertyOwnerType.Orientation;
 
-                // The effects properties are grouped under Effects here, yet GetPropertyInfo reads
-                // them from ItemAppearanceDescription; both methods are used together in
+                // The effects properties are grouped under Effects here, and GetPropertyInfo reads
+                // them from EffectsAppearanceDescription; both methods are used together in
                 // SetAppearanceProperty.
                 case AppearancePropertyType.Transparency:
                 case AppearancePropertyType.DisabledTransparencyOverride:
@@ -163,19 +163,19 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                     return typeof(ItemAppearanceDescription).GetProperty("FontFamily");
                     
                 case AppearancePropertyType.Transparency:
-                    return typeof(ItemAppearanceDescription).GetProperty("Transparency");
+                    return typeof(EffectsAppearanceDescription).GetProperty("Transparency");
                     
                 case AppearancePropertyType.DisabledTransparencyOverride:
-                    return typeof(ItemAppearanceDescription).GetProperty("DisabledTransparencyOverride");
+                    return typeof(EffectsAppearanceDescription).GetProperty("DisabledTransparencyOverride");
                     
                 case AppearancePropertyType.Shadow:
-                    return typeof(ItemAppearanceDescription).GetProperty("Shadow");
+                    return typeof(EffectsAppearanceDescription).GetProperty("Shadow");
                     
                 case AppearancePropertyType.RestrictedInputMode:
-                    return typeof(ItemAppearanceDescription).GetProperty("RestrictedInputMode");
+                    return typeof(EffectsAppearanceDescription).GetProperty("RestrictedInputMode");
                     
                 case AppearancePropertyType.RestrictedInputHatchingColor:
-                    return typeof(ItemAppearanceDescription).GetProperty("RestrictedInputHatchingColor");
+                    return typeof(EffectsAppearanceDescription).GetProperty("RestrictedInputHatchingColor");
                     
                 default:
                     throw new ArgumentOutOfRangeException("propertyType", propertyType, null);
