@@ -229,13 +229,13 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                             statusDisplayElementDescriptions.Add(messageStatusDisplayElementDescription);
 
                             // The detail column is added only when detail entries are used, and it
-                            // also uses position 0, so the two columns share a position index.
+                            // uses position 1, so it follows the message column.
                             if (panel.MessageList.IsDetailEntryUsed)
                             {
                                 // configure detail status element
                                 StatusDisplayElementDescription detailStatusDisplayElementDescription = new StatusDisplayElementDescription()
                                 {
-                                    PositionIndex = 0,
+                                    PositionIndex = 1,
                                     Id = "StatusElement_2",
                                     // no text graphics setup
                                     StatusColorDescription = new ColorDescription() { ColorMode = ColorMode.Empty },

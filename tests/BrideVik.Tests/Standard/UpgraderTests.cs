@@ -130,5 +130,51 @@ namespace BrideVik.Tests.Standard
             Assert.NotEmpty(data.DefaultItemAppearances);
             Assert.Equal(PresentationDataUpgradeResult.None, PresentationDataUpgrader.Upgrade(data));
         }
+
+        [Fact]
+        public void MessageListDetailColumnFollowsTheMessageColumn()
+        {
+            var panel = new MessageListPanelDescription { Id = "P1", ItemAppearances = new ItemAppearanceDescription[0], MessageList = new MessageListDescription { DataPoint = "Msg.ActualMessages", IsDetailEntryUsed = true } };
+            var data = new PresentationData { Views = new[] { new ViewDescription { Id = "V1", IsRootView = true, ItemAppearances = new ItemAppearanceDescription[0], MessageListPanels = new[] { panel } } } };
+
+            Assert.Equal(PresentationDataUpgradeResult.Upgraded, PresentationDataUpgrader.Upgrade(data));
+
+            Assert.Equal(new[] { 0, 1 }, panel.LayoutElements.Select(a => a.PositionIndex));
+        }
+
+        [Fact]
+        public void GridColumnsOfA1_20PanelShareTheWidth()
+        {
+            var panel = new StatusControlPanelDescription { Id = "P1", ItemAppearances = new ItemAppearanceDescription[0], TextDescription = new StatusImageLabelTextDescription(), BorderDescription = new BorderDescription(), LayoutElementDescription = new LayoutElementDescription(), LayoutContainerDescription = new LayoutContainerDescription { RowCount = 1, ColumnCount = 2 } };
+            var data = new PresentationData { AppManagerInterfaceVersion = "1.20.0.0", Views = new[] { new ViewDescription { Id = "V1", ItemAppearances = new ItemAppearanceDescription[0], StatusControlPanels = new[] { panel } } } };
+
+            Assert.Equal(PresentationDataUpgradeResult.Upgraded, PresentationDataUpgrader.Upgrade(data));
+
+            Assert.All(panel.LayoutContainerDescription.ColumnDefinitions, a => Assert.Equal(LayoutGridUnitType.Star, a.GridUnitType));
+        }
+
+        [Fact]
+        public void A1_26PanelWithViewReferencesMovesOnceAndKeepsItsElementOrder()
+        {
+            StatusDisplayElementDescription Element(int position) => new StatusDisplayElementDescription { PositionIndex = position, BorderDescription = new BorderDescription(), LayoutElementDescription = new LayoutElementDescription() };
+            var controls = new StatusControlPanelDescription { Id = "P1", BorderDescription = new BorderDescription(), StatusDisplayElements = new[] { Element(0), Element(1) } };
+            var reference = new ViewReferenceDescription { Id = "R1", PositionIndex = 2, BorderDescription = new BorderDescription(), LayoutElementDescription = new LayoutElementDescription() };
+            var messages = new MessageListPanelDescription { Id = "M1", PositionIndex = 3, BorderDescription = new BorderDescription(), LayoutElementDescription = new LayoutElementDescription(), StatusDisplayElements = new[] { Element(0), Element(1) }, ViewReferences = new[] { reference } };
+            var data = new PresentationData { Views = new[] { new ViewDescription { Id = "V1", StatusControlPanels = new[] { controls }, MessageListPanels = new[] { messages } } } };
+
+            new PresentationDataUpgrader1_26_To_1_27().Execute(data);
+
+            Assert.DoesNotContain(messages, data.Views[0].ViewElements);
+            Assert.Equal(new[] { 0, 1 }, controls.LayoutElements.Select(a => a.LayoutElementDescription.FlowIndex));
+            Assert.Equal(new[] { 0, 1 }, messages.LayoutElements.Select(a => a.LayoutElementDescription.FlowIndex));
+        }
+
+        [Fact]
+        public void A1_31ViewWithoutElementsIsUpgraded()
+        {
+            var data = new PresentationData { AppManagerInterfaceVersion = "1.31.0.0", Views = new[] { new ViewDescription { Id = "V1" } } };
+
+            Assert.Equal(PresentationDataUpgradeResult.Upgraded, PresentationDataUpgrader.Upgrade(data));
+        }
     }
 }
