@@ -45,13 +45,13 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         }
 
         /// <summary>
-        /// Rows get equal star sizes and columns fixed sizes of 1, for example RowCount 3 and
-        /// ColumnCount 2 give three star rows of 1 and two absolute columns of 1.
+        /// Rows and columns get equal star sizes of 1, for example RowCount 3 and
+        /// ColumnCount 2 give three star rows of 1 and two star columns of 1.
         /// </summary>
         private void AddGridLengthDefinitions(LayoutContainerDescription layoutContainerDescription)
         {
             layoutContainerDescription.RowDefinitions = GetGridLengthDefinitions(layoutContainerDescription.RowCount, LayoutGridUnitType.Star).ToArray();
-            layoutContainerDescription.ColumnDefinitions = GetGridLengthDefinitions(layoutContainerDescription.ColumnCount, LayoutGridUnitType.Absolute).ToArray();
+            layoutContainerDescription.ColumnDefinitions = GetGridLengthDefinitions(layoutContainerDescription.ColumnCount, LayoutGridUnitType.Star).ToArray();
         }
 
         private static IEnumerable<LayoutGridLengthDescription> GetGridLengthDefinitions(int lengthCount, LayoutGridUnitType defaultGridUnitType)
