@@ -29,10 +29,12 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             UpgradeAppearanceTemplates(data);
             UpgradeLayoutElements(data);
             UpgradeViewElements(data);
-            MoveViewReferencesIntoFlowPanel(data);
+            // Flow indexes and extents are set while every panel is still a view element, before
+            // panels with view references move into new flow panels.
             UpgradeFlowIndex(data);
             UpgradeImages(data);
             UpdateAndCorrectExtents(data);
+            MoveViewReferencesIntoFlowPanel(data);
             UpdateScrollBars(data);
         }
 
@@ -117,9 +119,10 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                     });
                     newPanel.LayoutContainerDescription.ColumnDefinitions = columnDefinitions.ToArray();
 
-                    // The flow panel is added to ViewElements while the original panel stays there
-                    // as well as becoming a layout element of the flow panel.
+                    // The flow panel is added to ViewElements and the original panel is taken out
+                    // of ViewElements, becoming a layout element of the flow panel.
                     view.ViewElements = AddArrayElement<ILayoutPanelElementDescription>(view.ViewElements, newPanel);
+                    view.ViewElements = RemoveArrayElement<ILayoutPanelElementDescription>(view.ViewElements, panel);
 
                     if( panel is ChartPanelDescription)
                     {
@@ -433,8 +436,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
         /// <summary>
         /// Reads ChartPanels, StatusControlPanels and MessageListPanels, which UpgradeViewElements
-        /// sets to null. Every step after that call that uses this method therefore finds no
-        /// panels.
+        /// sets to null, so it is only used before that call.
         /// </summary>
         private List<PanelBaseDescription> GetAllPanels(PresentationData data)
         {
@@ -550,7 +552,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
         private void UpgradeFlowIndex(PresentationData data)
         {
-            foreach (var node in GetAllPanels(data))
+            foreach (var node in (data.Views ?? new ViewDescription[0]).SelectMany(v => v.ViewElements ?? new ILayoutPanelElementDescription[0]).OfType<PanelBaseDescription>())
             {
                 if (node.ScreenGroupElements != null)
                 {
@@ -584,7 +586,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         /// </summary>
         private void UpdateAndCorrectExtents(PresentationData data)
         {
-            foreach (var panel in GetAllPanels(data))
+            foreach (var panel in (data.Views ?? new ViewDescription[0]).SelectMany(v => v.ViewElements ?? new ILayoutPanelElementDescription[0]).OfType<PanelBaseDescription>())
             {
                 if (panel.ScreenGroupElements != null)
                 {
