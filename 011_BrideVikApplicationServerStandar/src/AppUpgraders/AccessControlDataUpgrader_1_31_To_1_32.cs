@@ -89,6 +89,11 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         /// </summary>
         private void CollectElements<T>(IEnumerable<ILayoutPanelElementDescription> elements, List<T> foundElements)
         {
+            if (elements == null)
+            {
+                return;
+            }
+
             foreach (var layoutElement in elements)
             {
                 if (layoutElement is T element)

@@ -152,10 +152,15 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         }
 
         /// <summary>
-        /// Unlike the older steps, this throws on a null element list instead of skipping it.
+        /// Like the older steps, this skips a null element list.
         /// </summary>
         private void CollectElements<T>(IEnumerable<ILayoutPanelElementDescription> elements, List<T> foundElements)
         {
+            if (elements == null)
+            {
+                return;
+            }
+
             foreach (var element in elements)
             {
                 if (element is T t)

@@ -66,8 +66,11 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         /// </summary>
         private void CollectElements<T>(IEnumerable<ILayoutPanelElementDescription> elements, List<T> foundElements)
         {
-            // Null element lists are not guarded here, so each container reached must supply a
-            // non-null collection.
+            if (elements == null)
+            {
+                return;
+            }
+
             foreach (var element in elements)
             {
                 if (element is T found)
