@@ -2,6 +2,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 {
     using System;
     using System.Collections.Generic;
+    using System.Text.RegularExpressions;
     using BrideVik.ApplicationServer.Interfaces;
 
     internal static class ScriptHelper_1_34
@@ -55,12 +56,12 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             script = "return " + script + ";";
 
             // replace the old expression keywords by script operators
-            script = script.Replace("and", "&&");
-            // Plain substring replacement, so these words are replaced even inside longer
+            script = Regex.Replace(script, @"\band\b", "&&");
+            // Whole-word replacement, so these words are left alone inside longer
             // identifiers. It runs after lowercasing, which makes both upper-case and lower-case
             // keywords match.
-            script = script.Replace("or", "||");
-            script = script.Replace("not", "!");
+            script = Regex.Replace(script, @"\bor\b", "||");
+            script = Regex.Replace(script, @"\bnot\b", "!");
 
             return script;
         }
