@@ -64,8 +64,8 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
     {
       unchecked
       {
-        // 397 spreads the language hash before the XOR, and a null part contributes 0.
-        return ((LanguageId != null ? LanguageId.GetHashCode() : 0) * 397) ^ (FullyQualifiedUserName != null ? FullyQualifiedUserName.GetHashCode() : 0);
+        // 397 spreads the language hash before the XOR, and a null or empty part contributes 0.
+        return ((!string.IsNullOrEmpty(LanguageId) ? LanguageId.GetHashCode() : 0) * 397) ^ (!string.IsNullOrEmpty(FullyQualifiedUserName) ? FullyQualifiedUserName.GetHashCode() : 0);
       }
     }
 
