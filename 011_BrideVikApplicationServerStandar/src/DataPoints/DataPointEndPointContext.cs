@@ -177,8 +177,9 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
     {
       language = "";
       user = "";
-      // Only the exact, case-sensitive "Global" counts as the global context.
-      if (contextId != GlobalContextId)
+      // The exact, case-sensitive "Global", an empty or null id, and an id too short to carry a
+      // prefix count as the global context.
+      if (contextId != GlobalContextId && contextId != null && contextId.Length >= 2)
       {
         // A leading "U" or "u" marks a user, and anything else is read as a language. Substring(2)
         // drops the two-character prefix, so "L:EN" yields "EN".
