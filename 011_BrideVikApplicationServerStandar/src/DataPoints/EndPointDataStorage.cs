@@ -90,8 +90,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 return;
             }
 
-            // If Save throws, parameters stays null and an empty file is still written, replacing
-            // earlier values.
+            // If Save throws, nothing is written and the earlier persisted values are kept.
             EndPointAccessSessionPersistenceValue[] parameters = null;
 
             try
@@ -101,6 +100,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
             catch (Exception ex)
             {
                 AppTracer.WriteLine(ex);
+                return;
             }
 
             // Write errors are not caught here and propagate to the caller, unlike load errors.
