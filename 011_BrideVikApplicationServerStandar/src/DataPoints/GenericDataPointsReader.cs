@@ -286,7 +286,7 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                     // On timeout the wait ends early while the task may still be reading; its
                     // later results can overwrite the CommunicationError set below.
                     await task.WithCancellation(cancellationTokenSource.Token, 
-                        suppressOperationCanceledException: true).ConfigureAwait(false);
+                        suppressOperationCanceledException: false).ConfigureAwait(false);
                 }
                 catch (OperationCanceledException)
                 {
