@@ -247,7 +247,9 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 			if (dataTable1 == null) return false;
 			if (dataTable2 == null) return false;
 
-			//length of both should be equal (as this is covered by a per row size), so use one
+			//rows of different length are not equal
+			if (dataTable1.Length != dataTable2.Length) return false;
+
 			var n = dataTable1.Length;
 
 			for (var i = 0; i < n; i++) {
