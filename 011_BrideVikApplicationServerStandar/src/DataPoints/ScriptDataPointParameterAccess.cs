@@ -29,7 +29,8 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints
                 // blocked; a cancelled token makes the await throw.
                 return await Task.Run<StatusValue[]>(() =>
                 {
-                    return m_SimpleValueDataPointCache.ReadValues(dataPointNames, (DataPointAccessContext)dataPointAccessContext, true, null);
+                    return m_SimpleValueDataPointCache.ReadValues(dataPointNames, (DataPointAccessContext)dataPointAccessContext, true, null)
+                        ?? dataPointNames.Select<string, StatusValue>(a => new StatusValue() { AccessState = AccessState.Failure }).ToArray();
                 }, cancellationToken);
             }
             catch (Exception)
