@@ -94,7 +94,7 @@ namespace BrideVik.ApplicationServer.Standard.Diagnosis
         }
 
         /// <summary>
-        /// Returns the live Values collection, not a copy, so enumerating it outside the lock can
+        /// Returns a copy of the Values collection taken under the lock, so enumerating it does not
         /// see concurrent changes.
         /// </summary>
         public IEnumerable<IDiagnosisObject> GetChildren()
@@ -106,7 +106,7 @@ namespace BrideVik.ApplicationServer.Standard.Diagnosis
                     return new IDiagnosisObject[0];
                 }
 
-                return m_ChildrenEntityObjects.Values;
+                return m_ChildrenEntityObjects.Values.ToArray();
             }
         }
 
