@@ -73,6 +73,10 @@ namespace BrideVik.ApplicationServer.Standard.Diagnosis
       }
 
       Type type = GetType(fullValueTypeName);
+      if (type == null)
+      {
+        return null;
+      }
 
       if (type.IsEnum)
       {
