@@ -108,7 +108,14 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
             m_FinishedEvent.Set();
             if (m_RunTask != null)
             {
-                await m_RunTask;
+                try
+                {
+                    await m_RunTask;
+                }
+                catch (Exception ex)
+                {
+                    AppTracer.WriteLine(ex);
+                }
             }
             foreach (var x in m_RecordingDataPoints.Values)
             {
@@ -302,15 +309,22 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                         // when the reset value is empty.
                         if (!string.IsNullOrEmpty(c.RecordingInfo.Clear.ResetValue))
                         {
-                            m_SimpleValueTagService.WriteValues(
-                                new string[]
-                                {
-                                    c.RecordingInfo.Clear.DataPoint
-                                },
-                                new string[]
-                                {
-                                    c.RecordingInfo.Clear.ResetValue
-                                });
+                            try
+                            {
+                                m_SimpleValueTagService.WriteValues(
+                                    new string[]
+                                    {
+                                        c.RecordingInfo.Clear.DataPoint
+                                    },
+                                    new string[]
+                                    {
+                                        c.RecordingInfo.Clear.ResetValue
+                                    });
+                            }
+                            catch (Exception ex)
+                            {
+                                AppTracer.WriteLine(ex);
+                            }
                         }
                     }
                 }
