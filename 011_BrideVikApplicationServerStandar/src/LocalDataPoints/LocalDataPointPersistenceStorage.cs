@@ -48,7 +48,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
 
         public void Dispose()
         {
-            DisposeAsync();
+            DisposeAsync().GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
             // This write still runs after the token source is disposed.
             // WritePendingDataPointsAsync never touches the token, only the pending list and the
             // cache.
-            await WritePendingDataPointsAsync();
+            await WritePendingDataPointsAsync().ConfigureAwait(false);
         }
 
         #endregion
@@ -200,7 +200,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                 m_IsWriteRegistered = false;
             }
 
-            await WritePendingDataPointsAsync(updateDataPoints);
+            await WritePendingDataPointsAsync(updateDataPoints).ConfigureAwait(false);
         }
 
         private async Task WritePendingDataPointsAsync(List<string> updateDataPoints)
@@ -247,7 +247,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                         AppTracer.WriteLine(e);
                     }
                 }
-            });
+            }).ConfigureAwait(false);
         }
 
         private void Insert(SQLiteConnection connection, LocalDataPoint localDataPoint)
@@ -337,6 +337,11 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
                                 if (!m_LocalDataPointsCache.ContainsKey(localDataPoint.Name))
                                 {
                                     m_LocalDataPointsCache.Add(localDataPoint.Name, new LocalDataPointPersistenceInfo(true, localDataPoint));
+                                }
+                                else if (!m_LocalDataPointsCache[localDataPoint.Name].IsAdded)
+                                {
+                                    m_LocalDataPointsCache[localDataPoint.Name].LocalDataPoint.Id = localDataPoint.Id;
+                                    m_LocalDataPointsCache[localDataPoint.Name].IsAdded = true;
                                 }
                             }
                         }

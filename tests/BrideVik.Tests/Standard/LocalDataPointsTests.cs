@@ -53,6 +53,13 @@ namespace BrideVik.Tests.Standard
                 value = reloaded.GetValue("Local.Speed", info);
             Assert.Equal("42", value.Value);
             reloaded.Dispose();
+
+            // A value set while the file is still loading replaces the stored row, so the next start reads it.
+            var early = new LocalDataPointPersistenceStorage(new LocalDataPointContext(directory));
+            early.SetValue("Local.Speed", "43");
+            StandardTestEndPoint.WaitUntil(() => early.GetValue("Local.Speed", info).AccessState == AccessState.Succeeded);
+            early.Dispose();
+            StandardTestEndPoint.WaitUntil(() => { using (var next = new LocalDataPointPersistenceStorage(new LocalDataPointContext(directory))) return next.GetValue("Local.Speed", info).Value == "43"; });
         }
     }
 }
