@@ -184,7 +184,7 @@ namespace BrideVik.ApplicationServer.Standard.LocalDataPoints
             catch (Exception e)
             {
                 AppTracer.WriteLine(e);
-                return false;
+                throw;
             }
 
             return true;
