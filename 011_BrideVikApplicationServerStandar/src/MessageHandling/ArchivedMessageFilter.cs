@@ -76,7 +76,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
     /// <summary>
     /// An empty or unparseable string falls back to the current UTC time rather than failing the
-    /// request. The parsed value is marked as UTC without any conversion.
+    /// request. A value without a zone designator is taken as UTC; one with a designator is adjusted to UTC.
     /// </summary>
     private static DateTime GetDateTimeUtc(
       string dateTimeString)
@@ -85,7 +85,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
 
       try
       {
-        return DateTime.SpecifyKind(DateTime.Parse(dateTimeString, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+        return DateTime.SpecifyKind(DateTime.Parse(dateTimeString, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal), DateTimeKind.Utc);
       }
       catch (Exception error)
       {
