@@ -283,6 +283,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                             var saveResult = RecipeStorageUtilities.CreateOrSaveDataset(m_Context, folderName, datasetName, version, true, null, null, data.Parameters, executedBy, true);
                             if (saveResult.ResultType != RecipeCreateResultType.Succeeded)
                             {
+                                isLoaded = true;
                                 return new ActivateDatasetResult
                                 {
                                     ResultType = RecipeActivateDatasetResultType.Error,
@@ -290,9 +291,9 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                                 };
                             }
                         }
-                        // Only reached when download and optional save both succeeded; any early
-                        // return or exception leaves this false so the finally block reports an
-                        // unload.
+                        // Reached when download and optional save both succeeded; a failed save also
+                        // sets it because the state stays Activated. Any other early return or
+                        // exception leaves this false so the finally block reports an unload.
                         isLoaded = true;
                     }
                     finally
@@ -311,8 +312,17 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                 catch (Exception ex)
                 {
                     AppTracer.WriteLine(ex);
-                    // Unload only changes state if it is Activated; if the failure happened while
-                    // still Activating the state is left as Activating.
+                    // Unload only changes state if it is Activated; a failure while still
+                    // Activating resets the state to NoDatasetLoaded here.
+                    lock (m_MemberAccessLock)
+                    {
+                        if (m_State == ActiveDatasetState.Activating)
+                        {
+                            m_State = ActiveDatasetState.NoDatasetLoaded;
+                            m_LastModifiedOnUtc = DateTime.UtcNow;
+                            m_ActiveDataset = null;
+                        }
+                    }
                     UnloadDataset();
                     return new ActivateDatasetResult
                     {
@@ -381,6 +391,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                     m_DatasetComment = null;
                     m_Version = null;
                     m_IsAdjusted = false;
+                    m_ActiveDataset = null;
                 }
 
                 // The controller side is notified outside the member lock but still under the
@@ -439,7 +450,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             UnloadDataset();
         }
         /// <summary>
-        /// Returns null when no dataset was ever activated; the map holds group name to step count,
+        /// Returns null when no dataset is active; the map holds group name to step count,
         /// e.g. a group with 3 steps maps to 3. Duplicate group names would throw on Add.
         /// </summary>
         private Dictionary<string, int> GetActiveDatasetStepsCountValuesOrNull()

@@ -85,6 +85,13 @@ namespace BrideVik.Tests.Standard
                 Assert.Equal(1, await DatasetCountAsync(manager, 1));
                 Assert.Equal("Dark", (await manager.GetAllDatasetNamesAsync("Bread", "Rye")).Datasets.Single().Name);
 
+                // A failed download leaves no dataset loaded.
+                var crust = new RecipeDatasetParametersData { ParameterGroups = new[] { new RecipeDatasetGroupData { GroupName = "Crust", Steps = new RecipeDatasetStepData[0] } } };
+                Assert.Equal(RecipeActivateDatasetResultType.Error, (await manager.ActivateDatasetAsync("Bread", "Rye", "Dark", null, null, null, DatasetActivationMode.FromPlcStatus, "tester", crust)).ResultType);
+                active = await manager.ReadActiveDatasetAsync("Bread");
+                Assert.Equal(ActiveDatasetState.NoDatasetLoaded, active.State);
+                Assert.Null(active.Dataset);
+
                 manager.Dispose();
                 cache.Dispose();
                 endPoint.Dispose();
