@@ -82,7 +82,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 
         private void OnRenamed(object source, RenamedEventArgs e)
         {
-            Changed?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.Renamed, e.FullPath, e.Name));
+            Changed?.Invoke(this, new FileSystemEventArgs(WatcherChangeTypes.Renamed, WatchingDirectory, e.Name));
         }
 
         private void OnError(object source, ErrorEventArgs e)

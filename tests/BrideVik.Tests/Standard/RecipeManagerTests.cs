@@ -92,6 +92,10 @@ namespace BrideVik.Tests.Standard
                 Assert.Equal(ActiveDatasetState.NoDatasetLoaded, active.State);
                 Assert.Null(active.Dataset);
 
+                // A folder renamed on disk is listed under its new name.
+                Directory.Move(Path.Combine(directory, "Recipes", "Datasets", "Bread", "Rye"), Path.Combine(directory, "Recipes", "Datasets", "Bread", "Wheat"));
+                StandardTestEndPoint.WaitUntil(() => manager.GetAllFoldersAsync("Bread").Result.FolderInfos.Any(a => a.FolderName == "Wheat"));
+
                 manager.Dispose();
                 cache.Dispose();
                 endPoint.Dispose();
