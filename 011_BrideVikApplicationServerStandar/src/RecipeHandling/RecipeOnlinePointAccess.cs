@@ -63,7 +63,7 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
                     {
                         stepsCountValues.Add(groupData.Name, 1);
                     }
-                    else if (groupData.StepType == RecipeTypeStepType.UseEffectiveSteps)
+                    else if (groupData.StepType != RecipeTypeStepType.UseEffectiveSteps)
                     {
                         stepsCountValues.Add(groupData.Name, groupData.StepCount);
                     }

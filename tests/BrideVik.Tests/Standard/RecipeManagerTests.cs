@@ -30,7 +30,7 @@ namespace BrideVik.Tests.Standard
         public async Task DatasetIsSavedReadActivatedAndRemoved()
         {
             string directory = StandardTestEndPoint.NewDirectory();
-            var data = StandardTestEndPoint.CreateLocalData("Temperature", "20");
+            var data = StandardTestEndPoint.CreateLocalData("Temperature", "20", "Layers", "1", "Layer0", "sponge", "Layer1", "cream");
             var recipeTypes = new RecipeTypesData
             {
                 RecipeTypes = new[]
@@ -44,6 +44,19 @@ namespace BrideVik.Tests.Standard
                             {
                                 Name = "Oven", StepType = RecipeTypeStepType.Fixed, StepCount = 1,
                                 Parameters = new[] { new RecipeTypeParameterData { Name = "Temperature", DefaultValue = "20", StepDetails = new[] { new RecipeTypeParameterStepDetailsData { LoadDataPoint = "Local.Temperature" } } } },
+                            },
+                        },
+                    },
+                    // The controller tells how many of the two layers are in use.
+                    new RecipeTypeData
+                    {
+                        Name = "Cake", Version = "1",
+                        ParameterGroups = new[]
+                        {
+                            new RecipeTypeGroupData
+                            {
+                                Name = "Layers", StepType = RecipeTypeStepType.UseEffectiveSteps, StepCount = 2, EffectiveStepCountDataPoint = "Local.Layers",
+                                Parameters = new[] { new RecipeTypeParameterData { Name = "Layer", StepDetails = new[] { new RecipeTypeParameterStepDetailsData { LoadDataPoint = "Local.Layer0" }, new RecipeTypeParameterStepDetailsData { LoadDataPoint = "Local.Layer1" } } } },
                             },
                         },
                     },
@@ -95,6 +108,10 @@ namespace BrideVik.Tests.Standard
                 // A folder renamed on disk is listed under its new name.
                 Directory.Move(Path.Combine(directory, "Recipes", "Datasets", "Bread", "Rye"), Path.Combine(directory, "Recipes", "Datasets", "Bread", "Wheat"));
                 StandardTestEndPoint.WaitUntil(() => manager.GetAllFoldersAsync("Bread").Result.FolderInfos.Any(a => a.FolderName == "Wheat"));
+
+                var layers = await manager.ReadDatasetParametersFromDataPointsAsync("Cake");
+                Assert.True(layers.IsSucceeded, layers.ErrorText);
+                Assert.Equal("sponge", layers.ParametersData.ParameterGroups.Single().Steps.Single().Parameters.Single().Value);
 
                 manager.Dispose();
                 cache.Dispose();
