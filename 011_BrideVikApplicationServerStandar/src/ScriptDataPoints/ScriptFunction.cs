@@ -137,7 +137,7 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                         // The read script becomes the body of an inner read() with the same
                         // parameter names, and its return value becomes the result.
                         functionCode = "function " + uniqueMethodName + "(" + parameters + ") {" 
-                            +  lineBreak + " function read(" + parameters + ") {" + Environment.NewLine + m_FunctionInfo.Script + lineBreak + "}" 
+                            +  lineBreak + " function read(" + parameters + ") {" + Environment.NewLine + m_FunctionInfo.Script + Environment.NewLine + "}" 
                             +  lineBreak + "return read(" + parameters + ");}";
                     }
                 } catch (Exception ex) {

@@ -31,6 +31,13 @@ namespace BrideVik.Tests.Standard
                 Type = ScriptDataPointType.GetScript,
                 ReadScript = new ScriptFunctionInfo { InParameters = new[] { Speed(DataPointDataType.Read) }, OutParameters = new ScriptDataPointParameterInfo[0], Script = "return undefinedFunction(speed);" },
             };
+            // A read script may end with a line comment.
+            var commented = new ScriptDataPointInfo
+            {
+                SourceValueType = SourceValueType.Double,
+                Type = ScriptDataPointType.GetScript,
+                ReadScript = new ScriptFunctionInfo { InParameters = new[] { Speed(DataPointDataType.Read) }, OutParameters = new ScriptDataPointParameterInfo[0], Script = "return speed; // unchanged" },
+            };
             // Any: a number reaches the script as a number, other text as text.
             var any = new ScriptDataPointInfo
             {
@@ -43,6 +50,7 @@ namespace BrideVik.Tests.Standard
                 new DataPointData { Name = "Doubled", Type = DataPointDataType.ReadWrite, AdditionalInfo = script },
                 new DataPointData { Name = "Broken", Type = DataPointDataType.Read, AdditionalInfo = broken },
                 new DataPointData { Name = "PlusOne", Type = DataPointDataType.ReadWrite, AdditionalInfo = any },
+                new DataPointData { Name = "Commented", Type = DataPointDataType.Read, AdditionalInfo = commented },
             }.ToArray();
             var globals = new[] { new GlobalScriptFunctionData { FunctionName = "twice", ScriptCode = "function twice(x) { return x * 2; }" } };
 
@@ -51,10 +59,12 @@ namespace BrideVik.Tests.Standard
                 var cache = StandardTestEndPoint.CreateCache(directory, data, storage, globals, new DiagnosisAccess(), out var endPoint);
                 var access = new SpecificSimpleValueTagServiceAccess(cache);
 
-                var read = access.ReadValues(new[] { "Local.Doubled", "Local.Broken" });
+                var read = access.ReadValues(new[] { "Local.Doubled", "Local.Broken", "Local.Commented" });
                 Assert.Equal(AccessState.Succeeded, read[0].AccessState);
                 Assert.Equal(10d, double.Parse(read[0].Value, System.Globalization.CultureInfo.InvariantCulture));
                 Assert.NotEqual(AccessState.Succeeded, read[1].AccessState);
+                Assert.Equal(AccessState.Succeeded, read[2].AccessState);
+                Assert.Equal("5", read[2].Value);
 
                 var written = access.WriteValues(new[] { "Local.Doubled" }, new[] { "30" });
                 Assert.Equal(SetControlValuesResult.Success, written.ResultType);
