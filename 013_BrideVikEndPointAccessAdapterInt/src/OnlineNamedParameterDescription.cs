@@ -66,7 +66,7 @@ namespace BrideVik.EndPointAccessAdapter.Interfaces {
 			// A null initValue falls back to defaultValue; an empty string is kept as it is.
 			InitValue = initValue ?? defaultValue;
 		}
-		/// <returns>Parameter value convertible to a .NET type, in the current culture of the operating system.
+		/// <returns>Parameter value convertible to a .NET type, in the culture given by cultureInfo.
 		///	If the value's type is PredefinedValues and the value doesn't belong to the standard values, the value is returned
 		/// unchanged. If the value's type is UseConverter and the conversion fails, an error message is returned.
 		/// If the value is null or empty, null is returned.</returns>
@@ -98,8 +98,8 @@ namespace BrideVik.EndPointAccessAdapter.Interfaces {
 				if (invariantObject == null)
 					return null;
 
-				// Formats with CultureInfo.CurrentCulture, not the cultureInfo argument.
-				return Converter.ConvertToString(null, CultureInfo.CurrentCulture, invariantObject);
+				// Formats with the cultureInfo argument.
+				return Converter.ConvertToString(null, cultureInfo, invariantObject);
 			} catch (Exception) {
 				// Any parse or format failure becomes this marker text, so the method does not
 				// throw here.
