@@ -7,7 +7,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
     public class EndPointUriAddressSupport : MarshalByRefObject, IAddressSupport
     {
         /// <summary>
-        /// Checks absolute URIs; an empty address is the only thing rejected.
+        /// Checks absolute URIs; an empty or malformed address is rejected.
         /// </summary>
         public virtual bool IsAddressOkay(IEndPointAdapterFeedbackContext feedbackContext, string newAddress)
         {
@@ -21,13 +21,15 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 return false;
             }
 
-            // A malformed URI only adds a message and is still accepted.
+            // A malformed URI adds a message and is rejected.
             if (!Uri.IsWellFormedUriString(newAddress, UriKind.Absolute))
             {
                 if (feedbackContext != null)
                 {
                     feedbackContext.AddMessage(@"Invalid address.");
                 }
+
+                return false;
             }
 
             return true;

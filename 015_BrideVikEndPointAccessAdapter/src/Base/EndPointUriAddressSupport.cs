@@ -32,11 +32,13 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 return false;
             }
 
-            // A malformed URI only adds a message; the method still returns true below.
+            // A malformed URI adds a message and is rejected.
             if (!Uri.IsWellFormedUriString(newAddress, UriKind.Absolute))
             {
                 if (feedbackContext != null)
                     feedbackContext.AddMessage("Invalid address.");
+
+                return false;
             }
 
             return true;
