@@ -120,7 +120,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
                     if (modificationId != clientLastModificationId)
                     {
                         modificationType = EndPointDataTableModificationType.SetDataTable;
-                        dataTable = number.HasValue ? GetDataTableFromNumber(number.Value) : GetDataTableFromArray(onlineValue.ExtendedValue);
+                        dataTable = number.HasValue ? GetDataTableFromNumber(number.Value) : GetDataTableFromArray((Array)onlineValue.ExtendedValue);
                     }
                 }
             }
