@@ -106,6 +106,11 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 placeholderDescription.ResultType = PlaceholderAddressResultType.InvalidProperty;
                 return placeholderDescription;
             }
+            if (string.IsNullOrEmpty(placeholderDescription.PlaceholderName))
+            {
+                placeholderDescription.ResultType = PlaceholderAddressResultType.PlaceHolderNameMissing;
+                return placeholderDescription;
+            }
             //Check combinations
             if (placeholderDescription.DataType != PlaceHolderDataType.Invalid &&
                 placeholderDescription.WildcardType != WildcardType.Invalid &&

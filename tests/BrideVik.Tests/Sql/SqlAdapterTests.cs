@@ -78,6 +78,7 @@ namespace BrideVik.Tests.Sql
             Assert.True(loaded.DataPointSupport.IsAddressOkay(context, Value));
             Assert.False(loaded.DataPointSupport.IsAddressOkay(context, "name=x;datatype=Nothing"));
             Assert.Equal("The placeholder has an invalid data type.", context.Messages.Single());
+            Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "defaultvalue=0;datatype=Int32"));
         }
 
         [Fact]
