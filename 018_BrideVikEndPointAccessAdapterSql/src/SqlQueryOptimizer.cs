@@ -53,7 +53,8 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 }
                 var normalizedSql = NormalizeQuery(sqlString);
                 var stringAfterColumn = GetQueryStringAfterColumn(normalizedSql);
-                var queryMerge = queryMerges.FirstOrDefault(a => a.StringAfterColumn == stringAfterColumn);
+                var queryMerge = queryMerges.FirstOrDefault(a => a.StringAfterColumn == stringAfterColumn
+                    && SameParameters(a.OptionalCommandParameters, queryDataPoint.SqlQuery.OptionalCommandParameters));
                 if (queryMerge == null)
                 {
                     queryMerge = new QueryMerge(stringAfterColumn, queryDataPoint.SqlQuery.OptionalCommandParameters);
@@ -73,6 +74,13 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             }
 
             return result;
+        }
+
+        private static bool SameParameters(GenericCommandParameter[] first, GenericCommandParameter[] second)
+        {
+            // Parameters are created per statement, so they are compared by name and value.
+            return (first ?? new GenericCommandParameter[0]).Select(a => new { a.Name, a.Value })
+                .SequenceEqual((second ?? new GenericCommandParameter[0]).Select(a => new { a.Name, a.Value }));
         }
 
         private static string GetSingleColumnNameExpressionOrNull(string query)

@@ -103,6 +103,17 @@ namespace BrideVik.Tests.Sql
             Assert.Equal(DataPointAccessState.Valid, read.AccessState);
             Assert.Equal("42", read.Value);
 
+            // Two reads that differ only in their placeholder value each get their own value.
+            const string Other = "name=othervalue;defaultvalue=0;datatype=Int32";
+            Written(Write(adapter, Other, "7"));
+            // They run on two connections at once; a new one can meet the Mono ambient transaction
+            // noted above, so a read with an error state is repeated.
+            DataPointValueResult[] both = null;
+            for (int i = 0; i < 5 && (both == null || both.Any(a => a.AccessState == DataPointAccessState.Error)); i++)
+                both = adapter.ReadValues(new EndPointReadValuesRequest { User = "tester", DataPoints = new[] { Value, Other }
+                    .Select(a => new EndPointDataPoint { DataPointAddress = "SELECT v FROM sql_adapter_values WHERE v = {" + a + "}" }).ToArray() }).Values;
+            Assert.Equal(new[] { "42", "7" }, both.Select(a => a.Value).ToArray());
+
             var table = ReadTable(adapter, "SELECT v FROM sql_adapter_values ORDER BY v");
             Assert.Equal(DataPointAccessState.Valid, table.AccessState);
             Assert.Equal(new[] { "7", "42" }, table.DataTable.Rows.Select(r => r.Items.Single()).ToArray());
