@@ -57,7 +57,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
                 // giving address "Tank1" with data type Int32.
                 var parts = nativeAddress.Split(';');
 
-                var address = parts[0].Split('=')[1];
+                var address = parts[0].Split(new[] { '=' }, 2)[1];
                 var dataTypeString = parts[1].Split('=')[1];
 
                 // Enum.Parse throws on an unknown type name, and the catch below turns that into
