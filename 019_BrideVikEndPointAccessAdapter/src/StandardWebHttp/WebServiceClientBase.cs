@@ -18,6 +18,7 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
         private object m_DisposeLock = new object();
         private readonly CancellationToken m_CancellationToken;
         private readonly int m_TimeoutMilliseconds;
+        private CancellationTokenSource m_CombinedTokenSource;
         
         #endregion
 
@@ -97,6 +98,9 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
                 // request to finish.
                 lock (m_DisposeLock)
                 {
+                    m_CombinedTokenSource?.Dispose();
+                    m_CombinedTokenSource = null;
+
                     if (HttpClient != null)
                     {
                         try
@@ -271,8 +275,12 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
         /// </summary>
         private CancellationToken GetCombinedToken()
         {
-            var test = CancellationTokenSource.CreateLinkedTokenSource(m_CancellationToken,
-                new CancellationTokenSource(m_TimeoutMilliseconds).Token);
+            // Requests run one at a time under the lock, so the previous request is finished here.
+            m_CombinedTokenSource?.Dispose();
+
+            var test = CancellationTokenSource.CreateLinkedTokenSource(m_CancellationToken);
+            test.CancelAfter(m_TimeoutMilliseconds);
+            m_CombinedTokenSource = test;
 
             return test.Token;
         }
