@@ -345,7 +345,7 @@ internal static class BulkTagReaderUtilities
             {
                 // STRUCT1: 16-bit length + structure name (MAX_STRULEN bytes)
                 var structLen = BitConverter.ToInt32(response, offset + 2); // Skip struct length (16 bits)
-                if (offset + structLen + 2 + 2 + 2 >= response.Length)
+                if (offset + structLen + 2 + 2 + 2 > response.Length)
                     return new TagValue(TagValueResultType.Error);
                 var structureArray = new byte[structLen + (2 + 2 + 2)];
                 Buffer.BlockCopy(response, offset, structureArray, 0, (structLen + (2 + 2 + 2)));
@@ -510,7 +510,7 @@ internal static class BulkTagReaderUtilities
                 ForceSingleReads(batch.ToArray(), activeSession);
                 // if no error was received - deactivate multiservice requests
 
-                var errorFound = batch.Any(_ => _.Value != null && _.Value.HasError && _.Value.IsLargeType);
+                var errorFound = batch.Any(_ => _.Value == null || _.Value.HasError || _.Value.IsLargeType);
                 if (!errorFound)
                     largeTagsHolder.IsMultipleServiceRequestDenied = true;
 
