@@ -61,6 +61,19 @@ namespace BrideVik.Tests.ControlLogix
         }
 
         [Fact]
+        public void StringLongerThanTheTagIsNotReportedAsWritten()
+        {
+            var initial = new byte[88];
+            initial[0] = 0xCE; initial[1] = 0x0F;
+            m_Device.SetTag("Text", 0x2A0, initial);
+            var adapter = Connect();
+
+            var write = adapter.WriteValues(new EndPointWriteValuesRequest { DataPointValues = new[] { new NamedDataPointValue { DataPoint = Point("Text"), Value = new string('x', 90) } } });
+
+            Assert.False(write.IsSucceeded);
+        }
+
+        [Fact]
         public void SetsAndReadsSingleBitOfDint()
         {
             m_Device.SetTag("Flags", 0xC4, BitConverter.GetBytes(1));

@@ -351,11 +351,10 @@ namespace BrideVik.Online.ControlLogix.Standard
                     // Write array
                     if (valueBytes.Length > 0)
                     {
-                        // Only a null reply is an error here; a nonzero status on the data write
-                        // is not checked.
+                        // A null reply or a nonzero status on the data write is an error here.
                         WriteDataServiceReply reply = WriterUtilities.Write(m_ActiveSession, plcTagName + ".Data[0]"
                             , 194, (ushort)(valueBytes.Length), valueBytes);
-                        if (reply == null)
+                        if (reply == null || reply.Status != 0)
                         {
                             return WriteTagResultType.UnknownError;
                         }
