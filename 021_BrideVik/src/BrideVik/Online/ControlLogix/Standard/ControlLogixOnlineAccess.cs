@@ -398,6 +398,7 @@ namespace BrideVik.Online.ControlLogix.Standard
                 IOnlineValue[] onlineValues = values.ToArray();
 
                 List<CipTagValue> requiredTags = new List<CipTagValue>(onlineValues.Length);
+                List<IOnlineValue> requestedValues = new List<IOnlineValue>(onlineValues.Length);
                 foreach (IOnlineValue onlineValue in onlineValues)
                 {
                     try
@@ -413,12 +414,13 @@ namespace BrideVik.Online.ControlLogix.Standard
 							// always request a single element for all tags (otherwise a timeout occures when requesting >5000 UDTs)
 							requiredTags.Add(new CipTagValue(onlineValue.Description.Name, 1));
                         }
+                        requestedValues.Add(onlineValue);
                     }
                     catch (Exception e)
                     {
             
-						// On this path no entry is added, so later indexes no longer line up with
-						// onlineValues.
+						// On this path no entry is added, so the value is left out of the matching
+						// below.
 						onlineValue.ExtendedValue = null;
 						onlineValue.Quality = new OnlineValueQuality(false, "Could not read tag " + onlineValue.Description.Name + ": " + e.Message);
                     }
@@ -439,9 +441,9 @@ namespace BrideVik.Online.ControlLogix.Standard
                     tagValues = null;
                 }
 
-                for (int i = 0; i < onlineValues.Length; i++)
+                for (int i = 0; i < requestedValues.Count; i++)
                 {
-                    IOnlineValue onlineValue = onlineValues[i];
+                    IOnlineValue onlineValue = requestedValues[i];
                     // Missing results are treated as errors, so each value always gets either data
                     // or a bad quality.
                     TagValue valueForTag = tagValues != null ? tagValues[i] : null;
