@@ -40,9 +40,9 @@ internal static class MultipleServiceTestServer
         );
 
         // **2. Read Reserved Byte**
-        var reserved = bulkReadRequest[offset++];
-        // This byte is the low byte of the count written by BuildBulkReadRequest, so the count
-        // read below starts one byte later.
+        var reserved = bulkReadRequest[offset];
+        // This byte is the low byte of the count written by BuildBulkReadRequest, so it is read
+        // without advancing past it.
         log.Add($"Reserved Byte: {reserved:X2}  // Must be 0x00");
 
         // **3. Read Number of Services**
@@ -119,9 +119,9 @@ internal static class MultipleServiceTestServer
         cipResponseData.Add((byte)tagCount);
         cipResponseData.Add(0x00);
 
-        // These offsets count from the start of the reply, while ParseBulkReadResponse adds them
+        // These offsets count from the count field, as ParseBulkReadResponse adds them
         // to the position of the count field.
-        var responseDataStartOffset = 6 + tagCount * 2;
+        var responseDataStartOffset = 2 + tagCount * 2;
 
         var offsetAdjust = responseDataStartOffset;
         for (var i = 0; i < tagCount; i++)
