@@ -16,7 +16,7 @@ namespace BrideVik.Online.ControlLogix.Standard
         /// </summary>
         static ushort m_CurrentNumber;
         /// <summary>
-        /// Receive returns only what one socket read delivers, at most 40000 bytes per call.
+        /// Receive reads until one whole encapsulation packet has arrived, at most 40000 bytes per call.
         /// </summary>
         readonly byte[] m_ReceiveBuffer = new byte[40000];
         readonly object m_LockObject = new object();
@@ -95,6 +95,11 @@ namespace BrideVik.Online.ControlLogix.Standard
                         return new ConnectResult("ForwardOpen failed");
                     }
                 }
+                else
+                {
+                    SessionSocket.Dispose();
+                    return new ConnectResult("RegisterSession failed.");
+                }
             }
             catch (Exception e)
             {
@@ -129,6 +134,12 @@ namespace BrideVik.Online.ControlLogix.Standard
                 // ReceiveTimeout makes a silent peer raise a SocketException. A peer that closed
                 // the connection yields 0 bytes and an empty array.
                 int received = SessionSocket.Receive(m_ReceiveBuffer);
+                while (received > 0 && received < ExpectedPacketLength(received))
+                {
+                    int more = SessionSocket.Receive(m_ReceiveBuffer, received, ExpectedPacketLength(received) - received, SocketFlags.None);
+                    if (more == 0) break;
+                    received += more;
+                }
                 byte[] data = new byte[received];
                 Buffer.BlockCopy(m_ReceiveBuffer, 0, data, 0, received);
                 return data;
@@ -139,6 +150,14 @@ namespace BrideVik.Online.ControlLogix.Standard
                 m_SocketError = SocketError.SocketError;
             }
             return null;
+        }
+
+        private int ExpectedPacketLength(int received)
+        {
+            // The encapsulation header is 24 bytes; its length field at offset 2 is little-endian.
+            if (received < 24) return 24;
+            int length = 24 + (m_ReceiveBuffer[2] | (m_ReceiveBuffer[3] << 8));
+            return Math.Min(length, m_ReceiveBuffer.Length);
         }
 
         public byte[] SendWithReply(byte[] data)
