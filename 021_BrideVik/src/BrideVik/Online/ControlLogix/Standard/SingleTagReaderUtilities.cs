@@ -75,7 +75,7 @@ namespace BrideVik.Online.ControlLogix.Standard
                     while (reply.Status == (byte)Constants.ControlNetStatus.PartialTransfer)
                     {
                         // was partially transfeered, move on
-                        reply = ReadFragmented(activeSession, addr, 1, fragmentedOffset);
+                        reply = ReadFragmented(activeSession, addr, (ushort)elementCount, fragmentedOffset);
                         var next = new byte[temp.Length + reply.Data.Length];
                         Buffer.BlockCopy(temp, 0, next, 0, temp.Length);
                         Buffer.BlockCopy(reply.Data, 0, next, temp.Length, reply.Data.Length);
