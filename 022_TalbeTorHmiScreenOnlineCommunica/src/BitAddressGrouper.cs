@@ -296,9 +296,9 @@ namespace TalbeTor.HmiScreen.Online.Communication
 					foreach ( var onlineValueInfo in m_OriginalOnlineValues )
 					{
 						var bitValue = GetBooleanValueFromExtendedValue ( onlineValueInfo.OriginalOnlineValue.ExtendedValue );
-						// SetBit returns null for an out-of-range bit, and that null is passed on
-						// to the next call and to ByteArrayToObject.
-						asByteArray = OnlineUtilities.SetBit ( asByteArray, onlineValueInfo.BitAddress, bitValue );
+						// SetBit returns null for an out-of-range bit; that bit is then skipped
+						// and the previous bytes are kept.
+						asByteArray = OnlineUtilities.SetBit ( asByteArray, onlineValueInfo.BitAddress, bitValue ) ?? asByteArray;
 					}
 
 					var modifiedValue = BitAddressGrouper.ByteArrayToObject ( asByteArray, currentExtendedValue.GetType () );
