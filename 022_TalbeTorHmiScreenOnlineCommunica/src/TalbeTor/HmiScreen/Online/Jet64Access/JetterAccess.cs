@@ -164,9 +164,12 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
                 int maxLength = 260;
                 // The buffer and the maxLength passed in must agree at 260 characters. The native
                 // call is told how much room it has, so longer strings cannot overflow the buffer.
-                if (Convert.ToBoolean(Jet32.Jet32GetStringEx2W(m_JetterHandle, (uint)startRegister, 0, Convert.ToInt32(false), 0, stringContent, ref maxLength)))
+                lock (m_SyncObject)
                 {
-                    return stringContent.ToString();
+                    if (Convert.ToBoolean(Jet32.Jet32GetStringEx2W(m_JetterHandle, (uint)startRegister, 0, Convert.ToInt32(false), 0, stringContent, ref maxLength)))
+                    {
+                        return stringContent.ToString();
+                    }
                 }
             }
             catch (Exception)
@@ -188,9 +191,12 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
                     newValue = string.Empty;
                 }
 
-                if (Convert.ToBoolean(Jet32.Jet32SetStringExW(m_JetterHandle, (uint)startRegister, 0, Convert.ToInt32(false), 0, newValue)))
+                lock (m_SyncObject)
                 {
-                    return true;
+                    if (Convert.ToBoolean(Jet32.Jet32SetStringExW(m_JetterHandle, (uint)startRegister, 0, Convert.ToInt32(false), 0, newValue)))
+                    {
+                        return true;
+                    }
                 }
             }
             catch (Exception)
@@ -299,8 +305,12 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
         private int[] GetArray(int startAddress, int arrayCount)
         {
             int[] values;
-            // An array count of 0, for example from a parameter that does not parse, gives an end
-            // before the start, and the block read then throws.
+            // An array count of 0, for example from a parameter that does not parse, would give an
+            // end before the start, so no block read is made and null is returned.
+            if (arrayCount <= 0)
+            {
+                return null;
+            }
             if (GetRegisterBlockInt32(startAddress, startAddress + arrayCount - 1, out values))
             {
                 return values;
@@ -685,8 +695,8 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
                     {
                         // Reconnect reuses the port and baud rate found by the first Connect and
                         // does not search again. If Connect never succeeded on a serial port,
-                        // m_UsedInterface can be null, and parsing it in TrySerialConnect throws.
-                        connected = TrySerialConnect(m_UsedInterface, m_UsedBaudRate, ref m_JetterHandle);
+                        // m_UsedInterface can be null, and the reconnect then counts as failed.
+                        connected = m_UsedInterface != null && TrySerialConnect(m_UsedInterface, m_UsedBaudRate, ref m_JetterHandle);
                     }
 
                     else
