@@ -40,7 +40,7 @@ namespace TalbeTor.HmiScreen.Online.Jet64Access
         /// </summary>
         public JetterControllerConfig(string configFileName, string alternativeIpAddress) : this(configFileName)
         {
-            this.EthernetInterface = new EthernetInterfaceConfig(this.EthernetInterface.InterfaceType, alternativeIpAddress);
+            this.EthernetInterface = new EthernetInterfaceConfig(this.EthernetInterface?.InterfaceType ?? JET32INTERFACEDotNet.JET32INTERFACE_TCPIP, alternativeIpAddress);
         }
 
         /// <summary>
