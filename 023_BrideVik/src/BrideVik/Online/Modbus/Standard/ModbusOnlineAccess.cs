@@ -283,6 +283,7 @@ namespace BrideVik.Online.Modbus.Standard
                 for (int i = 0; i < valueClones.Length; i++)
                 {
                     originalValues[i].ExtendedValue = valueClones[i].ExtendedValue;
+                    originalValues[i].Quality = valueClones[i].Quality;
                 }
             }
         }
@@ -406,8 +407,8 @@ namespace BrideVik.Online.Modbus.Standard
                 int register = description.AddressId.Register + registerOffset;
                 var tmpAddress = new AddressId(register, description.AddressId.IsBit ? (int?) description.AddressId.Bit : null);
 
-                // The clone does not copy Quality, so a quality set during a read stays on the
-                // clone and never reaches the caller; only ExtendedValue is copied back.
+                // The clone does not copy Quality; GetValues copies the value and the quality set
+                // during a read back to the caller.
                 OnlineValue clone = new OnlineValue(new OnlineValueDescription(tmpAddress, description.CustomParameters, description.DataType, description.Length));
 
                 if (onlineValue.ExtendedValue != null)
@@ -722,6 +723,15 @@ namespace BrideVik.Online.Modbus.Standard
             data.AddRange(unicodeBytes);
 
             int address = this.GetByteAddress(value.Description.StartAddress);
+
+            // In byte mode an odd start address shares its first and last word with neighbouring
+            // bytes, which are read back so they keep their values.
+            if (address % 2 != 0)
+            {
+                address--;
+                data.Insert(0, this.GetByteValue(value.Description.CustomParameters, address / 2, BytePosition.High));
+                data.Add(this.GetByteValue(value.Description.CustomParameters, (address + data.Count - 1) / 2, BytePosition.Low));
+            }
 
             // convert payload byte array to need WORD write format
             ushort[] writePayload = this.ConvertToLittleEndianWordArray(data.ToArray());
@@ -1547,7 +1557,8 @@ namespace BrideVik.Online.Modbus.Standard
                 last = byteStream.Length - 1;
             }
 
-            int expectedCharByteLength = last - first + 1;
+            // includes the length byte in front of the characters
+            int expectedCharByteLength = last - first + 2;
 
             if (this.m_ModbusConfig.VirtualRegisterSize == VirtualRegisterSize.Word)
             {
