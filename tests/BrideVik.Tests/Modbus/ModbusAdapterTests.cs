@@ -88,6 +88,18 @@ namespace BrideVik.Tests.Modbus
         }
 
         [Fact]
+        public void WritesAndReadsStringWithoutLength()
+        {
+            var access = Connect(m_Device.Port);
+            var point = new EndPointDataPoint { DataPointAddress = "H:50:STRING" };
+
+            var result = access.WriteValues(new EndPointWriteValuesRequest { DataPointValues = new[] { new NamedDataPointValue { DataPoint = point, Value = "Pump" } } });
+
+            Assert.True(result.IsSucceeded, result.ErrorMessage);
+            Assert.Equal(new[] { "Pump" }, Values(Read(access, "H:50:STRING")));
+        }
+
+        [Fact]
         public void ReadsRegisterAsDataTableOfSetBits()
         {
             m_Device.HoldingRegisters[40] = 10;

@@ -630,7 +630,7 @@ namespace BrideVik.Online.Modbus.Standard
                 sValue = "";
             }
 
-            int length = ModbusUtilities.GetIndex(value.Description.DataType);
+            int length = value.Description.DataType.IndexOf('[') < 0 ? ModbusUtilities.MaxStringLength : ModbusUtilities.GetIndex(value.Description.DataType);
             List<byte> data = new List<byte>();
 
             // The length prefix is one byte, so the capacity is capped at 254 characters.

@@ -291,13 +291,14 @@ namespace BrideVik.Online.Modbus.Standard
 			if (dataType.StartsWith("STRING", StringComparison.InvariantCultureIgnoreCase))
 			{
 				// One extra byte beyond the character count, for example STRING[8] takes 9 bytes.
-				return 1 + GetIndex(dataType);
+				// A bare STRING without a length counts as MaxStringLength characters.
+				return 1 + (dataType.IndexOf('[') < 0 ? MaxStringLength : GetIndex(dataType));
 			}
 			else if (dataType.StartsWith("WSTRING", StringComparison.InvariantCultureIgnoreCase))
 			{
 				// Two bytes per character plus one extra character, for example WSTRING[8] takes
 				// (1 + 8) * 2 = 18 bytes.
-				return (1 + GetIndex(dataType)) * 2;
+				return (1 + (dataType.IndexOf('[') < 0 ? MaxStringLength : GetIndex(dataType))) * 2;
 			}
 			else if (dataType == "BOOL")
 			{
