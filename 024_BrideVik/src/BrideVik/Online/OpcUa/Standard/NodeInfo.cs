@@ -60,7 +60,7 @@ namespace BrideVik.Online.OpcUa.Standard
                 }
                 else
                 {
-                    m_DataType = default(OpcDataType);
+                    return default(OpcDataType);
                 }
 
                 return m_DataType.Value;
@@ -117,8 +117,9 @@ namespace BrideVik.Online.OpcUa.Standard
         {
             get
             {
-                // Caches false at first, so a read or conversion failure counts as no history.
-                if (!m_WithHistory.HasValue)
+                // Caches false at first, so a read or conversion failure counts as no history; a
+                // failed browse is not cached, so a later successful one is still queried.
+                if (!m_WithHistory.HasValue && Info != null)
                 {
                     m_WithHistory = false;
 
@@ -138,7 +139,7 @@ namespace BrideVik.Online.OpcUa.Standard
                     }
                 }
 
-                return m_WithHistory.Value;
+                return m_WithHistory ?? false;
             }
         }
 
