@@ -354,9 +354,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                     // USInt value is not flagged as a bit.
                     return this.WriteOnlineValueGroup(group2);
                 }
-                // Every non-string value in a group is written at the first value's start address,
-                // so this is right only for groups holding a single value. Strings use the first
-                // value's address too.
+                // Each value in a group, string or not, is written at its own start address.
                 foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value5 in group.OnlineValues)
                 {
                     if (IsStringDataType(value5.Description.DataType))
@@ -388,7 +386,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                         buffer = buffer.Reverse<byte>().ToArray<byte>();
                         try
                         {
-                            this.m_Plc.WriteBytes(group.DataType, group.DataBlock, group.OnlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>().Description.StartAddress, buffer);
+                            this.m_Plc.WriteBytes(group.DataType, group.DataBlock, value5.Description.StartAddress, buffer);
                         }
                         catch (Exception exception)
                         {
@@ -465,7 +463,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             }
             try
             {
-                this.m_Plc.WriteBytes(group.DataType, group.DataBlock, group.OnlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>().Description.StartAddress + num, list.ToArray());
+                this.m_Plc.WriteBytes(group.DataType, group.DataBlock, value.Description.StartAddress + num, list.ToArray());
             }
             catch (Exception exception)
             {
@@ -839,7 +837,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             }
             int elementSize = flag ? 2 : 1;
             int startIndex = (2 * elementSize) + (description.StartAddress - byteStreamOffset);
-            int num4 = startIndex + ((s7Uint - 1) * elementSize);
+            int num4 = startIndex + (s7Uint * elementSize) - 1;
             string str;
             if (flag)
             {

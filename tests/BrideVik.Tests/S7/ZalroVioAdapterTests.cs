@@ -124,6 +124,18 @@ namespace BrideVik.Tests.S7
         }
 
         [Fact]
+        public void WritesAdjacentValuesEachAtItsOwnAddress()
+        {
+            var access = Access();
+            Assert.True(access.Connect().IsSucceeded);
+
+            var written = Write(access, new[] { "DB100:30:BYTE", "DB100:31:BYTE" }, new[] { "1", "2" });
+
+            Assert.True(written.IsSucceeded, written.ErrorMessage);
+            Assert.Equal(new byte[] { 1, 2 }, m_Db100.Skip(30).Take(2));
+        }
+
+        [Fact]
         public void ReadsArraysAndBitsAsDataTables()
         {
             new byte[] { 0, 10, 0, 20, 0, 30, 0, 40 }.CopyTo(m_Db100, 40);
