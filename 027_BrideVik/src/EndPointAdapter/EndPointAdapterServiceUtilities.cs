@@ -97,9 +97,10 @@ namespace BrideVik.EndPointAdapter
                 if (processXml != null)
                 {
                     // On timeout the process is left running and false is returned. The batch file
-                    // is still deleted in finally, which may happen while cmd is reading it.
+                    // is then kept, since cmd may still be reading it.
                     if (processXml.WaitForExit(15000))
                         return processXml.ExitCode == 0;
+                    batchFilePath = null;
                     return false;
                 }
                 AppTracer.WriteLine("Could not run batch command");
