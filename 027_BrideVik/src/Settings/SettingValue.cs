@@ -46,7 +46,7 @@ namespace BrideVik.Settings
         /// </summary>
         public void ClearValue()
         {
-            SetValue(m_DefaultValueProvider.DefaultValueAsString);
+            SetValue(DefaultValue);
         }
 
         private string m_Value;
@@ -215,6 +215,7 @@ namespace BrideVik.Settings
             }
             // The source and its current value are captured before subscribing to its changes.
             m_BasedOnSettingValue = basedOnSettingValue;
+            m_DefaultValueProvider = basedOnSettingValue.m_DefaultValueProvider;
             this.Value = basedOnSettingValue.Value;
             this.Group = basedOnSettingValue.Group;
             this.Name = basedOnSettingValue.Name;
