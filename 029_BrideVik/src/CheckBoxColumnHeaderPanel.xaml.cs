@@ -117,6 +117,8 @@ namespace BrideVik
                     }
                 }
             }
+
+            UpdateHeaderCheckBoxState(true);
         }
 
         /// <summary>
