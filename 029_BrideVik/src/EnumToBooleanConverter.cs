@@ -60,9 +60,9 @@ namespace BrideVik
       {
         // Extract the out value from the parameter
         var parameterString = parameter as string;
-        // The enum type here comes from the bool value, so a string parameter cannot parse; only
-        // an enum parameter works.
-        parameterValue = Enum.Parse(value.GetType(), parameterString);
+        // The enum type here comes from the binding target type, so a string parameter parses
+        // as a member name of that enumeration.
+        parameterValue = Enum.Parse(targetType, parameterString);
       }
 
       // Final conversion
