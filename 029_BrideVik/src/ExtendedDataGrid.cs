@@ -173,7 +173,16 @@ namespace BrideVik
         protected override void OnCellEditEnding(DataGridCellEditEndingEventArgs e)
         {
             base.OnCellEditEnding(e);
-            m_IsCellEditing = false;
+            m_IsCellEditing = e.Cancel;
+        }
+
+        protected override void OnExecutedCommitEdit(ExecutedRoutedEventArgs e)
+        {
+            base.OnExecutedCommitEdit(e);
+            // A commit that fails validation keeps the cell in edit mode. The command targets the
+            // committed cell, which may no longer be the current one.
+            DataGridCell cell = e.OriginalSource as DataGridCell ?? CurrentCell.Column?.GetCellContent(CurrentCell.Item)?.Parent as DataGridCell;
+            m_IsCellEditing = cell != null && cell.IsEditing;
         }
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
