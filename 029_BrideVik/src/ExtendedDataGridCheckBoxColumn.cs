@@ -110,7 +110,6 @@ namespace BrideVik
                 // shows the cell, false collapses it.
                 Binding binding = new Binding(IsVisiblePropertyName)
                 {
-                    Source = dataItem,
                     Mode = BindingMode.OneWay,
                     Converter = new BooleanToVisibilityConverter()
                 };

@@ -71,7 +71,6 @@ namespace BrideVik
             {
                 Binding binding = new Binding(IsVisiblePropertyName)
                 {
-                    Source = dataItem,
                     Mode = BindingMode.OneWay,
                     Converter = new BooleanToVisibilityConverter()
                 };

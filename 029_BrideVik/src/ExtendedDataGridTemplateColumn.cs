@@ -31,8 +31,8 @@ namespace BrideVik
         }
 
         /// <summary>
-        /// Display and editing elements get the same binding, whose source is the row item rather
-        /// than the DataContext. False collapses the element, and an empty name changes nothing.
+        /// Display and editing elements get the same binding, whose source is the row item taken
+        /// from the DataContext. False collapses the element, and an empty name changes nothing.
         /// </summary>
         private void ApplyBinding(FrameworkElement element, object dataItem)
         {
@@ -40,7 +40,6 @@ namespace BrideVik
             {
                 Binding binding = new Binding(IsVisiblePropertyName)
                 {
-                    Source = dataItem,
                     Mode = BindingMode.OneWay,
                     Converter = new BooleanToVisibilityConverter()
                 };
