@@ -283,11 +283,11 @@ namespace BrideVik
                         var expr = textBox.GetBindingExpression(TextBox.TextProperty);
                         if (expr != null)
                         {
-                            // Remove all existing validation rules and apply only the specified one.
-                            expr.ParentBinding.ValidationRules.Clear();
-                            // The rules list belongs to ParentBinding, the column's Binding
-                            // object, which every cell of this column uses.
-                            expr.ParentBinding.ValidationRules.Add(rule);
+                            // Apply only the specified rule, on a copy of the column's Binding
+                            // that belongs to this editor alone.
+                            Binding rowBinding = CopyBinding(expr.ParentBinding);
+                            rowBinding.ValidationRules.Add(rule);
+                            BindingOperations.SetBinding(textBox, TextBox.TextProperty, rowBinding);
                         }
                     }
                 }
@@ -446,6 +446,50 @@ namespace BrideVik
             {
                 BindingOperations.ClearBinding(target, property);
             }
+        }
+
+        private static Binding CopyBinding(Binding source)
+        {
+            Binding copy = new Binding
+            {
+                Path = source.Path,
+                XPath = source.XPath,
+                Mode = source.Mode,
+                UpdateSourceTrigger = source.UpdateSourceTrigger,
+                Converter = source.Converter,
+                ConverterParameter = source.ConverterParameter,
+                ConverterCulture = source.ConverterCulture,
+                StringFormat = source.StringFormat,
+                TargetNullValue = source.TargetNullValue,
+                FallbackValue = source.FallbackValue,
+                ValidatesOnDataErrors = source.ValidatesOnDataErrors,
+                ValidatesOnExceptions = source.ValidatesOnExceptions,
+                ValidatesOnNotifyDataErrors = source.ValidatesOnNotifyDataErrors,
+                NotifyOnValidationError = source.NotifyOnValidationError,
+                NotifyOnSourceUpdated = source.NotifyOnSourceUpdated,
+                NotifyOnTargetUpdated = source.NotifyOnTargetUpdated,
+                BindsDirectlyToSource = source.BindsDirectlyToSource,
+                IsAsync = source.IsAsync,
+                AsyncState = source.AsyncState,
+                Delay = source.Delay,
+                BindingGroupName = source.BindingGroupName,
+                UpdateSourceExceptionFilter = source.UpdateSourceExceptionFilter
+            };
+
+            if (source.ElementName != null)
+            {
+                copy.ElementName = source.ElementName;
+            }
+            else if (source.RelativeSource != null)
+            {
+                copy.RelativeSource = source.RelativeSource;
+            }
+            else if (source.Source != null)
+            {
+                copy.Source = source.Source;
+            }
+
+            return copy;
         }
 
         private void SyncProperties(FrameworkElement e)
