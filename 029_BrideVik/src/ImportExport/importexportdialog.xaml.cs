@@ -332,20 +332,20 @@ namespace BrideVik.ImportExport
     }
 
     /// <summary>
-    /// IsVisible is true only for loaded and rendered elements, so a hidden panel (or a dialog not
-    /// yet shown) never blocks Apply. For example, with storage other than a text file, an empty
-    /// file name is accepted.
+    /// The panels' Visibility is checked, so a collapsed panel never blocks Apply, while a visible
+    /// one is validated even before the dialog is shown. For example, with storage other than a
+    /// text file, an empty file name is accepted.
     /// </summary>
     private void UpdateApplyIsEnabled()
     {
       bool isValid = true;
 
       // Whitespace-only text counts as filled in, so a single space is a valid separator.
-      if (fileNameTextBox.IsVisible && string.IsNullOrEmpty(fileNameTextBox.Text))
+      if (textFilePanel.Visibility == Visibility.Visible && string.IsNullOrEmpty(fileNameTextBox.Text))
       {
         isValid = false;
       }
-      if (separatorTextBox.IsVisible && string.IsNullOrEmpty(separatorTextBox.Text))
+      if (csvFormatPanel.Visibility == Visibility.Visible && string.IsNullOrEmpty(separatorTextBox.Text))
       {
         isValid = false;
       }
