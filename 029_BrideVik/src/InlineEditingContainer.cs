@@ -62,6 +62,8 @@ namespace BrideVik
         {
             if (IsLoaded == false)
             {
+                Loaded -= InlineEditingContainer_Loaded;
+                Loaded += InlineEditingContainer_Loaded;
                 return;
             }
 
@@ -72,7 +74,7 @@ namespace BrideVik
         private void InlineEditingContainer_Loaded(object sender, RoutedEventArgs e)
         {
             // Unsubscribes so reloading the control, such as when it is moved in the tree, does
-            // not initialize it again.
+            // not initialize it again unless a view model was set while it was unloaded.
             Loaded -= InlineEditingContainer_Loaded;
             TryInitializeTextBlock();
         }
