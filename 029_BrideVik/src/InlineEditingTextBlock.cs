@@ -183,7 +183,7 @@ namespace BrideVik
             {
                 return false;
             }
-            if (m_IsInlineEditingCanceled)
+            if (m_IsInlineEditingCanceled || !CanStartInlineEditing())
             {
                 return false;
             }
