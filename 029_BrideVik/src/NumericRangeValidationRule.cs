@@ -116,7 +116,7 @@ namespace BrideVik
       // With nulls allowed, null and the empty string pass before any parsing.
       if (IsNullAllowed)
       {
-        if (value == null || string.IsNullOrEmpty(value as string))
+        if (value == null || (value is string && string.IsNullOrEmpty(value as string)))
         {
           return new ValidationResult(true, null);
         }
@@ -159,13 +159,13 @@ namespace BrideVik
     private ValidationResult ValidateDouble(double doubleValue)
     {
       // Extended value will accept any number
-      if (MinValue == null)
+      if (MinValue == null && MaxDecimals == null)
       {
         return new ValidationResult(true, null);
       }
 
       // Extended value will accept any number
-      if (MaxValue == null)
+      if (MaxValue == null && MaxDecimals == null)
       {
         return new ValidationResult(true, null);
       }
