@@ -152,7 +152,16 @@ namespace BrideVik.TaskExecution
             if (m_Exceute != null)
             {
                 // execute the task
-                m_Result = await m_Exceute();
+                try
+                {
+                    m_Result = await m_Exceute();
+                }
+                catch (Exception ex)
+                {
+                    AppTracer.WriteLine(ex);
+                    m_Result = new TaskExecutionResult(TaskExecutionResultType.Error, null);
+                }
+
                 continueButton.IsEnabled = true;
 
                 if (m_CloseAfterExecuted)
