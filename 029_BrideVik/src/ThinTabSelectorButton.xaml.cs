@@ -99,6 +99,7 @@ namespace BrideVik
 			{
 				Border.Margin = new Thickness(0, 0, 0, 0);
 				Border.BorderThickness = new Thickness(0, highlightThickness, 0, 0);
+				IsEnabled = Info.IsEnabled;
 			}
 			else
 			{
