@@ -265,7 +265,7 @@ namespace BrideVik
                 TextLanguageInfo languageInfo = LanguageInfos.FirstOrDefault(x => x.Id.ToLower() == id.ToLower());
                 // With no exact match, the first two characters are compared, so "de-AT" finds
                 // "de-DE".
-                if (languageInfo == null)
+                if (languageInfo == null && id.Length >= 2)
                 {
                     // If not found try first 2 char
                     languageInfo = LanguageInfos.FirstOrDefault(x => x.Id.Substring(0, 2).ToLower() == id.Substring(0, 2).ToLower());
@@ -440,7 +440,7 @@ namespace BrideVik
         private TextLanguageInfo FindLanguage(string languageId)
         {
             TextLanguageInfo result = m_LanguageInfos.Values.FirstOrDefault(x => string.Compare(languageId, x.Id, StringComparison.OrdinalIgnoreCase) == 0);
-            if (result == null)
+            if (result == null && languageId.Length >= 2)
             {
                 // For example "sv-SE" becomes "sv", which matches any loaded id starting with
                 // "sv", such as "sv-FI".

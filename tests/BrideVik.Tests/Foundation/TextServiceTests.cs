@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows.Threading;
 using Xunit;
@@ -27,6 +28,29 @@ namespace BrideVik.Tests.Foundation
             Assert.Equal("Hallo {0}", service.GetText("Greeting").Text);
             Assert.Equal("Hello Anna", service.GetUiStringByLanguage("en-us", "Greeting", "Anna"));
             Assert.True(service.IsTextMissing(service.GetText("Unknown")));
+        }
+
+        [Fact]
+        public void InvariantUiCultureFallsBackToEnglish()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "BrideVikTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            var sources = new[] { WriteSource(directory, TextLanguages.German, "Hallo {0}"), WriteSource(directory, TextLanguages.English, "Hello {0}") };
+            CultureInfo uiCulture = CultureInfo.CurrentUICulture;
+            try
+            {
+                // The invariant culture's name is "", shorter than a language code.
+                CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+                var service = new TextService(new SpecificTextServiceSupport((Dispatcher)null), sources);
+
+                Assert.Equal("en-US", service.CurrentLanguage.Id, StringComparer.OrdinalIgnoreCase);
+                // An unknown preferred language falls back to the current one.
+                Assert.Equal("Hello Anna", service.GetUiStringByLanguage("x", "Greeting", "Anna"));
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = uiCulture;
+            }
         }
     }
 }
