@@ -29,6 +29,7 @@ namespace BrideVik.LogStorage
             }
 
             Dictionary<LogFileNameInfo, List<AppTraceEntry>> groupedEntries = GetGroupedTraces(entries);
+            List<LogFileNameInfo> savedFileNames = new List<LogFileNameInfo>();
             foreach (KeyValuePair<LogFileNameInfo, List<AppTraceEntry>> kvp in groupedEntries)
             {
                 try
@@ -36,13 +37,14 @@ namespace BrideVik.LogStorage
                     // A failing month is skipped silently. Its entries are lost, and the other
                     // months are still written.
                     UpdateTraceFile(traceFileDirectory, kvp.Key, kvp.Value);
+                    savedFileNames.Add(kvp.Key);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            return groupedEntries.Keys.ToList();
+            return savedFileNames;
         }
 
         /// <summary>
@@ -249,13 +251,13 @@ namespace BrideVik.LogStorage
             {
                 LogFileNameInfo fileName = GetEntryFileNameInfo(record);
 
-                // Only consecutive runs are grouped. If input goes back to a month seen earlier,
-                // Add throws on the duplicate key.
+                // Consecutive runs are grouped. If input goes back to a month seen earlier,
+                // the run is appended to that month's existing group.
                 if ((!object.Equals(fileName, currentFileName)))
                 {
                     if (currentFileName != null)
                     {
-                        newTraces.Add(currentFileName, currentEntries);
+                        AddToGroup(newTraces, currentFileName, currentEntries);
                     }
 
                     currentFileName = fileName;
@@ -267,10 +269,23 @@ namespace BrideVik.LogStorage
 
             if ((currentFileName != null))
             {
-                newTraces.Add(currentFileName, currentEntries);
+                AddToGroup(newTraces, currentFileName, currentEntries);
             }
 
             return newTraces;
+        }
+
+        private static void AddToGroup(Dictionary<LogFileNameInfo, List<AppTraceEntry>> groups, LogFileNameInfo key, List<AppTraceEntry> groupEntries)
+        {
+            List<AppTraceEntry> existing;
+            if (groups.TryGetValue(key, out existing))
+            {
+                existing.AddRange(groupEntries);
+            }
+            else
+            {
+                groups.Add(key, groupEntries);
+            }
         }
 
         private static LogFileNameInfo GetEntryFileNameInfo(AppTraceEntry entry)

@@ -42,5 +42,17 @@ namespace BrideVik.Tests.Foundation
                 Trace.Listeners.Remove(restarted);
             }
         }
+
+        [Fact]
+        public void EntriesThatGoBackToAnEarlierMonthAreSavedToThatMonth()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "BrideVikTests", Guid.NewGuid().ToString("N"));
+            var entries = new[] { "a", "b", "c" }.Select((m, i) => new AppTraceEntry { Id = i + 1, TimeStamp = new DateTime(2024, i == 1 ? 2 : 1, 10), Message = m });
+
+            LogStorage.LogStorageFileAccess.SaveNewTraces(entries, directory);
+
+            Assert.Equal(new[] { "a", "c" }, LogStorage.LogStorageFileAccess.LoadFile(directory, new LogStorage.LogFileNameInfo(2024, 1)).Select(e => e.Message));
+            Assert.Equal(new[] { "b" }, LogStorage.LogStorageFileAccess.LoadFile(directory, new LogStorage.LogFileNameInfo(2024, 2)).Select(e => e.Message));
+        }
     }
 }
