@@ -21,7 +21,19 @@ namespace BrideVik
         /// <summary>
         /// If true there shouldn't be any exception thrown when calling <see cref="ObjectCreator.Create(ClassDescription, string)"/>
         /// </summary>
-        public bool IsValid => (!IsEmpty && (ObjectCreator.GetType (this) != null));
+        public bool IsValid => (!IsEmpty && HasType());
+
+        private bool HasType()
+        {
+            try
+            {
+                return ObjectCreator.GetType(this) != null;
+            }
+            catch (FileNotFoundException)
+            {
+                return false;
+            }
+        }
 
         public ClassDescription(string assembly, string className)
         {
