@@ -275,7 +275,10 @@ namespace BrideVik
             {
 
                 T result = defaultValue;
-                Enum.TryParse(str, out result);
+                if (!Enum.TryParse(str, out result))
+                {
+                    result = defaultValue;
+                }
 
                 return result;
 
