@@ -308,7 +308,7 @@ namespace BrideVik.Web.Interfaces
 
             languageCode = languageCode.ToLowerInvariant();
 
-            var language = WebUtilities.GetSupportedLanguages().First(a => a.LanguageCode == languageCode).EnglishName;
+            var language = WebUtilities.GetSupportedLanguages().Where(a => a.LanguageCode == languageCode).Select(a => a.EnglishName).DefaultIfEmpty("English").First();
             return language;
         }
 
@@ -350,7 +350,7 @@ namespace BrideVik.Web.Interfaces
                 languageCode = languageCode.Substring(0, 2);
             }
 
-            var language = WebUtilities.GetSupportedLanguages().First(a => a.LanguageCode == languageCode).WebLanguage;
+            var language = WebUtilities.GetSupportedLanguages().Where(a => a.LanguageCode == languageCode).Select(a => a.WebLanguage).DefaultIfEmpty(WebLanguage.English).First();
             return language;
         }
     }

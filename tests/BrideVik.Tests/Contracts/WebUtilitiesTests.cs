@@ -19,6 +19,12 @@ namespace BrideVik.Tests.Contracts
         }
 
         [Fact]
+        public void GetWebLanguage_FallsBackToEnglishForOtherLanguages()
+        {
+            Assert.Equal(WebLanguage.English, WebUtilities.GetWebLanguage("fr"));
+        }
+
+        [Fact]
         public void GetServerNameParts_NullName_Throws()
         {
             Assert.Throws<ArgumentNullException>(() => WebUtilities.GetServerNameParts(null, out _, out _));
