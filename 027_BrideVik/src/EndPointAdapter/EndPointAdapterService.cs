@@ -726,7 +726,7 @@ namespace BrideVik.EndPointAdapter
 			{
 				// BeginInvoke delivers the event asynchronously on the constructing thread's
 				// dispatcher. The handler is read at delivery time.
-				m_Dispatcher.BeginInvoke(new Action(() => { if (PropertyChanged != null)
+				m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { if (PropertyChanged != null)
 					{
 						PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 					} }));
