@@ -591,20 +591,20 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
         {
             return;
         }
-        var flag = false;
+        var isRemoteInstallGranted = false;
         try
         {
-            flag = App.CommonConfigurationService.IsRemoteInstallGranted();
+            isRemoteInstallGranted = App.CommonConfigurationService.IsRemoteInstallGranted();
         } catch (Exception ex)
         {
             AppTracer.WriteLine(ex);
         }
-        var settingsDialog = new BrideVik.ApplicationServer.UI.Dialogs.SettingsDialog(logSettings, serviceAccountSettings, flag);
+        var settingsDialog = new BrideVik.ApplicationServer.UI.Dialogs.SettingsDialog(logSettings, serviceAccountSettings, isRemoteInstallGranted);
         settingsDialog.Owner = Application.Current.MainWindow;
-        var flag1 = settingsDialog.ShowDialog();
+        var dialogResult = settingsDialog.ShowDialog();
         // The busy state is set after the dialog closes and before the changes below are applied.
         UIUtilities.SetBusyState(true);
-        if (flag1.GetValueOrDefault())
+        if (dialogResult.GetValueOrDefault())
         {
             if (settingsDialog.NewLogsSettings != null)
             {
@@ -623,18 +623,18 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
             }
             if (settingsDialog.NewServiceAccountSettings != null)
             {
-                var flag2 = false;
+                var isServiceAccountApplied = false;
                 try
                 {
-                    flag2 = App.CommonConfigurationService.SetServiceAccountSettings(
+                    isServiceAccountApplied = App.CommonConfigurationService.SetServiceAccountSettings(
                        settingsDialog.NewServiceAccountSettings);
                 } catch (Exception ex)
                 {
                     AppTracer.WriteLine(ex);
-                    flag2 = false;
+                    isServiceAccountApplied = false;
                 }
                 // The service call can return false or throw; both cases show the same error.
-                if (!flag2)
+                if (!isServiceAccountApplied)
                 {
                     FeedbackDialog.ShowCriticalErrorMessage(
                        TextService.GetUiInstanceString("Settings.Title"),
