@@ -715,12 +715,12 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
         }
         if (stateText != null)
         {
-            var str = stateText.Text + ".";
+            var message = stateText.Text + ".";
             if (helpText != null)
             {
-                str = str + Environment.NewLine + helpText.Text;
+                message = message + Environment.NewLine + helpText.Text;
             }
-            FeedbackWindowDialog.ShowDialog("Unified-E App Manager", str, true, owner: this,
+            FeedbackWindowDialog.ShowDialog("Unified-E App Manager", message, true, owner: this,
                cancallationCallback: m_FailedDialogCancellation);
             m_LastDisplayedErrorText = stateText;
         }
