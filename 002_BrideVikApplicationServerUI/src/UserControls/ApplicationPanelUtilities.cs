@@ -49,18 +49,18 @@ namespace BrideVik.ApplicationServer.UI.UserControls
     /// Order-sensitive: the same strings in a different order still count as changed. Null
     /// arguments throw from ToList.
     /// </summary>
-    internal static bool IsRefreshRequired(IEnumerable<string> enumerable1, IEnumerable<string> enumerable2)
+    internal static bool IsRefreshRequired(IEnumerable<string> newKeys, IEnumerable<string> currentKeys)
     {
-      var list1 = enumerable1.ToList();
-      var list2 = enumerable2.ToList();
-      if (list1.Count != list2.Count)
+      var newKeyList = newKeys.ToList();
+      var currentKeyList = currentKeys.ToList();
+      if (newKeyList.Count != currentKeyList.Count)
       {
         return true;
       }
-      for (int i = 0; i < list1.Count; i++)
+      for (int i = 0; i < newKeyList.Count; i++)
       {
         // String != compares by value, ordinal and case-sensitive.
-        if (list1[i] != list2[i])
+        if (newKeyList[i] != currentKeyList[i])
         {
           return true;
         }
