@@ -426,11 +426,11 @@ namespace BrideVik
         private static string ToQueryString(System.Collections.Specialized.NameValueCollection nvc)
         {
             // Keys and values are URL-encoded; a key with several values appears once per value.
-            var array = (from key in nvc.AllKeys
+            var pairs = (from key in nvc.AllKeys
                          from value in nvc.GetValues(key)
                          select string.Format("{0}={1}", WebUtility.UrlEncode(key), WebUtility.UrlEncode(value)))
                         .ToArray();
-            return string.Join("&", array);
+            return string.Join("&", pairs);
         }
     }
 }
