@@ -283,7 +283,7 @@ namespace BrideVik
                     {
                         // The text is captured now, because the message below is shown later
                         // through the dispatcher.
-                        string str = Text;
+                        string enteredText = Text;
                         ValidationRule valRule = bindingExpression.ParentBinding.ValidationRules[0];
                         ValidationResult res = valRule.Validate(Text, CultureInfo.CurrentCulture);
 
@@ -301,7 +301,7 @@ namespace BrideVik
                               {
                                   // This assumes the rule's ErrorContent implements
                                   // IMultiLanguageText; any other content type throws here.
-                                  FeedbackDialog.ShowCriticalErrorMessage(TextService.GetUiInstanceString("SharedControls.InputError.Title"), TextService.GetUiInstanceString("SharedControls.InputError.WrongInput", str) + Environment.NewLine + ((IMultiLanguageText)res.ErrorContent).Text);
+                                  FeedbackDialog.ShowCriticalErrorMessage(TextService.GetUiInstanceString("SharedControls.InputError.Title"), TextService.GetUiInstanceString("SharedControls.InputError.WrongInput", enteredText) + Environment.NewLine + ((IMultiLanguageText)res.ErrorContent).Text);
                               }));
                             return;
                         }
