@@ -302,12 +302,12 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             }
 
             var timeLabelFormat = NumberFormat.TimeSpanFormat;
-            var chartTimeAxisTickDescriptions2 = AxisChartDescriptionCreator.CreateTimeAxisTickDescriptions(timeAxisRange.Min, timeAxisRange.Max, timeAxisRange, timeLabelFormat, CultureInfo.CurrentCulture);
+            var chartTimeAxisTickDescriptions = AxisChartDescriptionCreator.CreateTimeAxisTickDescriptions(timeAxisRange.Min, timeAxisRange.Max, timeAxisRange, timeLabelFormat, CultureInfo.CurrentCulture);
             var chartTimeAxisDescription = new HorizontalAxisDescription
             (
                 min: timeAxisRange.Min,
                 max: timeAxisRange.Max,
-                ticks: chartTimeAxisTickDescriptions2,
+                ticks: chartTimeAxisTickDescriptions,
                 displayName: null,
                 unitName: null,
                 numberFormat: timeLabelFormat
