@@ -143,9 +143,9 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 			{
 				endpointAdapterDescriptions = m_EndPointAdapter.EndPointAccessSupport.GetParameterDescriptions((IEndPointAdapterFeedbackContext)new EndPointAdapterFeedbackContextDialog());
 			}
-			catch(Exception ex1)
+			catch(Exception ex)
 			{
-				AppTracer.WriteLine(ex1);
+				AppTracer.WriteLine(ex);
 			}
 
 			var endpoints = new List<OnlineNamedParameterDescription>();
@@ -278,9 +278,9 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 				newEndpoint = allEnpoints.FirstOrDefault(a => a.Name == m_ConfigurationEndPoint.Name);
 			}
-			catch(Exception ex1)
+			catch(Exception ex)
 			{
-				AppTracer.WriteLine(ex1);
+				AppTracer.WriteLine(ex);
 			}
 
 			// When the reset or reload fails, or no endpoint has that name, the dialog keeps its

@@ -69,10 +69,10 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 					// discarded and the dialog is not reopened.
 					App.ApplicationConfigurationService.SetMessageEmailsSettings(ApplicationGuid, manageMessageEmailsDialog.EnteredEmailsSettings);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					AppTracer.WriteLine(ex2, "EmailsButton_OnClick", "C:\\Work\\Projekte\\BrideVik\\ue_internal\\BrideVik.ApplicationServer.UI\\UserControls\\_ApplicationPanel\\MessagesPanel.xaml.cs", 81);
-					FeedbackDialog.ShowCriticalErrorMessage("Error", ex2.Message);
+					AppTracer.WriteLine(ex, "EmailsButton_OnClick", "C:\\Work\\Projekte\\BrideVik\\ue_internal\\BrideVik.ApplicationServer.UI\\UserControls\\_ApplicationPanel\\MessagesPanel.xaml.cs", 81);
+					FeedbackDialog.ShowCriticalErrorMessage("Error", ex.Message);
 				}
 			}
 		}
@@ -120,10 +120,10 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 				{
 					App.ApplicationConfigurationService.SetMessageCsvCultureSettings(ApplicationGuid, enteredCultureSettings);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					AppTracer.WriteLine(ex2, "CsvFilesButton_OnClick", "C:\\Work\\Projekte\\BrideVik\\ue_internal\\BrideVik.ApplicationServer.UI\\UserControls\\_ApplicationPanel\\MessagesPanel.xaml.cs", 131);
-					FeedbackDialog.ShowCriticalErrorMessage("Error", ex2.Message);
+					AppTracer.WriteLine(ex, "CsvFilesButton_OnClick", "C:\\Work\\Projekte\\BrideVik\\ue_internal\\BrideVik.ApplicationServer.UI\\UserControls\\_ApplicationPanel\\MessagesPanel.xaml.cs", 131);
+					FeedbackDialog.ShowCriticalErrorMessage("Error", ex.Message);
 				}
 			}
 		}
