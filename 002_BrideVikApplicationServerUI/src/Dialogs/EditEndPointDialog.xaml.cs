@@ -141,7 +141,7 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 			// the current values with no descriptions.
 			try
 			{
-				endpointAdapterDescriptions = m_EndPointAdapter.EndPointAccessSupport.GetParameterDescriptions((IEndPointAdapterFeedbackContext)new EndPointAdapterFeedbackContextDialog());
+				endpointAdapterDescriptions = m_EndPointAdapter.EndPointAccessSupport.GetParameterDescriptions(new EndPointAdapterFeedbackContextDialog());
 			}
 			catch(Exception ex)
 			{
