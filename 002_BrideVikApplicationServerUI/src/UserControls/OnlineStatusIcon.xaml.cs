@@ -113,7 +113,7 @@ namespace BrideVik.ApplicationServer.UI.UserControls
       {
          Loaded -= OnlineStatusIcon_Loaded;
 
-         m_OnlineStatusDisplay = !(bool)UseWarningIcon ? new ColorStatusDisplay() : (IOnlineStatusDisplay) new IconStatusDisplay();
+         m_OnlineStatusDisplay = !UseWarningIcon ? new ColorStatusDisplay() : (IOnlineStatusDisplay) new IconStatusDisplay();
          m_OnlineStatusDisplayControl = (FrameworkElement)m_OnlineStatusDisplay;
 
          // Index 0 keeps the display ahead of the popup in the grid's children.
