@@ -97,9 +97,9 @@ namespace BrideVik.ApplicationServer.UI.UserControls
 
                     if (this.m_TraceEntryModels != null)
                     {
-                        foreach (var m_TraceEntryModel in this.m_TraceEntryModels)
+                        foreach (var traceEntryModel in this.m_TraceEntryModels)
                         {
-                            m_TraceEntryModel.LanguageChanged();
+                            traceEntryModel.LanguageChanged();
                         }
                     }
 
