@@ -103,10 +103,10 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
                 }
 
                 // A miss clears the selection, so clicking empty chart space deselects the point.
-                var hitUpFrmsPoint = m_AxisDrawableChart.GetHitChartPoint(drawablePosition);
-                if (hitUpFrmsPoint != null)
+                var hitChartPoint = m_AxisDrawableChart.GetHitChartPoint(drawablePosition);
+                if (hitChartPoint != null)
                 {
-                    m_SelectedChartPoint = hitUpFrmsPoint;
+                    m_SelectedChartPoint = hitChartPoint;
                 }
                 else
                 {
