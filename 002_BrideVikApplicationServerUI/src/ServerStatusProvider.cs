@@ -48,11 +48,11 @@ namespace BrideVik.ApplicationServer.UI
                              typeof(RestartRequiredStateListener)
                              };
 
-            foreach (var knownPlui in knownTypes)
+            foreach (var listenerType in knownTypes)
             {
                 // The provider is passed as the only constructor argument, so each type needs a
                 // public constructor taking ICommonConfigurationServiceProvider.
-                var listener = Activator.CreateInstance(knownPlui, this) as IStateListener;
+                var listener = Activator.CreateInstance(listenerType, this) as IStateListener;
                 m_SpecificStateListeners.Add(listener);
             }
         }
