@@ -255,13 +255,13 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 			var resetMessage = TextService.UiInstance.GetString("EditEndPoint.Feedback.ResetEndPointMessage", m_ConfigurationEndPoint.Name);
 
-			var re = FeedbackDialog.ShowQuestionMessage(
+			var questionResult = FeedbackDialog.ShowQuestionMessage(
 				resetCaption,
 				resetMessage,
 				true,
 				FeedbackType.Question);
 
-			if(re != QuestionResult.Yes)
+			if(questionResult != QuestionResult.Yes)
 			{
 				return;
 			}
