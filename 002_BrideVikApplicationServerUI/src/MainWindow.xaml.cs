@@ -304,9 +304,9 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
     private void HideOverflowArrow(
         ToolBar toolbar)
     {
-        foreach (var obj in toolbar.Items)
+        foreach (var item in toolbar.Items)
         {
-            ToolBar.SetOverflowMode((FrameworkElement)obj, OverflowMode.Never);
+            ToolBar.SetOverflowMode((FrameworkElement)item, OverflowMode.Never);
         }
         if (!(toolbar.Template.FindName("OverflowGrid", toolbar) is FrameworkElement frameworkElement))
         {
