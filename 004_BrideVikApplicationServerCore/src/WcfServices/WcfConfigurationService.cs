@@ -54,8 +54,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 return null;
             }
 
-            int result = CommunicationSetupUtilities.GetFreeTcpPort(CoreServices.ConnectivityManager, ipAddress);
-            return result;
+            return CommunicationSetupUtilities.GetFreeTcpPort(CoreServices.ConnectivityManager, ipAddress);
         }
 
 
@@ -206,22 +205,19 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public string GetAdaptersDirectory()
         {
-            string result = CoreServices.EnvironmentService.EndPointAdaptersDirectory;
-            return result;
+            return CoreServices.EnvironmentService.EndPointAdaptersDirectory;
         }
 
 
         public InstalledApplicationInfo[] GetInstalledApplications()
         {
-            InstalledApplicationInfo[] result = CoreServices.Applications.GetInstalledApplications();
-            return result;
+            return CoreServices.Applications.GetInstalledApplications();
         }
 
 
         public DiagnosisApplicationErrorInfo[] GetDiagnsosisErrorsOfApplications()
         {
-            DiagnosisApplicationErrorInfo[] result = CoreServices.Applications.GetDiagnsosisErrorsOfApplications();
-            return result;
+            return CoreServices.Applications.GetDiagnsosisErrorsOfApplications();
         }
 
 
@@ -264,15 +260,13 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public bool AreCommunicationSetupsExecuted()
         {
-            bool result = CoreServices.CommunicationSetupManager.AreCommunicationSetupsExecuted;
-            return result;
+            return CoreServices.CommunicationSetupManager.AreCommunicationSetupsExecuted;
         }
 
 
         public int GetPort()
         {
-            int result = CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.PortNumber);
-            return result;
+            return CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.PortNumber);
         }
 
 
@@ -296,8 +290,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public string GetManualPublicAddress()
         {
-            string result = CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.ManualPublicAddress);
-            return result;
+            return CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.ManualPublicAddress);
         }
 
 
@@ -314,29 +307,25 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
         // connectivityState as ReadOnlyCollection<LocalNetworkConnectivityConfigurationState> is gone due to net 4.0 compability (dcom can't handle ReadOnlyCollection)
         public ServerConnectivityState GetServerConnectivityState()
         {
-            ServerConnectivityState result = CoreServices.ConnectivityManager.ServerConnectivityState;
-            return result;
+            return CoreServices.ConnectivityManager.ServerConnectivityState;
         }
 
 
         public InstallEndPointAdapterResult InstallEndPointAdapter(string endPointAdapterPackageFile)
         {
-            InstallEndPointAdapterResult result = CoreServices.EndPointAdapterService.InstallAdapter(endPointAdapterPackageFile, false);
-            return result;
+            return CoreServices.EndPointAdapterService.InstallAdapter(endPointAdapterPackageFile, false);
         }
 
 
         public bool UninstallEndPointAdapter(string adapterDirectory)
         {
-            bool result = CoreServices.EndPointAdapterService.UninstallAdapter(adapterDirectory, true);
-            return result;
+            return CoreServices.EndPointAdapterService.UninstallAdapter(adapterDirectory, true);
         }
 
 
         public GatewayOperationMode GetGatewayOperationMode()
         {
-            GatewayOperationMode result = CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.GatewayOperationMode);
-            return result;
+            return CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.GatewayOperationMode);
         }
 
 
@@ -431,8 +420,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public bool GetIsAutoStartedOnStartup()
         {
-            bool result = CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.IsAutoStartedOnStartup);
-            return result;
+            return CoreServices.SettingsManager.GetSettingValue(ServiceSettings.General.IsAutoStartedOnStartup);
         }
 
 
@@ -588,8 +576,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public int GetAllUsersCount()
         {
-            int result = CoreServices.Applications.AllUsersCount;
-            return result;
+            return CoreServices.Applications.AllUsersCount;
         }
 
 
@@ -659,8 +646,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 return null;
             }
 
-            AppTraceEntryList result = traceListener.GetLatestTraces(categories, maxCount, lastId);
-            return result;
+            return traceListener.GetLatestTraces(categories, maxCount, lastId);
         }
 
 
@@ -672,8 +658,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 return null;
             }
 
-            IEnumerable<AppTraceEntry> result = traceListener.GetHistoryTraces(categories, maxCount, lastId);
-            return result;
+            return traceListener.GetHistoryTraces(categories, maxCount, lastId);
         }
 
 
@@ -1032,8 +1017,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 throw new NotSupportedException("todo");
             }
 
-            ConfigurationUser[] result = (applicationService.RegistrationService.GetUsersList().Select(a => a.CreateConfigurationUser())).ToArray();
-            return result;
+            return applicationService.RegistrationService.GetUsersList().Select(a => a.CreateConfigurationUser()).ToArray();
         }
 
 
@@ -1045,8 +1029,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 throw new NotSupportedException("Application not found");
             }
 
-            string[] result = applicationService.RegistrationService.GetUserRolesList().ToArray();
-            return result;
+            return applicationService.RegistrationService.GetUserRolesList().ToArray();
         }
 
 
@@ -1086,8 +1069,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
             // The path is built under the application data directory. For example, "C:\Data\App1"
             // gives "C:\Data\App1\MessageArchives". The directory may not exist yet.
-            var result = Path.Combine(applicationService.AppDataDirectory, "MessageArchives");
-            return result;
+            return Path.Combine(applicationService.AppDataDirectory, "MessageArchives");
         }
 
 
@@ -1242,8 +1224,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public ApplicationInfoData GetApplicationInfoDataFromPackage(string packageFile)
         {
-            var result = ApplicationServiceCollection.GetApplicationInfoDataFromPackage(packageFile);
-            return result;
+            return ApplicationServiceCollection.GetApplicationInfoDataFromPackage(packageFile);
         }
 
 
@@ -1261,8 +1242,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 return new ConfigurationRecordingDataPoint[0];
             }
 
-            var result = applicationService.EndPointAccessService.GetRecordingDataPoints();
-            return result;
+            return applicationService.EndPointAccessService.GetRecordingDataPoints();
         }
 
 
@@ -1274,8 +1254,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 return null;
             }
 
-            var result = applicationService.EndPointAccessService.GetRecordingDataPointValues(recordingDataPointId);
-            return result;
+            return applicationService.EndPointAccessService.GetRecordingDataPointValues(recordingDataPointId);
         }
 
 
@@ -1299,8 +1278,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
         public string GetLogsDirectory()
         {
-            string result = CoreServices.GetLogsDirectory();
-            return result;
+            return CoreServices.GetLogsDirectory();
         }
 
 
