@@ -135,8 +135,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
         {
             // Renewing creates the same rule again without the conflict check done by
             // AddPortForwardingAsync.
-            var result = await CreatePortForwardingAsync(toPort, clientIpAddress, serverId);
-            return result;
+            return await CreatePortForwardingAsync(toPort, clientIpAddress, serverId);
         }
 
         public static async Task<bool> AddPortForwardingAsync(int toPort, string clientIpAddress, string serverId)

@@ -37,8 +37,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
         {
             using (new PerformanceTracer("GetPortMappingsAsync"))
             {
-                var result = await NatAccessWrapper.GetPortMappingsAsync(clientIpAddress).ConfigureAwait(continueOnCapturedContext: false);
-                return result;
+                return await NatAccessWrapper.GetPortMappingsAsync(clientIpAddress).ConfigureAwait(continueOnCapturedContext: false);
             }
         }
 
@@ -51,8 +50,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.PortMap
         {
             using (new PerformanceTracer("GetExternalIpAddressAsync"))
             {
-                var result = await NatAccessWrapper.GetExternalIpAddressAsync(clientIpAddress).ConfigureAwait(continueOnCapturedContext: false);
-                return result;
+                return await NatAccessWrapper.GetExternalIpAddressAsync(clientIpAddress).ConfigureAwait(continueOnCapturedContext: false);
             }
         }
 
