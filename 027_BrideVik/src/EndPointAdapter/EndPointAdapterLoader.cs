@@ -79,8 +79,7 @@ namespace BrideVik.EndPointAdapter
             {
                 // Assembly may be null if loading the file fails; the resulting exception is
                 // traced and null is returned.
-                var type = loadInfo.Assembly.GetType(className);
-                return type;
+                return loadInfo.Assembly.GetType(className);
             }
             catch(Exception ex)
             {

@@ -237,8 +237,7 @@ namespace BrideVik.EndPointAdapter
             }
             try
             {
-                var endPointAccessSupport = GetService<IEndPointAccessSupport>(adapter);
-                return endPointAccessSupport;
+                return GetService<IEndPointAccessSupport>(adapter);
             }
             catch (Exception e)
             {
@@ -261,8 +260,7 @@ namespace BrideVik.EndPointAdapter
             {
                 // This asks the adapter for a new access adapter through GetService; whether a new
                 // instance is returned each time depends on the adapter.
-                var endPointAccessSupport = GetService<IEndPointAccessAdapter>(m_Adapter);
-                return endPointAccessSupport;
+                return GetService<IEndPointAccessAdapter>(m_Adapter);
             }
             catch (Exception e)
             {
