@@ -107,7 +107,7 @@ namespace BrideVik.LogStorage
             {
                 // Category 0 is the debug category. These entries live only in the bounded
                 // in-memory list and are never saved.
-                if ((entry.TraceCategory == 0))
+                if ((entry.TraceCategory == AppTraceCategoryId.Debug))
                 {
                     m_DebugEntries.AddLast(entry);
                     if (m_DebugEntries.Count > m_MaxDebugEntries)
@@ -488,7 +488,7 @@ namespace BrideVik.LogStorage
             // Only null counts as "all" here. An empty array includes debug in IsInCategory but
             // not in this check.
             return ((categories == null)
-                        || categories.Contains(0));
+                        || categories.Contains(AppTraceCategoryId.Debug));
         }
 
         private void SaveAsync()
