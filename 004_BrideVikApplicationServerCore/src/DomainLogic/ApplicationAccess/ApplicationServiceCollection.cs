@@ -84,7 +84,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             var sources = new List<TextLanguageSource>();
 
             sources.AddRange(ApplicationServerStandardUtilities.GetTextLanguageSources());
-            TextService = new TextService(new SpecificTextServiceSupport((Dispatcher)null), sources, "en-us", false);
+            TextService = new TextService(new SpecificTextServiceSupport(null), sources, "en-us", false);
 
             // The field is still 0 here, so any positive persisted value is taken. Initialize then
             // raises it in LoadApplications when a loaded user holds a higher id.
@@ -470,7 +470,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
             // missing or copying and construction failed.
             var newAppGuid = InstallApplication(applicationPackageFile, "Windows", Guid.NewGuid(), uniqueApplicationName, false);
             if(!string.IsNullOrEmpty(newAppGuid))
-                AppTracer.WriteLineInformation("AppInstalled", uniqueApplicationName, (string)null);
+                AppTracer.WriteLineInformation("AppInstalled", uniqueApplicationName, null);
 
             return new InstallApplicationResult() { AppGuid = newAppGuid, ResultType = string.IsNullOrEmpty(newAppGuid) ? InstallApplicationResultType.InstallationFailed : InstallApplicationResultType.Installed };
         }
@@ -771,7 +771,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
                             Directory.Delete(persistencePath, true);
                     }
 
-                    AppTracer.WriteLineInformation("AppUninstalled", uniqueApplicationname, (string)null);
+                    AppTracer.WriteLineInformation("AppUninstalled", uniqueApplicationname, null);
                 }
                 catch(Exception)
                 {
