@@ -1041,10 +1041,10 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
         {
           try
           {
-            var l = new TcpListener(address, i);
-            l.Start();
-            var free = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var listener = new TcpListener(address, i);
+            listener.Start();
+            var free = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
 
             return free;
           }
