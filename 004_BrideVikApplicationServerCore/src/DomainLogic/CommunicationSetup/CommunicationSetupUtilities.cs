@@ -1029,7 +1029,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
     /// <summary>
     /// This scans ports 9000 through 9999. It tries only ports that the connectivity manager
-    /// reports as InactiveNeededPort, and keeps the first one on which a listener can start. The
+    /// reports as Closed, and keeps the first one on which a listener can start. The
     /// listener is stopped at once, so the port is free again when it is returned.
     /// </summary>
     public static int GetFreeTcpPort(ConnectivityManager connectivityManager, IPAddress address)
