@@ -243,7 +243,7 @@ namespace BrideVik
 
             if (!string.IsNullOrEmpty(str))
             {
-                return Convert.ToBoolean(str, CultureInfo.InvariantCulture);;
+                return Convert.ToBoolean(str, CultureInfo.InvariantCulture);
             }
 
             return defaultValue;

@@ -128,7 +128,7 @@ namespace BrideVik.SimpleAppTraceStorage
                 return true;
             }
 
-            return categories.Contains(entry.TraceCategory);;
+            return categories.Contains(entry.TraceCategory);
             
         }
 
