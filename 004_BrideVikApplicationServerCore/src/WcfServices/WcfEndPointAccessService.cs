@@ -148,7 +148,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
             var dataPointIds = request.DataPoints.Select(a => a.DataPoint).ToArray();
             // A null type filter here leaves the data point type unrestricted.
-            if (!application.EndPointAccessService.IsDataPointAccessAllowed(userRoleName, dataPointIds, (DataPointDataType[])null))
+            if (!application.EndPointAccessService.IsDataPointAccessAllowed(userRoleName, dataPointIds, null))
             {
                 throw new DetailedWebFaultException("Data points not available for user", HttpStatusCode.NotFound);
             }

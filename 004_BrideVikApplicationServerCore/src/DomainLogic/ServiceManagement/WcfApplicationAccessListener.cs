@@ -196,7 +196,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ServiceManagement
 					}
 						
 					ApplicationAccessListenerState currentState = ApplicationAccessListenerState.UnknownError;
-					var serviceHost = (ServiceHost)null;
+					ServiceHost serviceHost = null;
 					var createAndOpenServiceHost = true;
 
 					if (!cancellationToken.IsCancellationRequested)
