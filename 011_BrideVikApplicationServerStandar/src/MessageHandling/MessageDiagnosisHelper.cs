@@ -32,11 +32,11 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
             // registration together, so concurrent callers cannot interleave them.
             lock (messageSystemDiagnosisObject)
             {
-                // Property 12 is the same id registered with the error log below; both must stay
+                // GeneralLastErrorText is the same id registered with the error log below; both must stay
                 // in step.
-                messageSystemDiagnosisObject.SetPropertyValue(12, now, errorText);
+                messageSystemDiagnosisObject.SetPropertyValue((int)MessageSystemPropertyIdType.GeneralLastErrorText, now, errorText);
 
-                diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.MessageSystem, null, 12, errorText);
+                diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.MessageSystem, null, (int)MessageSystemPropertyIdType.GeneralLastErrorText, errorText);
             }
         }
     }

@@ -4,7 +4,7 @@ using BrideVik.ApplicationServer.Standard.Diagnosis;
 namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
     public static class ScriptDiagnosisHelper {
         /// <summary>
-        /// A null diagnosis access silently skips reporting. All errors go to property 0 of the
+        /// A null diagnosis access silently skips reporting. All errors go to the ScriptLastErrorText property of the
         /// ExtendedFunctions root, so each call overwrites the previous text.
         /// </summary>
         public static void SetError(IDiagnosisAccess diagnosisAccess, [NotNull] string errorText) {
@@ -16,8 +16,8 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
             // between concurrent callers.
             lock (diagnosisObject)
             {
-                diagnosisObject.SetPropertyValue(0, timestamp, errorText);
-                diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.ExtendedFunctions, null, 0, errorText);
+                diagnosisObject.SetPropertyValue((int)ExtendedFunctionsPropertyIdType.ScriptLastErrorText, timestamp, errorText);
+                diagnosisAccess.ErrorLogItemManager.RegisterActiveError(DiagnosisObjectType.ExtendedFunctions, null, (int)ExtendedFunctionsPropertyIdType.ScriptLastErrorText, errorText);
             }
         }
     }
