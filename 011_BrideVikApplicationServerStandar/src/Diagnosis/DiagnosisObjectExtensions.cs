@@ -108,7 +108,7 @@ namespace BrideVik.ApplicationServer.Standard.Diagnosis
         {
             if (objectType == DiagnosisObjectType.EndPoint)
             {
-                return new[] { (int)EndPointPropertyIdType.CurrentConnectionState }.Cast<int>().ToArray();
+                return new[] { (int)EndPointPropertyIdType.CurrentConnectionState };
             }
 
             return Array.Empty<int>();
