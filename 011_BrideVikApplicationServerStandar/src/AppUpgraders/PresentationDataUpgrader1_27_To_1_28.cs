@@ -67,8 +67,8 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
             // Only elements whose names appear in the old element-name list get templates. Other
             // elements get no default entry from this step.
-            var allaeleme = AppearanceElementsProvider.GetAllAppearanceElements();
-            foreach (var elementDesciption in allaeleme)
+            var allAppearanceElements = AppearanceElementsProvider.GetAllAppearanceElements();
+            foreach (var elementDesciption in allAppearanceElements)
             {
                 if (AppearanceUtilities.GetOldElementNames().Contains(elementDesciption.ElementName))
                 {
@@ -163,14 +163,14 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             // This runs once per processed element but scans all defaults built so far. Each
             // input-button image takes the foreground colour of the InputControlFont entry with
             // the same element name. Entries without such a font entry keep their own colour.
-            foreach (var cbusy in m_PresentationData.DefaultItemAppearances.Where(a => a.ItemAppearanceType == ItemAppearanceType.InputControlButtonImage))
+            foreach (var buttonImageAppearance in m_PresentationData.DefaultItemAppearances.Where(a => a.ItemAppearanceType == ItemAppearanceType.InputControlButtonImage))
             {
-                var elemName = cbusy.ElementName;
-                var cbusyText = m_PresentationData.DefaultItemAppearances.FirstOrDefault(a => a.ElementName == elemName && a.ItemAppearanceType == ItemAppearanceType.InputControlFont);
-                if (cbusyText != null)
+                var elemName = buttonImageAppearance.ElementName;
+                var fontAppearance = m_PresentationData.DefaultItemAppearances.FirstOrDefault(a => a.ElementName == elemName && a.ItemAppearanceType == ItemAppearanceType.InputControlFont);
+                if (fontAppearance != null)
                 {
-                    var cbusyTextForeground = GetAppearanceProperty(cbusyText, AppearancePropertyType_1_28.ForegroundColor);
-                    SetAppearanceProperty(cbusy, AppearancePropertyType_1_28.ForegroundColor, cbusyTextForeground);
+                    var fontForegroundColor = GetAppearanceProperty(fontAppearance, AppearancePropertyType_1_28.ForegroundColor);
+                    SetAppearanceProperty(buttonImageAppearance, AppearancePropertyType_1_28.ForegroundColor, fontForegroundColor);
                 }
             }
         }
@@ -431,17 +431,17 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         private static bool TransferIsUnderlined(object designerObject, ItemAppearanceType apperanceType, string elementName)
         {
             bool isUnderlined;
-            var ur = designerObject as ViewReferenceDescription;
-            if (ur != null)
+            var viewReference = designerObject as ViewReferenceDescription;
+            if (viewReference != null)
             {
-                isUnderlined = ur.IsContentUnderlined;
+                isUnderlined = viewReference.IsContentUnderlined;
             }
             else
             {
-                var h = designerObject as StatusHyperlinkElementDescription;
-                if (h != null)
+                var hyperlink = designerObject as StatusHyperlinkElementDescription;
+                if (hyperlink != null)
                 {
-                    isUnderlined = h.IsContentUnderlined;
+                    isUnderlined = hyperlink.IsContentUnderlined;
                 }
                 else
                 {
