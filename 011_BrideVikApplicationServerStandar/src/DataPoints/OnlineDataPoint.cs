@@ -156,9 +156,9 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 					// With a provided id the appended rows become the whole table; the provided id
 					// stays the last id, so its client gets them as an addendum.
 					if (!string.IsNullOrEmpty(ProvidedLastModificationId)) {
-						var ndt = GetDataTable(newValue.DataTable).ToArray();
+						var appendedRows = GetDataTable(newValue.DataTable).ToArray();
 						nextValue = new DataTableOnlineDataPointValue(
-							ndt, ndt,
+							appendedRows, appendedRows,
 							GetDataTableModificationType(newValue.ModificationType), newValue.ModificationId, ProvidedLastModificationId);
 					}
 					else {
@@ -202,9 +202,9 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 
 			var rows = endPointDataTable.Rows.Select(a => a.Items);
 			//cache count results
-			var dysRows = rows as string[][] ?? rows.ToArray();
+			var rowArray = rows as string[][] ?? rows.ToArray();
 
-			return dysRows.Skip( Math.Max( 0, dysRows.Count()- m_MaxDataTableRowCount));
+			return rowArray.Skip( Math.Max( 0, rowArray.Count()- m_MaxDataTableRowCount));
 		}
 
 		/// <summary>
@@ -242,19 +242,19 @@ namespace BrideVik.ApplicationServer.Standard.DataPoints {
 			return true;
 		}
 
-		private static bool AreRowsEqual(string[] dataTable1, string[] dataTable2) {
-			if (dataTable1 == null && dataTable2 == null) return true;
-			if (dataTable1 == null) return false;
-			if (dataTable2 == null) return false;
+		private static bool AreRowsEqual(string[] row1, string[] row2) {
+			if (row1 == null && row2 == null) return true;
+			if (row1 == null) return false;
+			if (row2 == null) return false;
 
 			//rows of different length are not equal
-			if (dataTable1.Length != dataTable2.Length) return false;
+			if (row1.Length != row2.Length) return false;
 
-			var n = dataTable1.Length;
+			var n = row1.Length;
 
 			for (var i = 0; i < n; i++) {
-				var a = dataTable1[i];
-				var b = dataTable2[i];
+				var a = row1[i];
+				var b = row2[i];
 
 				// String == compares by content, not by reference.
 				if (a != b) {
