@@ -203,7 +203,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                 // first, in list order. They are followed by each recording's managing data
                 // points, in dictionary order. The result array is split back using this same
                 // order.
-                var recordingDataPoints2 = new List<RecordingDataPoint>();
+                var dueRecordingDataPoints = new List<RecordingDataPoint>();
                 foreach (var rdp in m_RecordingDataPoints.Values)
                 {
                     // Sekunde ist vergangen
@@ -211,15 +211,15 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                     // Wird neuer Wert benötigt
                     if (rdp.IsNewValueRequired())
                     {
-                        recordingDataPoints2.Add(rdp);
+                        dueRecordingDataPoints.Add(rdp);
                     }
                 }
                 // IDataPointValueAccess (SimpleDataPointValueTagService) - ReadValues
                 var tagNames = new List<string>();
-                if (recordingDataPoints2.Count > 0)
+                if (dueRecordingDataPoints.Count > 0)
                 {
                     // Von den benötigten Daten
-                    tagNames.AddRange(recordingDataPoints2.Select(a => a.FullRecordingDataPointName));
+                    tagNames.AddRange(dueRecordingDataPoints.Select(a => a.FullRecordingDataPointName));
                 }
                 foreach (var rdp2 in m_RecordingDataPoints.Values)
                 {
@@ -256,10 +256,10 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                 else
                 {
                     // Content weist gültige Werte aus - Test ob diese Werte OK is
-                    var tmp = DataPointDiagnosisHelper.GetFailedDataPointsTextOrNull(tagNamesArray, values);
-                    if (!string.IsNullOrEmpty(tmp))
+                    var failedDataPointsText = DataPointDiagnosisHelper.GetFailedDataPointsTextOrNull(tagNamesArray, values);
+                    if (!string.IsNullOrEmpty(failedDataPointsText))
                     {
-                        dataPointErrorText = tmp;
+                        dataPointErrorText = failedDataPointsText;
                     }
                 }
                 if (!string.IsNullOrEmpty(dataPointErrorText))
@@ -275,7 +275,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                     // After this loop, i points to the first managing-point value. For example,
                     // with 2 recordings to sample and managing counts of 3 and 1, the first
                     // recording takes values[2..4] and the next takes values[5].
-                    for (; i < recordingDataPoints2.Count; i++)
+                    for (; i < dueRecordingDataPoints.Count; i++)
                     {
                         var value = values[i];
                         // Entries that are null or not successful are skipped, so that recording
@@ -284,7 +284,7 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
                         {
                             if (value.AccessState == AccessState.Succeeded)
                             {
-                                recordingDataPoints2[i].AddNewValue(value.Value);
+                                dueRecordingDataPoints[i].AddNewValue(value.Value);
                             }
                         }
                     }
