@@ -68,10 +68,10 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                 var accessStatePending = false;
                 var accessStateFailed = false;
                 foreach (var other in scriptDataPointParameters) {
-                    var ret = (AccessState) other.AccessState;
-                    if (ret == AccessState.Pending) {
+                    var accessState = (AccessState) other.AccessState;
+                    if (accessState == AccessState.Pending) {
                         accessStatePending = true;
-                    } else if (ret != AccessState.Succeeded) {
+                    } else if (accessState != AccessState.Succeeded) {
                         accessStateFailed = true;
                         break;
                     }
