@@ -89,8 +89,8 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
 
                         return new ScriptExecuteResult(resultValues.ToArray());
                     } 
-                    var errorText2 = jsValue.ToString();
-                    return new ScriptExecuteResult(null, errorText2);
+                    var returnedErrorText = jsValue.ToString();
+                    return new ScriptExecuteResult(null, returnedErrorText);
                 } catch (Exception ex) {
                     var errorText = GetDetailedErrorMessage(ex);
                     ScriptDiagnosisHelper.SetError(m_Context.DiagnosisAccess, $"Error while script execution in {GetDiagnosisName()}: " + errorText);
