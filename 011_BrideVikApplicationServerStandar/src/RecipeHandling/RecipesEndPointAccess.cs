@@ -102,10 +102,10 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 					}
 				}
 
-				var results2 = results.ToArray();
+				var resultValues = results.ToArray();
 				// The overall result is success even when some points are NotAvailable; callers
 				// must check each value's AccessState.
-				return new EndPointReadValuesResult { Result = EndPointOperationResultHelper.CreateSucceededResult(), Values = results2 };
+				return new EndPointReadValuesResult { Result = EndPointOperationResultHelper.CreateSucceededResult(), Values = resultValues };
 			}
 		}
 
