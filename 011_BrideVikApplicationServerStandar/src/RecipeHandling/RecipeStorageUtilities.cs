@@ -179,9 +179,9 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
 			{
 				try
 				{
-					var annot = DatasetFileHandler.ReadRecipeDatasetFileInfo(filePath, false);
-					createdBy = annot.CreatedBy;
-					createdOn = annot.CreatedOnUtc;
+					var fileInfo = DatasetFileHandler.ReadRecipeDatasetFileInfo(filePath, false);
+					createdBy = fileInfo.CreatedBy;
+					createdOn = fileInfo.CreatedOnUtc;
 				}
 				catch (Exception)
 				{
