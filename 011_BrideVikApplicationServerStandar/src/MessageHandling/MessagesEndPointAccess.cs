@@ -511,7 +511,7 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
         {
             try
             {
-                // Due to enhancement request #1897532 - support of multiple message ids at once "," is used to separate multiple ids (e.g. "1,4" for acknowledge ids 1 and 4)
+                // To support multiple message ids at once, "," is used to separate multiple ids (e.g. "1,4" for acknowledge ids 1 and 4)
                 long[] messageIds = dataPoint.Value.Split(',').Select(a => long.Parse(a, NumberStyles.Integer, CultureInfo.InvariantCulture)).ToArray();
                 m_ActualMessages.TryAcknowlegeMessages(messageIds, acknowledgedBy, m_DiagnosisAccess);
             }
