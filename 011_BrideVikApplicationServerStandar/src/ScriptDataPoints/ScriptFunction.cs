@@ -84,8 +84,8 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                     // by position to an out parameter. A non-array result is treated as error
                     // text.
                     if (jsValue is JsArray arrayInstance) {
-                        foreach (var jsArray in arrayInstance)
-                            resultValues.Add(BuildResultValue(jsArray));
+                        foreach (var jsElement in arrayInstance)
+                            resultValues.Add(BuildResultValue(jsElement));
 
                         return new ScriptExecuteResult(resultValues.ToArray());
                     } 
