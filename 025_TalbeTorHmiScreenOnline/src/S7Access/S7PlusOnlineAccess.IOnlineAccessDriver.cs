@@ -214,16 +214,16 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             {
                 try
                 {
-                    int num = 0;
-                    foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in values)
+                    int index = 0;
+                    foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in values)
                     {
-                        if (value2 != null)
+                        if (value != null)
                         {
-                            string str = value2.Description.AddressId.ToString();
-                            string str2 = (value2.ExtendedValue == null) ? "EMPTY" : value2.ExtendedValue.ToString();
-                            Trace.WriteLine("S7PlusOnlineAccess.GetValues OnlineValue ( " + num.ToString() + "): " + str + " = " + str2);
+                            string addressId = value.Description.AddressId.ToString();
+                            string valueText = (value.ExtendedValue == null) ? "EMPTY" : value.ExtendedValue.ToString();
+                            Trace.WriteLine("S7PlusOnlineAccess.GetValues OnlineValue ( " + index.ToString() + "): " + addressId + " = " + valueText);
                         }
-                        num++;
+                        index++;
                     }
                 }
                 catch (Exception)
@@ -431,9 +431,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 extendedValue = "";
             }
             bool isWString = value.Description.DataType.StartsWith("W", StringComparison.InvariantCultureIgnoreCase);
-            int num = isWString ? 2 : 1;
+            int lengthOffset = isWString ? 2 : 1;
             int index = GetIndex(value.Description.DataType, isWString);
-            List<byte> list = new List<byte>();
+            List<byte> bytes = new List<byte>();
             if (isWString)
             {
                 // Characters are capped at 0x3ffe, and the length goes in as a big-endian 16-bit
@@ -442,11 +442,11 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 {
                     index = 0x3ffe;
                 }
-                char[] array = extendedValue.ToCharArray().Take<char>(index).ToArray<char>();
-                byte[] collection = Encoding.BigEndianUnicode.GetBytes(array, 0, array.Length);
-                IEnumerable<byte> enumerable = ToByteArray((ushort) array.Length).Reverse<byte>();
-                list.AddRange(enumerable);
-                list.AddRange(collection);
+                char[] chars = extendedValue.ToCharArray().Take<char>(index).ToArray<char>();
+                byte[] charBytes = Encoding.BigEndianUnicode.GetBytes(chars, 0, chars.Length);
+                IEnumerable<byte> lengthBytes = ToByteArray((ushort) chars.Length).Reverse<byte>();
+                bytes.AddRange(lengthBytes);
+                bytes.AddRange(charBytes);
             }
             else
             {
@@ -456,14 +456,14 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 {
                     index = 0xfe;
                 }
-                char[] chArray2 = extendedValue.ToCharArray().Take<char>(index).ToArray<char>();
-                byte[] buffer3 = Encoding.Default.GetBytes(chArray2, 0, chArray2.Length);
-                list.Add((byte) chArray2.Length);
-                list.AddRange(buffer3);
+                char[] chars = extendedValue.ToCharArray().Take<char>(index).ToArray<char>();
+                byte[] charBytes = Encoding.Default.GetBytes(chars, 0, chars.Length);
+                bytes.Add((byte) chars.Length);
+                bytes.AddRange(charBytes);
             }
             try
             {
-                this.m_Plc.WriteBytes(group.DataType, group.DataBlock, value.Description.StartAddress + num, list.ToArray());
+                this.m_Plc.WriteBytes(group.DataType, group.DataBlock, value.Description.StartAddress + lengthOffset, bytes.ToArray());
             }
             catch (Exception exception)
             {
@@ -500,9 +500,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 {
                     IntPtr destination = Marshal.AllocHGlobal(cb);
                     Marshal.Copy(rawData, 0, destination, cb);
-                    object obj2 = Marshal.PtrToStructure(destination, anyType);
+                    object result = Marshal.PtrToStructure(destination, anyType);
                     Marshal.FreeHGlobal(destination);
-                    return obj2;
+                    return result;
                 }
             }
             catch (Exception)
@@ -516,8 +516,8 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             List<SpecificOnlineValueGroup> list = new List<SpecificOnlineValueGroup>();
             foreach (SpecificOnlineValueGroup group in groups)
             {
-                IEnumerable<SpecificOnlineValueGroup> collection = this.SplitGroupByAdjacentBlocks(group);
-                list.AddRange(collection);
+                IEnumerable<SpecificOnlineValueGroup> groupsOfBlock = this.SplitGroupByAdjacentBlocks(group);
+                list.AddRange(groupsOfBlock);
             }
             return list;
         }
@@ -526,9 +526,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         {
             IEnumerable<TalbeTor.HmiScreen.Online.Communication.OnlineValueGroup> adjacentBlocks = OnlineUtilities.GetAdjacentBlocks(group.OnlineValues);
             List<SpecificOnlineValueGroup> list = new List<SpecificOnlineValueGroup>();
-            foreach (TalbeTor.HmiScreen.Online.Communication.OnlineValueGroup group2 in adjacentBlocks)
+            foreach (TalbeTor.HmiScreen.Online.Communication.OnlineValueGroup block in adjacentBlocks)
             {
-                list.Add(new SpecificOnlineValueGroup(group.DataBlock, group.DataType, group2.ContainingOnlineValues));
+                list.Add(new SpecificOnlineValueGroup(group.DataBlock, group.DataType, block.ContainingOnlineValues));
             }
             return list;
         }
@@ -545,10 +545,10 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         {
             if (customParameters != null)
             {
-                string str = null;
-                if (customParameters.TryGetValue("db", out str))
+                string dataBlockText = null;
+                if (customParameters.TryGetValue("db", out dataBlockText))
                 {
-                    return Convert.ToInt32(str, CultureInfo.InvariantCulture);
+                    return Convert.ToInt32(dataBlockText, CultureInfo.InvariantCulture);
                 }
             }
             return this.m_DefaultDataBlock;
@@ -704,9 +704,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 // failures through HasValueErrors.
                 if ((byteStream == null) || !this.IsByteStreamComplete(byteStream, registerCount))
                 {
-                    foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in onlineValueGroup.OnlineValues)
+                    foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in onlineValueGroup.OnlineValues)
                     {
-                        value2.ExtendedValue = null;
+                        value.ExtendedValue = null;
                     }
                     this.TryReconnectIfTcpClientDisconnected(forceReconnect);
                     return new OnlineOperationResult((message == null) ? "Read error" : message, 0);
@@ -714,33 +714,33 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 // Offsets below are from the first register read; for a single string that is past
                 // its header, which GetStringFromByteArray's offsets depend on.
                 int startAddress = onlineValueGroup.GetFirstRegister();
-                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value3 in onlineValueGroup.OnlineValues)
+                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in onlineValueGroup.OnlineValues)
                 {
-                    if (IsStringDataType(value3.Description.DataType))
+                    if (IsStringDataType(value.Description.DataType))
                     {
-                        value3.ExtendedValue = GetStringFromByteArray(value3.Description, byteStream, startAddress);
+                        value.ExtendedValue = GetStringFromByteArray(value.Description, byteStream, startAddress);
                     }
-                    else if (IsArray(value3.Description.DataType))
+                    else if (IsArray(value.Description.DataType))
                     {
-                        value3.ExtendedValue = this.GetArrayFromByteArray(value3.Description, byteStream, startAddress);
+                        value.ExtendedValue = this.GetArrayFromByteArray(value.Description, byteStream, startAddress);
                     }
-                    else if (value3.Description.IsBit)
+                    else if (value.Description.IsBit)
                     {
                         // Compared case-sensitively, unlike the write path; a lower-case "bool"
                         // bit throws here and the whole group fails.
-                        if (value3.Description.DataType != "BOOL")
+                        if (value.Description.DataType != "BOOL")
                         {
                             throw new NotSupportedException();
                         }
                         // The bit's byte address is the value's StartAddress, indexed relative to
                         // the read start.
-                        int num3 = byteStream[value3.Description.StartAddress - startAddress];
-                        value3.ExtendedValue = OnlineUtilities.GetBit(num3, value3.Description.Bit) == 1;
+                        int bitByte = byteStream[value.Description.StartAddress - startAddress];
+                        value.ExtendedValue = OnlineUtilities.GetBit(bitByte, value.Description.Bit) == 1;
                         if (m_IsVerboseTraceActive)
                         {
                             try
                             {
-                                Trace.WriteLine("S7PlusOnlineAccess.ReadOnlineValueGroupInternal IsBit: " + value3.Description.AddressId.ToString() + " = " + value3.ExtendedValue.ToString() + " from " + num3.ToString());
+                                Trace.WriteLine("S7PlusOnlineAccess.ReadOnlineValueGroupInternal IsBit: " + value.Description.AddressId.ToString() + " = " + value.ExtendedValue.ToString() + " from " + bitByte.ToString());
                             }
                             catch (Exception)
                             {
@@ -749,30 +749,30 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                     }
                     else
                     {
-                        int lengthInBytes = GetLengthInBytes(value3.Description.DataType);
+                        int lengthInBytes = GetLengthInBytes(value.Description.DataType);
                         byte[] buffer = new byte[lengthInBytes];
-                        int rawDataOffset = value3.Description.StartAddress - startAddress;
+                        int rawDataOffset = value.Description.StartAddress - startAddress;
                         for (int i = 0; i < lengthInBytes; i++)
                         {
                             buffer[i] = byteStream[rawDataOffset + i];
                         }
                         buffer = buffer.Reverse<byte>().ToArray<byte>();
-                        object obj2 = FromByteArray(buffer, GetDataType(value3.Description));
-                        if (obj2 == null)
+                        object convertedValue = FromByteArray(buffer, GetDataType(value.Description));
+                        if (convertedValue == null)
                         {
-                            value3.ExtendedValue = null;
-                            value3.Quality = new OnlineValueQuality(false, "Could not get data from stream");
+                            value.ExtendedValue = null;
+                            value.Quality = new OnlineValueQuality(false, "Could not get data from stream");
                         }
                         else
                         {
                             try
                             {
-                                value3.ExtendedValue = obj2;
+                                value.ExtendedValue = convertedValue;
                             }
                             catch (Exception exception2)
                             {
-                                value3.ExtendedValue = null;
-                                value3.Quality = new OnlineValueQuality(false, exception2.Message);
+                                value.ExtendedValue = null;
+                                value.Quality = new OnlineValueQuality(false, exception2.Message);
                             }
                         }
                     }
@@ -797,23 +797,23 @@ namespace TalbeTor.HmiScreen.Online.S7Access
 
         private object GetArrayFromByteArray(TalbeTor.HmiScreen.Online.Communication.OnlineValueDescription description, byte[] byteStream, int byteStreamOffset)
         {
-            string str;
-            int num;
-            GetArrayInformation(description.DataType, out str, out num);
-            int sizeInBytes = PlcDataTypeUtilities.GetSizeInBytes(str);
-            Type type = PlcDataTypeUtilities.GetType(str);
-            Array array = Array.CreateInstance(type, num);
-            for (int i = 0; i < num; i++)
+            string baseType;
+            int count;
+            GetArrayInformation(description.DataType, out baseType, out count);
+            int sizeInBytes = PlcDataTypeUtilities.GetSizeInBytes(baseType);
+            Type type = PlcDataTypeUtilities.GetType(baseType);
+            Array array = Array.CreateInstance(type, count);
+            for (int i = 0; i < count; i++)
             {
                 byte[] buffer = new byte[sizeInBytes];
-                int num4 = (description.StartAddress - byteStreamOffset) + (sizeInBytes * i);
+                int offset = (description.StartAddress - byteStreamOffset) + (sizeInBytes * i);
                 for (int j = 0; j < sizeInBytes; j++)
                 {
-                    buffer[j] = byteStream[num4 + j];
+                    buffer[j] = byteStream[offset + j];
                 }
                 buffer = buffer.Reverse<byte>().ToArray<byte>();
-                object obj2 = FromByteArray(buffer, type);
-                array.SetValue(obj2, i);
+                object element = FromByteArray(buffer, type);
+                array.SetValue(element, i);
             }
             return array;
         }
@@ -825,9 +825,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         /// </summary>
         private static string GetStringFromByteArray(TalbeTor.HmiScreen.Online.Communication.OnlineValueDescription description, byte[] byteStream, int byteStreamOffset)
         {
-            bool flag = description.DataType.StartsWith("W", StringComparison.InvariantCultureIgnoreCase);
+            bool isWString = description.DataType.StartsWith("W", StringComparison.InvariantCultureIgnoreCase);
             int s7Uint;
-            if (flag)
+            if (isWString)
             {
                 s7Uint = GetS7Uint(byteStream, (2 + description.StartAddress) - byteStreamOffset);
             }
@@ -835,19 +835,19 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             {
                 s7Uint = byteStream[(1 + description.StartAddress) - byteStreamOffset];
             }
-            int elementSize = flag ? 2 : 1;
+            int elementSize = isWString ? 2 : 1;
             int startIndex = (2 * elementSize) + (description.StartAddress - byteStreamOffset);
-            int num4 = startIndex + (s7Uint * elementSize) - 1;
-            string str;
-            if (flag)
+            int endIndex = startIndex + (s7Uint * elementSize) - 1;
+            string text;
+            if (isWString)
             {
-                str = new string(Encoding.BigEndianUnicode.GetChars(byteStream, startIndex, (num4 - startIndex) + 1));
+                text = new string(Encoding.BigEndianUnicode.GetChars(byteStream, startIndex, (endIndex - startIndex) + 1));
             }
             else
             {
-                str = new string(Encoding.Default.GetChars(byteStream, startIndex, (num4 - startIndex) + 1));
+                text = new string(Encoding.Default.GetChars(byteStream, startIndex, (endIndex - startIndex) + 1));
             }
-            return str;
+            return text;
         }
 
         /// <summary>
@@ -871,10 +871,10 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         private IEnumerable<SpecificOnlineValueGroup> GetGroupsByDataBlockAndDataType(IEnumerable<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> values)
         {
             Dictionary<OnlineValueGroupId, SpecificOnlineValueGroup> dictionary = new Dictionary<OnlineValueGroupId, SpecificOnlineValueGroup>();
-            foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in values)
+            foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in values)
             {
-                int dataBlock = this.GetDataBlock(value2);
-                S7.Net.DataType regionType = this.GetRegionType(value2.Description);
+                int dataBlock = this.GetDataBlock(value);
+                S7.Net.DataType regionType = this.GetRegionType(value.Description);
                 OnlineValueGroupId key = new OnlineValueGroupId(dataBlock, regionType);
                 SpecificOnlineValueGroup group;
                 if (!dictionary.TryGetValue(key, out group))
@@ -882,7 +882,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                     group = new SpecificOnlineValueGroup(dataBlock, regionType);
                     dictionary.Add(key, group);
                 }
-                group.OnlineValues.Add(value2);
+                group.OnlineValues.Add(value);
             }
             return dictionary.Values;
         }
@@ -980,8 +980,8 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             List<SpecificOnlineValueGroup> list = new List<SpecificOnlineValueGroup>();
             foreach (SpecificOnlineValueGroup group in groups)
             {
-                IEnumerable<SpecificOnlineValueGroup> collection = this.SplitGroupBySize(group);
-                list.AddRange(collection);
+                IEnumerable<SpecificOnlineValueGroup> groupsOfSize = this.SplitGroupBySize(group);
+                list.AddRange(groupsOfSize);
             }
             return list;
         }
@@ -994,50 +994,50 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         private IEnumerable<SpecificOnlineValueGroup> SplitGroupBySize(SpecificOnlineValueGroup group)
         {
             int startAddress = -1;
-            int num2 = -1;
-            int num3 = 50;
-            List<List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>> list = new List<List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>>();
-            List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> item = new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
-            foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in group.OnlineValues)
+            int endAddress = -1;
+            int maxChunkSize = 50;
+            List<List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>> chunks = new List<List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>>();
+            List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> chunk = new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
+            foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in group.OnlineValues)
             {
                 if (startAddress < 0)
                 {
-                    startAddress = value2.Description.StartAddress;
-                    num2 = startAddress;
+                    startAddress = value.Description.StartAddress;
+                    endAddress = startAddress;
                 }
-                int num5 = (value2.Description.StartAddress + GetLengthInBytes(value2.Description.DataType)) - 1;
-                if (num5 > num2)
+                int lastByteAddress = (value.Description.StartAddress + GetLengthInBytes(value.Description.DataType)) - 1;
+                if (lastByteAddress > endAddress)
                 {
-                    num2 = num5;
+                    endAddress = lastByteAddress;
                 }
-                if (((num2 - startAddress) + 1) > num3)
+                if (((endAddress - startAddress) + 1) > maxChunkSize)
                 {
                     // On the first value this can add an empty chunk, when that value alone spans
                     // more than 50 bytes.
-                    list.Add(item);
-                    item = new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
-                    startAddress = value2.Description.StartAddress;
+                    chunks.Add(chunk);
+                    chunk = new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
+                    startAddress = value.Description.StartAddress;
                     // The new chunk's end is reset to its start rather than to the value's last
                     // byte, so the value's own length is not counted until the next value is
                     // checked.
-                    num2 = startAddress;
-                    item.Add(value2);
+                    endAddress = startAddress;
+                    chunk.Add(value);
                 }
                 else
                 {
-                    item.Add(value2);
+                    chunk.Add(value);
                 }
             }
-            if (item.Count > 0)
+            if (chunk.Count > 0)
             {
-                list.Add(item);
+                chunks.Add(chunk);
             }
-            List<SpecificOnlineValueGroup> list2 = new List<SpecificOnlineValueGroup>();
-            foreach (List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> list3 in list)
+            List<SpecificOnlineValueGroup> groups = new List<SpecificOnlineValueGroup>();
+            foreach (List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> chunkValues in chunks)
             {
-                list2.Add(new SpecificOnlineValueGroup(group.DataBlock, group.DataType, list3));
+                groups.Add(new SpecificOnlineValueGroup(group.DataBlock, group.DataType, chunkValues));
             }
-            return list2;
+            return groups;
         }
     }
 }
