@@ -256,10 +256,10 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 IEnumerable<SpecificOnlineValueGroup> groups = this.GetGroupsByDataBlockAndDataType(values);
                 // Writes are also split at gaps between addresses so bytes between two values are
                 // never overwritten. Reads skip this step and read across gaps.
-                IEnumerable<SpecificOnlineValueGroup> enumerable2 = this.SplitGroupsByAdjacentBlocks(groups).ToArray<SpecificOnlineValueGroup>();
-                foreach (SpecificOnlineValueGroup group2 in this.SplitGroupsBySize(enumerable2).ToArray<SpecificOnlineValueGroup>())
+                IEnumerable<SpecificOnlineValueGroup> blockGroups = this.SplitGroupsByAdjacentBlocks(groups).ToArray<SpecificOnlineValueGroup>();
+                foreach (SpecificOnlineValueGroup group in this.SplitGroupsBySize(blockGroups).ToArray<SpecificOnlineValueGroup>())
                 {
-                    OnlineOperationResult result = this.WriteOnlineValueGroup(group2);
+                    OnlineOperationResult result = this.WriteOnlineValueGroup(group);
                     if (!result.IsSucceeded)
                     {
                         this.Disconnect();
@@ -322,44 +322,44 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             {
                 if ((group.OnlineValues.Count == 1) && group.OnlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>().Description.IsBit)
                 {
-                    TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 = group.OnlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
-                    if (!string.Equals(value2.Description.DataType, "BOOL", StringComparison.InvariantCultureIgnoreCase))
+                    TalbeTor.HmiScreen.Online.Communication.IOnlineValue bitValue = group.OnlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
+                    if (!string.Equals(bitValue.Description.DataType, "BOOL", StringComparison.InvariantCultureIgnoreCase))
                     {
                         return new OnlineOperationResult("Bit only allowed for BOOL datatype", 0);
                     }
                     // A one-byte USInt value at the bit's byte address; its read value is the
                     // current byte.
-                    TalbeTor.HmiScreen.Online.Communication.IOnlineValue item = new TalbeTor.HmiScreen.Online.Communication.OnlineValue(new TalbeTor.HmiScreen.Online.Communication.OnlineValueDescription(new TalbeTor.HmiScreen.Online.Communication.AddressId(value2.Description.StartAddress, null), value2.Description.CustomParameters, "USInt", 1));
-                    SpecificOnlineValueGroup group2 = new SpecificOnlineValueGroup(group.DataBlock, group.DataType, new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> { item });
-                    OnlineOperationResult result = this.ReadOnlineValueGroup(group2);
+                    TalbeTor.HmiScreen.Online.Communication.IOnlineValue byteValue = new TalbeTor.HmiScreen.Online.Communication.OnlineValue(new TalbeTor.HmiScreen.Online.Communication.OnlineValueDescription(new TalbeTor.HmiScreen.Online.Communication.AddressId(bitValue.Description.StartAddress, null), bitValue.Description.CustomParameters, "USInt", 1));
+                    SpecificOnlineValueGroup byteGroup = new SpecificOnlineValueGroup(group.DataBlock, group.DataType, new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> { byteValue });
+                    OnlineOperationResult result = this.ReadOnlineValueGroup(byteGroup);
                     if (!result.IsSucceeded)
                     {
                         Trace.WriteLine("WriteOnlineValueGroup: ReadOnlineValueGroup returned false");
                         return result;
                     }
-                    if (this.HasValueErrors(group2.OnlineValues))
+                    if (this.HasValueErrors(byteGroup.OnlineValues))
                     {
                         Trace.WriteLine("WriteOnlineValueGroup: hasValueErrors = true");
                         return new OnlineOperationResult("Not all values could be accessed while reading", 0);
                     }
-                    foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value4 in group2.OnlineValues)
+                    foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue readValue in byteGroup.OnlineValues)
                     {
-                        Trace.WriteLine("WriteOnlineValueGroup: Read before write of " + value4.Description.AddressId.Register.ToString() + ": " + ((value4.ExtendedValue == null) ? "null" : value4.ExtendedValue.ToString()));
+                        Trace.WriteLine("WriteOnlineValueGroup: Read before write of " + readValue.Description.AddressId.Register.ToString() + ": " + ((readValue.ExtendedValue == null) ? "null" : readValue.ExtendedValue.ToString()));
                     }
                     // Sets or clears the one bit in the byte just read; ExtendedValue must be a
                     // bool here.
-                    byte num = (bool) value2.ExtendedValue ? ((byte) OnlineUtilities.SetBit(item.Value, value2.Description.Bit)) : ((byte) OnlineUtilities.ClearBit(item.Value, value2.Description.Bit));
-                    item.ExtendedValue = num;
+                    byte newByte = (bool) bitValue.ExtendedValue ? ((byte) OnlineUtilities.SetBit(byteValue.Value, bitValue.Description.Bit)) : ((byte) OnlineUtilities.ClearBit(byteValue.Value, bitValue.Description.Bit));
+                    byteValue.ExtendedValue = newByte;
                     // The recursive call writes the byte as an ordinary one-value group, since the
                     // USInt value is not flagged as a bit.
-                    return this.WriteOnlineValueGroup(group2);
+                    return this.WriteOnlineValueGroup(byteGroup);
                 }
                 // Each value in a group, string or not, is written at its own start address.
-                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value5 in group.OnlineValues)
+                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in group.OnlineValues)
                 {
-                    if (IsStringDataType(value5.Description.DataType))
+                    if (IsStringDataType(value.Description.DataType))
                     {
-                        if (!this.WriteString(group, value5))
+                        if (!this.WriteString(group, value))
                         {
                             Trace.WriteLine("S7PlusOnlineAccess.WriteOnlineValueGroup: WriteString failed");
                             this.Disconnect();
@@ -368,12 +368,12 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                     }
                     else
                     {
-                        if (IsArray(value5.Description.DataType))
+                        if (IsArray(value.Description.DataType))
                         {
                             return new OnlineOperationResult("Writing a complete array is not supported", 0);
                         }
-                        object extendedValue = value5.ExtendedValue;
-                        Type type = GetDataType(value5.Description);
+                        object extendedValue = value.ExtendedValue;
+                        Type type = GetDataType(value.Description);
                         // Converts the value to the CLR type of the PLC data type, e.g. an int
                         // given for a REAL becomes a float, before taking its bytes.
                         if (extendedValue.GetType() != type)
@@ -386,7 +386,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                         buffer = buffer.Reverse<byte>().ToArray<byte>();
                         try
                         {
-                            this.m_Plc.WriteBytes(group.DataType, group.DataBlock, value5.Description.StartAddress, buffer);
+                            this.m_Plc.WriteBytes(group.DataType, group.DataBlock, value.Description.StartAddress, buffer);
                         }
                         catch (Exception exception)
                         {
@@ -408,9 +408,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
 
         private bool HasValueErrors(IEnumerable<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> onlineValues)
         {
-            foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in onlineValues)
+            foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in onlineValues)
             {
-                if (value2.ExtendedValue == null)
+                if (value.ExtendedValue == null)
                 {
                     return true;
                 }
@@ -669,9 +669,9 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             if (!result.IsSucceeded && (onlineValueGroup.OnlineValues.Count > 1))
             {
                 result = OnlineOperationResult.Succeeded;
-                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in onlineValueGroup.OnlineValues)
+                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in onlineValueGroup.OnlineValues)
                 {
-                    SpecificOnlineValueGroup group = new SpecificOnlineValueGroup(onlineValueGroup.DataBlock, onlineValueGroup.DataType, new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> { value2 });
+                    SpecificOnlineValueGroup group = new SpecificOnlineValueGroup(onlineValueGroup.DataBlock, onlineValueGroup.DataType, new List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> { value });
                     OnlineOperationResult operationResult = this.ReadOnlineValueGroupInternal(group);
                     if (!operationResult.IsSucceeded)
                     {
