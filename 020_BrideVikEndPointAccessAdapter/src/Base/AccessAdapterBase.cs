@@ -217,13 +217,13 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 return null;
             }
 
-            var values1 = new EndPointReadValuesResult();
-            values1.Result = CreateSucceededResult();
+            var result = new EndPointReadValuesResult();
+            result.Result = CreateSucceededResult();
             // Entries left null by ReadValuesNative are also passed to CreateDataPointValueResult,
             // so the result keeps one entry per requested data point.
-            values1.Values = values.Select(a => CreateDataPointValueResult(a)).ToArray();
+            result.Values = values.Select(a => CreateDataPointValueResult(a)).ToArray();
 
-            return values1;
+            return result;
         }
 
         #endregion
@@ -247,7 +247,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
                     return null;
                 }
 
-                var values1 = new List<OnlineValue>();
+                var onlineValues = new List<OnlineValue>();
                 // Data points that CreateOnlineValue cannot map are left out of the driver call,
                 // and their request positions are recorded so the result can be realigned.
                 var notCreatedOnlineValueIndexes = new List<int>();
@@ -257,7 +257,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
                     var value = CreateOnlineValue(dataPoint);
                     if (value != null)
                     {
-                        values1.Add(value);
+                        onlineValues.Add(value);
                     }
                     else
                     {
@@ -271,7 +271,7 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 {
                     // The read is all or nothing: a failure or exception gives null for every data
                     // point and the driver's error text is dropped.
-                    if (!m_OnlineAccess.GetValues(values1).IsSucceeded)
+                    if (!m_OnlineAccess.GetValues(onlineValues).IsSucceeded)
                     {
                         Trace.WriteLine("Error: " + this.GetType().Name + " returns null in ReadValuesNative");
                         return null;
@@ -285,9 +285,9 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 // The indexes are ascending, so inserting in order restores each position.
                 // Example: request [A, B, C] with B unmapped gives [A, C], and inserting null at 1
                 // gives [A, null, C].
-                notCreatedOnlineValueIndexes.ForEach(a => values1.Insert(a, null));
+                notCreatedOnlineValueIndexes.ForEach(a => onlineValues.Insert(a, null));
 
-                return values1.ToArray();
+                return onlineValues.ToArray();
             }
         }
 
@@ -311,13 +311,13 @@ namespace BrideVik.EndPointAccessAdapter.Base
                 }
 
                 // A null from CreateOnlineValues means nothing is sent to the driver.
-                var values1 = CreateOnlineValues(request.DataPointValues);
-                if (values1 == null)
+                var onlineValues = CreateOnlineValues(request.DataPointValues);
+                if (onlineValues == null)
                 {
                     return CreateErrorResult("Error while setting values");
                 }
 
-                return ToEndPointOperationResult(m_OnlineAccess.SetValues(values1));
+                return ToEndPointOperationResult(m_OnlineAccess.SetValues(onlineValues));
             }
         }
 
@@ -343,10 +343,10 @@ namespace BrideVik.EndPointAccessAdapter.Base
 
             // Names are compared after invariant lower-casing, so "Timeout" matches "timeout".
             // With duplicate names the first one wins.
-            var parameter1 = parameters.FirstOrDefault(a => a.Name.ToLowerInvariant() == parameterName.ToLowerInvariant());
-            if (parameter1 != null)
+            var parameter = parameters.FirstOrDefault(a => a.Name.ToLowerInvariant() == parameterName.ToLowerInvariant());
+            if (parameter != null)
             {
-                String value = parameter1.Value;
+                String value = parameter.Value;
 
                 // A parameter that is present but empty gives default(T), not defaultValue. For
                 // example, "Timeout=" read as int gives 0.
