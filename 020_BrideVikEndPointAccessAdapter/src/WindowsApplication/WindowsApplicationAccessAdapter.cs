@@ -123,9 +123,9 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication
                 var endPointAccess = GetEndPointAccess();
                 if (endPointAccess == null)
                 {
-                    var result2 = new EndPointReadValuesResult();
-                    result2.Result = CreateErrorResult("EndPointAccess not found");
-                    return result2;
+                    var result = new EndPointReadValuesResult();
+                    result.Result = CreateErrorResult("EndPointAccess not found");
+                    return result;
                 }
 
                 try
@@ -134,9 +134,9 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication
                 }
                 catch (Exception ex)
                 {
-                    var result2 = new EndPointReadValuesResult();
-                    result2.Result = CreateErrorResult(ex.Message);
-                    return result2;
+                    var result = new EndPointReadValuesResult();
+                    result.Result = CreateErrorResult(ex.Message);
+                    return result;
                 }
             }
         }
@@ -153,9 +153,9 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication
                 var endPointAccess = GetEndPointAccess();
                 if (endPointAccess == null)
                 {
-                    var result2 = new EndPointReadDataTablesResult();
-                    result2.Result = CreateErrorResult("EndPointAccess not found");
-                    return result2;
+                    var result = new EndPointReadDataTablesResult();
+                    result.Result = CreateErrorResult("EndPointAccess not found");
+                    return result;
                 }
 
                 try
@@ -166,9 +166,9 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication
                 }
                 catch (Exception ex)
                 {
-                    var result2 = new EndPointReadDataTablesResult();
-                    result2.Result = CreateErrorResult(ex.Message);
-                    return result2;
+                    var result = new EndPointReadDataTablesResult();
+                    result.Result = CreateErrorResult(ex.Message);
+                    return result;
                 }
             }
         }
