@@ -52,12 +52,12 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             {
                 try
                 {
-                    string str;
-                    int num;
-                    GetArrayInformation(dataType, out str, out num);
+                    string baseType;
+                    int count;
+                    GetArrayInformation(dataType, out baseType, out count);
                     // A zero count also covers a bracket content that failed to parse, because
                     // GetArrayInformation leaves count at 0.
-                    return (num > 0);
+                    return (count > 0);
                 }
                 catch (Exception)
                 {

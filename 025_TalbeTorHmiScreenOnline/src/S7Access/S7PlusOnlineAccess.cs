@@ -66,13 +66,13 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             /// </summary>
             internal int GetFirstRegister()
             {
-                TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 = this.OnlineValues[0];
+                TalbeTor.HmiScreen.Online.Communication.IOnlineValue firstValue = this.OnlineValues[0];
                 int startAddress = this.OnlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>().Description.StartAddress;
                 // Only the first value is inspected, so the list must be nonempty and ordered by
                 // address for this to be the lowest register.
-                if (TalbeTor.HmiScreen.Online.S7Access.S7PlusOnlineAccess.IsStringDataType(value2.Description.DataType) && (this.OnlineValues.Count == 1))
+                if (TalbeTor.HmiScreen.Online.S7Access.S7PlusOnlineAccess.IsStringDataType(firstValue.Description.DataType) && (this.OnlineValues.Count == 1))
                 {
-                    if (value2.Description.DataType.StartsWith("W", StringComparison.InvariantCultureIgnoreCase))
+                    if (firstValue.Description.DataType.StartsWith("W", StringComparison.InvariantCultureIgnoreCase))
                     {
                         startAddress += 2;
                     }
@@ -103,16 +103,16 @@ namespace TalbeTor.HmiScreen.Online.S7Access
             /// </summary>
             private static int GetLastRegister(List<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> onlineValues)
             {
-                int startAddress = onlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>().Description.StartAddress;
-                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value2 in onlineValues)
+                int lastRegister = onlineValues.First<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>().Description.StartAddress;
+                foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in onlineValues)
                 {
-                    int num2 = (value2.Description.StartAddress + TalbeTor.HmiScreen.Online.S7Access.S7PlusOnlineAccess.GetLengthInBytes(value2.Description.DataType)) - 1;
-                    if (num2 > startAddress)
+                    int lastByteAddress = (value.Description.StartAddress + TalbeTor.HmiScreen.Online.S7Access.S7PlusOnlineAccess.GetLengthInBytes(value.Description.DataType)) - 1;
+                    if (lastByteAddress > lastRegister)
                     {
-                        startAddress = num2;
+                        lastRegister = lastByteAddress;
                     }
                 }
-                return startAddress;
+                return lastRegister;
             }
 
             internal SpecificOnlineValueGroup(int db, S7.Net.DataType dataType)
