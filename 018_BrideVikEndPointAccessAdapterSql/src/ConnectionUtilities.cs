@@ -17,8 +17,8 @@ namespace BrideVik.EndPointAccessAdapter.Sql
             var parameter = parameters.FirstOrDefault(a => String.Equals(a.Name, parameterName, StringComparison.CurrentCultureIgnoreCase));
             if (parameter != null)
             {
-                var str = parameter.Value;
-                if (String.IsNullOrEmpty(str))
+                var value = parameter.Value;
+                if (String.IsNullOrEmpty(value))
                 {
                     return defaultValue;
                 }
@@ -27,11 +27,11 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 {
                     // Enum names match case-sensitively here, while parameter names match
                     // case-insensitively.
-                    return (T)Enum.Parse(typeof(T), str);
+                    return (T)Enum.Parse(typeof(T), value);
                 }
                 // Conversion uses invariant culture, so "5" for TimeoutInSeconds gives 5; text
                 // that will not convert throws.
-                return (T)Convert.ChangeType(str, typeof(T), CultureInfo.InvariantCulture);
+                return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
             }
 
             return defaultValue;

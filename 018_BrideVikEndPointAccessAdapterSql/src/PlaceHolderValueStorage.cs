@@ -64,17 +64,17 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 var resultList = new List<EndPointAccessSessionPersistenceValue>();
                 lock (m_CachedUserPlaceHolderValues)
                 {
-                    foreach (var pair1 in m_CachedUserPlaceHolderValues)
+                    foreach (var userEntry in m_CachedUserPlaceHolderValues)
                     {
-                        var userName = pair1.Key;
-                        var storage = pair1.Value;
+                        var userName = userEntry.Key;
+                        var storage = userEntry.Value;
 
                         lock (storage)
                         {
-                            foreach (var pair2 in storage)
+                            foreach (var placeHolderEntry in storage)
                             {
-                                var placeHolderNormalizedAddress = pair2.Key;
-                                var placeHolderValue = pair2.Value;
+                                var placeHolderNormalizedAddress = placeHolderEntry.Key;
+                                var placeHolderValue = placeHolderEntry.Value;
                                 var value = CreatePersistenceParameter(userName, placeHolderNormalizedAddress, placeHolderValue);
                                 if (value != null)
                                 {

@@ -18,29 +18,29 @@ namespace BrideVik.EndPointAccessAdapter.Sql
         /// </summary>
         public static object GetCommandParameterValue(string userPlaceHolderValue, Type targetType, WildcardType wildcardType)
         {
-            string str1;
+            string pattern;
 
             if (targetType == typeof (string))
             {
-                var str = userPlaceHolderValue;
+                var text = userPlaceHolderValue;
 
                 // A null string is treated as empty, so the wildcard cases still build a pattern,
                 // for example After gives "%".
-                if (str == null)
-                    str = String.Empty;
+                if (text == null)
+                    text = String.Empty;
 
                 switch (wildcardType)
                 {
                     case WildcardType.Before:
 
-                        str1 = "%" + str;
+                        pattern = "%" + text;
                         break;
                     case WildcardType.After:
-                        str1 = str + "%";
+                        pattern = text + "%";
                         break;
                     case WildcardType.BeforeAndAfter:
                         {
-                            str1 = "%" + str + "%";
+                            pattern = "%" + text + "%";
                             break;
                         }
                     // The default case throws for enum values not listed here; None and Invalid
@@ -50,11 +50,11 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                     case WildcardType.None:
                     case WildcardType.Invalid:
                         {
-                            return str;
+                            return text;
                         }
                 }
 
-                return str1;
+                return pattern;
             }
             else if (targetType == typeof(bool))
             {
