@@ -80,7 +80,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 
         /// <summary>
         /// Makes this stronger for sporadic errors like "ODBC Error 701: [Oracle to ODBC driver][Oracle]ORA-01034: ORACLE not available" at connection.Open()
-        /// with the OracleODBC driver, see bug 6913.
+        /// with the OracleODBC driver.
         /// </summary>
         private void TryOpenWithRetry(IDbConnection connection)
         {
