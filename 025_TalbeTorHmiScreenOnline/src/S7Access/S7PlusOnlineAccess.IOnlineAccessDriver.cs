@@ -196,8 +196,8 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                 // Values are ordered first; grouping and size splitting depend on ascending
                 // addresses.
                 values = OnlineUtilities.GetOrderedOnlineValues(values).ToArray<TalbeTor.HmiScreen.Online.Communication.IOnlineValue>();
-                IEnumerable<SpecificOnlineValueGroup> enumerable = this.GetGroupsByDataBlockAndDataType(values).ToArray<SpecificOnlineValueGroup>();
-                foreach (SpecificOnlineValueGroup group in this.SplitGroupsBySize(enumerable))
+                IEnumerable<SpecificOnlineValueGroup> groups = this.GetGroupsByDataBlockAndDataType(values).ToArray<SpecificOnlineValueGroup>();
+                foreach (SpecificOnlineValueGroup group in this.SplitGroupsBySize(groups))
                 {
                     this.ReadOnlineValueGroup(group);
                 }
@@ -855,13 +855,13 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         /// </summary>
         private static int GetS7Uint(byte[] byteStream, int startAddress)
         {
-            byte[] destinationArray = new byte[2];
+            byte[] bytes = new byte[2];
             for (int i = 0; i < 2; i++)
             {
-                destinationArray[i] = byteStream[startAddress + i];
+                bytes[i] = byteStream[startAddress + i];
             }
-            destinationArray = destinationArray.Reverse<byte>().ToArray<byte>();
-            return (ushort) FromByteArray(destinationArray, typeof(ushort));
+            bytes = bytes.Reverse<byte>().ToArray<byte>();
+            return (ushort) FromByteArray(bytes, typeof(ushort));
         }
 
         /// <summary>
@@ -870,21 +870,21 @@ namespace TalbeTor.HmiScreen.Online.S7Access
         /// </summary>
         private IEnumerable<SpecificOnlineValueGroup> GetGroupsByDataBlockAndDataType(IEnumerable<TalbeTor.HmiScreen.Online.Communication.IOnlineValue> values)
         {
-            Dictionary<OnlineValueGroupId, SpecificOnlineValueGroup> dictionary = new Dictionary<OnlineValueGroupId, SpecificOnlineValueGroup>();
+            Dictionary<OnlineValueGroupId, SpecificOnlineValueGroup> groupsById = new Dictionary<OnlineValueGroupId, SpecificOnlineValueGroup>();
             foreach (TalbeTor.HmiScreen.Online.Communication.IOnlineValue value in values)
             {
                 int dataBlock = this.GetDataBlock(value);
                 S7.Net.DataType regionType = this.GetRegionType(value.Description);
                 OnlineValueGroupId key = new OnlineValueGroupId(dataBlock, regionType);
                 SpecificOnlineValueGroup group;
-                if (!dictionary.TryGetValue(key, out group))
+                if (!groupsById.TryGetValue(key, out group))
                 {
                     group = new SpecificOnlineValueGroup(dataBlock, regionType);
-                    dictionary.Add(key, group);
+                    groupsById.Add(key, group);
                 }
                 group.OnlineValues.Add(value);
             }
-            return dictionary.Values;
+            return groupsById.Values;
         }
 
         /// <summary>
