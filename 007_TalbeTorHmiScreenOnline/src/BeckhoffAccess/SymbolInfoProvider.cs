@@ -280,15 +280,15 @@ namespace TalbeTor.HmiScreen.Online.BeckhoffAccess
 			if (!symbol.Type.StartsWith("ARRAY"))
 				throw new NotSupportedException("Not an array");
 
-			int i1 = symbol.Type.IndexOf('[');
-			int i2 = symbol.Type.IndexOf(']');
-			int i3 = symbol.Type.IndexOf('.');
+			int openBracket = symbol.Type.IndexOf('[');
+			int closeBracket = symbol.Type.IndexOf(']');
+			int firstDot = symbol.Type.IndexOf('.');
 
-			var i1p = symbol.Type.Substring(i1 + 1, i3 - i1 - 1);
-			var i2p = symbol.Type.Substring(i3 + 2, i2 - i3 - 2);
+			var lowerText = symbol.Type.Substring(openBracket + 1, firstDot - openBracket - 1);
+			var upperText = symbol.Type.Substring(firstDot + 2, closeBracket - firstDot - 2);
 
-			lowerIndex = uint.Parse(i1p, NumberStyles.Any, CultureInfo.InvariantCulture);
-			upperIndex = uint.Parse(i2p, NumberStyles.Any, CultureInfo.InvariantCulture);
+			lowerIndex = uint.Parse(lowerText, NumberStyles.Any, CultureInfo.InvariantCulture);
+			upperIndex = uint.Parse(upperText, NumberStyles.Any, CultureInfo.InvariantCulture);
 		} // GetArrayBounds
 
 		internal static int GetArrayElementsCount(TcAdsSymbolInfo symbol)
