@@ -121,18 +121,18 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
                 address = address.Replace(" ", "")
                                  .ToUpperInvariant();
 
-                var arr = address.Split(':');
+                var addressParts = address.Split(':');
 
                 // A valid address consists of three parts separated by a colon
-                if (arr.Length != 3)
+                if (addressParts.Length != 3)
                 {
                     return 0;
                 }
 
-                var arr2 = arr[1].Split('.');
+                var registerParts = addressParts[1].Split('.');
 
-                if (int.TryParse(arr2[0], NumberStyles.Any, CultureInfo.InvariantCulture, out _))
-                    return arr2[0].Length;
+                if (int.TryParse(registerParts[0], NumberStyles.Any, CultureInfo.InvariantCulture, out _))
+                    return registerParts[0].Length;
             }
             catch (Exception ex)
             {
