@@ -22,7 +22,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
                 select new StandardValue(c.ToString(), c.ToString()));
 
             // Define generic parameters which all sub-nodes will have in common.
-            OnlineNamedParameterDescription parameter0 = new OnlineNamedParameterDescription(
+            OnlineNamedParameterDescription plcParameter = new OnlineNamedParameterDescription(
                 "PLC",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.Cpu),
                 NamedParameterType.PredefinedValues,
@@ -32,7 +32,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
 
             // Rack, slot and timeout are plain text fields; the Int32Converter turns the entered
             // text into an integer, so each default is given as a string.
-            OnlineNamedParameterDescription parameter1 = new OnlineNamedParameterDescription(
+            OnlineNamedParameterDescription rackParameter = new OnlineNamedParameterDescription(
                 "RACK",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.RackNumber),
                 NamedParameterType.UseConverter,
@@ -40,7 +40,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
                 "0",
                 null);
 
-            OnlineNamedParameterDescription parameter2 = new OnlineNamedParameterDescription(
+            OnlineNamedParameterDescription slotParameter = new OnlineNamedParameterDescription(
                 "SLOT",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.SlotNumber),
                 NamedParameterType.UseConverter,
@@ -49,7 +49,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
                 null);
 
             // The timeout is in milliseconds, so the default of 10000 gives 10 seconds.
-            OnlineNamedParameterDescription parameter3 = new OnlineNamedParameterDescription(
+            OnlineNamedParameterDescription timeoutParameter = new OnlineNamedParameterDescription(
                 "TIMEOUT",
                 S7Utilities.GetLanguageText(feedbackContext.LanguageId, S7Utilities.TextType.TimeoutInMilliseconds),
                 NamedParameterType.UseConverter,
@@ -57,7 +57,7 @@ namespace BrideVik.EndPointAccessAdapter.ZalroVio
                 "10000",
                 null);
             // Return the generic parameters for all cases
-            return new List<OnlineNamedParameterDescription> { parameter0, parameter1, parameter2, parameter3 };
+            return new List<OnlineNamedParameterDescription> { plcParameter, rackParameter, slotParameter, timeoutParameter };
         }
 
         /// <summary>
