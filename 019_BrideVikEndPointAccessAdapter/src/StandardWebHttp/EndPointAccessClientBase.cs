@@ -171,11 +171,11 @@ namespace BrideVik.EndPointAccessAdapter.StandardWebHttp
         protected static string BuildFullUrl(Uri baseAddress, string action)
         {
             // Assemble path
-            var test1 = baseAddress.ToString().TrimEnd('/') + "/";
+            var baseUrl = baseAddress.ToString().TrimEnd('/') + "/";
 
             // In case the base address doesn't end with "/" the last part is considered as a file name
             // which we simply skip by adding "/"
-            var fullUrl = new Uri(new Uri(test1), action).ToString();
+            var fullUrl = new Uri(new Uri(baseUrl), action).ToString();
 
             return fullUrl;
         }
