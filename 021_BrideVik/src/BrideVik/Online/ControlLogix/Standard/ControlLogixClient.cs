@@ -361,14 +361,14 @@ namespace BrideVik.Online.ControlLogix.Standard
                     }
                     // Write Len
                     byte[] dataBytes = TagValueConverter.GetBytes(196u, valueBytes.Length);
-                    WriteDataServiceReply reply1 = WriterUtilities.Write(m_ActiveSession, plcTagName + ".Len",
+                    WriteDataServiceReply lengthReply = WriterUtilities.Write(m_ActiveSession, plcTagName + ".Len",
                         196, 1, dataBytes);
-                    if (reply1 == null)
+                    if (lengthReply == null)
                     {
                         return WriteTagResultType.UnknownError;
                     }
                     // status = 0 => OK
-                    if (reply1.Status == 0)
+                    if (lengthReply.Status == 0)
                     {
                         return WriteTagResultType.Succeeded;
                     }

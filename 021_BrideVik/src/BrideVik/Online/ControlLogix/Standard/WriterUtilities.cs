@@ -55,10 +55,10 @@ namespace BrideVik.Online.ControlLogix.Standard
                 Service = (byte)Constants.ControlNetService.CIP_WriteData,
                 PathSize = (byte)(replyDataSize / 2)
             };
-            byte[] data2 = new byte[replyDataSize ];
-            System.Buffer.BlockCopy(path, 0, data2, 0, path.Length);
+            byte[] pathCopy = new byte[replyDataSize ];
+            System.Buffer.BlockCopy(path, 0, pathCopy, 0, path.Length);
  
-            request.Path = data2;
+            request.Path = pathCopy;
             request.Elements = elementCount;
             request.DataType = dataType;
             request.StructHandle = structHandle;
