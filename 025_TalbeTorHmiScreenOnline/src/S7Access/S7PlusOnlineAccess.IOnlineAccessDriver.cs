@@ -92,7 +92,7 @@ namespace TalbeTor.HmiScreen.Online.S7Access
                         using (CancellationTokenSource source = new CancellationTokenSource(this.m_ControllerConfig.TimeoutInMilliseconds))
                         {
                             Task task = this.m_Plc.OpenAsync(source.Token);
-                            helper.Await(task, (int)(this.m_ControllerConfig.TimeoutInMilliseconds + 100));
+                            helper.Await(task, this.m_ControllerConfig.TimeoutInMilliseconds + 100);
                             if (!this.m_Plc.IsConnected)
                             {
                                 // A cancelled token means the time ran out; otherwise the open
