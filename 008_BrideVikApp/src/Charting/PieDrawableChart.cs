@@ -127,7 +127,7 @@ namespace BrideVik.App.Charting
             var defaultSize = new DrawableSize(rendererInfo.ConvertToRenderExtent(desiredWidth), rendererInfo.ConvertToRenderExtent(defaultChartHeight));
             // Only the legend extents matter here, so a fixed color is passed instead of the
             // chart's foreground color.
-            var drawablesForLegend = CreateDrawablesForLegend(rendererInfo, m_PieChartDescription, defaultSize, new DrawableColor((byte)0, (byte)0, (byte)0, (byte)255));
+            var drawablesForLegend = CreateDrawablesForLegend(rendererInfo, m_PieChartDescription, defaultSize, new DrawableColor(0, 0, 0, 255));
             var legendRectangle = DrawableChartHelper.GetBounds(drawablesForLegend);
             GetDesiredLegendHeight(legendRectangle, defaultSize, out double desiredLegendHeight, out bool isLegendOnRight);
             // A legend below the pie adds its height to the default. A legend beside it only
