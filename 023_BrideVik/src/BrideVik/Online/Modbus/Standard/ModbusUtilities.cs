@@ -459,8 +459,8 @@ namespace BrideVik.Online.Modbus.Standard
 		{
 			// Uses the first value's address as the start, so the list must be non-empty and
 			// sorted by start address for the range to cover every value.
-			int startMoudbusAddress = ModbusUtilities.GetModbusAddress(this.OnlineValues.First().Description.StartAddress, this.VirtualRegisterSize);
-			return startMoudbusAddress;
+			int startModbusAddress = ModbusUtilities.GetModbusAddress(this.OnlineValues.First().Description.StartAddress, this.VirtualRegisterSize);
+			return startModbusAddress;
 		}
 
 		private int GetLastModusRegister()
