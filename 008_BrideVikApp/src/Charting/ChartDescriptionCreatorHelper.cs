@@ -96,15 +96,15 @@ namespace BrideVik.App.Charting
             }
 
             object dataPointValue = dataAccess.GetDataPointValue(chartSeriesDescription.SeriesDataPoint);
-            IEnumerable<string[]> enumerable = dataPointValue as IEnumerable<string[]>;
-            if (enumerable == null)
+            IEnumerable<string[]> tableRows = dataPointValue as IEnumerable<string[]>;
+            if (tableRows == null)
             {
                 return new SeriesData<ChartSeriesDataDescription>(SeriesResultType.NotConnected);
             }
 
             // An array input is used as is; any other sequence is copied once, so it is not
             // enumerated repeatedly.
-            string[][] tableData = (enumerable as string[][]) ?? enumerable.ToArray();
+            string[][] tableData = (tableRows as string[][]) ?? tableRows.ToArray();
             if (tableData.Length == 0)
             {
                 return new SeriesData<ChartSeriesDataDescription>(SeriesResultType.NoDataAvailable);
