@@ -304,9 +304,9 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
     private void HideOverflowArrow(
         ToolBar toolbar)
     {
-        foreach (var obj in toolbar.Items)
+        foreach (var item in toolbar.Items)
         {
-            ToolBar.SetOverflowMode((FrameworkElement)obj, OverflowMode.Never);
+            ToolBar.SetOverflowMode((FrameworkElement)item, OverflowMode.Never);
         }
         if (!(toolbar.Template.FindName("OverflowGrid", toolbar) is FrameworkElement frameworkElement))
         {
@@ -591,20 +591,20 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
         {
             return;
         }
-        var flag = false;
+        var isRemoteInstallGranted = false;
         try
         {
-            flag = App.CommonConfigurationService.IsRemoteInstallGranted();
+            isRemoteInstallGranted = App.CommonConfigurationService.IsRemoteInstallGranted();
         } catch (Exception ex)
         {
             AppTracer.WriteLine(ex);
         }
-        var settingsDialog = new BrideVik.ApplicationServer.UI.Dialogs.SettingsDialog(logSettings, serviceAccountSettings, flag);
+        var settingsDialog = new BrideVik.ApplicationServer.UI.Dialogs.SettingsDialog(logSettings, serviceAccountSettings, isRemoteInstallGranted);
         settingsDialog.Owner = Application.Current.MainWindow;
-        var flag1 = settingsDialog.ShowDialog();
+        var dialogResult = settingsDialog.ShowDialog();
         // The busy state is set after the dialog closes and before the changes below are applied.
         UIUtilities.SetBusyState(true);
-        if (flag1.GetValueOrDefault())
+        if (dialogResult.GetValueOrDefault())
         {
             if (settingsDialog.NewLogsSettings != null)
             {
@@ -623,18 +623,18 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
             }
             if (settingsDialog.NewServiceAccountSettings != null)
             {
-                var flag2 = false;
+                var isServiceAccountApplied = false;
                 try
                 {
-                    flag2 = App.CommonConfigurationService.SetServiceAccountSettings(
+                    isServiceAccountApplied = App.CommonConfigurationService.SetServiceAccountSettings(
                        settingsDialog.NewServiceAccountSettings);
                 } catch (Exception ex)
                 {
                     AppTracer.WriteLine(ex);
-                    flag2 = false;
+                    isServiceAccountApplied = false;
                 }
                 // The service call can return false or throw; both cases show the same error.
-                if (!flag2)
+                if (!isServiceAccountApplied)
                 {
                     FeedbackDialog.ShowCriticalErrorMessage(
                        TextService.GetUiInstanceString("Settings.Title"),
@@ -715,12 +715,12 @@ public partial class MainWindow : ExtendedWindow, IApplicationUpdaterClient
         }
         if (stateText != null)
         {
-            var str = stateText.Text + ".";
+            var message = stateText.Text + ".";
             if (helpText != null)
             {
-                str = str + Environment.NewLine + helpText.Text;
+                message = message + Environment.NewLine + helpText.Text;
             }
-            FeedbackWindowDialog.ShowDialog("Unified-E App Manager", str, true, owner: this,
+            FeedbackWindowDialog.ShowDialog("Unified-E App Manager", message, true, owner: this,
                cancallationCallback: m_FailedDialogCancellation);
             m_LastDisplayedErrorText = stateText;
         }

@@ -243,7 +243,7 @@ namespace BrideVik
 
             if (!string.IsNullOrEmpty(str))
             {
-                return Convert.ToBoolean(str, CultureInfo.InvariantCulture);;
+                return Convert.ToBoolean(str, CultureInfo.InvariantCulture);
             }
 
             return defaultValue;
@@ -275,7 +275,10 @@ namespace BrideVik
             {
 
                 T result = defaultValue;
-                Enum.TryParse(str, out result);
+                if (!Enum.TryParse(str, out result))
+                {
+                    result = defaultValue;
+                }
 
                 return result;
 

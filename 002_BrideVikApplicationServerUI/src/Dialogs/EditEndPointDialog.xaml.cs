@@ -141,11 +141,11 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 			// the current values with no descriptions.
 			try
 			{
-				endpointAdapterDescriptions = m_EndPointAdapter.EndPointAccessSupport.GetParameterDescriptions((IEndPointAdapterFeedbackContext)new EndPointAdapterFeedbackContextDialog());
+				endpointAdapterDescriptions = m_EndPointAdapter.EndPointAccessSupport.GetParameterDescriptions(new EndPointAdapterFeedbackContextDialog());
 			}
-			catch(Exception ex1)
+			catch(Exception ex)
 			{
-				AppTracer.WriteLine(ex1);
+				AppTracer.WriteLine(ex);
 			}
 
 			var endpoints = new List<OnlineNamedParameterDescription>();
@@ -255,13 +255,13 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 			var resetMessage = TextService.UiInstance.GetString("EditEndPoint.Feedback.ResetEndPointMessage", m_ConfigurationEndPoint.Name);
 
-			var re = FeedbackDialog.ShowQuestionMessage(
+			var questionResult = FeedbackDialog.ShowQuestionMessage(
 				resetCaption,
 				resetMessage,
 				true,
 				FeedbackType.Question);
 
-			if(re != QuestionResult.Yes)
+			if(questionResult != QuestionResult.Yes)
 			{
 				return;
 			}
@@ -278,9 +278,9 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 				newEndpoint = allEnpoints.FirstOrDefault(a => a.Name == m_ConfigurationEndPoint.Name);
 			}
-			catch(Exception ex1)
+			catch(Exception ex)
 			{
-				AppTracer.WriteLine(ex1);
+				AppTracer.WriteLine(ex);
 			}
 
 			// When the reset or reload fails, or no endpoint has that name, the dialog keeps its

@@ -84,13 +84,13 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                     // by position to an out parameter. A non-array result is treated as error
                     // text.
                     if (jsValue is JsArray arrayInstance) {
-                        foreach (var jsArray in arrayInstance)
-                            resultValues.Add(BuildResultValue(jsArray));
+                        foreach (var jsElement in arrayInstance)
+                            resultValues.Add(BuildResultValue(jsElement));
 
                         return new ScriptExecuteResult(resultValues.ToArray());
                     } 
-                    var errorText2 = jsValue.ToString();
-                    return new ScriptExecuteResult(null, errorText2);
+                    var returnedErrorText = jsValue.ToString();
+                    return new ScriptExecuteResult(null, returnedErrorText);
                 } catch (Exception ex) {
                     var errorText = GetDetailedErrorMessage(ex);
                     ScriptDiagnosisHelper.SetError(m_Context.DiagnosisAccess, $"Error while script execution in {GetDiagnosisName()}: " + errorText);
@@ -137,7 +137,7 @@ namespace BrideVik.ApplicationServer.Standard.ScriptDataPoints {
                         // The read script becomes the body of an inner read() with the same
                         // parameter names, and its return value becomes the result.
                         functionCode = "function " + uniqueMethodName + "(" + parameters + ") {" 
-                            +  lineBreak + " function read(" + parameters + ") {" + Environment.NewLine + m_FunctionInfo.Script + lineBreak + "}" 
+                            +  lineBreak + " function read(" + parameters + ") {" + Environment.NewLine + m_FunctionInfo.Script + Environment.NewLine + "}" 
                             +  lineBreak + "return read(" + parameters + ");}";
                     }
                 } catch (Exception ex) {

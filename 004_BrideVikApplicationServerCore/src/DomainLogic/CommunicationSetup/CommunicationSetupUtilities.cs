@@ -1029,7 +1029,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
     /// <summary>
     /// This scans ports 9000 through 9999. It tries only ports that the connectivity manager
-    /// reports as InactiveNeededPort, and keeps the first one on which a listener can start. The
+    /// reports as Closed, and keeps the first one on which a listener can start. The
     /// listener is stopped at once, so the port is free again when it is returned.
     /// </summary>
     public static int GetFreeTcpPort(ConnectivityManager connectivityManager, IPAddress address)
@@ -1041,10 +1041,10 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
         {
           try
           {
-            var l = new TcpListener(address, i);
-            l.Start();
-            var free = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            var listener = new TcpListener(address, i);
+            listener.Start();
+            var free = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
 
             return free;
           }

@@ -351,25 +351,24 @@ namespace BrideVik.Online.ControlLogix.Standard
                     // Write array
                     if (valueBytes.Length > 0)
                     {
-                        // Only a null reply is an error here; a nonzero status on the data write
-                        // is not checked.
+                        // A null reply or a nonzero status on the data write is an error here.
                         WriteDataServiceReply reply = WriterUtilities.Write(m_ActiveSession, plcTagName + ".Data[0]"
                             , 194, (ushort)(valueBytes.Length), valueBytes);
-                        if (reply == null)
+                        if (reply == null || reply.Status != 0)
                         {
                             return WriteTagResultType.UnknownError;
                         }
                     }
                     // Write Len
                     byte[] dataBytes = TagValueConverter.GetBytes(196u, valueBytes.Length);
-                    WriteDataServiceReply reply1 = WriterUtilities.Write(m_ActiveSession, plcTagName + ".Len",
+                    WriteDataServiceReply lengthReply = WriterUtilities.Write(m_ActiveSession, plcTagName + ".Len",
                         196, 1, dataBytes);
-                    if (reply1 == null)
+                    if (lengthReply == null)
                     {
                         return WriteTagResultType.UnknownError;
                     }
                     // status = 0 => OK
-                    if (reply1.Status == 0)
+                    if (lengthReply.Status == 0)
                     {
                         return WriteTagResultType.Succeeded;
                     }
