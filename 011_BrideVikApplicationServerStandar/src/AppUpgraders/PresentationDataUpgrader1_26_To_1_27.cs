@@ -453,6 +453,14 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             return list;
         }
 
+        /// <summary>
+        /// Reads the panels from ViewElements, where UpgradeViewElements puts them.
+        /// </summary>
+        private IEnumerable<PanelBaseDescription> GetAllViewElementPanels(PresentationData data)
+        {
+            return (data.Views ?? new ViewDescription[0]).SelectMany(v => v.ViewElements ?? new ILayoutPanelElementDescription[0]).OfType<PanelBaseDescription>();
+        }
+
         private List<PanelBaseDescription> GetAllPanelsOfView(ViewDescription view)
         {
             var list = new List<PanelBaseDescription>();
@@ -552,7 +560,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
 
         private void UpgradeFlowIndex(PresentationData data)
         {
-            foreach (var node in (data.Views ?? new ViewDescription[0]).SelectMany(v => v.ViewElements ?? new ILayoutPanelElementDescription[0]).OfType<PanelBaseDescription>())
+            foreach (var node in GetAllViewElementPanels(data))
             {
                 if (node.ScreenGroupElements != null)
                 {
@@ -586,7 +594,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
         /// </summary>
         private void UpdateAndCorrectExtents(PresentationData data)
         {
-            foreach (var panel in (data.Views ?? new ViewDescription[0]).SelectMany(v => v.ViewElements ?? new ILayoutPanelElementDescription[0]).OfType<PanelBaseDescription>())
+            foreach (var panel in GetAllViewElementPanels(data))
             {
                 if (panel.ScreenGroupElements != null)
                 {
