@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic;
+using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup;
 using BrideVik.ApplicationServer.Core.WcfServices;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.DiagnosisReport;
@@ -221,6 +222,27 @@ namespace BrideVik.Tests.Service
             finally
             {
                 configuration.SetGatewayOperationMode(mode);
+            }
+        }
+
+        [Fact]
+        public void WatcherOfAServiceWithoutAdminRightsLeavesTheSetupAlone()
+        {
+            // SystemUtilities caches the answer; a service run by a plain account answers false.
+            var isAdministrator = typeof(SystemUtilities).GetField("m_IsAdministrator", BindingFlags.NonPublic | BindingFlags.Static);
+            var cached = isAdministrator.GetValue(null);
+            isAdministrator.SetValue(null, false);
+            try
+            {
+                var externalIpAddressProvider = (ExternalIpAddressProvider)typeof(CoreServices).GetField("m_ExternalIpAddressProvider", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                using (var watcher = new CommunicationSetupWatcher(CoreServices.SettingsManager, CoreServices.CommunicationSetupManager, externalIpAddressProvider, CoreServices.ConnectivityManager, CoreServices.ApplicationAccessListenerRestarter, CoreServices.CertificateManager))
+                {
+                    watcher.EnsureCommunicationSetupOkay();
+                }
+            }
+            finally
+            {
+                isAdministrator.SetValue(null, cached);
             }
         }
 

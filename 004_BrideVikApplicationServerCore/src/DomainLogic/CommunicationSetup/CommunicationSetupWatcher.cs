@@ -118,6 +118,11 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
 
         public void EnsureCommunicationSetupOkay()
         {
+            // Without admin rights the constructor set nothing up, so there is nothing to adjust
+            if (m_SettingsManager == null)
+            {
+                return;
+            }
             // No Cancel needed the disposing of that object will block if running
             AdjustCommunicationSetupInternal(true);
         }
