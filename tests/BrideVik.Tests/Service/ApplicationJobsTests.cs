@@ -162,6 +162,9 @@ namespace BrideVik.Tests.Service
                 Assert.Equal(2525, configuration.GetMessageEmailsSettings(line.AppGuid).SmtpPort);
                 configuration.SetMessageCsvCultureSettings(line.AppGuid, new MessageCsvCultureSettingsData { LanguageId = "en-US", IsLocalCultureEnabled = true });
                 Assert.True(configuration.GetMessageCsvCultureSettings(line.AppGuid).IsLocalCultureEnabled);
+                configuration.SetRecordingCsvCultureSettings(line.AppGuid, new RecordingCsvCultureSettingsData { IsLocalCultureEnabled = false });
+                Assert.False(configuration.GetRecordingCsvCultureSettings(line.AppGuid).IsLocalCultureEnabled);
+                Assert.True(configuration.GetMessageCsvCultureSettings(line.AppGuid).IsLocalCultureEnabled);
 
                 // The package's Modbus end point: listed with its adapter, checked, given a custom port the check refuses, and reset.
                 Assert.True(configuration.GetAllEndPoints(line.AppGuid).Single().IsAdapterInstalled);

@@ -98,12 +98,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.ApplicationAccess
 
         public sealed class RecordingCsvCultureSettings
         {
-            /// <summary>
-            /// Uses the same section and key as MessageCsvCultureSettings.IsLocalCultureEnabled, so
-            /// both read and write one stored value.
-            /// </summary>
             public SettingDescription<bool> IsLocalCultureEnabled => new SettingDescription<bool>(
-                nameof(MessageEmailsSettings), nameof(IsLocalCultureEnabled), true);
+                nameof(RecordingCsvCultureSettings), nameof(IsLocalCultureEnabled), true);
         }
     }
 }
