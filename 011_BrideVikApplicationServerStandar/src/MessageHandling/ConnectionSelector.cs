@@ -67,18 +67,18 @@ namespace BrideVik.ApplicationServer.Standard.MessageHandling
         /// <summary>Forces to close the database, if any is open.</summary> 
         public void ForceClose()
         {
+            // Takes the mutex before the monitor, in the same order as a ConnectionAccess does, so
+            // the connection is not closed while a ConnectionAccess on another thread holds it.
+            Lock();
             lock (this)
             {
-                // Takes the mutex as well as the monitor, so the connection is not closed while a
-                // ConnectionAccess on another thread holds it.
-                Lock();
                 m_Connection?.Dispose();
                 m_DatabaseMonth = null;
                 m_DatabaseYear = null;
                 m_DatabasePath = null;
                 m_Connection = null;
-                Unlock();
             }
+            Unlock();
         }
 
         /// <summary>Gets the connection.</summary>
