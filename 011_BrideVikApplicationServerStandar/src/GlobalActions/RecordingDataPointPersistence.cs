@@ -184,20 +184,27 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 				{
 					foreach (string filePath in Directory.GetFiles(m_BasePath, "*.xml"))
 					{
-						var doc = new XmlDocument();
-						doc.LoadSafely(filePath);
-						XmlElement root = doc.DocumentElement;
-						// Files without a persistenceId are matched by fullDataPointName against
-						// the persistence id; the first match in directory order wins. An
-						// unreadable file ends the search with no match.
-						string nodeReference = root.GetAttribute("persistenceId");
-						if (string.IsNullOrEmpty(nodeReference))
+						try
 						{
-							nodeReference = root.GetAttribute("fullDataPointName");
+							var doc = new XmlDocument();
+							doc.LoadSafely(filePath);
+							XmlElement root = doc.DocumentElement;
+							// Files without a persistenceId are matched by fullDataPointName against
+							// the persistence id; the first match in directory order wins. An
+							// unreadable file is skipped.
+							string nodeReference = root.GetAttribute("persistenceId");
+							if (string.IsNullOrEmpty(nodeReference))
+							{
+								nodeReference = root.GetAttribute("fullDataPointName");
+							}
+							if (nodeReference == m_PersistenceId)
+							{
+								return filePath;
+							}
 						}
-						if (nodeReference == m_PersistenceId)
+						catch (Exception ex)
 						{
-							return filePath;
+							AppTracer.WriteLine(ex, memberName: nameof(FindAssociatedFile));
 						}
 					}
 				}

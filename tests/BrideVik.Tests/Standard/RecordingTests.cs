@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using BrideVik.ApplicationServer.Interfaces;
@@ -64,6 +65,22 @@ namespace BrideVik.Tests.Standard
             Assert.NotNull(startedOn);
             Assert.Contains(rows, row => row.Value == "8");
             again.Dispose();
+        }
+
+        [Fact]
+        public void SavedRecordingIsFoundAgainPastAnUnreadableFile()
+        {
+            string directory = Path.Combine(StandardTestEndPoint.NewDirectory(), "Recordings");
+            var startedOn = new DateTime(2024, 3, 5, 10, 11, 12, DateTimeKind.Utc);
+            var first = new RecordingDataPointPersistence(directory, "SpeedLog", "SpeedLog1", "Local.SpeedLog", null, "Local.SpeedLog");
+            first.Save(new[] { new RecordingDataTableRow(startedOn, "7") }, startedOn);
+            // An empty (unreadable) file listed ahead of the saved one.
+            for (int i = 0; Directory.GetFiles(directory, "*.xml")[0] == first.FilePath; i++)
+                File.WriteAllText(Path.Combine(directory, i + ".xml"), "");
+
+            var again = new RecordingDataPointPersistence(directory, "SpeedLog", "SpeedLog1", "Local.SpeedLog", null, "Local.SpeedLog");
+            Assert.Equal(first.FilePath, again.FilePath);
+            Assert.Equal("7", again.Load().Records.Single().Value);
         }
 
         private sealed class NoValues : ISimpleDataPointValueAccess
