@@ -71,12 +71,12 @@ namespace BrideVik.ApplicationServer.Standard.GlobalActions
 					// row's time.
 					if (startRecordingDateTime != null)
 					{
-						root.SetAttribute("recordingStartedOnUtc", startRecordingDateTime.Value.ToString(CultureInfo.InvariantCulture));
+						root.SetAttribute("recordingStartedOnUtc", startRecordingDateTime.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture));
 					}
 					foreach (RecordingDataTableRow row in currentDataTable)
 					{
 						XmlElement child = root.CreateChildElement("Recording");
-						child.SetAttribute("timeStampUtc", row.TimeStampUtc.ToString(CultureInfo.InvariantCulture));
+						child.SetAttribute("timeStampUtc", row.TimeStampUtc.ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture));
 						child.SetAttribute("value", row.Value);
 					}
 					// The file is signed so Load can refuse a file edited outside the program.

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.ApplicationServer.Standard.DataPoints;
 using BrideVik.ApplicationServer.Standard.Diagnosis;
@@ -81,6 +82,27 @@ namespace BrideVik.Tests.Standard
             var again = new RecordingDataPointPersistence(directory, "SpeedLog", "SpeedLog1", "Local.SpeedLog", null, "Local.SpeedLog");
             Assert.Equal(first.FilePath, again.FilePath);
             Assert.Equal("7", again.Load().Records.Single().Value);
+        }
+
+        [Fact]
+        public void SavedRecordingKeepsMillisecondsAndOldFilesStillLoad()
+        {
+            string directory = Path.Combine(StandardTestEndPoint.NewDirectory(), "Recordings");
+            var startedOn = new DateTime(2024, 3, 5, 10, 11, 12, 345, DateTimeKind.Utc);
+            var persistence = new RecordingDataPointPersistence(directory, "SpeedLog", "SpeedLog1", "Local.SpeedLog", null, "Local.SpeedLog");
+            persistence.Save(new[] { new RecordingDataTableRow(startedOn, "7"), new RecordingDataTableRow(startedOn.AddMilliseconds(400), "8") }, startedOn);
+            var loaded = persistence.Load();
+            Assert.Equal(startedOn, loaded.RecordingStartedOn);
+            Assert.Equal(new[] { startedOn, startedOn.AddMilliseconds(400) }, loaded.Records.Select(a => a.TimeStampUtc));
+
+            // A file written with whole seconds only still loads.
+            var doc = new XmlDocument();
+            doc.LoadXml("<Recordings fullDataPointName=\"Local.OldLog\" persistenceId=\"OldLog1\" recordingStartedOnUtc=\"03/05/2024 10:11:12\"><Recording timeStampUtc=\"03/05/2024 10:11:13\" value=\"5\" /></Recordings>");
+            doc.SignXml();
+            doc.Save(Path.Combine(directory, "OldLog_A1B2C3.xml"));
+            var old = new RecordingDataPointPersistence(directory, "OldLog", "OldLog1", "Local.OldLog", null, "Local.OldLog").Load();
+            Assert.Equal(new DateTime(2024, 3, 5, 10, 11, 12, DateTimeKind.Utc), old.RecordingStartedOn);
+            Assert.Equal(new DateTime(2024, 3, 5, 10, 11, 13, DateTimeKind.Utc), old.Records.Single().TimeStampUtc);
         }
 
         private sealed class NoValues : ISimpleDataPointValueAccess
