@@ -36,8 +36,10 @@ namespace BrideVik.Tests.Standard
                 var diagnosis = new DiagnosisAccess();
                 var cache = StandardTestEndPoint.CreateCache(directory, data, storage, new GlobalScriptFunctionData[0], diagnosis, out var endPoint);
                 var access = new SpecificSimpleValueTagServiceAccess(cache);
+                Assert.False(diagnosis.GetConfiguredFeatures().HasFlag(ConfiguredFeatureTypes.DataPointRecordings));
                 var actions = new GlobalActionsManager(new GlobalActionsData { CsvFileRecordings = new[] { csv } }, access, endPointAccessData, persistence, csvContext, diagnosis);
                 var recorder = actions.DataPointValueRecorder;
+                Assert.True(diagnosis.GetConfiguredFeatures().HasFlag(ConfiguredFeatureTypes.DataPointRecordings));
                 Assert.Equal("Local.SpeedLog", recorder.GetRecordingDataPoints().Single().FullName);
 
                 StandardTestEndPoint.WaitUntil(() => recorder.GetDataTableValue("Local.SpeedLog", null)?.DataTable?.Any() == true);
