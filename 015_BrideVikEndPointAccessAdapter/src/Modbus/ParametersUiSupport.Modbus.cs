@@ -42,14 +42,14 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
 				m_TcpCategory = cat.First(a => a.Id == "Tcp");
 			}
 
-			// A missing or empty CommunicationType counts as Tcp, so the serial settings stay
+			// A missing or empty CommunicationType counts as Tcp, so the Tcp settings stay
 			// visible by default. An unknown name makes Enum.Parse throw.
 			if(GetParameter<CommunicationType>(endPointParameters, "CommunicationType", CommunicationType.Tcp) == CommunicationType.Tcp)
 			{
-				// In Tcp mode the Tcp group is hidden and the serial group stays visible. The else
+				// In Tcp mode the serial group is hidden and the Tcp group stays visible. The else
 				// branch does the same with the groups swapped. The parameter names must match
 				// those listed in GetCategories.
-				if(m_TcpCategory.Parameters.Contains(parameter))
+				if(m_SerialCategory.Parameters.Contains(parameter))
 				{
 					state = new ParameterUiState()
 					{
@@ -61,7 +61,7 @@ namespace BrideVik.EndPointAccessAdapter.Modbus
 			}
 			else
 			{
-				if(m_SerialCategory.Parameters.Contains(parameter))
+				if(m_TcpCategory.Parameters.Contains(parameter))
 				{
 					state = new ParameterUiState()
 					{

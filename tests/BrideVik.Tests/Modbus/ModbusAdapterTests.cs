@@ -160,5 +160,19 @@ namespace BrideVik.Tests.Modbus
             Assert.False(support.IsAddressOkay(feedback, "X:1:INT"));
             Assert.Equal(new[] { "Coils and discrete inputs cannot be addressed by bit.", "The address must have the form <area>:<register>[.<bit>]:<data type>, e.g. H:100:INT." }, feedback.Messages);
         }
+
+        [Fact]
+        public void ParametersDialogShowsTheSettingsOfTheCommunicationType()
+        {
+            var ui = s_Loaded.Value.EndPointAccessParametersUiSupport;
+            var tcp = new[] { new OnlineNamedParameter("CommunicationType", "Tcp") };
+            var serial = new[] { new OnlineNamedParameter("CommunicationType", "Serial") };
+
+            Assert.True(ui.GetParameterState("TcpPort", tcp).IsVisible);
+            Assert.False(ui.GetParameterState("BaudRate", tcp).IsVisible);
+            Assert.True(ui.GetParameterState("BaudRate", serial).IsVisible);
+            Assert.False(ui.GetParameterState("TcpPort", serial).IsVisible);
+            Assert.True(ui.GetParameterState("SlaveId", serial).IsVisible);
+        }
     }
 }
