@@ -198,6 +198,10 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
 
 				addressTextBox.SetBinding(TextBox.TextProperty, binding).UpdateTarget();
 			}
+			else
+			{
+				addressTextBox.SetBinding(TextBox.TextProperty, new Binding("EndpointAddress") { Source = this });
+			}
 		}
 
 		void CancelButton_OnClick(object sender, RoutedEventArgs e)
