@@ -119,6 +119,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                 {
                     if (!IsEscaped(sqlWithPlaceHoldersExpression, i))
                     {
+                        if (fromIndex != null) { throw new NotSupportedException("Missing end index"); }
                         appendChar = false;
                         //Start place holder
                         fromIndex = i;
@@ -159,6 +160,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
                     placeHolderText.Append(current);
                 }
             }
+            if (fromIndex != null) { throw new NotSupportedException("Missing end index"); }
             return result;
         }
 

@@ -79,6 +79,8 @@ namespace BrideVik.Tests.Sql
             Assert.False(loaded.DataPointSupport.IsAddressOkay(context, "name=x;datatype=Nothing"));
             Assert.Equal("The placeholder has an invalid data type.", context.Messages.Single());
             Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "defaultvalue=0;datatype=Int32"));
+            Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "SELECT v FROM sql_adapter_values WHERE v = {" + Value));
+            Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "SELECT v FROM sql_adapter_values WHERE v = {x {" + Value + "}"));
         }
 
         [Fact]
