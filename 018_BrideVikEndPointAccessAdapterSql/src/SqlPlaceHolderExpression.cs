@@ -64,7 +64,7 @@ namespace BrideVik.EndPointAccessAdapter.Sql
 
             if (placeHolderValues == null || placeHolderValues.Count() == 0)
             {
-                if (_placeHolderInfos.Count == 0) { return Unescape(_sqlWithPlaceHolders); }
+                if (_placeHolderInfos.Count == 0) { return unescape ? Unescape(_sqlWithPlaceHolders) : _sqlWithPlaceHolders; }
                 throw new NotSupportedException("Number of placeHolder values does not match to place holders");
             }
             if (placeHolderValues.Count() != _placeHolderInfos.Count)

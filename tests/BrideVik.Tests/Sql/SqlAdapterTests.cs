@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using BrideVik.EndPointAccessAdapter.Interfaces;
+using BrideVik.EndPointAccessAdapter.Interfaces.DataPointAddressConverter;
 using BrideVik.EndPointAdapter;
 using BrideVik.Tests.AdapterHost;
 using Xunit;
@@ -81,6 +82,15 @@ namespace BrideVik.Tests.Sql
             Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "defaultvalue=0;datatype=Int32"));
             Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "SELECT v FROM sql_adapter_values WHERE v = {" + Value));
             Assert.False(loaded.DataPointSupport.IsAddressOkay(new EndPointAdapterFeedbackContext(), "SELECT v FROM sql_adapter_values WHERE v = {x {" + Value + "}"));
+        }
+
+        [Fact]
+        public void ConvertedQueryWithoutPlaceholdersKeepsItsEscapedBraces()
+        {
+            var converter = (IDataPointAddressConverter)LoadSqlAdapter().DataPointSupport.GetService(typeof(IDataPointAddressConverter));
+            const string Query = "SELECT '{{a}}' AS v";
+            var converted = converter.GetConvertedNativeAddressesOrNull(new[] { new AddressConverterDataPointDescription("p", Query, AddressConverterDataType.InvariantText) }, null);
+            Assert.Equal(new[] { Query }, converted.ToArray());
         }
 
         [Fact]
