@@ -83,11 +83,8 @@ namespace BrideVik.Online.ControlLogix.Standard
             request.ConnectionSerialNumber = session.SessionContext.ConnectionParameters.ConnectionSerialNumber;
             request.VendorId = session.SessionContext.ConnectionParameters.VendorID;
             request.OriginatorSerialNumber = session.SessionContext.ConnectionParameters.OriginatorSerialNumber;
-            // The Router segment is appended to the internal path, which already ends with Router.
-            var temp = new byte[path.Length + Constants.CommonPaths.Router.Length];
-            Buffer.BlockCopy(path, 0, temp, 0, path.Length);
-            Buffer.BlockCopy(Constants.CommonPaths.Router, 0, temp, path.Length, Constants.CommonPaths.Router.Length);
-            request.Path = temp;
+            // The connection path is the one Forward Open was sent with.
+            request.Path = path;
 
             var repliy = SendMessageRouterRequest(session, Constants.ConnectionManagerService.ForwardClose, Constants.CommonPaths.ConnectionManager, request.Pack());
 
