@@ -172,7 +172,7 @@ namespace BrideVik.ImportExport
                 return null;
             }
             StringBuilder sbOutput = new StringBuilder();
-            string separator = formatType == ImportExportFormatType.TabbedText ? "\t" : csvSeparator;
+            string separator = formatType == ImportExportFormatType.TabbedText ? "\t" : (string.IsNullOrEmpty(csvSeparator) ? "," : csvSeparator);
             List<IEnumerable<string>> rowCollection = new List<IEnumerable<string>>(dataTable.Rows.Count() + 1); // Table cells plus header row.
             if (includeHeader)
             {
