@@ -328,7 +328,6 @@ namespace BrideVik
                 {
                     string currentLanguangeId = m_CurrentLanguageInfo.Id;
                     m_CurrentLanguageInfo = null;
-                    m_LanguageInfos = null;
                     newCurrentLanguage = LanguageInfos.First(x => x.Id == currentLanguangeId);
                 }
                 // LanguageInfos is announced before the forced SetLanguage, which refreshes every
