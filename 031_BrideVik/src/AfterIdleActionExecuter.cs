@@ -101,10 +101,10 @@ namespace BrideVik
                         if (m_TaskCompletionSource == localTaskCompletionSource)
                         {
                             executeAction = true;
-                        }
 
-                        // Cleared so that a later Cancel has nothing left to complete.
-                        m_TaskCompletionSource = null; // purpose of Cancel
+                            // Cleared so that a later Cancel has nothing left to complete.
+                            m_TaskCompletionSource = null; // purpose of Cancel
+                        }
                     }
 
                     if (executeAction)
