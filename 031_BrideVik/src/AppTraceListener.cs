@@ -182,28 +182,24 @@ namespace BrideVik
         /// </summary>
         public void AddEntry(string text, int category, string group, string subGroup, DateTime? timeStamp = null)
         {
-            // The id is taken under the lock so that concurrent writers never get the same id.
+            // The id is taken under the same lock that stores the entry, so concurrent writers never
+            // get the same id and the entries reach storage one at a time in id order.
             long localLastId;
             lock (this)
             {
                 m_LastId++;
                 localLastId = m_LastId;
-            }
 
-            var entry = new AppTraceEntry
-                            {
-                                Id = localLastId,
-                                Group = group,
-                                SubGroup = subGroup,
-                                TraceCategory = category,
-                                Message = text,
-                                TimeStamp = timeStamp ?? DateTime.Now
-                            };
+                var entry = new AppTraceEntry
+                                {
+                                    Id = localLastId,
+                                    Group = group,
+                                    SubGroup = subGroup,
+                                    TraceCategory = category,
+                                    Message = text,
+                                    TimeStamp = timeStamp ?? DateTime.Now
+                                };
 
-            // Storage access is serialized, so the entries reach storage one at a time, though not
-            // necessarily in id order.
-            lock (this)
-            {
                 m_Storage.AddEntry(entry);
             }
         }
