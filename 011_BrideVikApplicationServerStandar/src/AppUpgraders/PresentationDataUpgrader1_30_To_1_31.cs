@@ -80,10 +80,10 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
                     {
                         if (element is StatusTemplateElementDescription statusTemplateElementDescription)
                         {
-                            // The control panel's setting is reset before its own override is
-                            // read, so the copy below always sees a fresh description.
+                            // The control panel's setting is reset; the override is taken from the
+                            // template itself, which holds the data point.
                             statusTemplateElementDescription.ControlPanelDescription.EnabledDisabledDescription = new EnabledDisabledDescription();
-                            TakeoverDisabledTransparencyOverridePoperty(statusTemplateElementDescription.ControlPanelDescription);
+                            TakeoverDisabledTransparencyOverridePoperty(statusTemplateElementDescription);
                             UpgradeDisabledTransparencyOverrideLayoutPanelElementRecursive(statusTemplateElementDescription.ControlPanelDescription.LayoutElements);
                         }
                         else

@@ -170,6 +170,17 @@ namespace BrideVik.Tests.Standard
         }
 
         [Fact]
+        public void A1_30TemplateKeepsItsDisabledTransparencyOverride()
+        {
+            var template = new StatusTemplateElementDescription { Id = "T1", EnabledDisabledDescription = new EnabledDisabledDescription { DataPoint = "Plc.On", DisabledTransparencyOverride = 0.5 }, ControlPanelDescription = new StatusControlPanelDescription() };
+            var data = new PresentationData { AppManagerInterfaceVersion = "1.30.0.0", DefaultItemAppearances = new ItemAppearanceDescription[0], Views = new[] { new ViewDescription { Id = "V1", ViewElements = new ILayoutPanelElementDescription[] { template } } } };
+
+            Assert.Equal(PresentationDataUpgradeResult.Upgraded, PresentationDataUpgrader.Upgrade(data));
+
+            Assert.Contains(template.ItemAppearances, a => a.Effects?.DisabledTransparencyOverride == 0.5);
+        }
+
+        [Fact]
         public void A1_31ViewWithoutElementsIsUpgraded()
         {
             var data = new PresentationData { AppManagerInterfaceVersion = "1.31.0.0", Views = new[] { new ViewDescription { Id = "V1" } } };
