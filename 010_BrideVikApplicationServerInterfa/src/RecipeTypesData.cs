@@ -162,14 +162,10 @@ namespace BrideVik.ApplicationServer.Interfaces
     [DataContract]
     public class RecipeTypeStorageTypeData
     {
-        /// <summary>
-        /// Private members are still serialized because DataContractSerializer honors DataMember on
-        /// non-public properties.
-        /// </summary>
         [DataMember]
-        private string Name { get; set; }
+        public string Name { get; set; }
 
         [DataMember]
-        private string Version { get; set; }
+        public string Version { get; set; }
     }
 }
