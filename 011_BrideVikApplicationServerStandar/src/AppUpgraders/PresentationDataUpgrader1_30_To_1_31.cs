@@ -125,6 +125,7 @@ namespace BrideVik.ApplicationServer.Standard.AppUpgraders
             if (itemAppearanceDescription == null)
             {
                 itemAppearanceDescription = new ItemAppearanceDescription();
+                itemAppearanceDescription.ItemAppearanceType = itemAppearanceType;
                 itemAppearanceDescription.Effects = new EffectsAppearanceDescription();
 
                 var defaultItemAppearance = m_PresentationData.DefaultItemAppearances?.FirstOrDefault(a => a.ItemAppearanceType == itemAppearanceType);

@@ -181,6 +181,17 @@ namespace BrideVik.Tests.Standard
         }
 
         [Fact]
+        public void A1_30ViewReferenceDisabledTransparencyOverrideMovesIntoOneAppearancePerType()
+        {
+            var reference = new ViewReferenceDescription { Id = "R1", EnabledDisabledDescription = new EnabledDisabledDescription { DataPoint = "Plc.On", DisabledTransparencyOverride = 0.5 } };
+            var data = new PresentationData { AppManagerInterfaceVersion = "1.30.0.0", DefaultItemAppearances = new ItemAppearanceDescription[0], Views = new[] { new ViewDescription { Id = "V1", ViewElements = new ILayoutPanelElementDescription[] { reference } } } };
+
+            Assert.Equal(PresentationDataUpgradeResult.Upgraded, PresentationDataUpgrader.Upgrade(data));
+
+            Assert.Equal(new[] { ItemAppearanceType.ViewReference, ItemAppearanceType.ViewReferenceViewTitle }, reference.ItemAppearances.Where(a => a.Effects?.DisabledTransparencyOverride == 0.5).Select(a => a.ItemAppearanceType).ToArray());
+        }
+
+        [Fact]
         public void A1_31ViewWithoutElementsIsUpgraded()
         {
             var data = new PresentationData { AppManagerInterfaceVersion = "1.31.0.0", Views = new[] { new ViewDescription { Id = "V1" } } };
