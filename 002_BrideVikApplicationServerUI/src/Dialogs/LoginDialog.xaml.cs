@@ -41,17 +41,14 @@ namespace BrideVik.ApplicationServer.UI.Dialogs
             // initiaize the initial server values for quicker access
             try
             {
-                // Both values are read before InitializeComponent so that a configuration failure
-                // can abort construction before any control exists.
+                // Both values are read before InitializeComponent; a configuration failure leaves
+                // them null and the dialog still builds its controls.
                 m_InitialServerName = App.CommonConfigurationService.GetServerName();
                 m_InitialServerPassword = App.CommonConfigurationService.GetServerPassword();
             }
             catch (Exception ex)
             {
                 AppTracer.WriteLine(ex);
-                // Returning here leaves InitializeComponent uncalled, so the window has no content
-                // and no Loaded handler; the initial name and password stay null.
-                return;
             }
 
             InitializeComponent();
