@@ -187,9 +187,8 @@ namespace BrideVik.ImportExport
             }
             rowCollection.AddRange(dataTable.Rows.Select(a => a.Cells));
             var firstRow = rowCollection.First();
-            // The separator count comes from the first row; a longer row gets no separator after
-            // its cells past that count. For example, with 2 header names and 3 cells, a row
-            // prints "a,bc".
+            // A row shorter than the first row is padded with separators up to its cell count; a
+            // longer row separates all of its cells.
             int columnCount = firstRow.Count();
             foreach(IEnumerable<string> rowCells in rowCollection)
             {
@@ -210,7 +209,7 @@ namespace BrideVik.ImportExport
                         quotedCell = "\"" + quotedCell + "\"";
                     }
                     sbOutput.Append(quotedCell);
-                    if (index < (columnCount - 1))
+                    if (index < (columnCount - 1) || index < (rowCells.Count() - 1))
                     {
                         sbOutput.Append(separator);
                     }
