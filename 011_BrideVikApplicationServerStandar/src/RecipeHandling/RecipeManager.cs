@@ -241,11 +241,9 @@ namespace BrideVik.ApplicationServer.Standard.RecipeHandling
             }
             catch (Exception exception)
             {
+                // Only traced, because an unhandled exception on a timer thread would end the
+                // process.
                 AppTracer.WriteLine(exception);
-                // Rethrowing on a timer thread is unhandled and can end the process; during
-                // disposal the exception is only traced.
-                if (!m_IsDisposed)
-                    throw;
             }
             finally
             {
