@@ -46,6 +46,8 @@ internal static class MultipleServiceTestServer
         log.Add($"Reserved Byte: {reserved:X2}  // Must be 0x00");
 
         // **3. Read Number of Services**
+        // The service offsets count from this field.
+        var requestBaseOffset = offset;
         var tagCount = BitConverter.ToUInt16(bulkReadRequest, offset);
         offset += 2;
         log.Add($"Number of Services: {tagCount}  // {tagCount} CIP Requests");
@@ -64,12 +66,13 @@ internal static class MultipleServiceTestServer
 
         for (var i = 0; i < tagCount; i++)
         {
-            int tagOffset = tagOffsets[i];
-            // A request with an out-of-range offset gets no response, but the reply still
-            // announces tagCount responses, so the later offset loop indexes past cipResponses.
+            var tagOffset = requestBaseOffset + tagOffsets[i];
+            // A service with an out-of-range offset is answered with an error reply (general
+            // status 0x13, not enough data), so every announced service has a response.
             if (tagOffset >= bulkReadRequest.Length)
             {
                 log.Add($"ERROR: Offset {tagOffset:X4} is out of range!");
+                cipResponses.Add(new byte[] { 0xCC, 0x00, 0x13, 0x00 });
                 continue;
             }
 
@@ -102,6 +105,8 @@ internal static class MultipleServiceTestServer
             var cipResponse = new List<byte>();
             cipResponse.Add(0xCC);
             cipResponse.Add(0x00);
+            cipResponse.Add(0x00); // General status
+            cipResponse.Add(0x00); // Extended status size
             cipResponse.Add(0xC4);
             cipResponse.Add(0x00);
             cipResponse.AddRange(respData);
@@ -175,6 +180,8 @@ internal static class MultipleServiceTestServer
         // CIP Read Data Service Reply
         respData.Add(0xCC); // CIP_ReadData Reply
         respData.Add(0x00); // Reserved
+        respData.Add(0x00); // General status
+        respData.Add(0x00); // Extended status size
         respData.Add(0xC4); // Example Data Type (4-byte DINT)
         respData.Add(0x00);
 
