@@ -100,6 +100,20 @@ namespace BrideVik.Tests.Modbus
         }
 
         [Fact]
+        public void TooLongStringGivesErrorResultAndKeepsConnection()
+        {
+            m_Device.HoldingRegisters[10] = 7;
+            var access = Connect(m_Device.Port);
+            var point = new EndPointDataPoint { DataPointAddress = "H:50:STRING[3]" };
+
+            var result = access.WriteValues(new EndPointWriteValuesRequest { DataPointValues = new[] { new NamedDataPointValue { DataPoint = point, Value = "Pump" } } });
+
+            Assert.False(result.IsSucceeded);
+            Assert.True(access.IsConnected);
+            Assert.Equal(new[] { "7" }, Values(Read(access, "H:10:INT")));
+        }
+
+        [Fact]
         public void ReadsRegisterAsDataTableOfSetBits()
         {
             m_Device.HoldingRegisters[40] = 10;

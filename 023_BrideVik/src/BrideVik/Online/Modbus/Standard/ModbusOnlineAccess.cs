@@ -451,7 +451,9 @@ namespace BrideVik.Online.Modbus.Standard
                     }
                     catch (Exception ex)
                     {
-                        return new OnlineOperationResult(ex.Message);
+                        // Marked as in the read path, so only a connection error ends the connection.
+                        bool isConnectionError = ex is SocketException || ex is IOException || ex is TimeoutException || ex is TaskCanceledException || ex is InvalidOperationException;
+                        return new OnlineOperationResult(ex.Message, (int) (isConnectionError ? ReadErrorCode.ConnectionError : ReadErrorCode.UnknownError));
                     }
                 }
             }
@@ -480,7 +482,6 @@ namespace BrideVik.Online.Modbus.Standard
                 {
                     if (!this.WriteAnsiString(value))
                     {
-                        this.Disconnect();
                         return false;
                     }
 
@@ -491,7 +492,6 @@ namespace BrideVik.Online.Modbus.Standard
                 {
                     if (!this.WriteUnicodeString(value))
                     {
-                        this.Disconnect();
                         return false;
                     }
 
@@ -644,8 +644,8 @@ namespace BrideVik.Online.Modbus.Standard
             // use the standard Windows code page for ANSI strings (== setting Encoding.Default).
             // Usually: https://de.wikipedia.org/wiki/Codepage_1252
             byte[] ansiBytes = Encoding.Default.GetBytes(cs, 0, cs.Length).ToArray();
-            // A string longer than its declared capacity fails the write, and the caller
-            // disconnects on that failure; the string is never cut short.
+            // A string longer than its declared capacity fails the write and keeps the
+            // connection; the string is never cut short.
             if (ansiBytes.Length > length)
             {
                 return false;
@@ -1660,14 +1660,21 @@ namespace BrideVik.Online.Modbus.Standard
                         return OnlineOperationResult.Succeeded;
                     }
 
+                    // A failure that is not a connection error, such as a value that does not
+                    // fit its data type, is returned as it is and keeps the connection.
+                    if (result.ErrorId != (int) ReadErrorCode.ConnectionError && this.IsSocketConnected())
+                    {
+                        return result;
+                    }
+
                     if (!this.IsSocketConnected())
                     {
                         break;
                     }
                 }
 
-                // Reached on every failure, whether from running out of tries or from a lost
-                // socket, so a failed write always ends the connection.
+                // Reached on a connection error after all tries or on a lost socket, which ends
+                // the connection.
                 this.Disconnect();
                 return new OnlineOperationResult("Failed even after retries");
             }
