@@ -519,8 +519,8 @@ namespace BrideVik.EndpointAccessAdapter.WindowsApplication.Library
                 ApplicationDataPoint applicationDataPoint = GetDataPoint(dataPoint2.Address, false);
                 if (applicationDataPoint != null)
                 {
-                    // Table values reach here as IEnumerable<string[]>, so "as string" turns them
-                    // into null.
+                    // Panel values arrive as strings; a write to a table point never gets here,
+                    // because the first pass refuses a string for a table.
                     applicationDataPoint.SetStringValueExternally(dataPoint2.Value as string, e.LanguageId, e.User);
                     modifiedDataPoints.Add(new ModifiedDataPoint(applicationDataPoint, languageOrUser));
                 }
