@@ -4,11 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using BrideVik.ApplicationServer.Configuration.Interfaces;
 using BrideVik.ApplicationServer.Core.DomainLogic;
 using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup;
+using BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup.Certificate;
 using BrideVik.ApplicationServer.Core.WcfServices;
 using BrideVik.ApplicationServer.Interfaces;
 using BrideVik.DiagnosisReport;
@@ -246,6 +248,38 @@ namespace BrideVik.Tests.Service
             finally
             {
                 isAdministrator.SetValue(null, cached);
+            }
+        }
+
+        [Fact]
+        public void CertificateInstalledOrRemovedForTheCachedGuidShowsAtTheNextUpdate()
+        {
+            string guid = Guid.NewGuid().ToString();
+            Assert.False(CommunicationSetupUtilities.AreCertificatesIntalled(guid));
+            AddSelfSignedToStore(CertificateUtilities.GetFullClientCertificateSubjectName(guid), StoreName.My);
+            AddSelfSignedToStore(CertificateUtilities.GetFullRootCertificateSubjectName(guid), StoreName.Root);
+            CommunicationSetupUtilities.UpdateCertificates(guid);
+            bool installed = CommunicationSetupUtilities.AreCertificatesIntalled(guid);
+            CertificateUtilities.RemoveFromStore(guid);
+            CommunicationSetupUtilities.UpdateCertificates(guid);
+            Assert.True(installed);
+            Assert.False(CommunicationSetupUtilities.AreCertificatesIntalled(guid));
+        }
+
+        /// <summary>
+        /// CertificateCreator's own generator makes the certificate. Under Mono its private key step
+        /// (CryptoKeySecurity) is not supported and AddCertToStore's MaxAllowed opens the store read-only,
+        /// so the certificate goes into the store here, without a key.
+        /// </summary>
+        private static void AddSelfSignedToStore(string subjectName, StoreName storeName)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            var keys = typeof(CertificateCreator).GetMethod("GenerateKeyPair", flags).Invoke(null, new object[] { 1024 });
+            var certificate = (Org.BouncyCastle.X509.X509Certificate)typeof(CertificateCreator).GetMethod("GenerateRootCertificate", flags).Invoke(null, new[] { keys, subjectName, DateTime.Now, 30 });
+            using (var store = new X509Store(storeName, StoreLocation.LocalMachine))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(new X509Certificate2(certificate.GetEncoded()));
             }
         }
 

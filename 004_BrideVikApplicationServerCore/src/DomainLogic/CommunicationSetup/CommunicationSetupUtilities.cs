@@ -72,8 +72,7 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
     }
 
     /// <summary>
-    /// A null setups list refreshes every cached flag. The certificate cache is refreshed only if
-    /// the guid changed.
+    /// A null setups list refreshes every cached flag, the certificate cache included.
     /// </summary>
     public static void UpdateStates(string certificateGuid, int port, IEnumerable<CommunicationSetupType> setups = null)
     {
@@ -927,8 +926,8 @@ namespace BrideVik.ApplicationServer.Core.DomainLogic.CommunicationSetup
     {
       lock (m_CertificateCacheLock)
       {
-        if (certificateGuid != m_CachedCertificateGuid)
-          RefreshCertificateCache(certificateGuid);
+        // Read again even for the cached guid, so an install or removal since the last call shows.
+        RefreshCertificateCache(certificateGuid);
 
         // Installed requires both the client and the root certificates. If either is missing, both
         // flags are false.
