@@ -139,7 +139,11 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
 
                             // The port is unbound first because a port can hold only one HTTPS
                             // certificate binding.
-                            CommunicationSetupUtilities.BindCertificateToPort(newClientCertificate.Thumbprint, portNumber);
+                            if (!CommunicationSetupUtilities.BindCertificateToPort(newClientCertificate.Thumbprint, portNumber)
+                                && !cancellationToken.IsCancellationRequested)
+                            {
+                                m_CertificateRenewalResultType = CertificateRenewalResultType.Failed;
+                            }
 
                             // remove old certificate
                             CertificateUtilities.RemoveFromStore(certificateGuidOld);
@@ -166,12 +170,16 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 catch (Exception exception)
                 {
                     AppTracer.WriteLine(exception);
+                    if (!cancellationToken.IsCancellationRequested)
+                    {
+                        m_CertificateRenewalResultType = CertificateRenewalResultType.Failed;
+                    }
                 }
                 finally
                 {
-                    // A cancelled run leaves the state as it is, and CreationFailed is never
-                    // replaced; every other finish, including an exception after creation, reports
-                    // Successful.
+                    // A cancelled run leaves the state to the cancel or the newer start; Failed,
+                    // set by a failed step or an exception, is never replaced; every other finish
+                    // reports Successful.
                     if (!cancellationToken.IsCancellationRequested
                         && (m_CertificateRenewalResultType != CertificateRenewalResultType.Failed)) // do not override result state
                     {
@@ -197,7 +205,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
         public static void CancelRenewCertificate()
         {
             // Cancels and disposes the current source, then clears the field so no later code uses
-            // a disposed source.
+            // a disposed source. A cancelled run reports Failed, unless a new start follows.
             lock (m_CancellationLock)
             {
                 var cts = m_CancellationTokenSource;
@@ -205,6 +213,7 @@ namespace BrideVik.ApplicationServer.Core.WcfServices
                 {
                     try
                     {
+                        m_CertificateRenewalResultType = CertificateRenewalResultType.Failed;
                         cts.Cancel();
                         cts.Dispose();
                     }
