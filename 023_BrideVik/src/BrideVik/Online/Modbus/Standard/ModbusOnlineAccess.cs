@@ -452,8 +452,7 @@ namespace BrideVik.Online.Modbus.Standard
                     catch (Exception ex)
                     {
                         // Marked as in the read path, so only a connection error ends the connection.
-                        bool isConnectionError = ex is SocketException || ex is IOException || ex is TimeoutException || ex is TaskCanceledException || ex is InvalidOperationException;
-                        return new OnlineOperationResult(ex.Message, (int) (isConnectionError ? ReadErrorCode.ConnectionError : ReadErrorCode.UnknownError));
+                        return new OnlineOperationResult(ex.Message, (int) (IsConnectionError(ex) ? ReadErrorCode.ConnectionError : ReadErrorCode.UnknownError));
                     }
                 }
             }
@@ -1006,13 +1005,18 @@ namespace BrideVik.Online.Modbus.Standard
                 ReadErrorCode errorCode = ReadErrorCode.UnknownError;
                 // These exception types count as connection errors, which make GetValues
                 // disconnect; any other exception only fails this group.
-                if (ex is SocketException || ex is IOException || ex is TimeoutException || ex is TaskCanceledException || ex is InvalidOperationException)
+                if (IsConnectionError(ex))
                 {
                     errorCode = ReadErrorCode.ConnectionError;
                 }
 
                 return new OnlineOperationResult(ex.Message, (int) errorCode);
             }
+        }
+
+        private static bool IsConnectionError(Exception ex)
+        {
+            return ex is SocketException || ex is IOException || ex is TimeoutException || ex is TaskCanceledException || ex is InvalidOperationException;
         }
 
         private OnlineOperationResult ReadRegisterOnlineValueGroup(SpecificOnlineValueGroup onlineValueGroup, ushort[] readRegisters)
@@ -1660,16 +1664,16 @@ namespace BrideVik.Online.Modbus.Standard
                         return OnlineOperationResult.Succeeded;
                     }
 
-                    // A failure that is not a connection error, such as a value that does not
-                    // fit its data type, is returned as it is and keeps the connection.
-                    if (result.ErrorId != (int) ReadErrorCode.ConnectionError && this.IsSocketConnected())
-                    {
-                        return result;
-                    }
-
                     if (!this.IsSocketConnected())
                     {
                         break;
+                    }
+
+                    // A failure that is not a connection error, such as a value that does not
+                    // fit its data type, is returned as it is and keeps the connection.
+                    if (result.ErrorId != (int) ReadErrorCode.ConnectionError)
+                    {
+                        return result;
                     }
                 }
 
